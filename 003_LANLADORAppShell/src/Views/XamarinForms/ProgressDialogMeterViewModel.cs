@@ -1,0 +1,139 @@
+using LANLADOR.AppShell.Kernel.Services.Interfaces;
+using LANLADOR.AppShell.Services.Interfaces;
+using LANLADOR.AppShell.ViewModels.Dialogs;
+using LANLADOR.AppShell.Views.BaseClasses;
+using LANLADOR.AppShell.Views.XamarinForms.Dialogs;
+using Rg.Plugins.Popup.Extensions;
+using Rg.Plugins.Popup.Pages;
+using System;
+using System.Threading.Tasks;
+using Xamarin.Forms;
+
+namespace LANLADOR.AppShell.Views.XamarinForms
+{
+    /// <summary>
+    /// Meter variant of the progress dialog. Its getters also read through _dialog and throw until
+    /// a ShowDialog call has run.
+    /// </summary>
+    public class ProgressDialogMeterViewModel : ProgressDialogViewModel
+    {
+        private ProgressMeterDialog _dialog;
+
+        public override string WindowTitle => _dialog.Title;
+
+        public override string ProgressMessageLeft => _dialog.ProgressMeter.MessageLeft;
+
+        public override string ProgressMessageRight => _dialog.ProgressMeter.MessageRight;
+
+        public override string ProgressMessageAbove => _dialog.ProgressMeter.MessageAbove;
+
+        public override string ProgressMessageBelow => _dialog.ProgressMeter.MessageBelow;
+
+        public override bool ShowPercentComplete => _dialog.ProgressMeter.ShowPercentComplete;
+
+        public override int ProgressMax => _dialog.ProgressMeter.ProgressMax;
+
+
+
+        public ProgressDialogMeterViewModel(IThreadHelperService threadHelper,
+                                     ILogger logger,
+                                     INavigationService navigationService,
+                                     Action onCancel = null )
+                                     :base(threadHelper, logger, navigationService, onCancel) {}
+
+        public override async Task ShowDialog(string title, string message, bool showCancelButton = false, Action cancelAction = null)
+        {
+            // Deals with a dialog that is already open before this one replaces it.
+            HandleDialogRunning();
+            _dialogRunning = true;
+
+            // Unlike the spinner variant, this overload does not apply a zero progress step after
+            // showing.
+            _dialog = new ProgressMeterDialog(message, this, cancelAction);
+            WindowTitle = title;
+            CancelAction = cancelAction;
+            ShowCancelButton = showCancelButton;
+            _dialog.BindingContext = this;
+
+            try
+            {
+                // From a background thread the push is only queued, so this returns before the
+                // popup appears and push errors are not caught here.
+                if (_threadHelper.IsOnMainThread())
+                    await Application.Current.MainPage.Navigation.PushPopupAsync(_dialog);
+                else
+                    _threadHelper.RunOnMainThread(() => Application.Current.MainPage.Navigation.PushPopupAsync(_dialog));
+            }
+            catch (Exception e)
+            {
+                // A null type is passed here, while the spinner variant passes GetType().
+                Logger.Exception("Navigation error", e, null, "ShowDialog");
+                throw e;
+            }
+        }
+
+        public override async Task ShowDialog(bool showPercentComplete = true,
+                                                string title = "",
+                                                string messageLeft = "",
+                                                string messageRight = "",
+                                                string messageAbove = "",
+                                                string messageBelow = "",
+                                                bool showCancelButton = false,
+                                                Action cancelAction = null,
+                                                int progressMax = 100)
+        {
+            HandleDialogRunning();
+            _dialogRunning = true;
+
+            // progressMax defaults to 100. Increments are measured against it.
+            _dialog = new ProgressMeterDialog(this, showPercentComplete, messageLeft, messageRight, messageAbove, messageBelow, progressMax);
+            WindowTitle = title;
+            CancelAction = cancelAction;
+            ShowCancelButton = showCancelButton;
+            _dialog.BindingContext = this;
+
+            try
+            {
+                if (_threadHelper.IsOnMainThread())
+                    await Application.Current.MainPage.Navigation.PushPopupAsync(_dialog);
+                else
+                    _threadHelper.RunOnMainThread(() => Application.Current.MainPage.Navigation.PushPopupAsync(_dialog));
+            }
+            catch (Exception e)
+            {
+                Logger.Exception("Navigation error", e, null, "ShowDialog");
+                throw e;
+            }
+        }
+
+        /// <summary>
+        /// Throws when ShowDialog has not run yet.
+        /// </summary>
+        public override void ApplyProgress(int progressIncrement)
+        {
+            if (_dialog == null)
+                throw new Exception("Dialog not initilalized.  Call the Activate method.");
+
+            _threadHelper.RunOnMainThread(() => { _dialog.ApplyProgress(progressIncrement); });
+        }
+
+        public override void Reset()
+        {
+            // When no dialog exists, the call does nothing.
+            if (_dialog != null)
+                _threadHelper.RunOnMainThread(() => { _dialog.ResetProgressMeter(); });
+        }
+
+        public override async Task Cancel()
+        {
+            // The running flag is cleared even if the removal has only been queued and has not
+            // finished.
+            if (_threadHelper.IsOnMainThread())
+                await Application.Current.MainPage.Navigation.RemovePopupPageAsync(_dialog);
+            else
+                _threadHelper.RunOnMainThread(async () => await Application.Current.MainPage.Navigation.RemovePopupPageAsync(_dialog));
+
+            _dialogRunning = false;
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace LANLADOR.Foundation.Errors
+{
+    public class ExceptionNotFoundException : Exception
+    {
+        public ExceptionNotFoundException(): base()
+        {
+        }
+    }
+}

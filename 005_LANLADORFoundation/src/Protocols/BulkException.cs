@@ -1,0 +1,11 @@
+using System;
+
+namespace LANLADOR.Foundation.Protocols
+{
+    public class BulkException : Exception
+    {
+        public BulkException(string message) : base(message)
+        {
+        }
+    }
+}

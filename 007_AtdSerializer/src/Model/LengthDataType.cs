@@ -1,0 +1,48 @@
+using System;
+
+namespace AtdSerializer.Model {
+    using System.Xml.Serialization;
+    
+    
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("XmlSchemaClassGenerator", "2.0.232.0")]
+    [System.SerializableAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute("LengthDataType", Namespace="")]
+    [System.Xml.Serialization.XmlIncludeAttribute(typeof(CertificationFiberTypeLengthData))]
+    public class LengthDataType : ThresholdDataType {
+        
+        /// <remarks/>
+	    [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Never)]
+        [System.Xml.Serialization.XmlAttributeAttribute("Units", Form=System.Xml.Schema.XmlSchemaForm.Unqualified)]
+        public DistanceUnitTypes UnitsValue {
+            get;
+            set;
+        }
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlIgnoreAttribute()]
+	    [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Never)]
+        public bool UnitsValueSpecified {
+            get;
+            set;
+        }
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlIgnoreAttribute()]
+        public DistanceUnitTypes? Units {
+            get {
+                if ((UnitsValueSpecified == true)) {
+                    return UnitsValue;
+                }
+                else {
+                    return null;
+                }
+            }
+            set {
+                UnitsValue = value.GetValueOrDefault();
+                UnitsValueSpecified = (value != null);
+            }
+        }
+    }
+}

@@ -1,0 +1,3 @@
+namespace Foundation.Utils.Collections
+{
+}

@@ -1,0 +1,12 @@
+namespace Gemini.Olts
+{
+    /// <summary>
+    /// Published when hardware activation is canceled; it carries no data.
+    /// </summary>
+    public class HardwareActivationCanceledMessage
+    {
+        public HardwareActivationCanceledMessage()
+        {
+        }
+    }
+}

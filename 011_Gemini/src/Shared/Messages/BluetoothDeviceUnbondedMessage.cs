@@ -1,0 +1,29 @@
+using GalaSoft.MvvmLight.Messaging;
+
+namespace Gemini.Shared.Messages
+{
+    /// <summary>
+    /// Sent when a device unbonds; the name is fixed while the address stays settable.
+    /// </summary>
+    public class BluetoothDeviceUnbondedMessage : MessageBase
+    {
+        public BluetoothDeviceUnbondedMessage(string deviceName, string address)
+        {
+            DeviceName = deviceName;
+            Address = address;
+        }
+        public string DeviceName
+        {
+            get; private set;
+        }
+        public string Address { get; set; }
+
+        /// <summary>
+        /// Formats as "name:address" for logging.
+        /// </summary>
+        public override string ToString()
+        {
+            return $"{DeviceName}:{Address}";
+        }
+    }
+}

@@ -1,0 +1,57 @@
+using System;
+using Android.Runtime;
+using Java.Interop;
+
+namespace ME.Lordatix.Sdk.Config {
+	// Metadata.xml XPath class reference: path="/api/package[@name='me.lordatix.sdk.config']/class[@name='LordatixBroadcast']"
+	[global::Android.Runtime.Register ("me/lordatix/sdk/config/LordatixBroadcast", DoNotGenerateAcw=true)]
+	public class LordatixBroadcast : global::Java.Lang.Object {
+		// Metadata.xml XPath field reference: path="/api/package[@name='me.lordatix.sdk.config']/class[@name='LordatixBroadcast']/field[@name='ACTION']"
+		[Register ("ACTION")]
+		public const string Action = (string) "lordatix.me";
+
+		/// <summary>
+		/// The JNI class handle is cached by the peer members object.
+		/// </summary>
+		internal static IntPtr class_ref {
+			get {
+				return _members.JniPeerType.PeerReference.Handle;
+			}
+		}
+
+		public override global::Java.Interop.JniPeerMembers JniPeerMembers {
+			get { return _members; }
+		}
+
+		protected override IntPtr ThresholdClass {
+			get { return _members.JniPeerType.PeerReference.Handle; }
+		}
+
+		protected override global::System.Type ThresholdType {
+			get { return _members.ManagedPeerType; }
+		}
+
+		/// <summary>
+		/// Wrapping constructor the runtime uses; Action is a compile-time constant, so code
+		/// reading it never touches Java.
+		/// </summary>
+		protected LordatixBroadcast (IntPtr javaReference, JniHandleOwnership transfer) : base (javaReference, transfer) {}
+
+		internal static readonly JniPeerMembers _members = new XAPeerMembers ("me/lordatix/sdk/config/LordatixBroadcast", typeof (LordatixBroadcast));
+
+		// Metadata.xml XPath constructor reference: path="/api/package[@name='me.lordatix.sdk.config']/class[@name='LordatixBroadcast']/constructor[@name='LordatixBroadcast' and count(parameter)=0]"
+		[Register (".ctor", "()V", "")]
+		public unsafe LordatixBroadcast () : base (IntPtr.Zero, JniHandleOwnership.DoNotTransfer)
+		{
+			// Returns early when a Java peer already exists.
+			if (Handle != IntPtr.Zero)
+				return;
+
+			// Allocation and constructor invocation are split so the peer is bound early.
+			var __r = _members.InstanceMethods.StartCreateInstance ("()V", GetType (), null);
+			SetHandle (__r.Handle, JniHandleOwnership.TransferLocalRef);
+			_members.InstanceMethods.FinishCreateInstance ("()V", this, null);
+		}
+
+	}
+}
