@@ -3,7 +3,7 @@ namespace AtdSerializer
     using System.IO;
     using System.Threading.Tasks;
 
-    using AtdSerializer.Model;
+    using global::AtdSerializer.Model;
 
     /// <summary>
     /// Reads or writes one Report through a caller-supplied stream, in blocking and Task-returning

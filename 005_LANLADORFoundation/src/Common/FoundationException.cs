@@ -110,6 +110,25 @@ namespace LANLADOR.Foundation.Common
 	}
 
 	/// <summary>
+	/// Thrown when no data link leads to a device address.
+	/// </summary>
+	public class DeviceNotFoundException : Exception
+	{
+
+		public DeviceNotFoundException (string message, Exception innerException = null) : base(message, innerException)
+		{
+		}
+	}
+
+	/// <summary>
+	/// Error codes handed to an OnErrorCallback.
+	/// </summary>
+	public static class ErrorType
+	{
+		public const int GenericError = -1;
+	}
+
+	/// <summary>
 	/// Thrown when a message cannot be marshalled from its serialized form.
 	/// </summary>
 	public class InvalidMessageException : Exception

@@ -12,26 +12,4 @@ namespace LANLADOR.Foundation.Common
 
         void InterfaceRemoved(String interfaceId);
     }
-
-    public interface IFoundationInterfaceService
-    {
-        /// <summary>
-        /// Registers a factory under a single interface id for type T.
-        /// </summary>
-        void Register<T>(String interfaceId, CreateSingleIntefaceDelegate create);
-
-        /// <summary>
-        /// Registers one factory that depends on several interface ids together.
-        /// </summary>
-        void RegisterComplex<T>(List<String> interfaceIds, CreateComplexInterfaceDelegate create);
-
-        void UnRegister<T>(String interfaceId);
-
-        /// <summary>
-        /// Reports whether an instance of T can currently be obtained.
-        /// </summary>
-        Boolean IsAvailable<T>();
-
-        T GetInstance<T>();
-    }
 }

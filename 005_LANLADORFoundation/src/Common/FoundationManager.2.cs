@@ -6,40 +6,6 @@ using System.Threading.Tasks;
 namespace LANLADOR.Foundation.Common
 {
     /// <summary>
-    /// Typed publish/subscribe bus; registrations are keyed by message type and owner object.
-    /// </summary>
-    public interface IFoundationMessenger
-    {
-        void Register<TMessage>(Object obj, Action<TMessage> action);
-
-        void Register<TMessage, TResponse>(object obj, ActionWithResponse<TMessage, TResponse> action);
-
-        /// <summary>
-        /// Removes the owner's response handler for this message and response pair.
-        /// </summary>
-        void Unregister<TMessage, TResponse>(Object obj);
-
-        void Unregister<TMessage>(Object obj);
-
-        void Send<TMessage>(TMessage message);
-
-        /// <summary>
-        /// Waits up to timeToWaitMs for a registered responder to answer.
-        /// </summary>
-        Task<TResponse> Send<TMessage, TResponse>(TMessage message, int timeToWaitMs);
-
-        /// <summary>
-        /// Sends the message to one device address rather than to local subscribers.
-        /// </summary>
-        void Send<TMessage>(string deviceAddress, TMessage message);
-
-        /// <summary>
-        /// Number of handlers registered to answer this message type.
-        /// </summary>
-        int ResponseCount<TMessage>();
-    }
-
-    /// <summary>
     /// Exactly one of result or error is expected to carry the outcome.
     /// </summary>
     public delegate void OnJSONRequestCompleteListener(Dictionary<String, String> result, Exception error);

@@ -40,7 +40,23 @@ namespace Foundation.Utils.Logging
         /// <summary>
         /// The default logging value; the <see cref="IAFLFoundationLoggingService"/> decides how to treat it.
         /// </summary>
-        Default
+        Default,
+        /// <summary>
+        /// Debugging detail.
+        /// </summary>
+        Debug,
+        /// <summary>
+        /// Tracing detail, finer than <see cref="Debug"/>.
+        /// </summary>
+        Trace,
+        /// <summary>
+        /// An exception was caught.
+        /// </summary>
+        Exception,
+        /// <summary>
+        /// Information kept in production logs.
+        /// </summary>
+        PRODUCTION_INFO
     }
 
     /// <summary>

@@ -773,7 +773,7 @@ namespace Gemini.Activities
             }
             catch (Exception ex)
             {
-                _lanladorLogger.LogEntry("Error", LANLADORLoggingLevel.EXCEPTION, ex);
+                _lanladorLogger.LogEntry("Error", LANLADORLoggingLevel.Exception, ex);
             }
         }
 
@@ -839,7 +839,7 @@ namespace Gemini.Activities
             }
             catch (Exception ex)
             {
-                _lanladorLogger.LogEntry("Error", LANLADORLoggingLevel.EXCEPTION, ex);
+                _lanladorLogger.LogEntry("Error", LANLADORLoggingLevel.Exception, ex);
             }
         }
 

@@ -61,7 +61,7 @@ namespace Gemini.Logging
                     case LANLADORLoggingLevel.Info:
                         _appShellLogger.Information(stringMessage);
                         break;
-                    case LANLADORLoggingLevel.Warning:
+                    case LANLADORLoggingLevel.Warn:
                         _appShellLogger.Warning(stringMessage);
                         break;
                     case LANLADORLoggingLevel.Exception:

@@ -2577,7 +2577,7 @@ namespace Gemini.Fragments.Test
       {
         IAFLFoundationLoggingService loggingService =
           CommonServiceLocator.ServiceLocator.Current.GetInstance<IAFLFoundationLoggingService>();
-        loggingService.LogEntry($"Test started for project Uid:{project.Uid}, project Name:{project.Name}", LANLADORLoggingLevel.Information, null);
+        loggingService.LogEntry($"Test started for project Uid:{project.Uid}, project Name:{project.Name}", LANLADORLoggingLevel.Info, null);
       }
       if (_isMpo)
       {
