@@ -1,0 +1,34 @@
+using System.IO;
+using System.Threading.Tasks;
+using AtdSerializer.Model;
+using AtdSerializer.Util;
+using Xunit;
+
+namespace Gemini.Tests.Atd
+{
+    /// <summary>L4: an .atd report written and read back.</summary>
+    public class AtdSerializerTests
+    {
+        [Fact]
+        public async Task ReportWrittenAndReadBackEqual()
+        {
+            var report = new Report();
+            var job = new ReportJob { Name = "Job <1> & co" };
+            var route = new ReportJobRoute { End1 = "A", End2 = "B" };
+            route.Cable.Add(new ReportJobRouteCable { CableID = "C1" });
+            job.Route.Add(route);
+            report.Job.Add(job);
+
+            var serializer = new global::AtdSerializer.AtdSerializer();
+            var stream = new MemoryStream();
+            await serializer.SerializeAsync(report, stream);
+            Assert.Contains("<Report", System.Text.Encoding.UTF8.GetString(stream.ToArray()));
+            stream.Position = 0;
+            var back = await serializer.DeserializeAsync(stream);
+
+            Assert.Equal("Job <1> & co", back.Job[0].Name);
+            Assert.Equal("C1", back.Job[0].Route[0].Cable[0].CableID);
+            Assert.Equal(Path.Combine("Job <1> & co", "A_B_C1", "A-B-C1.atd"), AtdFileUtility.GenerateFilePath(back));
+        }
+    }
+}
