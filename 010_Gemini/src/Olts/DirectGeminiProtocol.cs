@@ -88,6 +88,40 @@ namespace Gemini.Olts
             _pipe.WriteData(data);
         }
 
+        public void SendRequest(GeminiRequest request, OnGeminiRequestCompleteListener listener, int timeout, int retries = 1)
+        {
+            // A negative timeout waits for the reply without limit.
+            if (timeout < 0)
+            {
+                SendRequest(request, listener);
+                return;
+            }
+
+            int attempt = 0;
+            PclTimer timer = null;
+            OnGeminiRequestCompleteListener onReply = (response, exception) =>
+            {
+                timer.Dispose();
+                listener(response, exception);
+            };
+            PclTimerCallback onTimeout = null;
+            onTimeout = (state) =>
+            {
+                // Clears the pending request so the resend, or a later request, is not rejected
+                // as busy.
+                ClearCurrentRequest();
+                if (++attempt < retries)
+                {
+                    timer = new PclTimer(onTimeout, null, timeout);
+                    SendRequest(request, onReply);
+                    return;
+                }
+                listener(null, new TimeoutException(string.Format("Message of type {0} timed out after {1} ms", request.type, timeout)));
+            };
+            timer = new PclTimer(onTimeout, null, timeout);
+            SendRequest(request, onReply);
+        }
+
         /// <summary>
         /// Clears the outstanding request so a new one can be sent; any late reply to it is then
         /// ignored.

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using LANLADOR.Foundation.Common.Networking.Collections;
-using LANLADOR.Foundation.Common.Utilities;
 
 namespace Gemini.Olts
 {

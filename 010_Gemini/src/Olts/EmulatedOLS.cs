@@ -1,4 +1,3 @@
-using LANLADOR.Foundation.Utils;
 using System;
 using System.Collections.Generic;
 using System.Linq;

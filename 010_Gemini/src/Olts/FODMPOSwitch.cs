@@ -2,7 +2,6 @@ using System;
 using LANLADOR.Foundation.Common;
 using System.Threading;
 using System.Collections.Generic;
-using Gemini.Foundation;
 
 namespace Gemini.Olts
 {

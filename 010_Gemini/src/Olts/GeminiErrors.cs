@@ -18,114 +18,114 @@ namespace Gemini.Olts
             // enum. Renumbering it silently shifts which exception each code produces.
             switch (errorCode)
             {
-                case (int)ErrorCodes.GEMINI_ERROR_CODE_OK:
+                case (int)GeminiErrorCodes.NoError:
                     return null;
-                case (int)ErrorCodes.GEMINI_ERROR_CODE_FAILED_TO_GET_WAVELENGTH:
+                case (int)GeminiErrorCodes.FailedToGetWavelength:
                     return new FailedToGetWavelengthException("The firmware does not know what wavelengths are available.");
                 // This is the framework's System.NotImplementedException, with no message and no
                 // type from this assembly.
-                case (int)ErrorCodes.GEMINI_ERROR_CODE_NOT_IMPLEMENTED:
+                case (int)GeminiErrorCodes.NotImplemented:
                     return new NotImplementedException();
-                case (int)ErrorCodes.GEMINI_ERROR_CODE_FAILED_TO_SEND_PACKET:
+                case (int)GeminiErrorCodes.FailedToSendPacket:
                     return new FailedToSendPacketException("The hardware could not send the response packet.");
-                case (int)ErrorCodes.GEMINI_ERROR_CODE_HARDWARE_BUSY:
+                case (int)GeminiErrorCodes.Busy:
                     return new HardwareBusyException("The hardware is busy with another command.");
-                case (int)ErrorCodes.GEMINI_ERROR_CODE_FAILED_TO_GENERATE_PACKET:
+                case (int)GeminiErrorCodes.FailedToGeneratePacket:
                     return new FailedToGeneratePacketException("Could not generate a response packet.");
-                case (int)ErrorCodes.GEMINI_ERROR_CODE_FAILED_TO_SET_MAIN_REMOTE:
+                case (int)GeminiErrorCodes.CouldNotSetMainRemote:
                     return new FailedToSetMainRemoteException("Could not change main/remote state.");
-                case (int)ErrorCodes.GEMINI_ERROR_CODE_MAX_WAVELENGTH_EXCEEDED:
+                case (int)GeminiErrorCodes.MaxWavelengthCountExceeded:
                     return new MaxWavelengthCountExceededException("To many wavelengths have been passed to the command.");
-                case (int)ErrorCodes.GEMINI_ERROR_CODE_INVALID_ENGINE_ID:
+                case (int)GeminiErrorCodes.InvalidEngineId:
                     return new InvalidEngineIdException("Engine id was invalid.");
-                case (int)ErrorCodes.GEMINI_ERROR_CODE_ENGINE_DOES_NOT_EXIST:
+                case (int)GeminiErrorCodes.EngineDoesNotExist:
                     return new EngineDoesNotExistException("Engine does not currently exists");
                 // Returned without a message.
-                case (int)ErrorCodes.GEMINI_ERROR_CODE_OPM_ALREADY_STOPPED:
+                case (int)GeminiErrorCodes.OpmAlreadyStopped:
                     return new OpmAlreadyStopppedException();
                 // This type derives directly from Exception, not from GeminiHardwareException. A
                 // catch on the hardware base type does not see it, and the same holds for every
                 // type above the AT cases.
-                case (int)ErrorCodes.GEMINI_ERROR_CODE_AT_OLT_INVALID_TEST_LENGTH:
+                case (int)GeminiErrorCodes.InvalidLengthTest:
                     return new InvalidLengthTestException("Length measurement circuit failed because of no RCV pulse");
                 // Returned without a message.
-                case (int)ErrorCodes.GEMINI_ERROR_CODE_ENGINE_NOT_IN_MANUAL_MODE:
+                case (int)GeminiErrorCodes.EngineNotInManualMode:
                     return new EngineNotInManualMode();
-                case (int)ErrorCodes.GEMINI_ERROR_CODE_LINK_NOT_ESTABLISHED:
+                case (int)GeminiErrorCodes.LinkNotEstablished:
                     return new LinkNotEstablishedException("Command could not be processed because the link is not established.");
-                case (int)ErrorCodes.GEMINI_ERROR_CODE_INVALID_WAVE_ID_MODE:
+                case (int)GeminiErrorCodes.InvalidOlsWaveIdMode:
                     return new InvalidOlsWaveIdMode("OLS does not support the selected wavelengths.");
                 // From here to the end of the switch, every returned type derives from
                 // GeminiHardwareException. One catch of that base type covers all of these
                 // auto-test failures.
-                case (int)ErrorCodes.GEMINI_ERROR_CODE_AT_TEST_TIMEOUT:
+                case (int)GeminiErrorCodes.AutoTestTimeout:
                     return new AutoTestTimeoutException("Auto Test timed out");
-                case (int)ErrorCodes.GEMINI_ERROR_CODE_AT_TEST_BAD_REPLY_FIELD_ID:
+                case (int)GeminiErrorCodes.AutoTestBadReplyFieldId:
                     return new AutoTestBadReplyFieldIdException("Auto Test returned a bad reply field id");
-                case (int)ErrorCodes.GEMINI_ERROR_CODE_AT_CMD_TIMEOUT:
+                case (int)GeminiErrorCodes.AtCmdTimeout:
                     return new AtCmdTimeoutException("Auto Test command timed out");
-                case (int)ErrorCodes.GEMINI_ERROR_CODE_AT_CMD_BAD_CONTENT:
+                case (int)GeminiErrorCodes.AtCmdBadContent:
                     return new AtCmdBadContentException("Auto Test bad content");
-                case (int)ErrorCodes.GEMINI_ERROR_CODE_AT_CMD_INBOX:
+                case (int)GeminiErrorCodes.AtCmdInbox:
                     return new AtCmdInboxException("Auto Test command inbox");
-                case (int)ErrorCodes.GEMINI_ERROR_CODE_AT_CMD_START_PENDING_TIMEOUT:
+                case (int)GeminiErrorCodes.AtCmdStartPendingTimeout:
                     return new AtCmdStartPendingTimeoutException("Auto Test start of command pending timed out");
-                case (int)ErrorCodes.GEMINI_ERROR_CODE_AT_CMD_START_SEND:
+                case (int)GeminiErrorCodes.AtCmdStartSend:
                     return new AtCmdStartSendException("Auto Test start send");
-                case (int)ErrorCodes.GEMINI_ERROR_CODE_AT_CMD_BAD_ARG:
+                case (int)GeminiErrorCodes.AtCmdBadArg:
                     return new AtCmdBadArgException("Auto Test command bad argument");
-                case (int)ErrorCodes.GEMINI_ERROR_CODE_AT_GET_LOSS_REMOTE:
+                case (int)GeminiErrorCodes.AtGetLossRemote:
                     return new AtGetLossRemoteException("Auto Test error getting remote loss");
-                case (int)ErrorCodes.GEMINI_ERROR_CODE_AT_CMD_LEN_SEND:
+                case (int)GeminiErrorCodes.AtCmdLenSend:
                     return new AtCmdLenSendException("Auto Test error sending length");
-                case (int)ErrorCodes.GEMINI_ERROR_CODE_AT_CMD_STOP:
+                case (int)GeminiErrorCodes.AtCmdStop:
                     return new AtCmdStopException("Auto Test error stopping");
-                case (int)ErrorCodes.GEMINI_ERROR_CODE_AT_REMOTE_LOSS_TIMEOUT:
+                case (int)GeminiErrorCodes.AtRemoteLossTimeout:
                     return new AtRemoteLossTimeoutException("Auto Test error remote loss timed out");
-                case (int)ErrorCodes.GEMINI_ERROR_CODE_AT_ORL_GET_REMOTE_RESULTS:
+                case (int)GeminiErrorCodes.AtORLGetRemoteResults:
                     return new AtORLGetRemoteResultsException("Auto Test error getting remote ORL results");
-                case (int)ErrorCodes.GEMINI_ERROR_CODE_AT_CMD_LEN_START_TIMEOUT:
+                case (int)GeminiErrorCodes.AtCmdLenStartTimeout:
                     return new AtCmdLenStartTimeoutException("Auto Test error length start timed out");
-                case (int)ErrorCodes.GEMINI_ERROR_CODE_AT_CMD_LEN_CONTENT:
+                case (int)GeminiErrorCodes.AtCmdLenContent:
                     return new AtCmdLenContentException("Auto Test error in length content");
-                case (int)ErrorCodes.GEMINI_ERROR_CODE_AT_CMD_LEN_INBOX:
+                case (int)GeminiErrorCodes.AtCmdLenInbox:
                     return new AtCmdLenInboxException("Auto Test error length inbox");
-                case (int)ErrorCodes.GEMINI_ERROR_CODE_AT_CMD_STOP_INVALID_STATE:
+                case (int)GeminiErrorCodes.AtCmdStopInvalidState:
                     return new AtCmdStopInvalidStateException("Auto Test is in invalid state");
-                case (int)ErrorCodes.GEMINI_ERROR_CODE_AT_INVALID_EVENT:
+                case (int)GeminiErrorCodes.AtInvalidEvent:
                     return new AtInvalidEventException("Auto Test got invalid event");
-                case (int)ErrorCodes.GEMINI_ERROR_CODE_AT_CMD_R2M_LOSS_TIMEOUT:
+                case (int)GeminiErrorCodes.AtCmdR2mLossTimeout:
                     return new AtCmdR2mLossTimeoutException("Auto Test remote to main timed out");
-                case (int)ErrorCodes.GEMINI_ERROR_CODE_AT_CMD_R2M_LOSS_CONTENT:
+                case (int)GeminiErrorCodes.AtCmdR2mLossContent:
                     return new AtCmdR2mLossContentException("Auto Test error in remote to main loss content");
-                case (int)ErrorCodes.GEMINI_ERROR_CODE_AT_CMD_R2M_INBOX:
+                case (int)GeminiErrorCodes.AtCmdR2mInbox:
                     return new AtCmdR2mInboxException("Auto Test error in remote to main inbox");
-                case (int)ErrorCodes.GEMINI_ERROR_CODE_AT_CMD_M2R_LOSS_CONTENT:
+                case (int)GeminiErrorCodes.AtCmdM2rLossContent:
                     return new AtCmdM2rLossContentException("Auto Test error in main to remote loss content");
-                case (int)ErrorCodes.GEMINI_ERROR_CODE_AT_CMD_M2R_LOSS_TIMEOUT:
+                case (int)GeminiErrorCodes.AtCmdM2rLossTimeout:
                     return new AtCmdM2rLossTimeoutException("Auto Test error in main to remote loss ");
-                case (int)ErrorCodes.GEMINI_ERROR_CODE_AT_CMD_M2R_LOSS_INBOX:
+                case (int)GeminiErrorCodes.AtCmdM2rLossInbox:
                     return new AtCmdM2rLossInboxException("Auto Test main to remote loss inbox");
-                case (int)ErrorCodes.GEMINI_ERROR_CODE_AT_CMD_ORL_R2M_START_TIMEOUT:
+                case (int)GeminiErrorCodes.AtCmdORLR2mStartTimeout:
                     return new AtCmdORLR2mStartTimeoutException("Auto Test ORL remote to main start timed out");
-                case (int)ErrorCodes.GEMINI_ERROR_CODE_AT_CMD_ORL_R2M_CONTENT:
+                case (int)GeminiErrorCodes.AtCmdORLR2mContent:
                     return new AtCmdORLR2mContentException("Auto Test ORL Remote to main content");
-                case (int)ErrorCodes.GEMINI_ERROR_CODE_AT_CMD_ORL_R2M_INBOX:
+                case (int)GeminiErrorCodes.AtCmdORLR2mInbox:
                     return new AtCmdORLR2mInboxException("Auto Test ORL remote to main inbox");
-                case (int)ErrorCodes.GEMINI_ERROR_CODE_AT_CMD_ORL_R2M_DONE_SEND:
+                case (int)GeminiErrorCodes.AtCmdORLR2mDoneSend:
                     return new AtCmdORLR2mDoneSendException("Auto Test error in ORL remote to main done send");
-                case (int)ErrorCodes.GEMINI_ERROR_CODE_AT_CMD_ORL_M2R_START_TIMEOUT:
+                case (int)GeminiErrorCodes.AtCmdORLM2rStartTimeout:
                     return new AtCmdORLM2rStartTimeoutException("Auto Test error ORL main to remote start timed out");
-                case (int)ErrorCodes.GEMINI_ERROR_CODE_AT_CMD_ORL_M2R_CONTENT:
+                case (int)GeminiErrorCodes.AtCmdORLM2rContent:
                     return new AtCmdORLM2rContentException("Auto Test error ORL main to remote content");
-                case (int)ErrorCodes.GEMINI_ERROR_CODE_AT_CMD_ORL_M2R_INBOX:
+                case (int)GeminiErrorCodes.AtCmdORLM2rInbox:
                     return new AtCmdORLM2rInboxException("Auto Test error ORL main to remote inbox");
-                case (int)ErrorCodes.GEMINI_ERROR_CODE_AT_CMD_ORL_M2R_START:
+                case (int)GeminiErrorCodes.AtCmdORLM2rStart:
                     return new AtCmdORLM2rStartException("Auto Test error ORL main to remote start");
-                case (int)ErrorCodes.GEMINI_ERROR_CODE_AT_CMD_ORL_M2R_DONE_SEND:
+                case (int)GeminiErrorCodes.AtCmdORLM2rDoneSend:
                     return new AtCmdORLM2rDoneSendException("Auto Test error in ORL main to remote done sending");
                 // This is the only StartOltsTest* type that this switch produces.
-                case (int)ErrorCodes.GEMINI_ERROR_CODE_AT_START_OLTS_TEST_NOT_LINKED:
+                case (int)GeminiErrorCodes.StartOltsTestNotLinked:
                     return new StartOltsTestNotLinkedException("Auto Test error. Starting OLTS test not linked");
                 // Keeps the raw code in the message. For example, an unlisted code 999 gives
                 // "Error code not recognized. 999".

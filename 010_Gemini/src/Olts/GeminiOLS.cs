@@ -2,8 +2,6 @@ using System;
 
 using LANLADOR.Foundation.Common;
 using System.Collections.Generic;
-using Gemini.Foundation.Common;
-using Gemini.Foundation;
 
 
 namespace Gemini.Olts

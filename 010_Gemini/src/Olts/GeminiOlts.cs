@@ -599,9 +599,9 @@ namespace Gemini.Olts
                 
                 IsMain = isMain;
 
-                // The link counts as connected only when linked_status equals GEMINI_TRUE. Any
-                // other value is reported as Disconnected.
-                var state = (OLTSStates)(response.linked_status == GEMINI_TRUE ? OLTSStates.Connected : OLTSStates.Disconnected);
+                // The link counts as connected only when linked_status equals LinkStatus.Linked. Any
+                // other value is reported as Searching.
+                var state = (OLTSStates)(response.linked_status == LinkStatus.Linked ? OLTSStates.Linked : OLTSStates.Searching);
 
                 // Raise the state changed event (On main thread).
                 OnStateChanged(state, _engines?[0], null);
@@ -708,7 +708,7 @@ namespace Gemini.Olts
                 var remoteEngine = new OLTSEngine(geminiEvent.remote_engine_id);
 
                 // Create the state message.
-                var state = (OLTSStates)(geminiEvent.linked_status == GEMINI_TRUE ? OLTSStates.Connected : OLTSStates.Disconnected);
+                var state = (OLTSStates)(geminiEvent.linked_status == LinkStatus.Linked ? OLTSStates.Linked : OLTSStates.Searching);
                 
                 OLTSEngine engine = null;
 
@@ -761,7 +761,7 @@ namespace Gemini.Olts
             // Only message and link-status events are handled. Any other type is only logged.
             switch (geminiEvent.type)
             {
-                case EventTypes.MessageReceived:
+                case EventTypes.ReceivedMessage:
                     HandleMessageReceivedEvent(geminiEvent);
                     break;
                 case EventTypes.LinkStatusChanged:

@@ -5,13 +5,9 @@ using System.Runtime.InteropServices;
 using System.IO;
 using System.Reflection;
 using System.Xml.Serialization;
-using LANLADOR.Application;
 using LANLADOR.Foundation.Common;
-using LANLADOR.Application.DataStore;
 using LANLADOR.Foundation;
 using Gemini.Olts;
-using LANLADOR.Foundation.Exceptions;
-using LANLADOR.Foundation.Utils;
 
 [assembly: System.Reflection.AssemblyVersion("1.0.*")]
 namespace Gemini.Olts
@@ -104,6 +100,10 @@ namespace Gemini.Olts
 	/// </summary>
 	public enum TestTypes
 	{
+		/// <summary>
+		/// No test
+		/// </summary>
+		None = 0x0000,
 		/// <summary>
 		/// OLTS Loss test
 		/// </summary>

@@ -256,8 +256,8 @@ namespace Gemini.Olts
 					SendOLTSMessage(
 						engine: _testParameters.Engine,
 						message: new OLTSMessage(TEST_COMPLETE_MESSAGE),
-						successCallback: () => { },
-						errorCallback: CancelTestDueToError);
+						callback: () => { },
+						exceptionCallback: CancelTestDueToError);
 				}
 				else
 				{
@@ -296,8 +296,8 @@ namespace Gemini.Olts
 			await Task.Delay(3000);
 
 			_mpoSwitch.GetChannel (
-				channelNumber: (channelNumber) => StartTest (),
-				errorCallback: CancelTestDueToError);
+				callback: (channelNumber) => StartTest (),
+				error: CancelTestDueToError);
 
 			// Clears the OLTS message listener after the switch is primed.
 			SetOnOLTSMessageReceived (null);
@@ -316,9 +316,9 @@ namespace Gemini.Olts
 
 			// Success only logs here. The measurement itself starts from OnStateChanged once the
 			// link comes up on the new channel.
-			_mpoSwitch.SetChannel (_testParameters.Channel, successCallback: (channelNumber) => {
+			_mpoSwitch.SetChannel (_testParameters.Channel, callback: (channelNumber) => {
 				Logger.GetLogger().Log ("[HybridMpoTester::StartTest] Waiting for link...");
-			}, errorCallback: CancelTestDueToError);
+			}, error: CancelTestDueToError);
 		}
 
 
@@ -900,12 +900,12 @@ namespace Gemini.Olts
 						SendOLTSMessage(
 							engine: _testParameters.Engine,
 							message: new OLTSMessage(string.Format("{0}{1}", CHANNEL_MESSAGE, channelNumber)),
-							successCallback: () => {
+							callback: () => {
 								// The remote channel is reported only after the message has been
 								// sent. This does not confirm that the remote switch has moved.
 								successCallback(channelNumber);
 							},
-							errorCallback: errorCallback);
+							exceptionCallback: errorCallback);
 		}
 
 		void IMPO.SetChannel (int channelNumber, OnChannelChangedListener successCallback, OnErrorListener errorCallback) {

@@ -1,9 +1,7 @@
 using LANLADOR.Foundation.Common;
-using Gemini.Common;
-using Gemini.Exceptions;
-using Gemini.Protocol.Tunneled;
 using System;
 using System.Collections.Generic;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace Gemini.Olts
@@ -259,6 +257,25 @@ namespace Gemini.Olts
             PerformTests(testParameters, callback, exceptionCallback);
         }
 
+        public Task<IList<object>> PerformTestsAsync(OLTSEngine engine, TestTypes tests, TestDirections testDirections, IList<double> iors, IList<int> wavelengths, OPMType opmType,
+            Dictionary<string, PowerTestData> lossReferences, Dictionary<string, LengthTestData> lengthReferences,
+            Dictionary<string, ORLTestData> minOrlReferences, Dictionary<string, ORLTestData> maxOrlReferences, CancellationTokenSource source)
+        {
+            var tcs = new TaskCompletionSource<IList<object>>();
+            source.Token.Register(() => tcs.TrySetCanceled());
+            try
+            {
+                PerformTests(engine, tests, testDirections, iors, wavelengths, opmType, lossReferences, lengthReferences, minOrlReferences, maxOrlReferences,
+                    list => tcs.TrySetResult(list), error => tcs.TrySetException(error));
+            }
+            catch (Exception exception)
+            {
+                // Parameter checks throw before the request is sent; the task carries them.
+                tcs.TrySetException(exception);
+            }
+            return tcs.Task;
+        }
+
         /// <summary>
         /// Performs the test provided in the parameters.
         /// </summary>
@@ -504,12 +521,20 @@ namespace Gemini.Olts
                 IsMain = isMain;
                 // A linked_status of 0 means linked, and any other value means unlinked. The same
                 // mapping is used in HandleLinkStatusChangedEvent.
-                OLTSStates linkedStatus = response.linked_status == 0 ? OLTSStates.Linked : OLTSStates.Unlinked;
+                OLTSStates linkedStatus = response.linked_status == 0 ? OLTSStates.Linked : OLTSStates.Searching;
                 // _engines[0] is reported as the main engine, and the remote engine is passed as
                 // null. This throws if _engines is null or empty.
                 OnStateChanged(linkedStatus, _engines[0], null);
                 callback();
             }, timeout: 3000);
+        }
+
+        public Task SetIsMainOrRemoteAsync(bool isMain, CancellationTokenSource cancelSource)
+        {
+            var tcs = new TaskCompletionSource<object>();
+            cancelSource.Token.Register(() => tcs.TrySetCanceled());
+            SetIsMainOrRemote(isMain, () => tcs.TrySetResult(null), error => tcs.TrySetException(error));
+            return tcs.Task;
         }
 
         public void SetOnStateChanged(OnStateChangedListener callback)
@@ -572,7 +597,7 @@ namespace Gemini.Olts
                 }
 
                 OLTSStates linkedStatus = geminiEvent.linked_status == 0 ?
-                    OLTSStates.Linked : OLTSStates.Unlinked;
+                    OLTSStates.Linked : OLTSStates.Searching;
 
                 OLTSEngine mainEngine = null;
 
@@ -633,7 +658,7 @@ namespace Gemini.Olts
                 case EventTypes.LinkStatusChanged:
                     HandleLinkStatusChangedEvent(geminiEvent);
                     break;
-                case EventTypes.MessageReceived:
+                case EventTypes.ReceivedMessage:
                     HandleMessageReceivedEvent(geminiEvent);
                     break;
                 default:
@@ -1109,6 +1134,15 @@ namespace Gemini.Olts
             OPMType opmType, OnTestDataReceived<IList<Object>> onRefsReceived, OnErrorListener exceptionCallback)
         {
             MeasureOrlReference(engine, testDirections, iors, wavelengths, opmType, false, onRefsReceived, exceptionCallback);
+        }
+
+        /// <summary>
+        /// OPM references are not taken through the tunneled OLTS.
+        /// </summary>
+        public void MeasureOpmReference(OLTSEngine engine, IList<int> wavelengths, OPMType opmType,
+            OnReferencesReceived<PowerTestData> callback, OnErrorListener exceptionCallback)
+        {
+            exceptionCallback(new NotImplementedException());
         }
 
         /// <summary>

@@ -52,7 +52,7 @@ namespace Gemini.Olts
 				{
 					// Only the first wavelength decides the mode; a null or empty list leaves
 					// ModeType unchanged.
-					ModeType = Enum.IsDefined(typeof(MultiModeWaveLengths), value[0]) ? EngineModeType.MultiMode : EngineModeType.SingleMode;
+					ModeType = Enum.IsDefined(typeof(MultiModeWaveLengths), value[0]) ? EngineModeType.MULTIMODE : EngineModeType.SINGLEMODE;
 				}
 			}
 		}

@@ -31,6 +31,26 @@ namespace Gemini.Olts
         {}
     }
 
+    /// <summary>
+    /// A reference needed to compute a result is not among the references passed in.
+    /// </summary>
+    public class ReferenceNotFoundException : Exception
+    {
+        public ReferenceNotFoundException(string message)
+            : base(message)
+        {}
+    }
+
+    /// <summary>
+    /// The references passed in are missing or do not fit the test.
+    /// </summary>
+    public class InvalidReferenceException : Exception
+    {
+        public InvalidReferenceException(string message)
+            : base(message)
+        {}
+    }
+
     public class InvalidTimeStampException : Exception
     {
         public InvalidTimeStampException(string message)

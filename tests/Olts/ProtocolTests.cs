@@ -1,0 +1,168 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using CommonServiceLocator;
+using GalaSoft.MvvmLight.Ioc;
+using GalaSoft.MvvmLight.Messaging;
+using Gemini.Olts;
+using Gemini.Tests.Foundation;
+using LANLADOR.Foundation.Common;
+using ProtoBuf;
+using Xunit;
+
+namespace Gemini.Tests.Olts
+{
+    /// <summary>L5: GeminiRequest/GeminiResponse over a Foundation pipe between two nodes, and the rules the clients rest on.</summary>
+    public class ProtocolTests
+    {
+        /// <summary>Joins an app node to a device node whose port 20 answers each request with handler's response (none when it returns null); returns the app's pipe to it.</summary>
+        private static FoundationPipe Connect(string app, string device, Func<GeminiRequest, GeminiResponse> handler)
+        {
+            var (appRouter, deviceRouter) = PairedDataLink.JoinRouters(app, device);
+            var service = deviceRouter.CreateServicePipe(20);
+            service.SetOnDataReceived((address, port, data) =>
+            {
+                var response = handler(Serializer.Deserialize<GeminiRequest>(new MemoryStream(data)));
+                if (response == null)
+                    return;
+                var stream = new MemoryStream();
+                Serializer.Serialize(stream, response);
+                service.WriteData(stream.ToArray(), 0, (int)stream.Length, address, port);
+            });
+            return appRouter.CreateClientPipe(device, 20);
+        }
+
+        private static DirectGeminiProtocol DirectProtocol(FoundationPipe pipe)
+        {
+            var protocol = new DirectGeminiProtocol();
+            protocol.SetPipe(pipe);
+            return protocol;
+        }
+
+        private static Task<GeminiResponse> Send(IGeminiProtocol protocol, GeminiRequest request)
+        {
+            var done = new TaskCompletionSource<GeminiResponse>();
+            protocol.SendRequest(request, (response, error) =>
+            {
+                if (error != null) done.TrySetException(error); else done.TrySetResult(response);
+            });
+            return done.Task.WaitAsync(TimeSpan.FromSeconds(5));
+        }
+
+        [Fact]
+        public async Task RequestGetsTheDeviceResponseAndErrorCodesBecomeExceptions()
+        {
+            var protocol = DirectProtocol(Connect("10101", "10102", request => new GeminiResponse
+            {
+                type = request.type,
+                messageId = request.message_id,
+                error_code = request.tag,
+                info_response = new GeminiDeviceInfoResponse { serial_number = "SN" + request.engine_id }
+            }));
+
+            var response = await Send(protocol, new GeminiRequest { type = MessageTypes.GetDeviceInformation, engine_id = 7 });
+            Assert.Equal(MessageTypes.GetDeviceInformation, response.type);
+            Assert.Equal("SN7", response.info_response.serial_number);
+
+            var busy = new GeminiRequest { type = MessageTypes.GetEngines, tag = (int)GeminiErrorCodes.Busy };
+            await Assert.ThrowsAsync<HardwareBusyException>(() => Send(protocol, busy));
+            Assert.Equal(response.messageId + 1, busy.message_id);
+        }
+
+        [Fact]
+        public async Task UnansweredRequestIsResentThenTimesOut()
+        {
+            int received = 0;
+            var protocol = DirectProtocol(Connect("10111", "10112", request => { Interlocked.Increment(ref received); return null; }));
+
+            var done = new TaskCompletionSource<Exception>();
+            protocol.SendRequest(new GeminiRequest { type = MessageTypes.GetEngines }, (response, error) => done.TrySetResult(error), 200, 2);
+
+            Assert.IsType<TimeoutException>(await done.Task.WaitAsync(TimeSpan.FromSeconds(5)));
+            Assert.Equal(2, received);
+        }
+
+        [Fact]
+        public async Task GeminiOltsRunsALossTestOnTheDevice()
+        {
+            // GeminiDevice builds one protocol chain for the whole process: this is the only test that creates a GeminiDevice.
+            ServiceLocator.SetLocatorProvider(() => SimpleIoc.Default);
+            if (!SimpleIoc.Default.IsRegistered<IMessenger>())
+                SimpleIoc.Default.Register<IMessenger>(() => Messenger.Default);
+            var pipe = Connect("10121", "10122", request =>
+            {
+                var response = new GeminiResponse { type = request.type, messageId = request.message_id };
+                if (request.type == MessageTypes.GetDeviceInformation)
+                    response.info_response = new GeminiDeviceInfoResponse { firmware_version = "v1.0.A100" };
+                if (request.type == MessageTypes.GetEngines)
+                {
+                    var device = new GeminiEngine { engine_id = 2, port = (int)PhysicalPorts.Left, comm_wavelength = 1550 };
+                    device.wavelengths.AddRange(new[] { 1310, 1550 });
+                    response.engine_response = new GeminiEnginesResponse();
+                    response.engine_response.engines.Add(device);
+                }
+                if (request.type == MessageTypes.PerformOltsTest)
+                {
+                    // Power in hundredths of dBm: -13.10 at 1310 nm, -15.50 at 1550 nm.
+                    response.olts_response = new GeminiOltsTestResponse();
+                    response.olts_response.wavelengths.AddRange(request.olts_request.wavelengths);
+                    response.olts_response.power_results_m_to_r.AddRange(request.olts_request.wavelengths.Select(w => -w));
+                }
+                return response;
+            });
+
+            var olts = new GeminiOlts(pipe);
+            var engine = Assert.Single(await olts.GetEnginesAsync(new CancellationTokenSource()));
+            olts.GetWavelengths(engine, (wavelengths, e) => { }, e => throw e);
+            var lossRefs = engine.Wavelengths.ToDictionary(w => GeminiReferenceUtility.MakeOltsRefKey(engine, OPMType.OpenAir, TestDirections.MainToRemote, w),
+                w => new PowerTestData { PowerMeasurement = -5.0 });
+            var results = await olts.PerformTestsAsync(engine, TestTypes.Olts, TestDirections.MainToRemote, new List<double> { 1.468, 1.468 },
+                engine.Wavelengths, OPMType.OpenAir, lossRefs, new Dictionary<string, LengthTestData>(), null, null, new CancellationTokenSource());
+
+            Assert.Equal(2, engine.ID);
+            Assert.Equal(new[] { 8.1, 10.5 }, results.Cast<LossTestData>().Select(l => Math.Round(l.LossMeasurement, 6)));
+        }
+
+        [Fact]
+        public void ErrorCodesMapToTheirExceptions()
+        {
+            Assert.Null(GeminiErrors.GetException((int)GeminiErrorCodes.NoError));
+            Assert.IsType<LinkNotEstablishedException>(GeminiErrors.GetException((int)GeminiErrorCodes.LinkNotEstablished));
+            Assert.IsAssignableFrom<GeminiHardwareException>(GeminiErrors.GetException((int)GeminiErrorCodes.StartOltsTestNotLinked));
+            Assert.Contains("999", Assert.IsType<UnknownErrorException>(GeminiErrors.GetException(999)).Message);
+        }
+
+        [Fact]
+        public void ParserScalesPowerAndLengthAndAppliesReferences()
+        {
+            var engine = new OLTSEngine(0) { Port = PhysicalPorts.Left };
+            var parameters = new OltsTestParameters
+            {
+                Engine = engine, TestType = TestTypes.Olts | TestTypes.Length, Direction = TestDirections.MainToRemote,
+                OpmType = OPMType.OpenAir, ApplyReferences = true,
+                LossReferences = new Dictionary<string, PowerTestData>
+                {
+                    [GeminiReferenceUtility.MakeOltsRefKey(engine, OPMType.OpenAir, TestDirections.MainToRemote, 1310)] = new PowerTestData { PowerMeasurement = -3.0 }
+                },
+                LengthReferences = new Dictionary<string, LengthTestData>()
+            };
+            var response = new GeminiOltsTestResponse { length_raw = 4002 };
+            response.wavelengths.Add(1310);
+            response.power_results_m_to_r.Add(-1250);
+
+            var results = GeminiResultsParser.GetOltsTestData(response, parameters);
+
+            var loss = Assert.IsType<LossTestData>(results[0]);
+            Assert.Equal(-12.5, loss.PowerMeasurement);
+            Assert.Equal(9.5, loss.LossMeasurement);
+            Assert.Equal(1000.5, Assert.IsType<LengthTestData>(results[1]).MeasuredLength);
+
+            parameters.Direction = TestDirections.Bidirectional;
+            response.power_results_r_to_m.Add(-1300);
+            Assert.Throws<ReferenceNotFoundException>(() => GeminiResultsParser.GetOltsTestData(response, parameters));
+        }
+    }
+}
