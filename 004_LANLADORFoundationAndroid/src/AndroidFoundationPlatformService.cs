@@ -14,7 +14,7 @@ namespace LANLADOR.Foundation.Android
         {
             // IsFoundation maps to FOUNDATION. Any other value maps to NFOUNDATION, so there is no
             // third or unknown state.
-            _currentPlatform = configurationService.IsFoundation ? FoundationPlatforms.FOUNDATION : FoundationPlatforms.NFOUNDATION;
+            _currentPlatform = configurationService.IsFoundation ? FoundationPlatforms.Foundation : FoundationPlatforms.Android;
         }
 
         public FoundationPlatforms GetCurrentPlatform()

@@ -5,7 +5,6 @@ using System.IO;
 using Android.Content;
 using Android.Hardware.Usb;
 using Android.Runtime;
-using Android.Telephony;
 using Android.Util;
 using Com.Elbetor.Nativeutil;
 using Java.Lang;

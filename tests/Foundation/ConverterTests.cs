@@ -51,4 +51,6 @@ namespace Gemini.Tests.Foundation
             public Blob FromBytes(byte[] data) { return new Blob { Data = data }; }
         }
     }
+
+    public class Blob { public byte[] Data { get; set; } }
 }

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Gemini.Tests.Foundation
 {
-    /// <summary>L2: pipe protocols (request/response, error codes) and bulk transfer.</summary>
+    /// <summary>L2: pipe protocols (request/response, error codes); bulk transfer runs in RoguePlatform.FileStorageTests.</summary>
     public class ProtocolTests
     {
         [Fact]
@@ -41,22 +41,6 @@ namespace Gemini.Tests.Foundation
             Assert.IsType<System.IO.FileNotFoundException>(error);
             Assert.Equal(TestErrors.NotFound, new FoundationErrorService<TestErrors>().GetErrorCode(new System.IO.FileNotFoundException()));
         }
-
-        [Fact]
-        public async Task BulkTransferLargerThanOnePacketArrivesWhole()
-        {
-            var (a, b) = PairedDataLink.JoinRouters("10121", "10122");
-            var server = new BulkPipeProtocolServer<Blob, Blob>(new BsonConvertService());
-            server.SetPipe(b.CreateServicePipe(32));
-            server.SetRequestListener(blob => new ResponsePointer<Blob> { Response = new Blob { Data = blob.Data.Reverse().ToArray() } });
-
-            var payload = Enumerable.Range(0, 30000).Select(i => (byte)(i * 7)).ToArray();
-            var client = new BulkPipeProtocolClient<Blob, Blob>(new BsonConvertService()) { WindowSize = 2 };
-            client.SetPipe(a.CreateClientPipe("10122", 32));
-            var reply = await client.SendRequest(new Blob { Data = payload }, CancellationToken.None, 10000);
-
-            Assert.Equal(payload.Reverse().ToArray(), reply.Data);
-        }
     }
 
     public class TestErrors
@@ -68,8 +52,6 @@ namespace Gemini.Tests.Foundation
 
         public const int NotFound = 4;
     }
-
-    public class Blob { public byte[] Data { get; set; } }
 
     public class CodedAnswer
     {

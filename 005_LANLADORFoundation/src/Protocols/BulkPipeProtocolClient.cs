@@ -22,6 +22,7 @@ namespace LANLADOR.Foundation.Protocols
         private int _id;
         private Exception _requestException;
         private Response _response;
+        private volatile bool _replyComplete;
         private List <BulkPacket> _packets;
         private int _totalBytesReceived;
         public DateTime _startReceiveTime;
@@ -108,6 +109,7 @@ namespace LANLADOR.Foundation.Protocols
         {
             // Reset per request so chunks of the previous reply do not count toward this one.
             _packets = new List<BulkPacket>();
+            _replyComplete = false;
             _totalBytesReceived = 0;
 
             var bytes = _converter.ToBytes(request);
@@ -176,16 +178,24 @@ namespace LANLADOR.Foundation.Protocols
                 progressHandler(100);
             }
 
-            // The same event now signals completion of the reply. An acknowledgement arriving
-            // after the last reset also sets it, which would end this wait early.
+            // The same event now signals completion of the reply; _replyComplete tells the reply
+            // from a late acknowledgement, and keeps a reply that came before the last reset.
             return WaitForResponse(timeoutMs, token);
         }
 
         private Response WaitForResponse(int timeoutMs, CancellationToken token)
         {
-            if (!_sendEvent.Wait(timeoutMs, token))
+            while (!_replyComplete)
             {
-                throw new TimeoutException();
+                if (!_sendEvent.Wait(timeoutMs, token))
+                {
+                    throw new TimeoutException();
+                }
+                if (_requestException != null)
+                {
+                    break;
+                }
+                _sendEvent.Reset();
             }
 
             if (_requestException != null)
@@ -264,6 +274,7 @@ namespace LANLADOR.Foundation.Protocols
                 // collection.
                 _packets = null;
                 _totalBytesReceived = 0;
+                _replyComplete = true;
                 _sendEvent.Set();
             }
         }

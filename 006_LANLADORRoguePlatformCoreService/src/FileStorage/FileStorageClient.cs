@@ -67,7 +67,8 @@ namespace LANLADOR.RoguePlatform.CoreServices.FileStorage
 
             // The messenger holds this client as recipient, and both handlers replace or clear
             // _api. Readiness therefore follows the interface's lifetime rather than the
-            // construction order.
+            // construction order. Both handlers capture interfaceService, so they are kept alive
+            // (keepTargetAlive); the messenger would otherwise hold them only weakly.
             _messenger.Register<InterfaceAvailableMessage>(this, obj =>
             {
                 // This id must match the one passed to Register below, or the client never sees
@@ -81,7 +82,7 @@ namespace LANLADOR.RoguePlatform.CoreServices.FileStorage
                     // IsClientReady sees the new state.
                     BroadcastStatusChanged();
                 }
-            });
+            }, true);
 
             // Removal clears _api, which makes every public call throw ClientNotReadyException
             // until the interface is offered again.
@@ -94,14 +95,14 @@ namespace LANLADOR.RoguePlatform.CoreServices.FileStorage
                     _api = null;
                     BroadcastStatusChanged();
                 }
-            });
+            }, true);
 
             // Factory used by the interface service to build the API for a pipe under the given
             // id. Each invocation creates its own protocol client and API object.
             CreateSingleIntefaceDelegate create = (interfaceId, pipe) =>
             {
                 // Instantiate client object for pipe protocol
-                IBulkPipeProtocolClient<FileStorageParams> client = new BulkPipeProtocolClient<FileStorageParams, FileStorageParams>(converter) { WindowSize = 10 };
+                IBulkPipeProtocolClient<FileStorageParams> client = new BulkPipeProtocolClient<FileStorageParams>(converter) { WindowSize = 10 };
 
                 // Instantiate API to talk to foundation for file storage
                 IFileStorage fileAPI = new FileStorageAPI(client, pipe, converter, messenger);

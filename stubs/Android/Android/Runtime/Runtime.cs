@@ -1,0 +1,94 @@
+// Stands in for Mono.Android's Android.Runtime: the resource id hook of generated Resource classes, and the
+// stream invokers that hand Java streams to .NET callers (their I/O failures surface as Java.IO.IOException).
+using System;
+using System.IO;
+
+namespace Android.Runtime
+{
+    public static class ResourceIdManager
+    {
+        /// <summary>Library ids are final as generated here, so there is nothing to update.</summary>
+        public static void UpdateIdValues()
+        {
+        }
+    }
+
+    /// <summary>A readable .NET stream over a socket stream; a closed or broken socket raises Java.IO.IOException.</summary>
+    public class InputStreamInvoker : Stream
+    {
+        private readonly Stream _inner;
+
+        public InputStreamInvoker(Stream inner)
+        {
+            _inner = inner;
+        }
+
+        public override bool CanRead { get { return true; } }
+        public override bool CanSeek { get { return false; } }
+        public override bool CanWrite { get { return false; } }
+        public override long Length { get { throw new NotSupportedException(); } }
+        public override long Position { get { throw new NotSupportedException(); } set { throw new NotSupportedException(); } }
+
+        public override int Read(byte[] buffer, int offset, int count)
+        {
+            try
+            {
+                return _inner.Read(buffer, offset, count);
+            }
+            catch (Exception e) when (e is IOException || e is ObjectDisposedException || e is InvalidOperationException)
+            {
+                throw new Java.IO.IOException(e.Message, e);
+            }
+        }
+
+        public override void Write(byte[] buffer, int offset, int count) { throw new NotSupportedException(); }
+        public override void Flush() { }
+        public override long Seek(long offset, SeekOrigin origin) { throw new NotSupportedException(); }
+        public override void SetLength(long value) { throw new NotSupportedException(); }
+    }
+
+    /// <summary>A writable .NET stream over a socket stream; a closed or broken socket raises Java.IO.IOException.</summary>
+    public class OutputStreamInvoker : Stream
+    {
+        private readonly Stream _inner;
+
+        public OutputStreamInvoker(Stream inner)
+        {
+            _inner = inner;
+        }
+
+        public override bool CanRead { get { return false; } }
+        public override bool CanSeek { get { return false; } }
+        public override bool CanWrite { get { return true; } }
+        public override long Length { get { throw new NotSupportedException(); } }
+        public override long Position { get { throw new NotSupportedException(); } set { throw new NotSupportedException(); } }
+
+        public override void Write(byte[] buffer, int offset, int count)
+        {
+            try
+            {
+                _inner.Write(buffer, offset, count);
+            }
+            catch (Exception e) when (e is IOException || e is ObjectDisposedException || e is InvalidOperationException)
+            {
+                throw new Java.IO.IOException(e.Message, e);
+            }
+        }
+
+        public override void Flush()
+        {
+            try
+            {
+                _inner.Flush();
+            }
+            catch (Exception e) when (e is IOException || e is ObjectDisposedException)
+            {
+                throw new Java.IO.IOException(e.Message, e);
+            }
+        }
+
+        public override int Read(byte[] buffer, int offset, int count) { throw new NotSupportedException(); }
+        public override long Seek(long offset, SeekOrigin origin) { throw new NotSupportedException(); }
+        public override void SetLength(long value) { throw new NotSupportedException(); }
+    }
+}

@@ -1,0 +1,155 @@
+// Stands in for Mono.Android's Java.Lang types: the base object, the throwable hierarchy, threads,
+// StringBuilder and the bit of reflection (Class, Method) callers use to reach hidden members.
+using System;
+using System.Linq;
+using System.Reflection;
+
+namespace Java.Lang
+{
+    /// <summary>Base of every Android peer object. Disposing releases nothing here.</summary>
+    public class Object : IDisposable
+    {
+        public Class Class
+        {
+            get { return new Class(GetType()); }
+        }
+
+        public void Dispose()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+
+        protected virtual void Dispose(bool disposing)
+        {
+        }
+    }
+
+    public class Throwable : System.Exception
+    {
+        public Throwable()
+        {
+        }
+
+        public Throwable(string message) : base(message)
+        {
+        }
+
+        public Throwable(string message, System.Exception cause) : base(message, cause)
+        {
+        }
+    }
+
+    public class Exception : Throwable
+    {
+        public Exception()
+        {
+        }
+
+        public Exception(string message) : base(message)
+        {
+        }
+
+        public Exception(string message, System.Exception cause) : base(message, cause)
+        {
+        }
+    }
+
+    public class RuntimeException : Exception
+    {
+        public RuntimeException()
+        {
+        }
+
+        public RuntimeException(string message) : base(message)
+        {
+        }
+    }
+
+    public class IllegalArgumentException : RuntimeException
+    {
+        public IllegalArgumentException(string message) : base(message)
+        {
+        }
+    }
+
+    public class InterruptedException : Exception
+    {
+        public InterruptedException(string message) : base(message)
+        {
+        }
+    }
+
+    public class Thread : Object
+    {
+        /// <summary>Blocks the calling thread; an interrupt of the managed thread surfaces as InterruptedException.</summary>
+        public static void Sleep(long millis)
+        {
+            try
+            {
+                System.Threading.Thread.Sleep(TimeSpan.FromMilliseconds(millis));
+            }
+            catch (System.Threading.ThreadInterruptedException e)
+            {
+                throw new InterruptedException(e.Message);
+            }
+        }
+    }
+
+    public sealed class StringBuilder : Object
+    {
+        private readonly System.Text.StringBuilder _builder = new System.Text.StringBuilder();
+
+        public StringBuilder Append(string value)
+        {
+            _builder.Append(value);
+            return this;
+        }
+
+        public StringBuilder Append(int value)
+        {
+            _builder.Append(value);
+            return this;
+        }
+
+        public override string ToString()
+        {
+            return _builder.ToString();
+        }
+    }
+
+    /// <summary>The runtime class of a peer object; GetMethod also finds hidden (non-public) members, as Java reflection does.</summary>
+    public sealed class Class : Object
+    {
+        private readonly Type _type;
+
+        internal Class(Type type)
+        {
+            _type = type;
+        }
+
+        public string Name
+        {
+            get { return _type.FullName; }
+        }
+
+        public Reflect.Method GetMethod(string name, params Class[] parameterTypes)
+        {
+            int count = parameterTypes == null ? 0 : parameterTypes.Length;
+            MethodInfo method = _type.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)
+                .FirstOrDefault(m => string.Equals(m.Name, name, StringComparison.OrdinalIgnoreCase) && m.GetParameters().Length == count);
+            if (method == null)
+            {
+                throw new NoSuchMethodException(name);
+            }
+            return new Reflect.Method(method);
+        }
+    }
+
+    public class NoSuchMethodException : Exception
+    {
+        public NoSuchMethodException(string message) : base(message)
+        {
+        }
+    }
+}

@@ -1,0 +1,320 @@
+// The Gemini optical module of the instrument stand-in: answers GeminiRequest messages (the OLTS, OPM and
+// OLS interfaces share them) with values computed from the simulated link in the settings. A unit measures
+// the launch power less the link's loss at each wavelength; a self-reference is taken with the units'
+// reference cords joined, so the link is not in its path.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Gemini;
+using Gemini.Olts;
+using LANLADOR.Foundation.Common;
+
+namespace Instrument
+{
+    public class GeminiModule
+    {
+        public const string LINK_STATUS_EVENT = "gemini.linkstatus.changed";
+        public const int MAIN = 1;
+        public const int REMOTE = 0;
+
+        private static readonly int[] Tones = { 270, 1000, 2000 };
+
+        private readonly InstrumentSettings _settings;
+        private readonly object _lock = new object();
+        private readonly Dictionary<int, GeminiOlsStateResponse> _olsStates = new Dictionary<int, GeminiOlsStateResponse>();
+        private int _role = MAIN;
+        private int _vflState;
+
+        public GeminiModule(InstrumentSettings settings)
+        {
+            _settings = settings;
+        }
+
+        /// <summary>Engines are numbered from 1 in the order the settings list them.</summary>
+        public int EngineId(int index)
+        {
+            return index + 1;
+        }
+
+        /// <summary>Serves GeminiRequests arriving on a service pipe; replies go back to the sender.</summary>
+        public void Serve(FoundationPipe pipe)
+        {
+            pipe.SetOnDataReceived((address, port, data) =>
+            {
+                GeminiRequest request = ProtoBuf.Serializer.Deserialize<GeminiRequest>(new MemoryStream(data, false));
+                GeminiResponse response = Handle(request);
+                byte[] bytes;
+                using (var stream = new MemoryStream())
+                {
+                    ProtoBuf.Serializer.Serialize(stream, response);
+                    bytes = stream.ToArray();
+                }
+                pipe.WriteData(bytes, 0, bytes.Length, address, port);
+
+                // Once the units are set to test, the link between them comes up.
+                if (request.type == MessageTypes.SetMode && response.error_code == 0)
+                    SendLinkStatus(pipe, address, request.set_modes);
+            });
+        }
+
+        public GeminiResponse Handle(GeminiRequest request)
+        {
+            var response = new GeminiResponse { type = request.type, messageId = request.message_id, tag = request.tag };
+            try
+            {
+                switch (request.type)
+                {
+                    case MessageTypes.GetDeviceInformation:
+                        response.info_response = new GeminiDeviceInfoResponse
+                        {
+                            serial_number = _settings.SerialNumber,
+                            description = _settings.Description,
+                            model_information = _settings.Model,
+                            firmware_version = _settings.FirmwareVersion,
+                            protocol_version = _settings.ProtocolVersion,
+                            transmit_hardware_version = _settings.HardwareVersion,
+                            receive_hardware_version = _settings.HardwareVersion,
+                            calibration_date = _settings.CalibrationDate
+                        };
+                        break;
+                    case MessageTypes.GetEngines:
+                        response.engine_response = new GeminiEnginesResponse();
+                        for (int i = 0; i < _settings.Engines.Count; i++)
+                            response.engine_response.engines.Add(ToGeminiEngine(i));
+                        break;
+                    case MessageTypes.GetWavelengths:
+                        response.wavelength_response = new GeminiWavelengthResponse();
+                        response.wavelength_response.wavelength.AddRange(Engine(request.engine_id).Wavelengths);
+                        break;
+                    case MessageTypes.GetTones:
+                        response.tone_response = new GeminiTonesResponse();
+                        response.tone_response.tones.AddRange(Tones);
+                        break;
+                    case MessageTypes.GetOlsState:
+                        Engine(request.engine_id);
+                        response.ols_response = OlsState(request.engine_id);
+                        break;
+                    case MessageTypes.SetLocalOlsState:
+                        response.ols_response = SetOlsState(request.ols_request);
+                        break;
+                    case MessageTypes.PerformOpmTest:
+                        response.opm_response = PerformOpmTest(request.opm_request);
+                        break;
+                    case MessageTypes.SetIsMainOrRemote:
+                        lock (_lock) { _role = request.tag == MAIN ? MAIN : REMOTE; }
+                        response.tag = _role;
+                        break;
+                    case MessageTypes.GetIsMainOrRemote:
+                        response.tag = _role;
+                        break;
+                    case MessageTypes.PerformOltsTest:
+                        response.olts_response = PerformOltsTest(Engine(request.engine_id), request.olts_request);
+                        break;
+                    case MessageTypes.PerformSingleSidedOrl:
+                        Engine(request.engine_id);
+                        response.olts_response = PerformSingleSidedOrl(request.olts_request);
+                        break;
+                    case MessageTypes.GetVFLState:
+                        response.vfl_state = _vflState;
+                        break;
+                    case MessageTypes.SetVFLState:
+                        _vflState = request.vfl_state;
+                        response.vfl_state = _vflState;
+                        break;
+                    case MessageTypes.GetDebugInfo:
+                        response.debug_info = new GeminiDebugInformation { debug_info = string.Format("role={0} vfl={1}", _role, _vflState) };
+                        break;
+                    case MessageTypes.SetMode:
+                        if (request.set_modes != null)
+                            foreach (int id in request.set_modes.engine_ids)
+                                Engine(id);
+                        break;
+                    case MessageTypes.SetLinkDelay:
+                    case MessageTypes.SendMessageToRemote:
+                    case MessageTypes.SetRemoteToneGen:
+                        break;
+                    case MessageTypes.SoftReset:
+                    case MessageTypes.CleanSlate:
+                        lock (_lock) { _olsStates.Clear(); _vflState = 0; }
+                        break;
+                    default:
+                        response.error_code = (int)GeminiErrorCodes.NotImplemented;
+                        break;
+                }
+            }
+            catch (ModuleException e)
+            {
+                response.error_code = (int)e.Code;
+            }
+            return response;
+        }
+
+        private GeminiEngine ToGeminiEngine(int index)
+        {
+            EngineSettings settings = _settings.Engines[index];
+            var engine = new GeminiEngine
+            {
+                engine_id = EngineId(index),
+                port = settings.Port,
+                opm_id = EngineId(index),
+                photo_detector = 1,
+                comm_wavelength = settings.CommWavelength
+            };
+            engine.ols_ids.Add(EngineId(index));
+            engine.wavelengths.AddRange(settings.Wavelengths);
+            engine.opm_wavelengths.AddRange(settings.Wavelengths);
+            return engine;
+        }
+
+        private EngineSettings Engine(int engineId)
+        {
+            if (engineId < 1 || engineId > _settings.Engines.Count)
+                throw new ModuleException(GeminiErrorCodes.EngineDoesNotExist);
+            return _settings.Engines[engineId - 1];
+        }
+
+        private void CheckWavelengths(EngineSettings engine, IEnumerable<int> wavelengths)
+        {
+            foreach (int wavelength in wavelengths)
+            {
+                if (!engine.Wavelengths.Contains(wavelength) || !_settings.Link.LossDb.ContainsKey(wavelength.ToString()))
+                    throw new ModuleException(GeminiErrorCodes.FailedToGetWavelength);
+            }
+        }
+
+        private GeminiOlsStateResponse OlsState(int engineId)
+        {
+            lock (_lock)
+            {
+                GeminiOlsStateResponse state;
+                if (!_olsStates.TryGetValue(engineId, out state))
+                    state = new GeminiOlsStateResponse { engine_id = engineId, mode = OlsModes.Off, tone = 0 };
+                return state;
+            }
+        }
+
+        private GeminiOlsStateResponse SetOlsState(GeminiSetOlsRequest request)
+        {
+            if (request == null)
+                throw new ModuleException(GeminiErrorCodes.NotImplemented);
+            EngineSettings engine = Engine(request.engine_id);
+            CheckWavelengths(engine, request.wavelengths);
+            if (request.mode == OlsModes.Tone && !Tones.Contains(request.tone))
+                throw new ModuleException(GeminiErrorCodes.InvalidOlsWaveIdMode);
+
+            var state = new GeminiOlsStateResponse { engine_id = request.engine_id, mode = request.mode, tone = request.tone };
+            state.wavelengths.AddRange(request.wavelengths);
+            lock (_lock)
+            {
+                _olsStates[request.engine_id] = state;
+            }
+            return state;
+        }
+
+        /// <summary>The power meter reads the far unit's source across the link, one reading per wavelength asked.</summary>
+        private GeminiOpmTestResponse PerformOpmTest(GeminiPerformOpmTestRequest request)
+        {
+            if (request == null)
+                throw new ModuleException(GeminiErrorCodes.NotImplemented);
+            EngineSettings engine = Engine(request.engine_id);
+            List<int> wavelengths = request.wavelengths.Count > 0 ? request.wavelengths : engine.Wavelengths.Take(1).ToList();
+            CheckWavelengths(engine, wavelengths);
+
+            var response = new GeminiOpmTestResponse { engine_id = request.engine_id, tone = -1 };
+            foreach (int wavelength in wavelengths)
+            {
+                response.wavelengths.Add(wavelength);
+                response.readings.Add(Hundredths(_settings.SourcePowerDbm - _settings.LinkLossDb(wavelength)));
+            }
+            return response;
+        }
+
+        private GeminiOltsTestResponse PerformOltsTest(EngineSettings engine, GeminiPerformOltsRequest request)
+        {
+            if (request == null)
+                throw new ModuleException(GeminiErrorCodes.NotImplemented);
+            CheckWavelengths(engine, request.wavelengths);
+            var testTypes = (TestTypes)request.test_type;
+            bool linkInPath = (testTypes & TestTypes.SelfReference) == 0;
+            var direction = (TestDirections)request.test_direction;
+            bool m2r = direction == TestDirections.MainToRemote || direction == TestDirections.Bidirectional;
+            bool r2m = direction == TestDirections.RemoteToMain || direction == TestDirections.Bidirectional;
+
+            var response = new GeminiOltsTestResponse();
+            foreach (int wavelength in request.wavelengths)
+            {
+                double loss = linkInPath ? _settings.LinkLossDb(wavelength) : 0.0;
+                int power = Hundredths(_settings.SourcePowerDbm - loss);
+                response.wavelengths.Add(wavelength);
+                if ((testTypes & TestTypes.Olts) != 0)
+                {
+                    if (m2r) response.power_results_m_to_r.Add(power);
+                    if (r2m) response.power_results_r_to_m.Add(power);
+                }
+                if ((testTypes & TestTypes.Orl) != 0)
+                {
+                    int reflected = Hundredths(_settings.SourcePowerDbm - _settings.Link.OrlDb);
+                    if (m2r) response.orl_results_m_to_r.Add(reflected);
+                    if (r2m) response.orl_results_r_to_m.Add(reflected);
+                }
+            }
+            // Length comes back in quarter units; with only the reference cords in the path there is none to measure.
+            if ((testTypes & TestTypes.Length) != 0 && linkInPath)
+                response.length_raw = (int)Math.Round(_settings.Link.LengthMeters * GeminiResultsParser.LENGTH_DIVISION);
+            return response;
+        }
+
+        private GeminiOltsTestResponse PerformSingleSidedOrl(GeminiPerformOltsRequest request)
+        {
+            if (request == null)
+                throw new ModuleException(GeminiErrorCodes.NotImplemented);
+            var response = new GeminiOltsTestResponse();
+            foreach (int wavelength in request.wavelengths)
+            {
+                _settings.LinkLossDb(wavelength);
+                response.wavelengths.Add(wavelength);
+                response.orl_results_m_to_r.Add(Hundredths(_settings.SourcePowerDbm - _settings.Link.OrlDb));
+            }
+            return response;
+        }
+
+        private void SendLinkStatus(FoundationPipe pipe, string address, GeminiSetModeRequest modes)
+        {
+            if (modes == null)
+                return;
+            foreach (int engineId in modes.engine_ids)
+            {
+                var linked = new GeminiEvents
+                {
+                    type = EventTypes.LinkStatusChanged,
+                    engine_id = engineId,
+                    remote_engine_id = engineId,
+                    remote_serial_number = _settings.RemoteSerialNumber,
+                    linked_status = LinkStatus.Linked
+                };
+                using (var stream = new MemoryStream())
+                {
+                    ProtoBuf.Serializer.Serialize(stream, linked);
+                    pipe.WriteEvent(address, LINK_STATUS_EVENT, stream.ToArray());
+                }
+            }
+        }
+
+        /// <summary>Power travels in hundredths of a dBm.</summary>
+        private static int Hundredths(double dbm)
+        {
+            return (int)Math.Round(dbm * GeminiResultsParser.RESULT_MULTIPLIER);
+        }
+
+        private class ModuleException : Exception
+        {
+            public ModuleException(GeminiErrorCodes code) : base(code.ToString())
+            {
+                Code = code;
+            }
+
+            public GeminiErrorCodes Code { get; }
+        }
+    }
+}

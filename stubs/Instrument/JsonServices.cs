@@ -1,0 +1,172 @@
+// The instrument stand-in's JSON interfaces (flat string maps over a pipe, as 005's JSONProtocol sends
+// them): IModule (manifest files and licence) and IInstaller (versions, package transfer, install).
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using LANLADOR.Foundation.Common;
+
+namespace Instrument
+{
+    public static class JsonService
+    {
+        public const string RESULTS = "Results";
+        public const string SUCCESS = "Success";
+        public const string FAIL = "Fail";
+        public const string ERROR_CODE = "ErrorCode";
+        public const int MISSING_COMMAND = 1;
+        public const int UNKNOWN_COMMAND = 3;
+
+        /// <summary>Answers every JSON request on the pipe with the handler's reply, sent back to the requester.</summary>
+        public static void Serve(FoundationPipe pipe, Func<Dictionary<string, string>, Dictionary<string, string>> handler)
+        {
+            pipe.SetOnDataReceived((address, port, data) =>
+            {
+                Dictionary<string, string> request = JSONFormatter.FromBytes(data);
+                Dictionary<string, string> reply = request.ContainsKey("command") ? handler(request) : Fail(MISSING_COMMAND);
+                byte[] bytes = JSONFormatter.ToBytes(reply);
+                pipe.WriteData(bytes, 0, bytes.Length, address, port);
+            });
+        }
+
+        public static Dictionary<string, string> Fail(int code)
+        {
+            return new Dictionary<string, string> { { RESULTS, FAIL }, { ERROR_CODE, code.ToString(CultureInfo.InvariantCulture) } };
+        }
+
+        public static Dictionary<string, string> Success()
+        {
+            return new Dictionary<string, string> { { RESULTS, SUCCESS } };
+        }
+    }
+
+    /// <summary>
+    /// IModule: one manifest file describing the module, and its licence. The module holds no licence
+    /// beyond the basic level.
+    /// </summary>
+    public class ModuleService
+    {
+        public const string BASIC_LICENSE = "Basic";
+
+        private readonly InstrumentSettings _settings;
+
+        public ModuleService(InstrumentSettings settings)
+        {
+            _settings = settings;
+        }
+
+        public Dictionary<string, string> Handle(Dictionary<string, string> request)
+        {
+            switch (request["command"])
+            {
+                case "getFile":
+                    Dictionary<string, string> reply = JsonService.Success();
+                    reply.Add("count", "1");
+                    foreach (KeyValuePair<string, string> entry in Manifest())
+                        reply.Add(entry.Key + "-1", entry.Value);
+                    return reply;
+                case "getLicense":
+                    Dictionary<string, string> license = JsonService.Success();
+                    license.Add("License", BASIC_LICENSE);
+                    return license;
+                default:
+                    return JsonService.Fail(JsonService.UNKNOWN_COMMAND);
+            }
+        }
+
+        private Dictionary<string, string> Manifest()
+        {
+            DateTime calibrated = DateTime.ParseExact(_settings.CalibrationDate, "yyyyMMdd", CultureInfo.InvariantCulture);
+            return new Dictionary<string, string>
+            {
+                { "SerialNumber", _settings.SerialNumber },
+                { "Model", _settings.Model },
+                { "HardwareVersion", _settings.HardwareVersion },
+                { "Version", _settings.FirmwareVersion },
+                { "CalibrationDate", string.Format(CultureInfo.InvariantCulture, "{0}/{1}/{2}", calibrated.Year, calibrated.Month, calibrated.Day) }
+            };
+        }
+    }
+
+    /// <summary>
+    /// IInstaller: reports the installed packages; a package is sent in base64 chunks and, on
+    /// startInstall, every fully received package replaces the installed version of its name.
+    /// </summary>
+    public class InstallerService
+    {
+        private const int MISSING_PACKAGE_NAME = 4;
+        private const int START_NEVER_CALLED = 7;
+        private const int MISSING_DATA = 8;
+
+        private readonly InstrumentSettings _settings;
+        private readonly object _lock = new object();
+        private readonly Dictionary<string, PendingPackage> _pending = new Dictionary<string, PendingPackage>();
+
+        public InstallerService(InstrumentSettings settings)
+        {
+            _settings = settings;
+        }
+
+        public Dictionary<string, string> Handle(Dictionary<string, string> request)
+        {
+            lock (_lock)
+            {
+                switch (request["command"])
+                {
+                    case "getVersion":
+                        Dictionary<string, string> versions = JsonService.Success();
+                        versions.Add("count", _settings.Packages.Count.ToString(CultureInfo.InvariantCulture));
+                        for (int i = 0; i < _settings.Packages.Count; i++)
+                        {
+                            PackageSettings p = _settings.Packages[i];
+                            versions.Add("item" + i, p.Model + "-" + p.Package + "-" + p.Version);
+                        }
+                        return versions;
+                    case "startPackageTransfer":
+                        if (!request.ContainsKey("packageName"))
+                            return JsonService.Fail(MISSING_PACKAGE_NAME);
+                        _pending[request["packageName"]] = new PendingPackage { Version = request.ContainsKey("version") ? request["version"] : "" };
+                        return NextByte(request["packageName"], 0);
+                    case "continuePackageTransfer":
+                        PendingPackage pending;
+                        if (!request.ContainsKey("packageName"))
+                            return JsonService.Fail(MISSING_PACKAGE_NAME);
+                        if (!_pending.TryGetValue(request["packageName"], out pending))
+                            return JsonService.Fail(START_NEVER_CALLED);
+                        if (!request.ContainsKey("data"))
+                            return JsonService.Fail(MISSING_DATA);
+                        byte[] chunk = Convert.FromBase64String(request["data"]);
+                        pending.Data.Write(chunk, 0, chunk.Length);
+                        return NextByte(request["packageName"], pending.Data.Length);
+                    case "startInstall":
+                        foreach (KeyValuePair<string, PendingPackage> entry in _pending)
+                        {
+                            PackageSettings installed = _settings.Packages.FirstOrDefault(p => p.Package == entry.Key);
+                            if (installed == null)
+                                _settings.Packages.Add(installed = new PackageSettings { Model = _settings.Packages.Select(p => p.Model).FirstOrDefault() ?? "Gemini", Package = entry.Key });
+                            installed.Version = entry.Value.Version;
+                        }
+                        _pending.Clear();
+                        return JsonService.Success();
+                    default:
+                        return JsonService.Fail(JsonService.UNKNOWN_COMMAND);
+                }
+            }
+        }
+
+        private static Dictionary<string, string> NextByte(string packageName, long next)
+        {
+            Dictionary<string, string> reply = JsonService.Success();
+            reply.Add("packageName", packageName);
+            reply.Add("nextByte", next.ToString(CultureInfo.InvariantCulture));
+            return reply;
+        }
+
+        private class PendingPackage
+        {
+            public string Version;
+            public readonly MemoryStream Data = new MemoryStream();
+        }
+    }
+}
