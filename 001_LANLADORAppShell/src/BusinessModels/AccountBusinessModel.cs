@@ -12,7 +12,6 @@ using Plugin.Connectivity.Abstractions;
 using Models = LANLADOR.AppShell.DAL.DataStorage;
 using MVVM = GalaSoft.MvvmLight.Messaging;
 using LANLADOR.AppShell.Kernel.AppCore.Messages;
-using LANLADOR.AppShell.AppCore.Extensions;
 using LANLADOR.AppShell.Kernel.AppCore.Resources;
 using LANLADOR.AppShell.ViewModels.Interfaces;
 using LANLADOR.AppShell.Views.XamarinForms.Services;
@@ -104,11 +103,11 @@ namespace LANLADOR.AppShell.BusinessModels
                     return new ReplyData() { Message = Translations.ViewModel_Login_InvalidCredentials, Result = false };
                 }
 
-                _logger.Information($"{GetType()} authentication successful.", memberName: nameof(Authenticate));
+                _logger.Information($"{GetType()} authentication successful.", callerMember: nameof(Authenticate));
 
                 // Step 3: Register for Notifications
                 await _notificationService.RegisterAsync();
-                _logger.Information($"{GetType()} registered for notifications.", memberName: nameof(Authenticate));
+                _logger.Information($"{GetType()} registered for notifications.", callerMember: nameof(Authenticate));
 
 
                 // Step 4: Read available organizations and cache locally.
@@ -117,17 +116,17 @@ namespace LANLADOR.AppShell.BusinessModels
                 // Logout if no organization exists or invalid credentials
                 if (organizations == null || !organizations.Any())
                 {
-                    _logger.Warning($"{GetType()} no organizations for this user.  User message will indicate bad credentials.", memberName: nameof(Authenticate));
+                    _logger.Warning($"{GetType()} no organizations for this user.  User message will indicate bad credentials.", callerMember: nameof(Authenticate));
                     return new ReplyData() { Message = Translations.ViewModel_Login_InvalidCredentials, Result = false };
                 }
 
                 foreach (var org in organizations)
                 {
-                    _logger.Information($"{GetType()} user is member of org {org.Id} {org.Name} ", memberName: nameof(Authenticate));
+                    _logger.Information($"{GetType()} user is member of org {org.Id} {org.Name} ", callerMember: nameof(Authenticate));
                 }
 
                 // Step 5: Get previously stored organization(s) and delete
-                _logger.Debug($"AccountBusinessModel about to DELETE LOCAL STORAGE organizations:", memberName: nameof(Authenticate));
+                _logger.Debug($"AccountBusinessModel about to DELETE LOCAL STORAGE organizations:", callerMember: nameof(Authenticate));
                 // The Default organization is excluded so its local row survives. Deleting before
                 // inserting keeps a second sign-in from duplicating cached organizations.
                 var existingOrganizations = await _dalManager
@@ -135,11 +134,11 @@ namespace LANLADOR.AppShell.BusinessModels
                 await _dalManager.DeleteAsync(existingOrganizations);
 
                 // Step 6: Cache user and organization in local storage
-                _logger.Debug($"Authenticate about to INSERT LOCAL STORAGE organizations:", memberName: nameof(Authenticate));
+                _logger.Debug($"Authenticate about to INSERT LOCAL STORAGE organizations:", callerMember: nameof(Authenticate));
                 await _dalManager.InsertAsync(organizations);
 
                 // Step 7: Set to first organization
-                _logger.Debug($"Authenticate about to SET default organization id FROM {ApplicationConstants.SelectedOrganizationId} to {Models.Organization.Default.Id} ", memberName: nameof(Authenticate));
+                _logger.Debug($"Authenticate about to SET default organization id FROM {ApplicationConstants.SelectedOrganizationId} to {Models.Organization.Default.Id} ", callerMember: nameof(Authenticate));
                 // The selection always resets to the Default id after sign-in, whatever was
                 // selected before.
                 ApplicationConstants.SelectedOrganizationId = Models.Organization.Default.Id;
@@ -161,7 +160,7 @@ namespace LANLADOR.AppShell.BusinessModels
         {
             _logger.Information(
                 $"{GetType()} got token={msg.NewToken ?? string.Empty} previous token={msg.PreviousToken ?? string.Empty}", 
-                memberName: nameof(OnRegistrationTokenReceived));
+                callerMember: nameof(OnRegistrationTokenReceived));
 
             // Tokens are ignored while no authentication token is held. Because SignOut clears
             // that token, tokens arriving after sign-out are not sent to miteTo.
@@ -169,13 +168,13 @@ namespace LANLADOR.AppShell.BusinessModels
             {
                 _logger.Information(
                     $"{GetType()} received a notification token but app is not logged into miteTo.", 
-                    memberName: nameof(OnRegistrationTokenReceived));
+                    callerMember: nameof(OnRegistrationTokenReceived));
             }
             else if (string.IsNullOrEmpty(msg.NewToken))
             {
                 _logger.Warning(
                     $"{GetType()} new token not set. Investigate why this has occurred?",
-                    memberName: nameof(OnRegistrationTokenReceived));
+                    callerMember: nameof(OnRegistrationTokenReceived));
             }
             else
             {
@@ -186,7 +185,7 @@ namespace LANLADOR.AppShell.BusinessModels
                 {
                     _logger.Information(
                         $"{GetType()} notification token changed. Unregistering previous token={msg.PreviousToken}",
-                        memberName: nameof(OnRegistrationTokenReceived));
+                        callerMember: nameof(OnRegistrationTokenReceived));
                     await UnregisterNotifications(msg.PreviousToken);
                 }
                 
@@ -198,13 +197,13 @@ namespace LANLADOR.AppShell.BusinessModels
                     case MitetoEndpointVersion.V1:
                         _logger.Information(
                             $"{GetType()} about to invoke miteTo via AccountOperation.RegisterDevice V2 ({msg.NewToken})",
-                            memberName: nameof(OnRegistrationTokenReceived));
+                            callerMember: nameof(OnRegistrationTokenReceived));
                         registered = await _accountOperation.RegisterDevice(msg.NewToken);
                         break;
                     case MitetoEndpointVersion.V2:
                         _logger.Information(
                             $"{GetType()} about to invoke miteTo via AccountOperation.RegisterDevice V2 ({msg.NewToken},{_notificationService.RemoteNotificationContext})",
-                            memberName: nameof(OnRegistrationTokenReceived));
+                            callerMember: nameof(OnRegistrationTokenReceived));
                         registered = await _accountOperation.RegisterDevice(msg.NewToken, _notificationService.RemoteNotificationContext);
                         break;
                 }
@@ -273,7 +272,7 @@ namespace LANLADOR.AppShell.BusinessModels
             // runs either way.
             if (mitetoNetworkCallSucceeded)
             {
-                _logger.Information($"{GetType()} unregistered notificatoin token {notificationTokenToUnregister} from miteTo.", memberName: nameof(UnregisterNotifications));
+                _logger.Information($"{GetType()} unregistered notificatoin token {notificationTokenToUnregister} from miteTo.", callerMember: nameof(UnregisterNotifications));
             }
 
             // Ask notification service to remove it's current token value
@@ -288,13 +287,13 @@ namespace LANLADOR.AppShell.BusinessModels
 
             _logger.Information(
                 $"{GetType()} Signout in process.  Unregistering for notifications using token {currentNotificationRegistrationToken}",
-                memberName: nameof(SignOut));
+                callerMember: nameof(SignOut));
             await UnregisterNotifications(currentNotificationRegistrationToken);
 
             // remove notification token
             _notificationService.CurrentRegistrationToken = string.Empty;
             
-            _logger.Information($"{GetType()} about to clear the miteTo authentication token", memberName: nameof(SignOut));
+            _logger.Information($"{GetType()} about to clear the miteTo authentication token", callerMember: nameof(SignOut));
             ApplicationConstants.AuthenticationToken = null;
             // The authentication token is cleared before the user and organization values and the
             // sync are removed. Any sync started after this point is refused by the token check in

@@ -1,4 +1,3 @@
-using LANLADOR.AppShell.AppCore.Common;
 using LANLADOR.Foundation.Common;
 using LANLADOR.Foundation.Converter;
 using LANLADOR.Foundation.Protocols;

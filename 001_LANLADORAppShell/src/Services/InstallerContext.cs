@@ -1,22 +1,10 @@
 using System;
 using System.Collections.Generic;
 using LANLADOR.AppShell.AppCore.Messages;
-using LANLADOR.AppShell.Resources.Enums;
-using LANLADOR.Foundation.Services;
 using GalaSoft.MvvmLight.Messaging;
 
 namespace LANLADOR.AppShell.Services
 {
-    public enum InstallerState
-    {
-        IDLE,
-        COMPLETE,
-        ERROR,
-        INSTALL_FROM_CLOUD_MANIFEST,
-        INSTALL_FROM_CLOUD,
-        INSTALL_FROM_USB
-    }
-
     /// <summary>
     /// Shared installer state. Every set of Packages or State broadcasts an
     /// InstallerContextChangedMessage.

@@ -17,7 +17,8 @@ namespace LANLADOR.AppShell.Services
         APP,
         BUNDLE,
         OS,
-        DEVELOPER
+        DEVELOPER,
+        LOCAL
     }
 
     public enum InstallerState
@@ -45,7 +46,12 @@ namespace LANLADOR.AppShell.Services
         /// Values are not in workflow order: PUSHING comes after DONE.
         /// </summary>
         PUSHING,
-        ERROR
+        ERROR,
+        // Phases the instrument's installer reports while it installs a package.
+        FORMATTING,
+        VERIFYING,
+        STARTING,
+        EXTRACTING
     }
 
     // Update Types

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using LANLADOR.AppShell.DAL.Models;
 using Newtonsoft.Json;
 using System.Threading;
 

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using LANLADOR.AppShell.Resources.Enums;
 using LANLADOR.AppShell.Services;
 using LANLADOR.Foundation.Common;
-using LANLADOR.Foundation.Services;
 using System.Text.RegularExpressions;
 
 namespace LANLADOR.AppShell.Services

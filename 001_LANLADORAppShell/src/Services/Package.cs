@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using LANLADOR.AppShell.DAL.Models;
 
 namespace LANLADOR.AppShell.Services
 {

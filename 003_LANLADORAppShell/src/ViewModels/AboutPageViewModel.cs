@@ -177,7 +177,7 @@ namespace LANLADOR.AppShell.ViewModels
 
             // The progress dialog service is optional, so the dialog steps are skipped when it is
             // null.
-            var _progressVm = _progressDialogService?.GetProgressDialog(ProgressMeterType.Indeterminate);
+            var _progressVm = _progressDialogService?.GetProgressDialog(ProgressMeterType.Spinner);
             try
             {
                 if (_progressVm != null)

@@ -5,6 +5,7 @@ using LANLADOR.AppShell.AppCore;
 using LANLADOR.AppShell.ViewModels;
 using LANLADOR.AppShell.ViewModels.Interfaces;
 using LANLADOR.AppShell.ViewModels.Types;
+using Menu = LANLADOR.AppShell.ViewModels.Types.Menu;
 using LANLADOR.AppShell.Services.Interfaces;
 using GalaSoft.MvvmLight.Messaging;
 using LANLADOR.AppShell.Kernel.AppCore.Resources;
@@ -504,7 +505,7 @@ namespace LANLADOR.AppShell.ViewModels
         {
             // Handled by whichever component listens for AccountMessage; this view model does no
             // sync work itself.
-            _messenger.Send(new AccountMessage(isSyncRequested: true));
+            _messenger.Send(new AccountMessage(sync: true, logout: false));
         }
 
         /// <summary>
@@ -514,7 +515,7 @@ namespace LANLADOR.AppShell.ViewModels
         {
             // The logout itself is done by the AccountMessage listener; the drawer is rebuilt when
             // the resulting account info message arrives.
-            _messenger.Send(new AccountMessage(isLogoutRequested: true));
+            _messenger.Send(new AccountMessage(sync: false, logout: true));
         }
 
         /// <summary>

@@ -271,7 +271,7 @@ namespace LANLADOR.AppShell.ViewModels
                 return;
 
             // With no progress service the refresh still runs, only without a dialog.
-            var progressDialog = _progressDialogService?.GetProgressDialog(ProgressMeterType.Indeterminate);
+            var progressDialog = _progressDialogService?.GetProgressDialog(ProgressMeterType.Spinner);
             try
             {
                 if (progressDialog != null)

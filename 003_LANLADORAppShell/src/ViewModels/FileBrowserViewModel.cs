@@ -650,7 +650,7 @@ namespace LANLADOR.AppShell.ViewModels
                     {
                         // The list is not refreshed here. The device's directory-changed message
                         // is what reloads the view.
-                        await ExecuteTaskSafe(_client.Delete(item.Path), false);
+                        await ExecuteTaskSafe(_client.Delete(item.Path, CancellationToken.None), false);
                     }
 
                 }
@@ -876,7 +876,7 @@ namespace LANLADOR.AppShell.ViewModels
         }
         private Task<List<FileStorageFile>> GetRemoteFiles(string path)
         {
-            return ExecuteTaskSafe(_client.GetFiles(path), new List<FileStorageFile>());
+            return ExecuteTaskSafe(_client.GetFiles(path, CancellationToken.None), new List<FileStorageFile>());
         }
 
         private Task<string> StartWatching(string path)
@@ -888,7 +888,7 @@ namespace LANLADOR.AppShell.ViewModels
 
         private Task<bool> StopWatching(string path)
         {
-            return ExecuteTaskSafe(_client.RemoveDirectoryWatcher(path), false); 
+            return ExecuteTaskSafe(_client.RemoveDirectoryWatcher(path, CancellationToken.None), false); 
         }
         private Task<string> LoadRemoteFileContents(FileStorageFile file)
         {
@@ -902,7 +902,7 @@ namespace LANLADOR.AppShell.ViewModels
 
                     var path = Path.Combine(_currentPath, file.path);
 
-                    var task = ExecuteTaskSafe(_client.PullBytes( path, arr, progressCb: p =>
+                    var task = ExecuteTaskSafe(_client.PullBytes( path, arr, CancellationToken.None, handler: p =>
                     {
                         // The client reports cumulative progress, and the dialog applies
                         // increments. For example, reports of 30 then 75 apply +30 then +45.
@@ -933,7 +933,7 @@ namespace LANLADOR.AppShell.ViewModels
 
                     // The write replaces an existing file at the path. Blocking on the result is
                     // what keeps this task from completing before the push ends.
-                    ExecuteTaskSafe(_client.PushBytes(textBytes, path, CreationCollisionOption.ReplaceExisting, progressCb: p =>
+                    ExecuteTaskSafe(_client.PushBytes(textBytes, path, CreationCollisionOption.ReplaceExisting, CancellationToken.None, handler: p =>
                     {
                         ApplyProgess(p - lastProgress);
                         lastProgress = p;
@@ -949,22 +949,22 @@ namespace LANLADOR.AppShell.ViewModels
 
         private Task<FileStorageFile> GetFileHandle(string path)
         {
-            return ExecuteTaskSafe(_client.GetFileHandle(path), null); 
+            return ExecuteTaskSafe(_client.GetFileHandle(path, CancellationToken.None), null); 
         }
 
         private Task<string> GetFoundation()
         {
-            return ExecuteTaskSafe(_client.GetFoundationDirectory(), "/");
+            return ExecuteTaskSafe(_client.GetFoundationDirectory(CancellationToken.None), "/");
         }
 
         private Task<string> GetModuleDir()
         {
-            return ExecuteTaskSafe(_client.GetModuleDirectory(), null);
+            return ExecuteTaskSafe(_client.GetModuleDirectory(CancellationToken.None), null);
         }
 
         private Task<bool> CheckExists(string path)
         {
-            return ExecuteTaskSafe(_client.Exists(path), false);
+            return ExecuteTaskSafe(_client.Exists(path, CancellationToken.None), false);
         }
 
         /// <summary>

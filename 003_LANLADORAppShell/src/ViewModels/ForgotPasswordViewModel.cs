@@ -79,7 +79,7 @@ namespace LANLADOR.AppShell.ViewModels
 			_toast = toast;
 
 			SendCommand = new RelayCommand(OnSendCommand);
-			_dialog = _progressDialogService.GetProgressDialog(ProgressMeterType.BlueIndeterminatedVertical);
+			_dialog = _progressDialogService.GetProgressDialog(ProgressMeterType.Spinner);
 		}
 
 		#endregion

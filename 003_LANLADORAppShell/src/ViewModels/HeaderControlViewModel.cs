@@ -191,7 +191,7 @@ namespace LANLADOR.AppShell.ViewModels
             // so a disconnected module always shows "not connected" whatever serial number was
             // passed.
             RogueConnectedText = carrierSerialNum;
-            if (rogueConnectionType == RogueConnectionType.Disconnected)
+            if (rogueConnectionType == RogueConnectionType.NotConnectedToRogue)
             {
                 RogueModuleConnectivityColor = Color.Red;
                 RogueConnected = false;
@@ -201,7 +201,7 @@ namespace LANLADOR.AppShell.ViewModels
 
             // Any connected status other than Idle shows yellow; only Idle shows the connected
             // colour. Both count as connected.
-            if (rogueConnectivityStatus == RogueConnectivityStatus.Idle)
+            if (rogueConnectivityStatus == RogueConnectivityStatus.RogueModulePresent)
             {
                 RogueModuleConnectivityColor = RogueModuleConnectedColor;
                 RogueConnected = true;

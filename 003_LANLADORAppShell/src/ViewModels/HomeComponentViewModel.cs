@@ -6,6 +6,7 @@ using LANLADOR.AppShell.ViewModels.Interfaces;
 using LANLADOR.AppShell.Views.XamarinForms.ViewModels.Types;
 using GalaSoft.MvvmLight;
 using Xamarin.Forms;
+using MenuItem = LANLADOR.AppShell.DAL.DataStorage.MenuItem;
 
 namespace LANLADOR.AppShell.ViewModels
 {

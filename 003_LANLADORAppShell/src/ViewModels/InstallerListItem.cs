@@ -326,7 +326,7 @@ namespace LANLADOR.AppShell.ViewModels
             {
                 Name = package.DisplayName;
                 var fullDescription = "";
-                if (package.Type == PackageType.Bundled)
+                if (package.Type == PackageType.BUNDLE)
                 {
                     fullDescription = package.BundledDescription;
                 }
@@ -351,7 +351,7 @@ namespace LANLADOR.AppShell.ViewModels
                 
                 // Read again after padding so that FullDescription picks up the changed package
                 // text.
-                if (package.Type == PackageType.Bundled)
+                if (package.Type == PackageType.BUNDLE)
                 {
                     fullDescription = package.BundledDescription;
                 }
@@ -439,7 +439,7 @@ namespace LANLADOR.AppShell.ViewModels
             ButtonVisible = true;
 
             // Don't show open button if removed from all devices
-            if ((Package.Installed && Package.Type != PackageType.Local) ||
+            if ((Package.Installed && Package.Type != PackageType.LOCAL) ||
                 (Package.Installed && !_launcherService.CanLaunch(Package.Name)))
                 ButtonVisible = false;
 
@@ -454,13 +454,13 @@ namespace LANLADOR.AppShell.ViewModels
                 ProgressVisible = Installing;
                 StatusText = progress.Message ?? "";
                 StatusVisible = StatusText != "";
-                StatusColor = HasError ? Color.Red : (progress.Status == InstallerStatusType.FINISHED ? Color.Green : Color.Default);
+                StatusColor = HasError ? Color.Red : (progress.Status == InstallerStatusType.DONE ? Color.Green : Color.Default);
 
                 // During these phases a spinner replaces the bar, but only when there is status
                 // text to show beside it.
                 IndeterminateProgress = 
                     (progress.Status == InstallerStatusType.DOWNLOADING ||
-                    progress.Status == InstallerStatusType.PLACING ||
+                    progress.Status == InstallerStatusType.PUSHING ||
                     progress.Status == InstallerStatusType.FORMATTING ||
                     progress.Status == InstallerStatusType.VERIFYING ||
                     progress.Status == InstallerStatusType.STARTING) && 
@@ -507,8 +507,8 @@ namespace LANLADOR.AppShell.ViewModels
                     return true;
                 if (Package.InstallProgress == null)
                     return false;
-                return Package.InstallProgress.Status != InstallerStatusType.NOTSTARTED &&
-                        Package.InstallProgress.Status != InstallerStatusType.FINISHED &&
+                return Package.InstallProgress.Status != InstallerStatusType.NONE &&
+                        Package.InstallProgress.Status != InstallerStatusType.DONE &&
                         !this.HasError;
             }
         }

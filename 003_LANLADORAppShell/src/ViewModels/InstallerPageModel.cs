@@ -180,10 +180,10 @@ namespace LANLADOR.AppShell.ViewModels
 
             // Message for main area
             Message = state == InstallerState.NOT_STARTED ? "Installer Service not started" :
-                      state == InstallerState.LOOKING_FOR_CONNECTION ? "Waiting for connection to Rogue..." :
-                      state == InstallerState.CHECKING_UPDATES ? "Checking for updates in miteTo..." :
-                      state == InstallerState.CHECKING_INTERNET ? "Checking for updates in miteTo..." :
-                      state == InstallerState.FINISHING_INSTALLATION ? "Please follow the instructions on the Rogue device to complete the install." :
+                      state == InstallerState.WAITING_FOR_INTERFACE ? "Waiting for connection to Rogue..." :
+                      state == InstallerState.GETTING_PACKAGES ? "Checking for updates in miteTo..." :
+                      state == InstallerState.CHECKING_VERSIONS ? "Checking for updates in miteTo..." :
+                      state == InstallerState.ROGUE_INSTALL ? "Please follow the instructions on the Rogue device to complete the install." :
                       state == InstallerState.ERROR && !string.IsNullOrEmpty(lastExceptionMessage) ? lastExceptionMessage :
                       defaultMessage;
 
@@ -194,9 +194,9 @@ namespace LANLADOR.AppShell.ViewModels
             // message, and the same text with 0 packages shows it.
             MessageVisible = (Message != defaultMessage) || ((Message == defaultMessage) && emptyList);
             ActivityIndicatorVisible =
-                state == InstallerState.LOOKING_FOR_CONNECTION ||
-                state == InstallerState.CHECKING_UPDATES ||
-                state == InstallerState.CHECKING_INTERNET;
+                state == InstallerState.WAITING_FOR_INTERFACE ||
+                state == InstallerState.GETTING_PACKAGES ||
+                state == InstallerState.CHECKING_VERSIONS;
 
             // Status message
             StatusMessage = context.StatusMessage;

@@ -210,12 +210,12 @@ namespace LANLADOR.AppShell.ViewModels
     /// </summary>
     public async Task Refresh()
     {
-      var progressDialog = this._progressDialog?.GetProgressDialog(ProgressMeterType.Unknown);
+      var progressDialog = this._progressDialog?.GetProgressDialog(ProgressMeterType.Spinner);
       try
       {
         
         if(progressDialog!=null)
-        await progressDialog.ShowDialog(Translations.Text_PleaseWait);
+        await progressDialog.ShowDialog(null, Translations.Text_PleaseWait);
 
         var limitList = await this._limitListBusinessModel.GetLimitList();
 

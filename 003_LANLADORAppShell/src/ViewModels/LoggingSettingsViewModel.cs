@@ -12,6 +12,7 @@ using LANLADOR.AppShell.ViewModels.Interfaces;
 using LANLADOR.AppShell.Views.XamarinForms.Helpers;
 using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Views;
+using INavigationService = LANLADOR.AppShell.Services.Interfaces.INavigationService;
 using Plugin.Connectivity;
 using Plugin.Connectivity.Abstractions;
 using Plugin.Settings.Abstractions;

@@ -46,11 +46,11 @@ namespace LANLADOR.AppShell.ViewModels
                 {
                     _progressDialogVm =
                         _progressDialogService
-                            ?.GetProgressDialog(ProgressMeterType.Circular);
+                            ?.GetProgressDialog(ProgressMeterType.Spinner);
 
                     // The field is only assigned when the service returned a dialog; the dialog is
                     // shown before the button is disabled.
-                    await _progressDialogVm.ShowDialog(Translations.Text_PleaseWait);
+                    await _progressDialogVm.ShowDialog(null, Translations.Text_PleaseWait);
                     SignInButtonEnabled = false;
                 }
             });

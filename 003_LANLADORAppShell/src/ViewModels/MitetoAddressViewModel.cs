@@ -12,6 +12,8 @@ using LANLADOR.AppShell.ViewModels.Interfaces;
 using LANLADOR.AppShell.Views.XamarinForms.Messages;
 using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Views;
+using INavigationService = LANLADOR.AppShell.Services.Interfaces.INavigationService;
+using IDialogService = LANLADOR.AppShell.Services.Interfaces.IDialogService;
 
 namespace LANLADOR.AppShell.ViewModels
 {

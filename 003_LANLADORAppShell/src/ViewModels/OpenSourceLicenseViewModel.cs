@@ -7,6 +7,8 @@ using LANLADOR.AppShell.Services.Interfaces;
 using LANLADOR.AppShell.ViewModels.Interfaces;
 
 using GalaSoft.MvvmLight.Views;
+using INavigationService = LANLADOR.AppShell.Services.Interfaces.INavigationService;
+using IDialogService = LANLADOR.AppShell.Services.Interfaces.IDialogService;
 using Xamarin.Forms;
 
 namespace LANLADOR.AppShell.ViewModels

@@ -48,7 +48,7 @@ namespace LANLADOR.AppShell.ViewModels
 
             // The dialog is created once and reused for every refresh; with no progress service it
             // stays null and no dialog is shown.
-            _progressDialog = _progressDialogService?.GetProgressDialog(ProgressMeterType.Circular);
+            _progressDialog = _progressDialogService?.GetProgressDialog(ProgressMeterType.Spinner);
         }
 
         public bool IsLogin
@@ -124,7 +124,7 @@ namespace LANLADOR.AppShell.ViewModels
                 IsBusy = true;
                 if (_progressDialog != null)
                 {
-                    await _progressDialog.ShowDialog(Translations.Text_PleaseWait);
+                    await _progressDialog.ShowDialog(null, Translations.Text_PleaseWait);
                 }
 
                 // Cleared first so the view drops the old list while the new one loads.

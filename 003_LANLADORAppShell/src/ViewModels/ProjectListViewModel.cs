@@ -221,7 +221,7 @@ namespace LANLADOR.AppShell.ViewModels
         /// </summary>
         public async Task Refresh()
         {
-            var progressDialog = _progressDialog?.GetProgressDialog(ProgressMeterType.Marquee);
+            var progressDialog = _progressDialog?.GetProgressDialog(ProgressMeterType.Thermometer);
             try
             {
                 if (progressDialog != null)

@@ -10,7 +10,6 @@ using LANLADOR.AppShell.ViewModels.Interfaces;
 using LANLADOR.AppShell.Views.XamarinForms.Helpers;
 using LANLADOR.AppShell.Views.XamarinForms.Messages;
 using LANLADOR.AppShell.Views.XamarinForms.Services;
-using LANLADOR.Foundation.Common.Interfaces;
 using LANLADOR.RoguePlatform.CoreServices;
 using GalaSoft.MvvmLight.Messaging;
 using Xamarin.Forms;
@@ -91,7 +90,7 @@ namespace LANLADOR.AppShell.ViewModels
             ScanButtonText = _localize.GetString("Text_Scan_To_Connect");
             ImageSource = "bluetooth_button_carrier.png";
 
-            _progressVm = _progress.GetProgressDialog(ProgressMeterType.Ring);
+            _progressVm = _progress.GetProgressDialog(ProgressMeterType.Spinner);
 
             // The command action cannot be async, so the task is observed only through a
             // continuation that logs on completion, whether it faulted or not.

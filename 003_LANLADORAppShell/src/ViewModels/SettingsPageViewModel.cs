@@ -11,6 +11,8 @@ using LANLADOR.AppShell.Services.Interfaces;
 using LANLADOR.AppShell.DAL.DataStorage.Interfaces;
 using LANLADOR.AppShell.AppCore.Enums;
 using GalaSoft.MvvmLight.Views;
+using INavigationService = LANLADOR.AppShell.Services.Interfaces.INavigationService;
+using IDialogService = LANLADOR.AppShell.Services.Interfaces.IDialogService;
 using ICSharpCode.SharpZipLib.Zip;
 using Extensions = LANLADOR.AppShell.Views.XamarinForms.Helpers.Extensions;
 using Xamarin.Forms;
@@ -653,7 +655,7 @@ namespace LANLADOR.AppShell.ViewModels
 
             // The progress service may be null. In that case the method runs without a progress
             // dialog.
-            IProgressDialogViewModel _progressVm = _progressDialogService?.GetProgressDialog(ProgressMeterType.NonDeterministic);
+            IProgressDialogViewModel _progressVm = _progressDialogService?.GetProgressDialog(ProgressMeterType.Spinner);
             try
             {
                 if (_progressVm != null)

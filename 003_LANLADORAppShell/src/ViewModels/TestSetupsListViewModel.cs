@@ -1,10 +1,6 @@
 using LANLADOR.AppShell.AppCore;
 using LANLADOR.AppShell.AppCore.Messages;
-using LANLADOR.AppShell.AppCore.Methods;
-using LANLADOR.AppShell.BusinessModels.BusinessProcessor;
 using LANLADOR.AppShell.BusinessModels.Interfaces;
-using LANLADOR.AppShell.Kernel.AppCore.BusinessProcessor;
-using LANLADOR.AppShell.Kernel.AppCore.Methods;
 using LANLADOR.AppShell.DAL;
 using LANLADOR.AppShell.DAL.DataStorage;
 using LANLADOR.AppShell.Services.Interfaces;
@@ -19,7 +15,6 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using Xamarin.Forms;
 using LANLADOR.AppShell.AppCore.Enums;
-using LANLADOR.AppShell.ViewModels.Interfaces.ApplicationSpecific;
 using LANLADOR.AppShell.Kernel.AppCore.Resources;
 
 namespace LANLADOR.AppShell.ViewModels
@@ -111,7 +106,7 @@ namespace LANLADOR.AppShell.ViewModels
         public async Task Refresh()
         {
             // The dialog is optional; with no service the list still loads without a spinner.
-            var progressDialog = this._progressDialog?.GetProgressDialog(ProgressMeterType.Ring);
+            var progressDialog = this._progressDialog?.GetProgressDialog(ProgressMeterType.Spinner);
 
             try
             {

@@ -10,12 +10,12 @@ namespace LANLADOR.AppShell.AppCore.Async
     /// </summary>
     public class AsyncLock
     {
-        private readonly AsyncSemaphore m_semaphore;
+        private readonly SemaphoreSlim m_semaphore;
         private readonly Task<Releaser> m_releaser;
 
         public AsyncLock()
         {
-            m_semaphore = new AsyncSemaphore(1);
+            m_semaphore = new SemaphoreSlim(1);
             // One completed task is cached and returned whenever the lock is free, to avoid an
             // allocation per call.
             m_releaser = Task.FromResult(new Releaser(this));

@@ -40,7 +40,7 @@ namespace LANLADOR.AppShell.DAL.DataStorage
         public SQLiteConnectionWithLock GetConnection()
         {
             var sqliteFilename = _sqlite.GetDatabasePath();
-            var sqLiteConnectionWithLock = new SQLiteConnectionWithLock( new SQLiteConnectionString(sqliteFilename, true),SQLiteOpenFlags.FullMutex | SQLiteOpenFlags.Create | SQLiteOpenFlags.ReadWrite);
+            var sqLiteConnectionWithLock = new SQLiteConnectionWithLock( new SQLiteConnectionString(sqliteFilename, SQLiteOpenFlags.FullMutex | SQLiteOpenFlags.Create | SQLiteOpenFlags.ReadWrite, true));
             
            
            

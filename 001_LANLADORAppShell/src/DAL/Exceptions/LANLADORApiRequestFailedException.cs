@@ -14,7 +14,7 @@ namespace LANLADOR.AppShell.DAL.Exceptions
         /// </summary>
         public Exception Exception { get; set; }
 
-        public LANLADORApiRequestFailedException(string message, Exception exception, bool isManagedException) : base(
+        public LANLADORApiRequestFailedException(string message, Exception exception, bool isManagedException = false) : base(
             message, exception)
         {
             this.IsManagedException = isManagedException;

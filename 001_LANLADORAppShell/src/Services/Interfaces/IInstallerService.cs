@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
-using LANLADOR.Foundation.Messages;
 
 namespace LANLADOR.AppShell.Services.Interfaces
 {

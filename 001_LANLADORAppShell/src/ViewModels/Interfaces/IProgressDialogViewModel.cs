@@ -14,11 +14,11 @@ namespace LANLADOR.AppShell.ViewModels.Interfaces
 		/// Labels can be placed left, right, above and below the meter; progressMax sets the
 		/// full-scale value.
 		/// </summary>
-		Task ShowDialog(bool showPercentComplete, string title,
-						string messageLeft, string messageRight,
-                        string messageAbove, string messageBelow,
-						bool showCancelButton, Action cancelAction,
-						int progressMax);
+		Task ShowDialog(bool showPercentComplete = true, string title = "",
+						string messageLeft = "", string messageRight = "",
+                        string messageAbove = "", string messageBelow = "",
+						bool showCancelButton = false, Action cancelAction = null,
+						int progressMax = 100);
         Task Cancel();
 
         bool BackButtonEnabled { get; set; }

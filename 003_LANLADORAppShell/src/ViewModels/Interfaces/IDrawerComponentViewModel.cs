@@ -17,7 +17,7 @@ namespace LANLADOR.AppShell.ViewModels.Interfaces
         /// <summary>
         /// Sections can be named by id or by index; GetSectionIndex converts an id into an index.
         /// </summary>
-        void AddMenu(string menuId, string title, string menuImage, Action onTapped, string navigationUrl, object msg, string section);
+        void AddMenu(string menuId, string title, string menuImage, Action onTapped, string navigationUrl = null, object msg = null, string section = null);
 
         /// <summary>
         /// Hiding keeps the item in the collection, unlike RemoveMenu, which returns the removed

@@ -1,11 +1,6 @@
-using LANLADOR.AppShell.Core;
 using LANLADOR.AppShell.ViewModels.Interfaces;
-using LANLADOR.AppShell.ViewModels.Wizards.Pairing;
-using LANLADOR.AppShell.Views.BaseClasses;
 using LANLADOR.AppShell.Views.XamarinForms.Interfaces;
 using LANLADOR.AppShell.Views.XamarinForms.Pages;
-using LANLADOR.Foundation.Constants;
-using LANLADOR.Foundation.Enumerations;
 using Plugin.Connectivity;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -3,7 +3,6 @@ using CommonServiceLocator;
 using GalaSoft.MvvmLight.Messaging;
 using Plugin.Connectivity;
 
-using LANLADOR.AppShell.AppCore.Services;
 using LANLADOR.AppShell.Services;
 using LANLADOR.AppShell.Services.Interfaces;
 using LANLADOR.AppShell.ViewModels;
@@ -119,7 +118,7 @@ namespace LANLADOR.AppShell.Views.XamarinForms
 			// Enabled before Start so notifications cover the first install run.
 			installerService.NotificationsEnabled = true;
 
-            installerService.Start(new List<InstallerType> { (isFoundation ? InstallerType.ONEUBASE: InstallerType.CARRIER), (isFoundation ? InstallerType.APPLICATION : InstallerType.Create("")) });
+            installerService.Start(new List<InstallerType> { (isFoundation ? InstallerType.ONEUBASE: InstallerType.CARRIER), (isFoundation ? InstallerType.APPLICATION : InstallerType.Create(new string[] { "" })) });
 
             var viewModel = Ioc.GetInstance<IInstallerViewModel>();
 			viewModel.Title = "LANLADOR Store";

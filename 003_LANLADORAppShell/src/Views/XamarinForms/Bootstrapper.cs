@@ -11,7 +11,6 @@ using System.Globalization;
 using LANLADOR.AppShell.Views.XamarinForms.Services;
 using LANLADOR.AppShell.Services.Interfaces;
 using LANLADOR.AppShell.AppCore;
-using LANLADOR.AppShell.Kernel.Services.Bluetooth;
 using LANLADOR.AppShell.Kernel.Services.Interfaces;
 using LANLADOR.AppShell.Kernel.Services.RogueConnectivity;
 using LANLADOR.AppShell.DAL;
@@ -24,17 +23,13 @@ using LANLADOR.AppShell.DAL.DataStorage;
 using LANLADOR.AppShell.DAL.Repositories;
 using LANLADOR.AppShell.DAL.MitetoClient;
 using System.Diagnostics.CodeAnalysis;
-using LANLADOR.AppShell.Services.OpticalLossTest;
 using LANLADOR.AppShell.DAL.Interfaces.Repositories;
 using LANLADOR.AppShell.DAL.Interfaces.SyncOperations;
 using LANLADOR.AppShell.BusinessModels;
-using LANLADOR.AppShell.BusinessModels.MultiFiber;
-using LANLADOR.AppShell.BusinessModels.OpticalLossTest;
 using LANLADOR.AppShell.BusinessModels.Interfaces;
-using LANLADOR.AppShell.BusinessModels.MultiFiber.Interfaces;
 using LANLADOR.AppShell.ViewModels.Dialogs;
 using LANLADOR.AppShell.ViewModels.Interfaces;
-using LANLADOR.AppShell.DAL.DataStorage.TransferObjects;
+using LANLADOR.RoguePlatform.CoreServices.FileStorage;
 
 namespace LANLADOR.AppShell.Views.XamarinForms
 {
@@ -145,6 +140,7 @@ namespace LANLADOR.AppShell.Views.XamarinForms
             // registered elsewhere before RegisterDalManager runs, or its pairing there is
             // skipped.
             _ioc.Register<IAccountOperation, AccountOperation>();
+            _ioc.Register<ILimitSyncOperation, LimitSyncOperation>();
         }
 
         public virtual void RegisterSqlDb()
@@ -191,6 +187,8 @@ namespace LANLADOR.AppShell.Views.XamarinForms
             _ioc.Register<IRepository<PolarityType>, BaseRepository<PolarityType>>();
             _ioc.Register<IFiberGroupTestSetupRepository, FiberGroupTestSetupRepository>();
             _ioc.Register<IFiberGroupRepository, FiberGroupRepository>();
+            _ioc.Register<ITestSetupRepository, TestSetupRepository>();
+            _ioc.Register<IFiberGroupResultProgressUpdate, FiberGroupResultProgressUpdate>();
         }
         
         public virtual void RegisterDalManager()
@@ -352,6 +350,20 @@ namespace LANLADOR.AppShell.Views.XamarinForms
                     logger.Warning(message, null, "RegisterDalManager");
                 }
             }
+
+            try
+            {
+                var testSetupRepository = _ioc.GetInstance<ITestSetupRepository>();
+                dalManager.Register(testSetupRepository);
+            }
+            catch (ActivationException e)
+            {
+                var message = string.Format("{0}.RegisterDalManager NO DAL SUPPORT FOR ITestSetupRepository : {1}", GetType(), e);
+                if (logger != null)
+                {
+                    logger.Warning(message, null, "RegisterDalManager");
+                }
+            }
         }
 
         public virtual void RegisterServices()
@@ -369,6 +381,9 @@ namespace LANLADOR.AppShell.Views.XamarinForms
             }
 
             _ioc.Register<IRestClient, RestClient>();
+            // Resolved only when the file browser opens, once the Foundation services it takes are
+            // registered.
+            _ioc.Register<IFileStorageClient, FileStorageClient>();
             _ioc.Register<ILocalizeResourceManager<Translations>, LocalizeResourceManager<Translations>>(true);
             // The resource manager is resolved immediately so that its resource name is set before
             // anything reads a translation.
@@ -410,6 +425,10 @@ namespace LANLADOR.AppShell.Views.XamarinForms
             // test setups
             _ioc.Register<ITestSetupsCreateFirstViewModel, TestSetupsCreateFirstViewModel>();
             _ioc.Register<ITestSetupsListViewModel, TestSetupsListViewModel>();
+            _ioc.Register<ITestSetupsDetailsViewModel, TestSetupsDetailsViewModel>();
+
+            _ioc.Register<IFileBrowserViewModel, FileBrowserViewModel>();
+            _ioc.Register<IWakeLockViewModel, WakeLockTestViewModel>();
 
             _ioc.Register<ILoginViewModel, LoginViewModel>();
             _ioc.Register<IOrganizationViewModel, OrganizationViewModel>();
@@ -468,6 +487,7 @@ namespace LANLADOR.AppShell.Views.XamarinForms
             _ioc.Register<ILimitCreateBusinessModel, LimitCreateBusinessModel>();
 
             _ioc.Register<ITestSetupCreateFirstBusinessModel, TestSetupCreateFirstBusinessModel>();
+            _ioc.Register<ITestSetupsListBusinessModel, TestSetupsListBusinessModel>();
 
             _ioc.Register<IFiberGroupsListBusinessModel, FiberGroupsListBusinessModel>();
             _ioc.Register<IFiberGroupCreateBusinessModel, FiberGroupCreateBusinessModel>();
@@ -480,7 +500,7 @@ namespace LANLADOR.AppShell.Views.XamarinForms
         /// Builds the key-to-page map. The entries in pagesDictionary are applied last, so an app
         /// can add pages or re-map shared keys.
         /// </summary>
-        public void RegisterNavigationService(Dictionary<string, Type> pagesDictionary)
+        public void RegisterNavigationService(Dictionary<string, Type> pagesDictionary = null)
         {
             // The navigation service takes the registered IMessenger, so
             // RegisterInjectableServices must have run first.

@@ -1,7 +1,6 @@
 using LANLADOR.AppShell.Kernel.Services.Interfaces;
 using LANLADOR.AppShell.Services.Interfaces;
 using LANLADOR.AppShell.ViewModels.Dialogs;
-using LANLADOR.AppShell.Views.BaseClasses;
 using LANLADOR.AppShell.Views.XamarinForms.Dialogs;
 using Rg.Plugins.Popup.Extensions;
 using Rg.Plugins.Popup.Pages;
@@ -19,19 +18,19 @@ namespace LANLADOR.AppShell.Views.XamarinForms
     {
         private ProgressSpinnerDialog _dialog;
 
-        public override string WindowTitle => _dialog.Title;
+        public override string WindowTitle { get => _dialog.Title; set => _dialog.Title = value; }
 
-        public override string ProgressMessageLeft => _dialog.ProgressMeter.MessageLeft;
+        public override string ProgressMessageLeft { get => _dialog.ProgressMeter.MessageLeft; set => _dialog.ProgressMeter.MessageLeft = value; }
 
-        public override string ProgressMessageRight => _dialog.ProgressMeter.MessageRight;
+        public override string ProgressMessageRight { get => _dialog.ProgressMeter.MessageRight; set => _dialog.ProgressMeter.MessageRight = value; }
 
-        public override string ProgressMessageAbove => _dialog.ProgressMeter.MessageAbove;
+        public override string ProgressMessageAbove { get => _dialog.ProgressMeter.MessageAbove; set => _dialog.ProgressMeter.MessageAbove = value; }
 
-        public override string ProgressMessageBelow => _dialog.ProgressMeter.MessageBelow;
+        public override string ProgressMessageBelow { get => _dialog.ProgressMeter.MessageBelow; set => _dialog.ProgressMeter.MessageBelow = value; }
 
-        public override bool ShowPercentComplete => _dialog.ProgressMeter.ShowPercentComplete;
+        public override bool ShowPercentComplete { get => _dialog.ProgressMeter.ShowPercentComplete; set => _dialog.ProgressMeter.ShowPercentComplete = value; }
 
-        public override int ProgressMax => _dialog.ProgressMeter.ProgressMax;
+        public override int ProgressMax { get => _dialog.ProgressMeter.ProgressMax; set => _dialog.ProgressMeter.ProgressMax = value; }
 
 
 

@@ -1,5 +1,4 @@
 using LANLADOR.AppShell.DAL.Interfaces.Repositories;
-using LANLADOR.AppShell.DAL.SyncOperations;
 using LANLADOR.AppShell.Services.Interfaces;
 using System.Threading.Tasks;
 

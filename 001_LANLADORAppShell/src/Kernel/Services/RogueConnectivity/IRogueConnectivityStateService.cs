@@ -5,7 +5,6 @@ using LANLADOR.AppShell.Kernel.Services.RogueConnectivity.ModuleClient;
 using LANLADOR.AppShell.Kernel.Services.Interfaces;
 using LANLADOR.AppShell.Services.Interfaces;
 using GalaSoft.MvvmLight.Messaging;
-using CoreServicesModuleInfo = LANLADOR.Foundation.CoreServices.Info.ModuleInfo;
 
 namespace LANLADOR.AppShell.Kernel.Services.RogueConnectivity
 {

@@ -151,7 +151,7 @@ namespace LANLADOR.AppShell.Kernel.Services.RogueConnectivity
         {
             // This only sets the module status. ConnectionType is left as it is, so a module can
             // be reported while the type is NotConnectedToRogue.
-            ModuleConnectionStatus = available ? RogueConnectivityStatus.ModuleConnected : RogueConnectivityStatus.ModuleDisconnected;
+            ModuleConnectionStatus = available ? RogueConnectivityStatus.RogueModulePresent : RogueConnectivityStatus.NoRogueModule;
             SendMessage();
         }
 

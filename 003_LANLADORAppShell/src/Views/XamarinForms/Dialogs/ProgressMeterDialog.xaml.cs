@@ -9,7 +9,6 @@ using Xamarin.Forms.Xaml;
 
 namespace LANLADOR.AppShell.Views.XamarinForms.Dialogs
 {
-    [XamlFilePath("Dialogs\\ProgressMeterDialog.xaml")]
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ProgressMeterDialog : PopupPage
     {

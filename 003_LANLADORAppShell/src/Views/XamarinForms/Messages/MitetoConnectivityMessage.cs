@@ -13,8 +13,8 @@ namespace LANLADOR.AppShell.Views.XamarinForms.Messages
         private static readonly Color _brightLime = Color.FromHex("#4eff00");
         private static readonly Color _defaultConnectColor = _brightLime;
         private static readonly Color _defaultDisconnectColor = Color.Red;
-        private string _mitetoConnectedText = AppCore.Resources.Translations.Text_Connected;
-        private string _aerosdisconnectedText = AppCore.Resources.Translations.Text_NotConnected;
+        private string _mitetoConnectedText = Kernel.AppCore.Resources.Translations.Text_Connected;
+        private string _aerosdisconnectedText = Kernel.AppCore.Resources.Translations.Text_NotConnected;
         /// <summary>
         /// Nullable so a sender can pass null to mean no colour; the parameterless constructor
         /// keeps the defaults.
@@ -38,6 +38,22 @@ namespace LANLADOR.AppShell.Views.XamarinForms.Messages
             ConnectColor = connectColor;
             DisconnectColor = disconnectColor;
             MitetoConnectedState = mitetoConnectedState;
+        }
+
+        /// <summary>
+        /// Only the texts; colours and state are left null, so receivers keep theirs.
+        /// </summary>
+        public MitetoConnectivityMessage(string mitetoConnectedText, string mitetoDisconnectedText)
+            : this(mitetoConnectedText, mitetoDisconnectedText, null, null, null)
+        {
+        }
+
+        /// <summary>
+        /// Only the logged-in state; texts and colours are left null, so receivers keep theirs.
+        /// </summary>
+        public MitetoConnectivityMessage(bool? isLoggedIn)
+            : this(null, null, null, null, isLoggedIn)
+        {
         }
 
         public string MitetoConnectedText

@@ -1,5 +1,4 @@
 using LANLADOR.AppShell.ViewModels.Interfaces;
-using LANLADOR.AppShell.ViewModels.Locator;
 using CommonServiceLocator;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,7 +1,6 @@
 using System;
 using LANLADOR.AppShell.Services.Interfaces;
 using LANLADOR.Foundation.Common;
-using LANLADOR.Foundation.Common.Helper;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using Xamarin.Forms; 
 using LANLADOR.AppShell.Services.Interfaces;
-using LANLADOR.Foundation.Utilities;
 using CommonServiceLocator;
 
 namespace LANLADOR.AppShell.Views.XamarinForms.PageControls

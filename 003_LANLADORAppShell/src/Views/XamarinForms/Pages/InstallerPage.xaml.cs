@@ -5,7 +5,6 @@ namespace LANLADOR.AppShell.Views.XamarinForms.Pages
     using Xamarin.Forms;
     using Xamarin.Forms.Xaml;
 
-    [XamlFilePath("Pages\\InstallerPage.xaml")]
     public partial class InstallerPage : BasePage<IInstallerViewModel>
     {
         private readonly IInstallerViewModel _viewModel;

@@ -1,6 +1,5 @@
 using Xamarin.Forms;
 using LANLADOR.Foundation.Common;
-using LANLADOR.RoguePlatform.CoreServices.Logging;
 using GalaSoft.MvvmLight.Helpers;
 using LANLADOR.AppShell.ViewModels.Interfaces;
 using LANLADOR.AppShell.ViewModels;

@@ -9,7 +9,6 @@ using Xamarin.Forms.Xaml;
 
 namespace LANLADOR.AppShell.Views.XamarinForms.Pages
 {
-    [XamlFilePath("Pages\\LimitCreatePage.xaml")]
     public partial class LimitCreatePage : BasePage<ILimitCreateViewModel>, IModalPage
     {
         #region Private Fields

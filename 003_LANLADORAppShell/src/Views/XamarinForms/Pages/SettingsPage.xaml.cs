@@ -1,6 +1,5 @@
 using System;
 using LANLADOR.AppShell.AppCore;
-using LANLADOR.AppShell.Components;
 using LANLADOR.AppShell.ViewModels.Interfaces;
 using LANLADOR.AppShell.Views.XamarinForms.Interfaces;
 using LANLADOR.AppShell.Views.XamarinForms.PageControls;

@@ -1,5 +1,4 @@
 using LANLADOR.AppShell.Kernel;
-using LANLADOR.AppShell.Models;
 using LANLADOR.AppShell.Views.XamarinForms.Interfaces;
 using LANLADOR.AppShell.ViewModels;
 using CommonServiceLocator;

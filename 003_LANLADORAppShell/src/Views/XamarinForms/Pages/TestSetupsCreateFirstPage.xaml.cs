@@ -10,13 +10,13 @@ using Xamarin.Forms.Xaml;
 namespace LANLADOR.AppShell.Views.XamarinForms.Pages
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class TestSetupsCreateFirstPage : BasePage<ViewModels.Interfaces.ITestSetupsCreateFirstViewModel>, IModalPage
+    public partial class TestSetupsCreateFirstPage : BasePage<LANLADOR.AppShell.ViewModels.Interfaces.ITestSetupsCreateFirstViewModel>, IModalPage
     {
         /// <summary>
         /// The page keeps the view model fetched once from the service locator, so ViewModel
         /// returns that same instance every time.
         /// </summary>
-        private readonly ViewModels.Interfaces.ITestSetupsCreateFirstViewModel _viewModel;
+        private readonly LANLADOR.AppShell.ViewModels.Interfaces.ITestSetupsCreateFirstViewModel _viewModel;
 
         public TestSetupsCreateFirstPage()
         {
@@ -24,10 +24,10 @@ namespace LANLADOR.AppShell.Views.XamarinForms.Pages
 
             // The view model is resolved after InitializeComponent, so anything in the markup that
             // reads ViewModel while loading gets null.
-            _viewModel = ServiceLocator.Current.GetInstance<ViewModels.Interfaces.ITestSetupsCreateFirstViewModel>();
+            _viewModel = ServiceLocator.Current.GetInstance<LANLADOR.AppShell.ViewModels.Interfaces.ITestSetupsCreateFirstViewModel>();
         }
 
-        public override ViewModels.Interfaces.ITestSetupsCreateFirstViewModel ViewModel
+        public override LANLADOR.AppShell.ViewModels.Interfaces.ITestSetupsCreateFirstViewModel ViewModel
         {
             get { return _viewModel; }
         }

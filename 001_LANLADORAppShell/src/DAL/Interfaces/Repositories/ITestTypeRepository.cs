@@ -1,0 +1,11 @@
+using LANLADOR.AppShell.DAL.DataStorage;
+
+namespace LANLADOR.AppShell.DAL.Interfaces.Repositories
+{
+    /// <summary>
+    /// Test types (OLTS, certification, ...).
+    /// </summary>
+    public interface ITestTypeRepository : IRepository<TestType>
+    {
+    }
+}
