@@ -1,5 +1,6 @@
 // Stands in for Xam.Plugin.Connectivity's Plugin.Connectivity.Abstractions.IConnectivity (the members the project calls).
 using System;
+using System.Collections.Generic;
 
 namespace Plugin.Connectivity.Abstractions
 {
@@ -10,9 +11,24 @@ namespace Plugin.Connectivity.Abstractions
         public bool IsConnected { get; set; }
     }
 
+    public enum ConnectionType
+    {
+        Cellular,
+        WiFi,
+        Desktop,
+        Wimax,
+        Other,
+        Bluetooth
+    }
+
     public interface IConnectivity : IDisposable
     {
         bool IsConnected { get; }
+
+        IEnumerable<ConnectionType> ConnectionTypes { get; }
+
+        /// <summary>Speeds of the connections that are up, in bits per second.</summary>
+        IEnumerable<UInt64> Bandwidths { get; }
 
         event ConnectivityChangedEventHandler ConnectivityChanged;
     }

@@ -115,6 +115,8 @@ namespace Gemini.Tests.AppShell
         private class Loopback : IConnectivity
         {
             public bool IsConnected => true;
+            public System.Collections.Generic.IEnumerable<ConnectionType> ConnectionTypes => new[] { ConnectionType.Other };
+            public System.Collections.Generic.IEnumerable<ulong> Bandwidths => new ulong[0];
             public event ConnectivityChangedEventHandler ConnectivityChanged { add { } remove { } }
             public void Dispose() { }
         }
