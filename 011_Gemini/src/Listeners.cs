@@ -15,7 +15,7 @@ namespace Gemini
 
     public delegate void OnDeviceIdFoundListener(IList<string> deviceIds);
 
-    public delegate void OnErrorListener(Exception exception);
+    // Error callbacks use Gemini.Olts.OnErrorListener, the one the OLTS clients take.
 
     public delegate void OnHardwareFoundListener(object hardware);
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using LANLADOR.AppShell.Services.Interfaces;
+using ILogger = LANLADOR.AppShell.Services.Interfaces.ILogger;
 using LANLADOR.Foundation.Common;
 using CommonServiceLocator;
 using GalaSoft.MvvmLight.Ioc;

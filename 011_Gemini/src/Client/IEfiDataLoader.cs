@@ -1,4 +1,3 @@
-using Gemini.Configuration;
 using Gemini.Models;
 
 namespace Gemini.Client

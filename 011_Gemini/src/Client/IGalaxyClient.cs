@@ -1,6 +1,5 @@
 using Gemini.Models.SerializationModels;
 using Gemini.Services;
-using Gemini.Services.Abstract;
 using Gemini.Sync;
 using Gemini.Shared;
 using System;

@@ -20,5 +20,9 @@ namespace Gemini.Client
             IsManagedException = isManagedException;
             Exception = exception;
         }
+
+        public LANLADORApiRequestFailedException(String message, Exception exception) : this(message, exception, false)
+        {
+        }
     }
 }

@@ -14,6 +14,7 @@ using GalaSoft.MvvmLight.Messaging;
 using Gemini.Services;
 using Gemini.ViewModels;
 using LANLADOR.AppShell.Services.Interfaces;
+using ILogger = LANLADOR.AppShell.Services.Interfaces.ILogger;
 
 namespace Gemini.Client
 {

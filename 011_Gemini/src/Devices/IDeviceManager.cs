@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using Gemini.Services.Abstract;
 using Gemini.Shared;
 
 namespace Gemini.Devices

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using Gemini.Models;
 using Gemini.Models.Constants;
 using Gemini.Olts;
-using Gemini.Services.Abstract;
 using Gemini.Shared;
 
 namespace Gemini.Devices

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Gemini.Contracts;
 using Gemini.Models.Constants;
 using Gemini.Olts;
 using Gemini.Services;
@@ -262,7 +261,7 @@ namespace Gemini.Devices
             // Two jumper keeps the measured length as reported and ignores calCordLength.
             if (referencingMethod == ReferencingMethod.TWO_JUMPER)
             {
-                _mpoTester.MeasureOltsTwoJumperReference(engine, polarity, direction, iorValues, wavelengths, OPMType.LANLADOR, (lossReferenceData, lengthReferenceData) =>
+                _mpoTester.MeasureOltsTwoJumperReference(engine, polarity, direction, iorValues, wavelengths, OPMType.Coupled, (lossReferenceData, lengthReferenceData) =>
                 {
                     referenceData.Loss = lossReferenceData;
                     referenceData.Length = lengthReferenceData;
@@ -276,7 +275,7 @@ namespace Gemini.Devices
             }
             else if (referencingMethod == ReferencingMethod.ONE_JUMPER_MPO_DCQ || referencingMethod == ReferencingMethod.ONE_JUMPER_MPO_DMM || referencingMethod == ReferencingMethod.ONE_JUMPER_MPO_DSM)
             {
-                _mpoTester.MeasureOltsThreeJumperReference(engine, polarity, direction, iorValues, wavelengths, OPMType.LANLADOR, (lossReferenceData, lengthReferenceData) =>
+                _mpoTester.MeasureOltsThreeJumperReference(engine, polarity, direction, iorValues, wavelengths, OPMType.Coupled, (lossReferenceData, lengthReferenceData) =>
                 {
                     referenceData.Loss = lossReferenceData;
 
@@ -298,7 +297,7 @@ namespace Gemini.Devices
             }
             else //THREE_JUMPER
             {
-                _mpoTester.MeasureOltsThreeJumperReference(engine, polarity, direction, iorValues, wavelengths, OPMType.LANLADOR, (lossReferenceData, lengthReferenceData) =>
+                _mpoTester.MeasureOltsThreeJumperReference(engine, polarity, direction, iorValues, wavelengths, OPMType.Coupled, (lossReferenceData, lengthReferenceData) =>
                 {
                     referenceData.Loss = lossReferenceData;
 
@@ -358,8 +357,8 @@ namespace Gemini.Devices
             RaiseTestBeganEvent(new TestBeganEventArgs("", projectName, fiberGroupName, "", 0, channelsToTest[0], channelsToTest.Count, engineIndex, polarity));
 
             
-            _mpoTester.PerformTests(engine, polarity.FoundationPolarity, channelsToTest, TestTypes.AllOltsRaw, direction,
-                iorValues, wavelengths, OPMType.LANLADOR, referenceData.Loss, referenceData.Length, null, null, projectName, fiberGroupName,
+            _mpoTester.PerformTests(engine, polarity.FoundationPolarity, channelsToTest, TestTypes.Olts | TestTypes.Length, direction,
+                iorValues, wavelengths, OPMType.Coupled, referenceData.Loss, referenceData.Length, null, null, projectName, fiberGroupName,
                 (mpoTestData, complete) =>
                 {
                     // Exceptions thrown by the caller's progress callbacks are caught and turned
@@ -544,14 +543,14 @@ namespace Gemini.Devices
         {
             var status = GetStatus(engine);
             // TESTING counts as connected, since a test needs a live connection.
-            return status == OLTSStates.CONNECTED || status == OLTSStates.TESTING;
+            return status == OLTSStates.Linked || status == OLTSStates.Testing;
         }
 
 
         public bool IsTesting(int engine)
         {
             var status = GetStatus(engine);
-            return status == OLTSStates.TESTING;
+            return status == OLTSStates.Testing;
         }
         
         #region Event Raisers

@@ -256,7 +256,7 @@ namespace Gemini.Devices
                 var engine = _engines[i];
                 // Every engine starts as Disconnected until the state-change listener reports
                 // otherwise.
-                _engineState[engine] = OLTSStates.Disconnected;
+                _engineState[engine] = OLTSStates.Searching;
                 // Copies the loop counter so the error callback logs the index for its own engine,
                 // not the final value of i.
                 var index = i;
@@ -312,7 +312,7 @@ namespace Gemini.Devices
         {
             var status = GetStatus(engine);
             // Testing counts as connected because a test needs an established link.
-            return status == OLTSStates.Ready || status == OLTSStates.Testing;
+            return status == OLTSStates.Linked || status == OLTSStates.Testing;
         }
 
         public bool IsTesting(int engine)
@@ -334,7 +334,7 @@ namespace Gemini.Devices
             };
 
             var iors = RefractiveIndexes.GetIorValues(fiberType, wavelengths);
-            _ioltsImplementation.MeasureOltsTwoJumperReference(ioltsEngine, direction, iors, wavelengths, OPMType.PPM,
+            _ioltsImplementation.MeasureOltsTwoJumperReference(ioltsEngine, direction, iors, wavelengths, OPMType.Coupled,
                 (lossReferenceData, lengthReferenceData) =>
                 {
                     referenceData.Loss = lossReferenceData;
@@ -363,8 +363,8 @@ namespace Gemini.Devices
 
 
             var selectedEngine = Engines[engineIndex];
-            if (selectedEngine.ModeType != 0 || ((selectedEngine.Port != PhysicalPorts.PCB) &&
-                                                 (selectedEngine.Port != PhysicalPorts.PCA)))
+            if (selectedEngine.ModeType != 0 || ((selectedEngine.Port != PhysicalPorts.RightCenter) &&
+                                                 (selectedEngine.Port != PhysicalPorts.LeftCenter)))
             {
                 throw new NotSupportedException("No suitable engine found.");
             }
@@ -380,7 +380,7 @@ namespace Gemini.Devices
 
             await activator.CleanSlateAysnc(cancellationTokenSource);
             await _ioltsImplementation.SetIsMainOrRemoteAsync(true, cancellationTokenSource);
-            await activator.ActivateEnginesAsync(new List<OLTSEngine>() {selectedEngine}, new List<int>() { OLT_DEFAULT_LINK_DELAY }, GeminiModes.BIDIRECTIONAL_SERVICE, cancellationTokenSource);
+            await activator.ActivateEnginesAsync(new List<OLTSEngine>() {selectedEngine}, new List<int>() { OLT_DEFAULT_LINK_DELAY }, GeminiModes.AutoTest, cancellationTokenSource);
 
             // Fixed half-second pause after activation before measuring.
             await Task.Delay(500);
@@ -392,7 +392,7 @@ namespace Gemini.Devices
             };
 
             var iors = RefractiveIndexes.GetIorValues(fiberType, wavelengths);
-            _ioltsImplementation.MeasureOltsSelfReference(ioltsEngine, direction, iors, wavelengths, OPMType.PPM,
+            _ioltsImplementation.MeasureOltsSelfReference(ioltsEngine, direction, iors, wavelengths, OPMType.Coupled,
                 (lossReferenceData, lengthReferenceData) =>
                 {
                     referenceData.Loss = lossReferenceData;
@@ -423,7 +423,7 @@ namespace Gemini.Devices
             };
 
             var iors = RefractiveIndexes.GetIorValues(fiberType, wavelengths);
-            _ioltsImplementation.MeasureOltsThreeJumperReference(ioltsEngine, direction, iors, wavelengths, OPMType.PPM,
+            _ioltsImplementation.MeasureOltsThreeJumperReference(ioltsEngine, direction, iors, wavelengths, OPMType.Coupled,
                 calCordLength, (lossReferenceData, lengthReferenceData) =>
                 {
                     referenceData.Loss = lossReferenceData;
@@ -465,7 +465,7 @@ namespace Gemini.Devices
             };
 
             var iors = RefractiveIndexes.GetIorValues(fiberType, wavelengths);
-            _ioltsImplementation.MeasureOltsThreeJumperReference(ioltsEngine, direction, iors, wavelengths, OPMType.PPM,
+            _ioltsImplementation.MeasureOltsThreeJumperReference(ioltsEngine, direction, iors, wavelengths, OPMType.Coupled,
                 calCordLength, (lossReferenceData, lengthReferenceData) =>
                 {
                     referenceData.Loss = lossReferenceData;
@@ -503,7 +503,7 @@ namespace Gemini.Devices
             foreach (var engine in Engines)
             {
                 singleMain |= engine.ModeType == 0;
-                singleRemote |= engine.ModeType == EngineModeType.STANDALONE_BIDIRECTIONAL;
+                singleRemote |= engine.ModeType == EngineModeType.MULTIMODE;
             }
 
             // The unit counts as dual only when it has at least one mode type 0 engine and at
@@ -515,18 +515,18 @@ namespace Gemini.Devices
             {
                 centerPorts = new List<PhysicalPorts>();
 
-                centerPorts.Add(engineIndex <= 0 ? PhysicalPorts.PCA : PhysicalPorts.PCB);
+                centerPorts.Add(engineIndex <= 0 ? PhysicalPorts.LeftCenter : PhysicalPorts.RightCenter);
             }
             else
             {
                 // is a dual engine model
                 centerPorts = new List<PhysicalPorts>(); // meaning PCA or PCB
-                centerPorts.Add(PhysicalPorts.PCA);
-                centerPorts.Add(PhysicalPorts.PCB);
+                centerPorts.Add(PhysicalPorts.LeftCenter);
+                centerPorts.Add(PhysicalPorts.RightCenter);
 
             }
                 
-            var selectedEngine = Engines.FirstOrDefault(engine => engine.ModeType == EngineModeType.STANDALONE_BIDIRECTIONAL && centerPorts.Contains(engine.Port));
+            var selectedEngine = Engines.FirstOrDefault(engine => engine.ModeType == EngineModeType.MULTIMODE && centerPorts.Contains(engine.Port));
             var activator = _ioltsImplementation as IEngineActivatorAsync;
 
             if (selectedEngine == null || activator == null)
@@ -538,15 +538,15 @@ namespace Gemini.Devices
 
             await activator.CleanSlateAysnc(cancellationTokenSource);
             await _ioltsImplementation.SetIsMainOrRemoteAsync(true, cancellationTokenSource);
-            await activator.ActivateEnginesAsync(new List<OLTSEngine>() { selectedEngine }, new List<int>() { OLT_DEFAULT_LINK_DELAY }, GeminiModes.BIDIRECTIONAL_SERVICE, cancellationTokenSource);
+            await activator.ActivateEnginesAsync(new List<OLTSEngine>() { selectedEngine }, new List<int>() { OLT_DEFAULT_LINK_DELAY }, GeminiModes.AutoTest, cancellationTokenSource);
             await this.WaitForLink(GeminiEngineUtility.GetEngineIndex(selectedEngine.Port));
             // Signals the caller that the link is up and measuring is about to begin.
             listener?.Invoke();
 
-            const TestTypes testTypes = TestTypes.OpticalLoss | TestTypes.OpticalLength;
+            const TestTypes testTypes = TestTypes.Olts | TestTypes.Length;
             // The index of refraction is fixed at 1.47 for this step, whatever the fiber type.
             return await _ioltsImplementation.PerformTestsAsync(selectedEngine, testTypes, TestDirections.Bidirectional, new List<double>() { 1.47 },
-                selectedEngine.Wavelengths, OPMType.PPM, null, null, null, null, cancellationTokenSource);
+                selectedEngine.Wavelengths, OPMType.Coupled, null, null, null, null, cancellationTokenSource);
         }
 
         /// <summary>
@@ -571,7 +571,7 @@ namespace Gemini.Devices
             foreach (var engineIndex1 in Engines)
             {
                 singleMain |= engineIndex1.ModeType == 0;
-                singleRemote |= engineIndex1.ModeType == EngineModeType.STANDALONE_BIDIRECTIONAL;
+                singleRemote |= engineIndex1.ModeType == EngineModeType.MULTIMODE;
             }
 
             dual = singleRemote && singleMain;
@@ -581,19 +581,19 @@ namespace Gemini.Devices
             {
                 endPorts = new List<PhysicalPorts>();
 
-                endPorts.Add(engineIndex <= 0 ? PhysicalPorts.OLT2 : PhysicalPorts.OLT5);
+                endPorts.Add(engineIndex <= 0 ? PhysicalPorts.Left : PhysicalPorts.Right);
             }
             else
             {
                 // is a dual engine model
                 endPorts = new List<PhysicalPorts>(); // meaning OLT2 or OLT5
-                endPorts.Add(PhysicalPorts.OLT2);
-                endPorts.Add(PhysicalPorts.OLT5);
+                endPorts.Add(PhysicalPorts.Left);
+                endPorts.Add(PhysicalPorts.Right);
             }
 
             var selectedEngine =
                 Engines.FirstOrDefault(
-                    engine =>  engine.ModeType == EngineModeType.STANDALONE_BIDIRECTIONAL && endPorts.Contains(engine.Port));
+                    engine =>  engine.ModeType == EngineModeType.MULTIMODE && endPorts.Contains(engine.Port));
             var activator = _ioltsImplementation as IEngineActivatorAsync;
 
             if (selectedEngine == null || activator == null)
@@ -605,13 +605,13 @@ namespace Gemini.Devices
 
             await activator.CleanSlateAysnc(cancellationTokenSource);
             await _ioltsImplementation.SetIsMainOrRemoteAsync(true, cancellationTokenSource);
-            await activator.ActivateEnginesAsync(new List<OLTSEngine>() { selectedEngine }, new List<int>() { OLT_DEFAULT_LINK_DELAY }, GeminiModes.BIDIRECTIONAL_SERVICE, cancellationTokenSource);
+            await activator.ActivateEnginesAsync(new List<OLTSEngine>() { selectedEngine }, new List<int>() { OLT_DEFAULT_LINK_DELAY }, GeminiModes.AutoTest, cancellationTokenSource);
             await this.WaitForLink(GeminiEngineUtility.GetEngineIndex(selectedEngine.Port));
             listener?.Invoke();
 
-            const TestTypes testTypes = TestTypes.OpticalLoss | TestTypes.OpticalLength;
+            const TestTypes testTypes = TestTypes.Olts | TestTypes.Length;
             return await _ioltsImplementation.PerformTestsAsync(selectedEngine, testTypes, TestDirections.Bidirectional, new List<double>() { 1.47 },
-                selectedEngine.Wavelengths, OPMType.PPM, null, null, null, null, cancellationTokenSource);
+                selectedEngine.Wavelengths, OPMType.Coupled, null, null, null, null, cancellationTokenSource);
         }
 
         /// <summary>
@@ -628,7 +628,7 @@ namespace Gemini.Devices
             foreach (var engine in Engines)
             {
                 singleMain |= engine.ModeType == 0;
-                singleRemote |= engine.ModeType == EngineModeType.STANDALONE_BIDIRECTIONAL;
+                singleRemote |= engine.ModeType == EngineModeType.MULTIMODE;
             }
 
             dual = singleRemote && singleMain;
@@ -638,14 +638,14 @@ namespace Gemini.Devices
             {
                 centerPorts = new List<PhysicalPorts>();
 
-                centerPorts.Add(engineIndex <= 0 ? PhysicalPorts.PCA : PhysicalPorts.PCB);
+                centerPorts.Add(engineIndex <= 0 ? PhysicalPorts.LeftCenter : PhysicalPorts.RightCenter);
             }
             else
             {
                 // is a dual engine model
                 centerPorts = new List<PhysicalPorts>(); // meaning PCA or PCB
-                centerPorts.Add(PhysicalPorts.PCA);
-                centerPorts.Add(PhysicalPorts.PCB);
+                centerPorts.Add(PhysicalPorts.LeftCenter);
+                centerPorts.Add(PhysicalPorts.RightCenter);
 
             }
 
@@ -663,13 +663,13 @@ namespace Gemini.Devices
 
             await activator.CleanSlateAysnc(cancellationTokenSource);
             await _ioltsImplementation.SetIsMainOrRemoteAsync(true, cancellationTokenSource);
-            await activator.ActivateEnginesAsync(new List<OLTSEngine>() { selectedEngine }, new List<int>() { OLT_DEFAULT_LINK_DELAY }, GeminiModes.BIDIRECTIONAL_SERVICE, cancellationTokenSource);
+            await activator.ActivateEnginesAsync(new List<OLTSEngine>() { selectedEngine }, new List<int>() { OLT_DEFAULT_LINK_DELAY }, GeminiModes.AutoTest, cancellationTokenSource);
             await this.WaitForLink(GeminiEngineUtility.GetEngineIndex(selectedEngine.Port));
             listener?.Invoke();
 
-            const TestTypes testTypes = TestTypes.OpticalLoss | TestTypes.OpticalLength;
+            const TestTypes testTypes = TestTypes.Olts | TestTypes.Length;
             return await _ioltsImplementation.PerformTestsAsync(selectedEngine, testTypes, TestDirections.Bidirectional, new List<double>() { 1.47 },
-                selectedEngine.Wavelengths, OPMType.PPM, null, null, null, null, cancellationTokenSource);
+                selectedEngine.Wavelengths, OPMType.Coupled, null, null, null, null, cancellationTokenSource);
         }
 
         public async Task<IList<object>> SingleEngineSM1JumperReferencingStep2(IsMeasuringListener listener,
@@ -691,7 +691,7 @@ namespace Gemini.Devices
             foreach (var engine in Engines)
             {
                 singleMain |= engine.ModeType == 0;
-                singleRemote |= engine.ModeType == EngineModeType.STANDALONE_BIDIRECTIONAL;
+                singleRemote |= engine.ModeType == EngineModeType.MULTIMODE;
             }
 
             dual = singleRemote && singleMain;
@@ -701,14 +701,14 @@ namespace Gemini.Devices
             {
                 endPorts = new List<PhysicalPorts>();
 
-                endPorts.Add(engineIndex <= 0 ? PhysicalPorts.OLT2 : PhysicalPorts.OLT5);
+                endPorts.Add(engineIndex <= 0 ? PhysicalPorts.Left : PhysicalPorts.Right);
             }
             else
             {
                 // is a dual engine model
                 endPorts = new List<PhysicalPorts>(); // meaning OLT2 or OLT5
-                endPorts.Add(PhysicalPorts.OLT2);
-                endPorts.Add(PhysicalPorts.OLT5);
+                endPorts.Add(PhysicalPorts.Left);
+                endPorts.Add(PhysicalPorts.Right);
             }
 
             var selectedEngine =
@@ -725,13 +725,13 @@ namespace Gemini.Devices
 
             await activator.CleanSlateAysnc(cancellationTokenSource);
             await _ioltsImplementation.SetIsMainOrRemoteAsync(true, cancellationTokenSource);
-            await activator.ActivateEnginesAsync(new List<OLTSEngine>() { selectedEngine }, new List<int>() { OLT_DEFAULT_LINK_DELAY }, GeminiModes.BIDIRECTIONAL_SERVICE, cancellationTokenSource);
+            await activator.ActivateEnginesAsync(new List<OLTSEngine>() { selectedEngine }, new List<int>() { OLT_DEFAULT_LINK_DELAY }, GeminiModes.AutoTest, cancellationTokenSource);
             await this.WaitForLink(GeminiEngineUtility.GetEngineIndex(selectedEngine.Port));
             listener?.Invoke();
 
-            const TestTypes testTypes = TestTypes.OpticalLoss | TestTypes.OpticalLength;
+            const TestTypes testTypes = TestTypes.Olts | TestTypes.Length;
             return await _ioltsImplementation.PerformTestsAsync(selectedEngine, testTypes, TestDirections.Bidirectional, new List<double>() { 1.47 },
-                selectedEngine.Wavelengths, OPMType.PPM, null, null, null, null, cancellationTokenSource);
+                selectedEngine.Wavelengths, OPMType.Coupled, null, null, null, null, cancellationTokenSource);
         }
 
         /// <summary>
@@ -741,7 +741,7 @@ namespace Gemini.Devices
             TestDirections direction)
         {
             var tcs = new TaskCompletionSource<OltsReferenceData>();
-            var engineIndex = GeminiEngineUtility.GetEngineIndex(PhysicalPorts.PCA);
+            var engineIndex = GeminiEngineUtility.GetEngineIndex(PhysicalPorts.LeftCenter);
             var ioltsEngine = _engines[engineIndex];
             var wavelengths = _wavelengths[ioltsEngine];
             var iors = RefractiveIndexes.GetIorValues(fiberType, wavelengths);
@@ -773,7 +773,7 @@ namespace Gemini.Devices
             TestDirections direction, OltsReferenceData stepOneData)
         {
             var tcs = new TaskCompletionSource<OltsReferenceData>();
-            var engineIndex = GeminiEngineUtility.GetEngineIndex(PhysicalPorts.PCA);
+            var engineIndex = GeminiEngineUtility.GetEngineIndex(PhysicalPorts.LeftCenter);
             var ioltsEngine = _engines[engineIndex];
             var wavelengths = _wavelengths[ioltsEngine];
             var iors = RefractiveIndexes.GetIorValues(fiberType, wavelengths);
@@ -807,14 +807,14 @@ namespace Gemini.Devices
             TestDirections direction, OltsReferenceData stepTwoData)
         {
             var tcs = new TaskCompletionSource<Dictionary<int, OltsReferenceData>>();
-            var leftEngineIndex = GeminiEngineUtility.GetEngineIndex(PhysicalPorts.OLT2);
+            var leftEngineIndex = GeminiEngineUtility.GetEngineIndex(PhysicalPorts.Left);
             var ioltsEngine1 = _engines[leftEngineIndex];
             var wavelengths1 = _wavelengths[ioltsEngine1];
             // Shared by both callbacks to track which engines have finished; access goes through a
             // lock.
             var resultComplete = new Dictionary<int, int>(2);
 
-            var rightEngineIndex = GeminiEngineUtility.GetEngineIndex(PhysicalPorts.OLT5);
+            var rightEngineIndex = GeminiEngineUtility.GetEngineIndex(PhysicalPorts.Right);
             var ioltsEngine = _engines[rightEngineIndex];
             var wavelengths = _wavelengths[ioltsEngine];
             var iors = RefractiveIndexes.GetIorValues(fiberType, wavelengths);
@@ -1002,8 +1002,8 @@ namespace Gemini.Devices
             {
                 // Add throws if the same engine reports twice.
                 resultComplete.Add(engineIndex, engineIndex);
-                var leftEngineIndex = GeminiEngineUtility.GetEngineIndex(PhysicalPorts.OLT2);
-                var rightEngineIndex = GeminiEngineUtility.GetEngineIndex(PhysicalPorts.OLT5);
+                var leftEngineIndex = GeminiEngineUtility.GetEngineIndex(PhysicalPorts.Left);
+                var rightEngineIndex = GeminiEngineUtility.GetEngineIndex(PhysicalPorts.Right);
                 shouldSetValue = resultComplete.ContainsKey(leftEngineIndex) &&
                                  resultComplete.ContainsKey(rightEngineIndex);
             }
@@ -1040,7 +1040,7 @@ namespace Gemini.Devices
             // and the reference types will be re-run for them.
             // retestall needs to specify the return types it's making `TestTypes.OpticalLength`, for example, 
             // in order to get correct un-cached results back from the OLTS.
-            if (testTypes.HasFlag(TestTypes.OpticalLoss)) { testTypes = testTypes | TestTypes.OpticalLength; }
+            if (testTypes.HasFlag(TestTypes.Olts)) { testTypes = testTypes | TestTypes.Length; }
 
             var ioltsEngine = _engines[engineIndex];
             var wavelengths = _wavelengths[ioltsEngine];
@@ -1077,14 +1077,14 @@ namespace Gemini.Devices
                 foreach (var selfRef in selfRefData.SelfReferenceData)
                 {
                     var wavelength = WavelengthToIndexMap.GetWavelengthForIndex(selfRef.Wavelength);
-                    var selfRefKey = GeminiReferenceUtility.MakeOltsRefKey(ioltsEngine, OPMType.PPM,
+                    var selfRefKey = GeminiReferenceUtility.MakeOltsRefKey(ioltsEngine, OPMType.Coupled,
                         TestDirections.RemoteToMain, wavelength);
                     var newSelfRefPowertestData = new PowerTestData
                     {
                         PowerMeasurement = selfRef.Result,
                         TestDirection = TestDirections.RemoteToMain,
                         Wavelength = wavelength,
-                        OpmType = OPMType.PPM
+                        OpmType = OPMType.Coupled
                     };
                     // Remove and then Add replaces any existing entry without a duplicate-key
                     // exception.
@@ -1150,7 +1150,7 @@ namespace Gemini.Devices
             OLTSResult oLTSResults = null;
 
             _logger.Info("OLTSDevice - Calling Iolts.PerformTests");
-            _ioltsImplementation.PerformTests(ioltsEngine, testTypes, direction, iors, wavelengths, OPMType.PPM,
+            _ioltsImplementation.PerformTests(ioltsEngine, testTypes, direction, iors, wavelengths, OPMType.Coupled,
                 referenceData.Loss, referenceData.Length, referenceData.MinOrlLoss, referenceData.MaxOrlLoss,
                 results =>
                 {
@@ -1168,7 +1168,7 @@ namespace Gemini.Devices
                     if (oLTSResults.LengthMeasurement.Length < 0)
                         oLTSResults.LengthMeasurement.Length = 0;
 
-                    if ((testTypes & TestTypes.OpticalReturnLoss) == TestTypes.OpticalReturnLoss)
+                    if ((testTypes & TestTypes.Orl) == TestTypes.Orl)
                     {
                         if ((direction == TestDirections.Bidirectional) || (direction == TestDirections.RemoteToMain))
                         {
@@ -1297,7 +1297,7 @@ namespace Gemini.Devices
             IEnumerable<TestMethod> testMethods = null)
         {
             return RunOltsTestsAsync(engineIndex, fiberType, direction,
-                TestTypes.OpticalLoss | TestTypes.OpticalLength,
+                TestTypes.Olts | TestTypes.Length,
                 testMethods);
         }
 
@@ -1988,12 +1988,12 @@ namespace Gemini.Devices
 
         public Task<bool> WaitForLink(int engine)
         {
-            return WaitForLinkStatus(engine, OLTSStates.Ready);
+            return WaitForLinkStatus(engine, OLTSStates.Linked);
         }
 
         public Task<bool> WaitForUnlink(int engine)
         {
-            return WaitForLinkStatus(engine, OLTSStates.Disconnected);
+            return WaitForLinkStatus(engine, OLTSStates.Searching);
         }
 
         public Task<bool> RequestRemoteTestFiber(int engineIndex, string fiberGroup, long fiber)
@@ -2241,7 +2241,7 @@ namespace Gemini.Devices
 
             var olTSEngine = _engines[engine];
             ((EmulatedOLTS) _ioltsImplementation).FireOnStateChanged(
-                connected ? OLTSStates.Ready : OLTSStates.Disconnected, olTSEngine, null);
+                connected ? OLTSStates.Linked : OLTSStates.Searching, olTSEngine, null);
         }
 
         private void InitMessageSimulator()

@@ -194,6 +194,25 @@ namespace Gemini.Devices
             }
         }
 
+        /// <summary>
+        /// Drops the references of one engine. With continuous archiving on, the archive is read
+        /// first and then rewritten from the engines that remain, so the cleared ones are not
+        /// reloaded.
+        /// </summary>
+        public void ClearReferenceData(int engineIndex)
+        {
+            if (ContinuouslyArchive)
+            {
+                LoadReferencesFromArchive();
+            }
+            ReferenceDictionary.Remove(engineIndex);
+            if (ContinuouslyArchive)
+            {
+                ReferenceSerializerInstance.ClearArchive();
+                SaveReferencesToArchive();
+            }
+        }
+
         public void ClearReferences(bool clearArchive)
         {
             // Keys are copied to an array first because removing entries while enumerating the

@@ -5,7 +5,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using static Gemini.Models.OwnerType;
 
 namespace Gemini.Models
 {

@@ -2,7 +2,6 @@ using Gemini.Models.Constants;
 using Gemini.Shared;
 using System;
 using System.Linq;
-using static Gemini.Models.OwnerType;
 
 namespace Gemini.Models
 {

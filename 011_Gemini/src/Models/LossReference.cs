@@ -1,7 +1,6 @@
 using Gemini.Shared;
 using System;
 using System.Linq;
-using static Gemini.Models.OwnerType;
 
 namespace Gemini.Models
 {

@@ -1,7 +1,7 @@
 using Gemini.Shared;
 using System.Collections.Generic;
 
-namespace Gemini.Services
+namespace Gemini.Shared
 {
     /// <summary>
     /// Interface for reference serializers.

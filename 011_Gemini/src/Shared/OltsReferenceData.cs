@@ -704,7 +704,7 @@ namespace Gemini.Shared
         /// <returns></returns>
         public bool SupportsTestTypes(TestTypes testTypes)
         {
-            if ((testTypes & TestTypes.LENGTH) != 0)
+            if ((testTypes & TestTypes.Length) != 0)
             {
                 if (Length == null || Length.Count == 0)
                 {
@@ -712,7 +712,7 @@ namespace Gemini.Shared
                 }
             }
 
-            if ((testTypes & TestTypes.ORL) != 0)
+            if ((testTypes & TestTypes.Orl) != 0)
             {
                 if (MinOrlLoss == null || MinOrlLoss.Count == 0)
                 {
@@ -720,7 +720,7 @@ namespace Gemini.Shared
                 }
             }
 
-            if ((testTypes & TestTypes.ORL) != 0)
+            if ((testTypes & TestTypes.Orl) != 0)
             {
                 if (MaxOrlLoss == null || MaxOrlLoss.Count == 0)
                 {
@@ -729,7 +729,7 @@ namespace Gemini.Shared
             }
 
             // For LOSS only a null dictionary fails; an empty Loss still passes this check.
-            if ((testTypes & TestTypes.LOSS) != 0)
+            if ((testTypes & TestTypes.Olts) != 0)
             {
                 if (Loss == null)
                 {

@@ -124,7 +124,7 @@ namespace Gemini.Shared
                 {
                     if (t == null)
                     {
-                        Logger.GetLogger().Log("Null test method in BuildReferenceDataForTests. This should never happen");
+                        LANLADOR.Foundation.Common.Logger.GetLogger().Log("Null test method in BuildReferenceDataForTests. This should never happen");
                         continue;
                     }
                     if (!t.IsSupportedBy(r.GetReferencingMethods()))
@@ -159,11 +159,11 @@ namespace Gemini.Shared
             var refList = references.ToList();
 
             // Both LOSS_REF and REF flags select the loss reference.
-            if ((testTypes & TestTypes.LOSS_REF) != 0 || (testTypes & TestTypes.REF) != 0)
+            if ((testTypes & TestTypes.Olts) != 0 || (testTypes & TestTypes.Length) != 0)
             {
                 lossRef = refList.GetLossReference();
             }
-            if ((testTypes & TestTypes.ORL_REF) != 0)
+            if ((testTypes & TestTypes.Orl) != 0)
             {
                 orlRef = refList.GetOrlReference();
             }

@@ -76,6 +76,13 @@ namespace Gemini.Shared
         public string Message { get; private set; }
     }
 
+    /// <summary>
+    /// Raised when a running test is cancelled.
+    /// </summary>
+    public class TestCancelledEventArgs : EventArgs
+    {
+    }
+
     public class EngineStateEventArgs : EventArgs
     {
         public EngineStateEventArgs(int engineIndex, OLTSStates engineState)

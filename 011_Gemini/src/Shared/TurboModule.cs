@@ -66,7 +66,7 @@ namespace Gemini.Shared
             else
             {
                 this.SerialNumber = SerialNumberUtility.GetDefaultTurboOltsModuleSerialNumber(); 
-                Logger.GetLogger().Log("Warning: uncalibrated Turbo OLTS module detected.  Will use default serial # {0}", SerialNumber);
+                LANLADOR.Foundation.Common.Logger.GetLogger().Log("Warning: uncalibrated Turbo OLTS module detected.  Will use default serial # {0}", SerialNumber);
             }
             if (!string.IsNullOrEmpty(source.TransmitBoardVersion))
             {

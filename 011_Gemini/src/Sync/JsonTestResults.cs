@@ -4,7 +4,6 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using static Gemini.Models.OwnerType;
 
 namespace Gemini.Sync
 {

@@ -11,9 +11,9 @@ namespace Gemini.Models.Constants
     /// </summary>
     public class Direction
     {
-        public static readonly Direction MAIN2REMOTE = new Direction("Unidirectional", TranslationKeys.Key.TRANSLATION_DIRECTION_M2R, TestDirections.MAIN_TO_REMOTE);
-        public static readonly Direction REMOTE2MAIN = new Direction("RemoteToMain", TranslationKeys.Key.TRANSLATION_DIRECTION_R2M, TestDirections.REMOTE_TO_MAIN);
-        public static readonly Direction BIDIRECTIONAL = new Direction("Bidirectional", TranslationKeys.Key.TRANSLATION_DIRECTION_BI, TestDirections.BIDIRECTIONAL);
+        public static readonly Direction MAIN2REMOTE = new Direction("Unidirectional", TranslationKeys.Key.TRANSLATION_DIRECTION_M2R, TestDirections.MainToRemote);
+        public static readonly Direction REMOTE2MAIN = new Direction("RemoteToMain", TranslationKeys.Key.TRANSLATION_DIRECTION_R2M, TestDirections.RemoteToMain);
+        public static readonly Direction BIDIRECTIONAL = new Direction("Bidirectional", TranslationKeys.Key.TRANSLATION_DIRECTION_BI, TestDirections.Bidirectional);
 
         /// <summary>
         /// REMOTE2MAIN is left out of Values, so ForId never returns it, and a stored

@@ -68,7 +68,7 @@ namespace Gemini.Models.Constants
         {
             if (this == NONE)
             {
-                return _translator.GetText(Shared.TranslationKeys.Key.TRANSLATION_NONE);
+                return _translator.GetText(TranslationKeys.Key.TRANSLATION_NONE);
             }
             else
             {

@@ -75,15 +75,15 @@ namespace Gemini.Models.Constants
         #region public values
 
         // Values
-        public static readonly MpoPolarity NONE = new MpoPolarity("None", TranslationKeys.Key.TRANSLATION_NONE, MPOPolarity.NONE);
-        public static readonly MpoPolarity UNKNOWN = new MpoPolarity("Unknown", TranslationKeys.Key.TRANSLATION_MPO_POLARITY_UNKNOWN, MPOPolarity.UNKNOWN_POL);
-        public static readonly MpoPolarity UNIVERSAL = new MpoPolarity("Universal", TranslationKeys.Key.TRANSLATION_MPO_POLARITY_UNKNOWN, MPOPolarity.UNIVERSAL);
-        public static readonly MpoPolarity CUSTOM = new MpoPolarity("Custom", TranslationKeys.Key.TRANSLATION_MPO_POLARITY_CUSTOM, MPOPolarity.A);
+        public static readonly MpoPolarity NONE = new MpoPolarity("None", TranslationKeys.Key.TRANSLATION_NONE, MPOPolarity.None);
+        public static readonly MpoPolarity UNKNOWN = new MpoPolarity("Unknown", TranslationKeys.Key.TRANSLATION_MPO_POLARITY_UNKNOWN, MPOPolarity.Unknown);
+        public static readonly MpoPolarity UNIVERSAL = new MpoPolarity("Universal", TranslationKeys.Key.TRANSLATION_MPO_POLARITY_UNKNOWN, MPOPolarity.CorningUniversal);
+        public static readonly MpoPolarity CUSTOM = new MpoPolarity("Custom", TranslationKeys.Key.TRANSLATION_MPO_POLARITY_CUSTOM, MPOPolarity.MethodA);
 
-        public static readonly MpoPolarity A = new MpoPolarity("A",TranslationKeys.Key.TRANSLATION_MPO_POLARITY_A, MPOPolarity.A);
-        public static readonly MpoPolarity B = new MpoPolarity("B", TranslationKeys.Key.TRANSLATION_MPO_POLARITY_B, MPOPolarity.B);
-        public static readonly MpoPolarity C = new MpoPolarity("C", TranslationKeys.Key.TRANSLATION_MPO_POLARITY_C, MPOPolarity.C);
-        public static readonly MpoPolarity Base8 = new MpoPolarity("Base8", TranslationKeys.Key.TRANSLATION_MPO_POLARITY_BASE8POLA, MPOPolarity.BASE8);
+        public static readonly MpoPolarity A = new MpoPolarity("A",TranslationKeys.Key.TRANSLATION_MPO_POLARITY_A, MPOPolarity.MethodA);
+        public static readonly MpoPolarity B = new MpoPolarity("B", TranslationKeys.Key.TRANSLATION_MPO_POLARITY_B, MPOPolarity.MethodB);
+        public static readonly MpoPolarity C = new MpoPolarity("C", TranslationKeys.Key.TRANSLATION_MPO_POLARITY_C, MPOPolarity.MethodC);
+        public static readonly MpoPolarity Base8 = new MpoPolarity("Base8", TranslationKeys.Key.TRANSLATION_MPO_POLARITY_BASE8POLA, MPOPolarity.Base8);
 
         // Constants
         public static readonly List<MpoPolarity> Values = new List<MpoPolarity> {NONE, CUSTOM};

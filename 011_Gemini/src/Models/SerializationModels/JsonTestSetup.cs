@@ -104,7 +104,7 @@ namespace Gemini.Models.SerializationModels
             result.OrlLimitId = orlLimitId;
             if (!string.IsNullOrEmpty(fiberMode))
             {
-                result.FiberMode = Constants.FiberMode.ForId(fiberMode);
+                result.FiberMode = FiberMode.ForId(fiberMode);
             }
 
             if (!string.IsNullOrEmpty(rule))

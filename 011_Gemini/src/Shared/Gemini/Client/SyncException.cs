@@ -1,6 +1,6 @@
 using System;
 
-namespace Gemini.Shared.Gemini.Client
+namespace Gemini.Client
 {
     /// <summary>
     /// Sync failure; Content may hold the related payload and is null by default.
