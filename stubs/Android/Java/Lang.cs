@@ -7,8 +7,20 @@ using System.Reflection;
 namespace Java.Lang
 {
     /// <summary>Base of every Android peer object. Disposing releases nothing here.</summary>
-    public class Object : IDisposable
+    public partial class Object : IDisposable
     {
+        public Object()
+        {
+        }
+
+        /// <summary>The constructor the runtime uses to wrap a Java instance; there is no Java side here.</summary>
+        public Object(IntPtr handle, Android.Runtime.JniHandleOwnership transfer)
+        {
+            Handle = handle;
+        }
+
+        public IntPtr Handle { get; private set; }
+
         public Class Class
         {
             get { return new Class(GetType()); }

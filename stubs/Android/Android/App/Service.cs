@@ -4,7 +4,7 @@ using Android.OS;
 
 namespace Android.App
 {
-    public abstract class Service : ContextWrapper
+    public abstract partial class Service : ContextWrapper
     {
         public abstract IBinder OnBind(Intent intent);
     }

@@ -8,8 +8,16 @@ using Android.OS;
 
 namespace Android.Content
 {
-    public abstract class Context : Java.Lang.Object
+    public abstract partial class Context : Java.Lang.Object
     {
+        protected Context()
+        {
+        }
+
+        protected Context(System.IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer)
+        {
+        }
+
         public const string UsbService = "usb";
 
         private static readonly object s_receiversLock = new object();
@@ -96,7 +104,14 @@ namespace Android.Content
         }
     }
 
-    public class ContextWrapper : Context
+    public partial class ContextWrapper : Context
     {
+        public ContextWrapper()
+        {
+        }
+
+        public ContextWrapper(System.IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer)
+        {
+        }
     }
 }

@@ -5,6 +5,14 @@ using System.IO;
 
 namespace Android.Runtime
 {
+    public enum JniHandleOwnership
+    {
+        DoNotTransfer = 0,
+        TransferLocalRef = 1,
+        DoNotRegister = 16,
+        TransferGlobalRef = 2,
+    }
+
     public static class ResourceIdManager
     {
         /// <summary>Library ids are final as generated here, so there is nothing to update.</summary>

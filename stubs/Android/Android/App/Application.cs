@@ -1,0 +1,25 @@
+// Stands in for Mono.Android's Android.App.Application: the app's process-wide context, created once by the
+// host before the first activity.
+using Android.Content;
+
+namespace Android.App
+{
+    public partial class Application : ContextWrapper
+    {
+        public Application()
+        {
+        }
+
+        public Application(System.IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer)
+        {
+        }
+
+        public virtual void OnCreate()
+        {
+        }
+
+        public virtual void OnTerminate()
+        {
+        }
+    }
+}
