@@ -36,6 +36,21 @@ namespace Android.Content
             }
         }
 
+        public virtual Android.Content.Res.Resources Resources
+        {
+            get { return Android.Content.Res.Resources.System; }
+        }
+
+        public string GetString(int resId)
+        {
+            return Resources.GetString(resId);
+        }
+
+        public string GetString(int resId, params Java.Lang.Object[] formatArgs)
+        {
+            return Resources.GetString(resId, formatArgs);
+        }
+
         public virtual Java.Lang.Object GetSystemService(string name)
         {
             switch (name)
