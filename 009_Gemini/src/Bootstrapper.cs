@@ -296,7 +296,7 @@ namespace Gemini
         {
             var licensingManager = _container.GetInstance<LicensingManager>();
 
-            licensingManager.ProcessLicense(Licenses.LifestarUptimeOptical);
+            licensingManager.ProcessLicense(Licenses.Basic);
         }
         private void ConfigureRogue()
         {

@@ -227,7 +227,7 @@ namespace Gemini.Activities
         public async void OnTouchCloudButtonAsync(View view)
         {
             // if no network available, menu should tell user they need one
-            if (ViewModel.NetworkConnectionState != NetworkStateEnum.ConnectedToNetwork)
+            if (ViewModel.NetworkConnectionState != NetworkStateEnum.NetworkAvailable)
             {
                 ViewModel.TellUserToConnectToNetwork(this);
                 return;
@@ -236,16 +236,16 @@ namespace Gemini.Activities
             // initiate miteto logout or inform of statuses when requesting a login
             switch (ViewModel.CloudConnectionState)
             {
-                case CloudConnectionStateEnum.NotLoggedIn:
+                case CloudConnectionStateEnum.Offline:
                     // next screen will present miteto login page
                     ViewModel.ShowMitetoLoginScreen(this);
                     break;
 
-                case CloudConnectionStateEnum.LoginInProgress:
+                case CloudConnectionStateEnum.LoggingOut:
                     Toast.MakeText(this, Resource.String.login_in_progress_message, ToastLength.Long).Show();
                     break;
 
-                case CloudConnectionStateEnum.LoggedIn:
+                case CloudConnectionStateEnum.Online:
                     // Sign-out is the default. Only the sync dialog can veto it, and it is asked
                     // only when VerifySyncBeforeLogout returns true.
                     var doLogout = true;
@@ -277,7 +277,7 @@ namespace Gemini.Activities
 	    
 			switch (ViewModel.CloudConnectionState)
 			{
-				case CloudConnectionStateEnum.WaitingForNetwork:
+				case CloudConnectionStateEnum.Paused:
 					cloudConnectionStatus = GetString(Resource.String.waiting_for_network);
                     enableCloudConnect = false;
 				    // An alpha of 122 on the 0–255 scale draws the icon at about half opacity.
@@ -285,16 +285,16 @@ namespace Gemini.Activities
 				    imageAlpha = 122;
                     break;
 
-				case CloudConnectionStateEnum.NotLoggedIn:
+				case CloudConnectionStateEnum.Offline:
 					cloudConnectionStatus = GetString(Resource.String.cloud_not_connected);
 				    signedIn = false;
                     break;
 
-				case CloudConnectionStateEnum.LoggedIn:
+				case CloudConnectionStateEnum.Online:
 					cloudConnectionStatus = GetString(Resource.String.cloud_connected);
                     break;
 
-			    case CloudConnectionStateEnum.LoginInProgress:
+			    case CloudConnectionStateEnum.LoggingOut:
 			        // Login in progress reuses the connected label and the "on" icon. It differs
 			        // from logged in only by being dimmed and disabled.
 			        cloudConnectionStatus = GetString(Resource.String.cloud_connected);
@@ -316,8 +316,8 @@ namespace Gemini.Activities
 
 		    // these screens do not allow servicing miteto responses
             // if we have lost connection lets get back to home
-            if (ViewModel.CloudConnectionState == CloudConnectionStateEnum.NotLoggedIn || 
-		        ViewModel.CloudConnectionState == CloudConnectionStateEnum.WaitingForNetwork)
+            if (ViewModel.CloudConnectionState == CloudConnectionStateEnum.Offline || 
+		        ViewModel.CloudConnectionState == CloudConnectionStateEnum.Paused)
 		    {
 		        // The redirect only happens while one of these screens is in front. From any other
 		        // current activity, the method returns here.
@@ -400,8 +400,8 @@ namespace Gemini.Activities
         private void ShowMitetoLogin ()
 		{
 			if (ViewModel.ShowMitetoLogin 
-				&& ViewModel.CloudConnectionState ==  CloudConnectionStateEnum.NotLoggedIn
-				&& ViewModel.NetworkConnectionState == NetworkStateEnum.ConnectedToNetwork)
+				&& ViewModel.CloudConnectionState ==  CloudConnectionStateEnum.Offline
+				&& ViewModel.NetworkConnectionState == NetworkStateEnum.NetworkAvailable)
 			{
 				ViewModel.ShowMitetoLoginScreen(this);
 				// The flag is cleared after showing the screen, so later change notifications do

@@ -78,7 +78,7 @@ namespace Gemini.Activities
         protected internal TestMethod TestMethodBeingReferencedFor { get; set; }
         protected internal IList<TestMethod> TestMethodsForTestSetup { get; set; }
         private double _calCordLength;
-        private TestDirections _testDirection = TestDirections.BothWays;
+        private TestDirections _testDirection = TestDirections.Bidirectional;
         private MpoPolarity _polarity = MpoPolarity.A;
         private IDictionary<int, OltsReferenceData> CachedMultiStepReferenceDictionary { get; set; }
         private OltsReferenceData CachedMultiStepReferenceData { get; set; }
@@ -222,8 +222,8 @@ namespace Gemini.Activities
 
                 foreach (OLTSEngine engine in oltsDevice.Engines)
                 {
-                    _hasSM = _hasSM || engine.ModeType == EngineModeType.SM;
-                    _hasMM = _hasMM || engine.ModeType == EngineModeType.MM;
+                    _hasSM = _hasSM || engine.ModeType == EngineModeType.SINGLEMODE;
+                    _hasMM = _hasMM || engine.ModeType == EngineModeType.MULTIMODE;
                 }
 
                 // DCQ means the device holds both an SM and an MM engine.
@@ -285,7 +285,7 @@ namespace Gemini.Activities
             _referencedDevice = oltsDevice;
             await oltsDevice.EnableRemoteMode();
             // Only the chosen engine is put into loss-test mode before the remote view is shown.
-            await oltsDevice.SetOltsMode(new Dictionary<int, GeminiModes>{ {_engineIndex, GeminiModes.LOSS_TEST} });
+            await oltsDevice.SetOltsMode(new Dictionary<int, GeminiModes>{ {_engineIndex, GeminiModes.AutoTest} });
             RunOnUiThread(() =>
             {
                 _picsOfTheEngines.StartAnimation(AnimationUtils.LoadAnimation(this,
@@ -532,15 +532,15 @@ namespace Gemini.Activities
             {
                 // The modified one-jumper method always runs from ENGINE_1, whatever engine was
                 // selected.
-                _engineIndex = GetEngineIndex(Olts.PhysicalPorts.ENGINE_1);
+                _engineIndex = GetEngineIndex(Olts.PhysicalPorts.Left);
             }
 
             if (this.ReferencingMethodInCurrentOperation == ReferencingMethod.THREE_JUMPER_MPO)
             {
                 // These flags are read again from the live engine list, while the jumper branches
                 // below use the fields set on resume.
-                bool hasSM = engines.Exists((s => s.ModeType == EngineModeType.SM));
-                bool hasMM = engines.Exists((m => m.ModeType == EngineModeType.MM));
+                bool hasSM = engines.Exists((s => s.ModeType == EngineModeType.SINGLEMODE));
+                bool hasMM = engines.Exists((m => m.ModeType == EngineModeType.MULTIMODE));
 
 
                 if (hasSM && hasMM) //DCQ
@@ -742,20 +742,20 @@ namespace Gemini.Activities
                     _hasMM = false;
                     foreach (OLTSEngine engine in oltsDevice.Engines)
                     {
-                        _hasSM = _hasSM || engine.ModeType == EngineModeType.SM;
-                        _hasMM = _hasMM || engine.ModeType == EngineModeType.MM;
+                        _hasSM = _hasSM || engine.ModeType == EngineModeType.SINGLEMODE;
+                        _hasMM = _hasMM || engine.ModeType == EngineModeType.MULTIMODE;
                     }
 
                     _isDCQ = _hasMM && _hasSM;
                     // In DCQ the MM reference always goes to ENGINE_1, whatever engineIndex was
                     // passed; otherwise an index of zero or below picks ENGINE_1 and any higher
                     // index picks ENGINE_2.
-                    var activeEngine = _isDCQ ? oltsDevice.Engines.FirstOrDefault(engine=>engine.Port == Olts.PhysicalPorts.ENGINE_1) : oltsDevice.Engines.FirstOrDefault(engine => engine.Port == (engineIndex <= 0 ? Olts.PhysicalPorts.ENGINE_1 : Olts.PhysicalPorts.ENGINE_2));
+                    var activeEngine = _isDCQ ? oltsDevice.Engines.FirstOrDefault(engine=>engine.Port == Olts.PhysicalPorts.Left) : oltsDevice.Engines.FirstOrDefault(engine => engine.Port == (engineIndex <= 0 ? Olts.PhysicalPorts.Left : Olts.PhysicalPorts.Right));
                     if (_isDCQ)
                     {
                         // engineIndex is rewritten so the stored data lands under the same engine
                         // that activeEngine names.
-                        engineIndex = GetEngineIndex(Olts.PhysicalPorts.ENGINE_1);
+                        engineIndex = GetEngineIndex(Olts.PhysicalPorts.Left);
                     }
 
                     // activeEngine may be null when no engine sits on the chosen port, and
@@ -814,16 +814,16 @@ namespace Gemini.Activities
                     _hasMM = false;
                     foreach (OLTSEngine engine in device.Engines)
                     {
-                        _hasSM = _hasSM || engine.ModeType == EngineModeType.SM;
-                        _hasMM = _hasMM || engine.ModeType == EngineModeType.MM;
+                        _hasSM = _hasSM || engine.ModeType == EngineModeType.SINGLEMODE;
+                        _hasMM = _hasMM || engine.ModeType == EngineModeType.MULTIMODE;
                     }
 
                     _isDCQ = _hasMM && _hasSM;
                     // This mirrors the MM path, but in DCQ the SM reference is pinned to ENGINE_2.
-                    var activeEngine = _isDCQ ? device.Engines.FirstOrDefault(engine => engine.Port == Olts.PhysicalPorts.ENGINE_2) : device.Engines.FirstOrDefault(engine => engine.Port == (engineIndex <= 0 ? Olts.PhysicalPorts.ENGINE_1 : Olts.PhysicalPorts.ENGINE_2));
+                    var activeEngine = _isDCQ ? device.Engines.FirstOrDefault(engine => engine.Port == Olts.PhysicalPorts.Right) : device.Engines.FirstOrDefault(engine => engine.Port == (engineIndex <= 0 ? Olts.PhysicalPorts.Left : Olts.PhysicalPorts.Right));
                     if (_isDCQ)
                     {
-                        engineIndex = GetEngineIndex(Olts.PhysicalPorts.ENGINE_2);
+                        engineIndex = GetEngineIndex(Olts.PhysicalPorts.Right);
                     }
 
                     OltsReferenceData refData = GetReferenceDataFromOneJumperReferencingSteps(oneJumperStepOneResults, oneJumperStepTwoResults, oneJumperStepThreeResults, activeEngine);
@@ -933,7 +933,7 @@ namespace Gemini.Activities
                     Wavelength = refValues.Wavelength,
                     PowerMeasurement = refValues.StepThreeMainToRemote + ((refValues.StepOneMainToRemote - refValues.StepTwoMainToRemote)),
                     TestDirection = TestDirections.MainToRemote,
-                    OpmType = OPMType.LOSS_TEST,
+                    OpmType = OPMType.Coupled,
                     TimeStamp = DateTime.Now
                 };
 
@@ -942,12 +942,12 @@ namespace Gemini.Activities
                     Wavelength = refValues.Wavelength,
                     PowerMeasurement = refValues.StepThreeRemoteToMain + ((refValues.StepOneRemoteToMain - refValues.StepTwoRemoteToMain)),
                     TestDirection = TestDirections.RemoteToMain,
-                    OpmType = OPMType.LOSS_TEST,
+                    OpmType = OPMType.Coupled,
                     TimeStamp = DateTime.Now
                 };
 
-                lossReferenceDataForEngine.Add(engine.MakeOltsRefKey(OPMType.LOSS_TEST, TestDirections.MainToRemote, refValues.Wavelength), powerTestDataMainToRemote);
-                lossReferenceDataForEngine.Add(engine.MakeOltsRefKey(OPMType.LOSS_TEST, TestDirections.RemoteToMain, refValues.Wavelength), powerTestDataRemoteToMain);
+                lossReferenceDataForEngine.Add(engine.MakeOltsRefKey(OPMType.Coupled, TestDirections.MainToRemote, refValues.Wavelength), powerTestDataMainToRemote);
+                lossReferenceDataForEngine.Add(engine.MakeOltsRefKey(OPMType.Coupled, TestDirections.RemoteToMain, refValues.Wavelength), powerTestDataRemoteToMain);
             }
 
             return new OltsReferenceData
@@ -1000,17 +1000,17 @@ namespace Gemini.Activities
 
                 if (step == 1 || step == 2)
                 {
-                    engineIndices.Add(GetEngineIndex(Olts.PhysicalPorts.MAIN));
+                    engineIndices.Add(GetEngineIndex(Olts.PhysicalPorts.LeftCenter));
                 }
                 else
                 {
-                    engineIndices.Add(GetEngineIndex(Olts.PhysicalPorts.ENGINE_1));
-                    engineIndices.Add(GetEngineIndex(Olts.PhysicalPorts.ENGINE_2));
+                    engineIndices.Add(GetEngineIndex(Olts.PhysicalPorts.Left));
+                    engineIndices.Add(GetEngineIndex(Olts.PhysicalPorts.Right));
                 }
 
                 foreach (int engineIndex in engineIndices)
                 {
-                    oltsModeDictionary.Add(engineIndex, GeminiModes.LOSS_TEST);
+                    oltsModeDictionary.Add(engineIndex, GeminiModes.AutoTest);
                 }
 
                 // Every engine is put into LOSS_TEST mode before any link is waited on, so no
@@ -1030,15 +1030,15 @@ namespace Gemini.Activities
                     switch (step)
                     {
                         case 1:
-                            referenceData = await oltsDevice.RunModifiedOneJumperReferencingStepOne(FiberTypeInCurrentUse, TestDirections.BothWays);
+                            referenceData = await oltsDevice.RunModifiedOneJumperReferencingStepOne(FiberTypeInCurrentUse, TestDirections.Bidirectional);
                             break;
                         case 2:
                             // Step two builds on the data that ProceedToNextStep cached after step
                             // one, so the steps must run in order in the same activity instance.
-                            referenceData = await oltsDevice.RunModifiedOneJumperReferencingStepTwo(FiberTypeInCurrentUse, TestDirections.BothWays, CachedMultiStepReferenceData);
+                            referenceData = await oltsDevice.RunModifiedOneJumperReferencingStepTwo(FiberTypeInCurrentUse, TestDirections.Bidirectional, CachedMultiStepReferenceData);
                             break;
                         default:
-                            referenceDictionary = await oltsDevice.RunModifiedOneJumperReferencingStepThree(FiberTypeInCurrentUse, TestDirections.BothWays, CachedMultiStepReferenceData);
+                            referenceDictionary = await oltsDevice.RunModifiedOneJumperReferencingStepThree(FiberTypeInCurrentUse, TestDirections.Bidirectional, CachedMultiStepReferenceData);
                             break;
                     }
                 }
@@ -1134,10 +1134,10 @@ namespace Gemini.Activities
                     case 1:
                         break;
                     case 2:
-                        await oltsDevice.RunOrlMaxReferencingStep(this._engineIndex, FiberTypeInCurrentUse, TestDirections.BothWays, CachedMultiStepReferenceDictionary, ReferencingMethodInCurrentOperation);
+                        await oltsDevice.RunOrlMaxReferencingStep(this._engineIndex, FiberTypeInCurrentUse, TestDirections.Bidirectional, CachedMultiStepReferenceDictionary, ReferencingMethodInCurrentOperation);
                         break;
                     case 3:
-                        await oltsDevice.RunOrlMinReferencingStep(this._engineIndex, FiberTypeInCurrentUse, TestDirections.BothWays, CachedMultiStepReferenceDictionary, ReferencingMethodInCurrentOperation);
+                        await oltsDevice.RunOrlMinReferencingStep(this._engineIndex, FiberTypeInCurrentUse, TestDirections.Bidirectional, CachedMultiStepReferenceDictionary, ReferencingMethodInCurrentOperation);
                         break;
                     case 4:
                         break;
@@ -1239,7 +1239,7 @@ namespace Gemini.Activities
                 _referencedDevice = oltsDevice;
 
                 await oltsDevice.EnableMainMode();
-                await oltsDevice.SetOltsMode(new Dictionary<int, GeminiModes> { {_engineIndex, GeminiModes.LOSS_TEST} });
+                await oltsDevice.SetOltsMode(new Dictionary<int, GeminiModes> { {_engineIndex, GeminiModes.AutoTest} });
                 ConnectIfEmulating(this._engineIndex, oltsDevice);
                 await oltsDevice.WaitForLink(this._engineIndex);
                 dialog.SetMessage(GetString(Resource.String.expected_time));
@@ -1298,7 +1298,7 @@ namespace Gemini.Activities
                 _referencedDevice = oltsDevice;
 
                 await oltsDevice.EnableMainMode();
-                await oltsDevice.SetOltsMode(new Dictionary<int, GeminiModes> { { _engineIndex, GeminiModes.LOSS_TEST } });
+                await oltsDevice.SetOltsMode(new Dictionary<int, GeminiModes> { { _engineIndex, GeminiModes.AutoTest } });
                 ConnectIfEmulating(this._engineIndex, oltsDevice);
                 await oltsDevice.WaitForLink(this._engineIndex);
                 dialog.SetMessage(GetString(Resource.String.expected_time));
@@ -1365,7 +1365,7 @@ namespace Gemini.Activities
                 _referencedDevice = this._mpoDevice;
 
                 await _mpoDevice.EnableMainMode();
-                Dictionary<int, GeminiModes> oltsMode = new Dictionary<int, GeminiModes>{{_engineIndex, GeminiModes.LOSS_TEST}};
+                Dictionary<int, GeminiModes> oltsMode = new Dictionary<int, GeminiModes>{{_engineIndex, GeminiModes.AutoTest}};
                 // Gives one 1000 ms link delay for each engine in the mode dictionary, here one
                 // entry.
                 List<int> oltsLinkDelays = Enumerable.Repeat(OLTS_DEFAULT_LINK_DELAY, oltsMode.Count).ToList();
@@ -1377,7 +1377,7 @@ namespace Gemini.Activities
                 OltsReferenceData referenceData =
                     await this._mpoDevice.RunSingleStepReferencing(ReferencingMethod.THREE_JUMPER_MPO,
                         this._engineIndex, this._polarity.FoundationPolarity, this.FiberTypeInCurrentUse,
-                        TestDirections.BothWays, this._calCordLength);
+                        TestDirections.Bidirectional, this._calCordLength);
                 // A null result, such as after CancelTest from the dialog, saves nothing and only
                 // dismisses the dialog.
                 if (referenceData != null)
@@ -1437,7 +1437,7 @@ namespace Gemini.Activities
                 _referencedDevice = this._mpoDevice;
 
                 await _mpoDevice.EnableMainMode();
-                Dictionary<int, GeminiModes> oltsMode = new Dictionary<int, GeminiModes> { { _engineIndex, GeminiModes.LOSS_TEST } };
+                Dictionary<int, GeminiModes> oltsMode = new Dictionary<int, GeminiModes> { { _engineIndex, GeminiModes.AutoTest } };
                 List<int> oltsLinkDelays = Enumerable.Repeat(OLTS_DEFAULT_LINK_DELAY, oltsMode.Count).ToList();
                 await this._mpoDevice.SetOltsMode(oltsMode, oltsLinkDelays);
                 dialog.SetMessage(this.GetString(Resource.String.expected_time));
@@ -1445,7 +1445,7 @@ namespace Gemini.Activities
                 OltsReferenceData referenceData =
                     await this._mpoDevice.RunSingleStepReferencing(referencingMethod,
                         this._engineIndex, this._polarity.FoundationPolarity, this.FiberTypeInCurrentUse,
-                        TestDirections.BothWays, this._calCordLength);
+                        TestDirections.Bidirectional, this._calCordLength);
                 if (referenceData != null)
                 {
                     this._mpoDevice.SetReferenceData(referenceData, this._engineIndex);
@@ -1492,10 +1492,10 @@ namespace Gemini.Activities
                 _referencedDevice = oltsDevice;
 
                 await oltsDevice.EnableMainMode();
-                // The loss test runs on the centre engine: MAIN when the chosen engine is
-                // ENGINE_1, otherwise REMOTE, but the result is stored under _engineIndex.
-                var centerEngine = GetEnginePort(_engineIndex) == Olts.PhysicalPorts.ENGINE_1 ? GetEngineIndex(Olts.PhysicalPorts.MAIN) : GetEngineIndex(Olts.PhysicalPorts.REMOTE);
-                await oltsDevice.SetOltsMode(new Dictionary<int, GeminiModes> { { centerEngine, GeminiModes.LOSS_TEST } });
+                // The loss test runs on the centre engine: LeftCenter when the chosen engine is
+                // Left, otherwise RightCenter, but the result is stored under _engineIndex.
+                var centerEngine = GetEnginePort(_engineIndex) == Olts.PhysicalPorts.Left ? GetEngineIndex(Olts.PhysicalPorts.LeftCenter) : GetEngineIndex(Olts.PhysicalPorts.RightCenter);
+                await oltsDevice.SetOltsMode(new Dictionary<int, GeminiModes> { { centerEngine, GeminiModes.AutoTest } });
                 ConnectIfEmulating(this._engineIndex, oltsDevice);
                 await oltsDevice.WaitForLink(centerEngine);
                 dialog.SetMessage(GetString(Resource.String.expected_time));

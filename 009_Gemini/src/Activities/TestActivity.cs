@@ -13,7 +13,7 @@ using Android.Widget;
 using static Gemini.Activities.FiberGroupListActivity;
 using static Gemini.Activities.ProjectListActivity;
 using Gemini.Adapters.Test;
-using Gemini.Fragment.Test;
+using Gemini.Fragments.Test;
 using Gemini.Fragments.DialogFragments;
 using Gemini.Models;
 using Gemini.Repository;

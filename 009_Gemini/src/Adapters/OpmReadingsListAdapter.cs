@@ -70,7 +70,7 @@ namespace Gemini.Adapters
             }
 
             var readingDisplay = workingView.FindViewById<TextView>(Resource.Id.readingLocation);
-            var powerUnits = ReadingDisplayUnits == OpmUnits.dBm ? _activity.GetString(Resource.String.dBm) : _activity.GetString(Resource.String.mW);
+            var powerUnits = ReadingDisplayUnits == OpmUnits.DBM ? _activity.GetString(Resource.String.dBm) : _activity.GetString(Resource.String.mW);
             // Going through decimal before rounding avoids binary rounding artefacts, e.g. -3.125
             // prints as "-3.13" under invariant culture. The cast throws OverflowException on
             // infinity or NaN.

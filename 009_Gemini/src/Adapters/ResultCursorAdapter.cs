@@ -252,7 +252,7 @@ namespace Gemini.Adapters
                 // first lets setup the length measurement
                 LengthTestData ltd = new LengthTestData();
                 ltd.Wavelength = Convert.ToInt32(reference.Data.LossReferences[0].Wavelength);
-                ltd.OpmType = OPMType.OPM_2GIG;
+                ltd.OpmType = OPMType.Coupled;
                 ltd.MeasuredLength = reference.Data.LossReferences[0].Length;
                 ltd.LengthReference = 0;
                 ltd.Ior = ltd.DefaultIOR;
@@ -271,10 +271,10 @@ namespace Gemini.Adapters
                     testData = new PowerTestData();
                     testData.PowerMeasurement = port.MainToRemoteLoss;
                     testData.Wavelength = port.Wavelength;
-                    testData.TestDirection = TestDirections.TestDirectionMainToRemote;
+                    testData.TestDirection = TestDirections.MainToRemote;
                     testData.TimeZone = port.Timezone;
                     testData.TimeStamp = DateTime.FromBinary(port.Timestamp);
-                    testData.OpmType = OPMType.OPM_2GIG;
+                    testData.OpmType = OPMType.Coupled;
 
                     result.Loss[count.ToString()] = testData;
                     count++;
@@ -282,10 +282,10 @@ namespace Gemini.Adapters
                     testData = new PowerTestData();
                     testData.PowerMeasurement = port.RemoteToMainLoss;
                     testData.Wavelength = port.Wavelength;
-                    testData.TestDirection = TestDirections.TestDirectionRemoteToMain;
+                    testData.TestDirection = TestDirections.RemoteToMain;
                     testData.TimeZone = port.Timezone;
                     testData.TimeStamp = DateTime.FromBinary(port.Timestamp);
-                    testData.OpmType = OPMType.OPM_2GIG;
+                    testData.OpmType = OPMType.Coupled;
 
                     result.Loss[count.ToString()] = testData;
                     count++;
@@ -306,8 +306,8 @@ namespace Gemini.Adapters
                 {
                     orlTestData = new ORLTestData();
                     orlTestData.Wavelength = port.Wavelength;
-                    orlTestData.OpmType = OPMType.OPM_2GIG;
-                    orlTestData.TestDirection = TestDirections.TestDirectionMainToRemote;
+                    orlTestData.OpmType = OPMType.Coupled;
+                    orlTestData.TestDirection = TestDirections.MainToRemote;
                     orlTestData.TimeStamp = DateTime.FromBinary(port.Timestamp);
 
                     orlTestData.MaxOrlReference = port.MaxMainToRemoteORLLoss;
@@ -323,8 +323,8 @@ namespace Gemini.Adapters
 
                     orlTestData = new ORLTestData();
                     orlTestData.Wavelength = port.Wavelength;
-                    orlTestData.OpmType = OPMType.OPM_2GIG;
-                    orlTestData.TestDirection = TestDirections.TestDirectionRemoteToMain;
+                    orlTestData.OpmType = OPMType.Coupled;
+                    orlTestData.TestDirection = TestDirections.RemoteToMain;
                     orlTestData.TimeStamp = DateTime.FromBinary(port.Timestamp);
 
                     orlTestData.MaxOrlReference = port.MaxRemoteToMainORLLoss;

@@ -15,7 +15,7 @@ namespace Gemini.Converters
 
         public static string Convert(bool value)
         {
-            return value ? _translate.GetText(TranslationKeys.Key.Settings_Yes) : _translate.GetText(TranslationKeys.Key.Settings_No);
+            return value ? _translate.GetText(TranslationKeys.Key.TRANSLATION_YES) : _translate.GetText(TranslationKeys.Key.TRANSLATION_NO);
         }
 
         public static bool ConvertBack(string value)

@@ -37,9 +37,9 @@ namespace Gemini.ExtensionMethods
 				return false;
 
             //Explicitly look at OA1-MM and OA4-MM
-            bool hasOA1_MM = engines.Any(e => e.Port == PhysicalPorts.UNO_OLTS_OA1_PORT
+            bool hasOA1_MM = engines.Any(e => e.Port == PhysicalPorts.Left
                                               && e.ModeType == EngineModeType.MULTIMODE);
-			bool hasOA4_MM = engines.Any(e => e.Port == PhysicalPorts.UNO_OLTS_OA4_PORT
+			bool hasOA4_MM = engines.Any(e => e.Port == PhysicalPorts.Right
 											  && e.ModeType == EngineModeType.MULTIMODE);
 
             return hasOA1_MM && hasOA4_MM;
@@ -51,9 +51,9 @@ namespace Gemini.ExtensionMethods
 				return false;
 
 			//Explicitly look at OA1-SM and OA4-SM
-			bool hasOA1_SM = engines.Any(e => e.Port == PhysicalPorts.UNO_OLTS_OA1_PORT
+			bool hasOA1_SM = engines.Any(e => e.Port == PhysicalPorts.Left
 											  && e.ModeType == EngineModeType.SINGLEMODE);
-			bool hasOA4_SM = engines.Any(e => e.Port == PhysicalPorts.UNO_OLTS_OA4_PORT
+			bool hasOA4_SM = engines.Any(e => e.Port == PhysicalPorts.Right
 											  && e.ModeType == EngineModeType.SINGLEMODE);
 
 			return hasOA1_SM && hasOA4_SM;

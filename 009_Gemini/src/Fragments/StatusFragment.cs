@@ -276,8 +276,8 @@ namespace Gemini.Fragments
                 }
 
                 // if both features are disabled hide the whole status fragment
-                if (!_featureService.IsFeatureEnabled(Shared.Feature.ConnectedStatusCloudBar)
-                    && !_featureService.IsFeatureEnabled(Shared.Feature.ConnectedStatusBar))
+                if (!_featureService.IsFeatureEnabled(Shared.Feature.MitetoStatus)
+                    && !_featureService.IsFeatureEnabled(Shared.Feature.ConnectStatus))
                 {
                     wrapper.Visibility = ViewStates.Gone;
                 }
@@ -286,7 +286,7 @@ namespace Gemini.Fragments
                     wrapper.Visibility = ViewStates.Visible;
                 }
 
-                if (!_featureService.IsFeatureEnabled(Shared.Feature.ConnectedStatusBar))
+                if (!_featureService.IsFeatureEnabled(Shared.Feature.ConnectStatus))
                 {
                     _rogueLabel.Visibility = ViewStates.Gone;
                     connectedStatusDevice.Visibility = ViewStates.Gone;
@@ -298,7 +298,7 @@ namespace Gemini.Fragments
 
                 }
 
-                if (!_featureService.IsFeatureEnabled(Shared.Feature.ConnectedStatusCloudBar))
+                if (!_featureService.IsFeatureEnabled(Shared.Feature.MitetoStatus))
                 {
                     _mitetoLabel.Visibility = ViewStates.Gone;
                     connectedStatusCloud.Visibility = ViewStates.Gone;
@@ -351,7 +351,7 @@ namespace Gemini.Fragments
         {
 
             // A tap does nothing unless device selection is enabled.
-            if (_featureService.IsFeatureEnabled(Shared.Feature.RogueDeviceSelect))
+            if (_featureService.IsFeatureEnabled(Shared.Feature.Bluetooth))
             {
                 Intent intent = new Intent(Activity, typeof(RogueSelectActivity));
                 Activity.RunOnUiThread(() => { Activity.StartActivity(intent); });
@@ -363,10 +363,10 @@ namespace Gemini.Fragments
             // A tap follows the cloud state. NotCreated leads to sign-in, or to a network prompt
             // when offline. UserSignedOut resumes syncing and Paired pauses it. Any other state
             // ignores the tap.
-            if (ViewModel.CloudConnectionState == Shared.CloudConnectionStateEnum.NotCreated)
+            if (ViewModel.CloudConnectionState == Shared.CloudConnectionStateEnum.Offline)
             {
                 // it is possible the user is not logged in, prompt for Login
-                if (ViewModel.NetworkConnectionState == Shared.NetworkStateEnum.Online)
+                if (ViewModel.NetworkConnectionState == Shared.NetworkStateEnum.NetworkAvailable)
                 {
                     // send signin request
                     _loginViewModel.ShowLoginPage(Activity);
@@ -378,12 +378,12 @@ namespace Gemini.Fragments
                     ViewModel.TellUserToConnectToNetwork(Activity);
                 }
             }
-            else if (ViewModel.CloudConnectionState == Shared.CloudConnectionStateEnum.UserSignedOut)
+            else if (ViewModel.CloudConnectionState == Shared.CloudConnectionStateEnum.Paused)
             {
                 ViewModel.ResumeSyncing();
 
             }
-            else if (ViewModel.CloudConnectionState == Shared.CloudConnectionStateEnum.Paired)
+            else if (ViewModel.CloudConnectionState == Shared.CloudConnectionStateEnum.Online)
             {
                 ViewModel.PauseSyncing();
             }
@@ -472,24 +472,24 @@ namespace Gemini.Fragments
         private void UpdateCloudConnectionStateUi()
         {
             // An offline network overrides every cloud state and shows the no-network text in red.
-            if (ViewModel.NetworkConnectionState == Shared.NetworkStateEnum.Online)
+            if (ViewModel.NetworkConnectionState == Shared.NetworkStateEnum.NetworkAvailable)
             {
                 // States with no case here keep the previous text and colour.
                 switch (ViewModel.CloudConnectionState)
                 {
-                    case Shared.CloudConnectionStateEnum.Paired:
+                    case Shared.CloudConnectionStateEnum.Online:
                         connectedStatusCloud.Text = GetString(Resource.String.status_status_miteto_connected);
                         connectedStatusCloud.SetTextColor(Color.Green);
                         break;
-                    case Shared.CloudConnectionStateEnum.TermsConditionsNotAccepted:
+                    case Shared.CloudConnectionStateEnum.LoggingOut:
                         connectedStatusCloud.Text = GetString(Resource.String.status_message_terms_not_readt);
                         connectedStatusCloud.SetTextColor(Color.Yellow);
                         break;
-                    case Shared.CloudConnectionStateEnum.NotCreated:
+                    case Shared.CloudConnectionStateEnum.Offline:
                         connectedStatusCloud.Text = GetString(Resource.String.status_message_turbomodule_connected);
                         connectedStatusCloud.SetTextColor(Color.White);
                         break;
-                    case Shared.CloudConnectionStateEnum.UserSignedOut:
+                    case Shared.CloudConnectionStateEnum.Paused:
                         connectedStatusCloud.Text = GetString(Resource.String.status_message_label_tap_to_signin);
                         connectedStatusCloud.SetTextColor(Color.Yellow);
                         break;
@@ -510,10 +510,10 @@ namespace Gemini.Fragments
             // active one.
             switch (ViewModel.CloudSyncState)
             {
-                case Shared.CloudSyncStateEnum.Failed:
+                case Shared.CloudSyncStateEnum.NotSyncing:
                     syncUnderway.Visibility = ViewStates.Gone;
                     break;
-                case Shared.CloudSyncStateEnum.Suspended:
+                case Shared.CloudSyncStateEnum.SyncingWithBacklog:
                     syncUnderway.Visibility = ViewStates.Visible;
                     break;
                 case Shared.CloudSyncStateEnum.Syncing:

@@ -12,6 +12,7 @@ namespace Gemini.Installer
         Downlaoding = 4,
         Installing = 5,
         Pushing = 6,
-        Error = 7
+        Error = 7,
+        Complete = 8
     }
 }

@@ -127,7 +127,7 @@ namespace Gemini.Playground
             var hasOLTSDeviceBothMMandSS = ViewModel.OLTSDeviceHasBothSMAndMMEngines();
             // A device with both single-mode and multimode engines starts on PORT_2; a device with
             // one engine starts on PORT_1.
-            var port = hasOLTSDeviceBothMMandSS ? PhysicalPorts.PORT_2 : PhysicalPorts.PORT_1;
+            var port = hasOLTSDeviceBothMMandSS ? PhysicalPorts.Right : PhysicalPorts.Left;
             
             await LoadEngineAsync(port);
 
@@ -135,7 +135,7 @@ namespace Gemini.Playground
             if (hasOLTSDeviceBothMMandSS)
             {
                 // The port was set to PORT_2 just above, so here this always gives SINGLEMODE.
-                fiberMode = (port == PhysicalPorts.PORT_1) ? FiberMode.MULTIMODE : FiberMode.SINGLEMODE;
+                fiberMode = (port == PhysicalPorts.Left) ? FiberMode.MULTIMODE : FiberMode.SINGLEMODE;
             }
             else
             {
@@ -145,12 +145,12 @@ namespace Gemini.Playground
             SetEngineLabel(ViewModel.OLTSEngines);
 
             // Keeps the radio group in step with the port loaded above.
-            if (port == PhysicalPorts.PORT_2)
+            if (port == PhysicalPorts.Right)
             {
                 _engineSelected.Check(Resource.Id.rightportbutton);
             }
 
-            _mpoCardAndJumper.Show(ViewModel.EngineState == OLTSStates.ENGINE_READY);
+            _mpoCardAndJumper.Show(ViewModel.EngineState == OLTSStates.Linked);
 
             // Switches the start channel to 12 for remote MPO. On failure, the callback may run
             // off the UI thread, so the dialog is posted through RunOnUiThread. It is shown only
@@ -270,11 +270,11 @@ namespace Gemini.Playground
             if (currentEngines.IsNullOrEmpty())
                 return;
 
-            var engineBelow = currentEngines.FirstOrDefault(a => a.Port == PhysicalPorts.PORT_1);
+            var engineBelow = currentEngines.FirstOrDefault(a => a.Port == PhysicalPorts.Left);
             if (engineBelow != null)
                 leftPortRadiobutton.Text = engineBelow.ModeType.GetShortString(engineBelow.Port, oltsDeviceHasBothEngines);
 
-            var engineAbove = currentEngines.FirstOrDefault(a => a.Port == PhysicalPorts.PORT_2);
+            var engineAbove = currentEngines.FirstOrDefault(a => a.Port == PhysicalPorts.Right);
             if (engineAbove != null)
                 rightPortRadiobutton.Text = engineAbove.ModeType.GetShortString(engineAbove.Port, oltsDeviceHasBothEngines);
         }

@@ -24,8 +24,8 @@ namespace Gemini.Playground {
         /// are left out.
         /// </summary>
         private readonly List<PhysicalPorts> _validOLTSPorts = new List<PhysicalPorts>() {
-            PhysicalPorts.Port3SM,
-            PhysicalPorts.Port3MM
+            PhysicalPorts.Left,
+            PhysicalPorts.Right
         };
         private readonly ILogger _logger;
         private readonly IMessenger _messenger;
@@ -158,7 +158,7 @@ namespace Gemini.Playground {
             if(ActiveOLTSEngine != null){
                 EngineIndex = GeminiEngineUtility.GetEngineIndex(ActiveOLTSEngine.Port);
             }
-            newEngines.Add(EngineIndex, GeminiModes.Remote);
+            newEngines.Add(EngineIndex, GeminiModes.AutoTest);
 
             // One delay per engine entry. With the single entry here this is the list [100].
             var times = Enumerable.Repeat(Constants.OLTS_DEFAULT_MPO_LINK_DELAY, newEngines.Count).ToList();
@@ -232,7 +232,7 @@ namespace Gemini.Playground {
         public void CancelMpoTest () {
             try {
                 _mpoDevice.CancelTest ();
-                var cancelMessage = _translationService.GetText (TranslationKeys.Key.testCancelled);
+                var cancelMessage = _translationService.GetText (TranslationKeys.Key.REMOTE_TEST_CANCELED);
                 RaiseCancelledEvent(this, new TestCancelledEventArgs(cancelMessage));
             } catch (Exception ex) {
                 Logger.GetLogger ().Log ("RemoteModeActivity: Failed to cancel MPO test. {0}", ex);
@@ -251,7 +251,7 @@ namespace Gemini.Playground {
 
                 await _mpoDevice.RunRemoteTest (EngineIndex, polarity);
 
-                var testCompleteMessage = _translationService.GetText (TranslationKeys.Key.testComplete);
+                var testCompleteMessage = _translationService.GetText (TranslationKeys.Key.REMOTE_TEST_COMPLETE_RESULT);
                 // The finished event is raised only after RunRemoteTest completes. It carries no
                 // result (null), only the translated message.
                 RaiseFinishedEvent(this, new TestFinishedEventArgs(null, testCompleteMessage));
@@ -308,7 +308,7 @@ namespace Gemini.Playground {
         private async Task HandleHardwareConnectedMessage () {
             // MM is chosen only when both kinds exist. A device with only an MM engine gets
             // Port3SM, which matches no engine and leaves ActiveOLTSEngine null.
-            var port = OLTSDeviceHasBothSMAndMMEngines() ? PhysicalPorts.Port3MM : PhysicalPorts.Port3SM;
+            var port = OLTSDeviceHasBothSMAndMMEngines() ? PhysicalPorts.Right : PhysicalPorts.Left;
             await InitializeMpoDeviceAsync(port);
         }
 

@@ -352,7 +352,7 @@ namespace Gemini.Playground
                 // When both engines are active, the engine display is refreshed with the dual
                 // label. That refresh unchecks the box on the UI thread, while the next line sets
                 // it checked again.
-                if (ViewModel.CurrentActiveEngines == Engine.BOTH)
+                if (ViewModel.CurrentActiveEngines == (Engine.LeftEngine | Engine.RightEngine))
                 {
                     OnDeviceEngineChanged(ViewModel.CurrentActiveEngines, true);
                     _referencingCheckBox.Checked = true;
@@ -426,12 +426,12 @@ namespace Gemini.Playground
 
         private void OnToggleLeftEngine(object sender, EventArgs e)
         {
-            OnToggleEngine(Engine.LEFT);
+            OnToggleEngine(Engine.LeftEngine);
         }
 
         private void OnToggleRightEngine(object sender, EventArgs e)
         {
-            OnToggleEngine(Engine.RIGHT);
+            OnToggleEngine(Engine.RightEngine);
         }
 
         public async void OnToggleEngine(Engine engine)

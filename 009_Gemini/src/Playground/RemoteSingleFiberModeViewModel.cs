@@ -353,8 +353,8 @@ namespace Gemini.Playground
             // BothSmMmExist is true only when the device has at least one multimode engine and at
             // least one singlemode engine. SwitchEngines relies on it.
             BothSmMmExist =
-                OltsDevice.Engines.ToList().Exists(x => x.ModeType == EngineModeType.OtdrMultimode) &&
-                OltsDevice.Engines.ToList().Exists(x => x.ModeType == EngineModeType.OtdrSinglemode);
+                OltsDevice.Engines.ToList().Exists(x => x.ModeType == EngineModeType.MULTIMODE) &&
+                OltsDevice.Engines.ToList().Exists(x => x.ModeType == EngineModeType.SINGLEMODE);
 
             // Wait (Delay) for remote mode to be fully established.
             await Task.Delay(2000);
@@ -375,7 +375,7 @@ namespace Gemini.Playground
         private void OnEngineConnectionChanged(int engineIndex, OLTSStates connected)
         {
             // OLDCONNECTED counts as connected. Every other state is reported as disconnected.
-            var isConnected = connected == OLTSStates.CONNECTED || connected == OLTSStates.OLDCONNECTED;
+            var isConnected = connected == OLTSStates.Linked || connected == OLTSStates.Testing;
 
             RaiseOnEngineConnectionChanged(engineIndex, isConnected, FiberGroup);
         }
@@ -491,17 +491,17 @@ namespace Gemini.Playground
         {
             if (IsDeviceConnected && IsDeviceInitialized)
             {
-                var port = PhysicalPorts.SMModule;
+                var port = PhysicalPorts.Left;
 
                 // Engine1 uses the singlemode port and Engine2 the multimode port. Any other
                 // value, including both engines, keeps the singlemode default.
-                if (CurrentActiveEngines == Engine.Engine1)
+                if (CurrentActiveEngines == Engine.LeftEngine)
                 {
-                    port = PhysicalPorts.SMModule;
+                    port = PhysicalPorts.Left;
                 }
-                else if (CurrentActiveEngines == Engine.Engine2)
+                else if (CurrentActiveEngines == Engine.RightEngine)
                 {
-                    port = PhysicalPorts.MMModule;
+                    port = PhysicalPorts.Right;
                 }
 
                 return SetReferencing(port);
@@ -520,7 +520,7 @@ namespace Gemini.Playground
 
             var setting = new Dictionary<int, GeminiModes>
             {
-                {GeminiEngineUtility.GetEngineIndex(port), GeminiModes.REF},
+                {GeminiEngineUtility.GetEngineIndex(port), GeminiModes.AutoTest},
             };
 
             await OltsDevice.SetOltsMode(setting);
@@ -728,22 +728,22 @@ namespace Gemini.Playground
 
             switch (engine)
             {
-                case Engine.Engine1:
+                case Engine.LeftEngine:
                     // Engine is combined with XOR as a set of flags, so asking for an engine
                     // toggles it in the current set. For example, if Engine1 is active and Engine2
                     // is requested, the result holds both; if both are active and Engine1 is
                     // requested, only Engine2 remains.
-                    resultEngine = currentEngines ^ Engine.Engine1;
+                    resultEngine = currentEngines ^ Engine.LeftEngine;
                     break;
-                case Engine.Engine2:
-                    resultEngine = currentEngines ^ Engine.Engine2;
+                case Engine.RightEngine:
+                    resultEngine = currentEngines ^ Engine.RightEngine;
                     break;
             }
 
             // When the device carries both a singlemode and a multimode engine, the two are never
             // run together. A toggle that would turn both on falls back to only the engine that
             // was asked for.
-            if (BothSmMmExist && resultEngine == Engine.Both)
+            if (BothSmMmExist && resultEngine == (Engine.LeftEngine | Engine.RightEngine))
             {
                 resultEngine = engine;
             }
@@ -785,7 +785,7 @@ namespace Gemini.Playground
             // When no engine is active, the mode defaults to singlemode. Otherwise the mode of the
             // first active engine is used.
             if (ActiveEngineCount == 0)
-                return EngineModeType.OtdrSinglemode;
+                return EngineModeType.SINGLEMODE;
 
             return ActiveOLTSEngines[0].ModeType;
         }

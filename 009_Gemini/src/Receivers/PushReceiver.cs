@@ -29,7 +29,7 @@ namespace Gemini.Receivers
 
             // Messages are ignored unless Pushy is the active handler, so a notification is never
             // shown by the wrong service.
-            if (pushNotificationService.Handler != NotificationHandler.PUSHY)
+            if (pushNotificationService.Handler != NotificationHandler.PushyMe)
             {
                 LANLADOR.Foundation.Common.Logger.GetLogger().Log("PushReceiver.OnReceive() PushyService received a notification with wrong handler: {0}", pushNotificationService.Handler);
                 return;

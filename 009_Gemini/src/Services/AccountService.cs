@@ -133,9 +133,9 @@ namespace Gemini.Services
         /// </summary>
         private void OnCloudConnectionOffline(CloudConnectStateChangedMessage msg)
         {
-            if (msg.CurrentState == CloudConnectionStateEnum.Disconnected)
+            if (msg.CurrentState == CloudConnectionStateEnum.Offline)
             {
-                if (msg.PreviousState != CloudConnectionStateEnum.Disconnected)
+                if (msg.PreviousState != CloudConnectionStateEnum.Offline)
                 {
                     Task.Run(() =>
                     {
@@ -180,7 +180,7 @@ namespace Gemini.Services
             var password = _accountManager.GetPassword(account);
 
             // If connection state is Disconnected, don't auto-login
-            if (_cloudConnectionState.NetworkState == NetworkStateEnum.Disconnected)
+            if (_cloudConnectionState.NetworkState == NetworkStateEnum.NetworkUnavailable)
             {
                 var lastOrg = _preferencesService.GetLastOrganization();
                 var lastUserId = _preferencesService.GetLastUserId();
@@ -194,7 +194,7 @@ namespace Gemini.Services
                 }
             }
             // We have an offline-enabled account with network connection, validate this user against the server and run a full sync
-            else if (_cloudConnectionState.NetworkState == NetworkStateEnum.Connected)
+            else if (_cloudConnectionState.NetworkState == NetworkStateEnum.NetworkAvailable)
             {
                 // With a network, the stored credentials are checked again and a full sync runs on
                 // success.
@@ -219,9 +219,9 @@ namespace Gemini.Services
         /// </summary>
         public void SignInAfterNetworkReConnect(NetworkConnectionStateChangedMessage msg)
         {
-            if ((msg.PreviousState == NetworkStateEnum.Disconnected)
-                && (msg.CurrentState == NetworkStateEnum.Connected)
-                && (_cloudConnectionState.ConnectionState != CloudConnectionStateEnum.Connected)
+            if ((msg.PreviousState == NetworkStateEnum.NetworkUnavailable)
+                && (msg.CurrentState == NetworkStateEnum.NetworkAvailable)
+                && (_cloudConnectionState.ConnectionState != CloudConnectionStateEnum.Online)
             )
             {
                 FetchLocalAccountAndSignIn();

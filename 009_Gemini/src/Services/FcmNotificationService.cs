@@ -24,7 +24,7 @@ namespace Gemini.Services
             _notificationBuilderService = notificationBuilderService;
         }
 
-        public NotificationHandler Handler => NotificationHandler.Fcm;
+        public NotificationHandler Handler => NotificationHandler.FCM;
 
         public async System.Threading.Tasks.Task RegisterAsync()
         {
@@ -115,7 +115,7 @@ namespace Gemini.Services
 
             IGalaxyClient galaxyClient = ServiceLocator.Current.GetInstance<IGalaxyClient>();
             // The FCM handler is sent as "gcm", because the backend uses that name for FCM.
-            var handlerType = Handler == NotificationHandler.Fcm ? NotificationHandler.Gcm : Handler;  // Miteto understands gcm as 'fcm'
+            var handlerType = Handler == NotificationHandler.FCM ? NotificationHandler.GCM : Handler;  // Miteto understands gcm as 'fcm'
             galaxyClient.Register(token, $"{handlerType}".ToLower());
         }
 

@@ -62,7 +62,7 @@ namespace Gemini.Services
             Logger.GetLogger().Log("FeatureService : Removing features for foundation device");
 
             _disabledFeatures.Add(Feature.PushNotification);
-            _disabledFeatures.Add(Feature.Connection);
+            _disabledFeatures.Add(Feature.ConnectStatus);
 
             // List.Remove takes out only the first match, which is enough because the enum list
             // holds no duplicates.
@@ -114,11 +114,11 @@ namespace Gemini.Services
                 { Feature.Projects, Resource.String.nav_drawer_projects },
                 { Feature.Settings, Resource.String.nav_drawer_settings },
                 { Feature.About, Resource.String.nav_drawer_about },
-                { Feature.Equipment, Resource.String.nav_drawer_equipment },
+                { Feature.Bluetooth, Resource.String.nav_drawer_equipment },
                 { Feature.Results, Resource.String.nav_drawer_results },
                 { Feature.Help, Resource.String.nav_drawer_help },
                 { Feature.Legal, Resource.String.nav_drawer_legal },
-                { Feature.Connection, Resource.String.nav_drawer_connection },
+                { Feature.ConnectStatus, Resource.String.nav_drawer_connection },
                 { Feature.Sync, Resource.String.nav_drawer_sync },
                 { Feature.PushNotification, Resource.String.nav_drawer_notifications }
             };

@@ -28,7 +28,7 @@ namespace Gemini.Services
         public override void OnMessageReceived(RemoteMessage message)
         {
             // Drops the message when another push handler is active, so it is not shown twice.
-            if(_pushNotificationService.Handler != NotificationHandler.Fcm)
+            if(_pushNotificationService.Handler != NotificationHandler.FCM)
             {
                 Logger.GetLogger().Log($"{TAG}.OnMessageReceived() FCMService received a notification with wrong handler: {_pushNotificationService.Handler}");
                 return;

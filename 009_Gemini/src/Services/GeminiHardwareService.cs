@@ -206,9 +206,9 @@ namespace Gemini.Services
 				}
 				cancelSource.Token.ThrowIfCancellationRequested();
 
-				// Dual is only a placeholder here. A selection missing from the mode map is
+				// Manual is only a placeholder here. A selection missing from the mode map is
 				// reported as an error and never activated.
-				GeminiModes mode = GeminiModes.Dual;
+				GeminiModes mode = GeminiModes.Manual;
 				if(_selectionToModeMap.ContainsKey(selection))
 				{
 					mode = _selectionToModeMap[selection];
@@ -460,20 +460,20 @@ namespace Gemini.Services
 			HardwareSelection opm = new HardwareSelection(){HasOpm = true};//OPM allows only OLS, so OLS Mode is Dual Power
 			_validSelections.Add(opm);
 			// Each port list is matched in order by GetEnginesForSelection, one engine per port.
-			_selectionToPortMap.Add(opm, new List<PhysicalPorts>() { PhysicalPorts.ONE });
-			_selectionToModeMap.Add(opm, GeminiModes.Dual);
+			_selectionToPortMap.Add(opm, new List<PhysicalPorts>() { PhysicalPorts.Left });
+			_selectionToModeMap.Add(opm, GeminiModes.Manual);
 
 			//OLS Only, OLTS Ports, only works in Dual Power Modes.
 			HardwareSelection ols = new HardwareSelection(){HasOls = true};
 			_validSelections.Add(ols);
-			_selectionToPortMap.Add(ols, new List<PhysicalPorts>() { PhysicalPorts.ONE, PhysicalPorts.TWO});
-			_selectionToModeMap.Add(ols, GeminiModes.Dual);
+			_selectionToPortMap.Add(ols, new List<PhysicalPorts>() { PhysicalPorts.Left, PhysicalPorts.Right});
+			_selectionToModeMap.Add(ols, GeminiModes.Manual);
 
 			//OPM and OLS with OLTS Ports, only works in Dual Power Modes.
 			HardwareSelection opmOls = new HardwareSelection(){HasOpm = true, HasOls = true};
 			_validSelections.Add(opmOls);
-			_selectionToPortMap.Add(opmOls, new List<PhysicalPorts>() { PhysicalPorts.ONE, PhysicalPorts.TWO});
-			_selectionToModeMap.Add(opmOls, GeminiModes.Dual);
+			_selectionToPortMap.Add(opmOls, new List<PhysicalPorts>() { PhysicalPorts.Left, PhysicalPorts.Right});
+			_selectionToModeMap.Add(opmOls, GeminiModes.Manual);
 
 
 			//OLTS Only, only works in Single Power Modes.
@@ -481,14 +481,14 @@ namespace Gemini.Services
 			_validSelections.Add(olts);
 			// OLTS and manual ORL use ports TWO and THREE, while the OPM and OLS selections use
 			// ONE and TWO.
-			_selectionToPortMap.Add(olts, new List<PhysicalPorts>() { PhysicalPorts.TWO, PhysicalPorts.THREE});
-			_selectionToModeMap.Add(olts, GeminiModes.Single);
+			_selectionToPortMap.Add(olts, new List<PhysicalPorts>() { PhysicalPorts.Right, PhysicalPorts.LeftCenter});
+			_selectionToModeMap.Add(olts, GeminiModes.AutoTest);
 
 			//Manual Orieng, only works in Dual Power Modes.
 			HardwareSelection manualOrl = new HardwareSelection(){HasManualOrl = true};
 			_validSelections.Add(manualOrl);
-			_selectionToPortMap.Add(manualOrl, new List<PhysicalPorts>() { PhysicalPorts.TWO, PhysicalPorts.THREE});
-			_selectionToModeMap.Add(manualOrl, GeminiModes.Dual);
+			_selectionToPortMap.Add(manualOrl, new List<PhysicalPorts>() { PhysicalPorts.Right, PhysicalPorts.LeftCenter});
+			_selectionToModeMap.Add(manualOrl, GeminiModes.Manual);
 		}
 
 		/// <summary>
@@ -514,9 +514,9 @@ namespace Gemini.Services
 				{
 					if(e.Port == p)
 					{
-						// DualAcceptSingle accepts an engine of any mode on the port. The break
+						// BOTH accepts an engine of any mode on the port. The break
 						// keeps only the first fitting engine per port.
-						if(e.ModeType == selection.Mode || selection.Mode == EngineModeType.DualAcceptSingle)
+						if(e.ModeType == selection.Mode || selection.Mode == EngineModeType.BOTH)
 						{
 							match.Add(e);
 							break;

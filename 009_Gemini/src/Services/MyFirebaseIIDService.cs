@@ -27,7 +27,7 @@ namespace Gemini.Services
         public override void OnTokenRefresh()
         {
             var pushNotificationService = ServiceLocator.Current.GetInstance<IPushNotificationService>();
-            if(pushNotificationService.Handler != NotificationHandler.Fcm)
+            if(pushNotificationService.Handler != NotificationHandler.FCM)
             {
                 Logger.GetLogger().Log($"[MyFirebaseIIDService.OnTokenRefresh()] {nameof(MyFirebaseIIDService)} received a new token with wrong handler: {pushNotificationService.Handler}");
                 return;
@@ -38,7 +38,7 @@ namespace Gemini.Services
             string token = FirebaseInstanceId.Instance.Token;
             Logger.GetLogger().Log("Registering device for FCM - Token: " + token);
             // Always yields Gcm because of the check above, and the backend expects "gcm" for FCM.
-            var handlerType = pushNotificationService.Handler == NotificationHandler.Fcm ? NotificationHandler.Gcm : pushNotificationService.Handler;  // Miteto understands gcm as 'fcm'
+            var handlerType = pushNotificationService.Handler == NotificationHandler.FCM ? NotificationHandler.GCM : pushNotificationService.Handler;  // Miteto understands gcm as 'fcm'
             ServiceLocator.Current.GetInstance<IGalaxyClient>().Register(token, $"{handlerType}".ToLower());
         }
     }

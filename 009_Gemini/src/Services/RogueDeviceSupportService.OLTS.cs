@@ -74,7 +74,7 @@ namespace Gemini.Services
 			_messenger.Register<TurboModuleDisconnectedMessage>(this, OnOltsModuleDisconnectedMessage);
             IsDeviceConnected = false;
             IsTurboModuleConnected = false;
-            CurrentActiveEngines = Engine.One;
+            CurrentActiveEngines = Engine.LeftEngine;
             ActiveOLTSEngines = new List<OLTSEngine>();
 
             // A foundation configuration fixes the target from its serial number and IP address;
@@ -93,8 +93,8 @@ namespace Gemini.Services
             // the mode dictionary.
             _validOLTSPorts = new List<PhysicalPorts>
             {
-                PhysicalPorts.PortA,
-                PhysicalPorts.PortB
+                PhysicalPorts.Left,
+                PhysicalPorts.Right
             };
         }
 
@@ -194,7 +194,7 @@ namespace Gemini.Services
             OltsDevice = null;
             _rogueToConnectWith = desiredDevice;
 
-            StartConnect(false, Engine.One);
+            StartConnect(false, Engine.LeftEngine);
 
             return new RogueDeviceConnectionStatus();
         }
@@ -337,7 +337,7 @@ namespace Gemini.Services
                 _tryConnectReset = new ManualResetEventSlim(false);
                 OltsDevice = null;
                 _rogueToConnectWith = device;
-                StartConnectAsync(false, Engine.One);
+                StartConnectAsync(false, Engine.LeftEngine);
                 // Returns after the timeout even if neither callback fired; the device manager
                 // state below decides the result.
                 _tryConnectReset.Wait(DEFAULT_RECONNECT_TIMEOUT_MS, cancellationTokenSource.Token);
@@ -387,7 +387,7 @@ namespace Gemini.Services
         /// The remote flag set by an earlier InitializeRemoteMode selects which mode to restore; it
         /// defaults to main mode.
         /// </summary>
-        public async Task Connect(Engine engine = Engine.One)
+        public async Task Connect(Engine engine = Engine.LeftEngine)
         {
             IsDeviceConnected = true;
             CurrentActiveEngines = engine;
@@ -519,27 +519,27 @@ namespace Gemini.Services
             if (engines == null || !engines.Any())
                 return modes;
 
-            var engineA = engines.FirstOrDefault(a => a.Port == PhysicalPorts.PortA);
-            var engineB = engines.FirstOrDefault(a => a.Port == PhysicalPorts.PortB);
+            var engineA = engines.FirstOrDefault(a => a.Port == PhysicalPorts.Left);
+            var engineB = engines.FirstOrDefault(a => a.Port == PhysicalPorts.Right);
 
-            var hasMainModeEngine = engines.ToList().Exists(engine => engine.ModeType == EngineModeType.Main);
-            var hasRemoteModeEngine = engines.ToList().Exists(engine => engine.ModeType == EngineModeType.Remote);
+            var hasMainModeEngine = engines.ToList().Exists(engine => engine.ModeType == EngineModeType.SINGLEMODE);
+            var hasRemoteModeEngine = engines.ToList().Exists(engine => engine.ModeType == EngineModeType.MULTIMODE);
             var hasMixedEngines = hasMainModeEngine && hasRemoteModeEngine;
 
             switch (CurrentActiveEngines)
             {
-                case Engine.One:
+                case Engine.LeftEngine:
                     // Index 0 is set even when no engine is on port A; the active list then stays
                     // empty.
-                    modes.Add(0, GeminiModes.MainButRemote);
+                    modes.Add(0, GeminiModes.AutoTest);
 
                     ActiveOLTSEngines = new List<OLTSEngine>();
                     if (engineA != null)
                         ActiveOLTSEngines.Add(engineA);
                     break;
 
-                case Engine.Two:
-                    modes.Add(1, GeminiModes.MainButRemote);
+                case Engine.RightEngine:
+                    modes.Add(1, GeminiModes.AutoTest);
 
                     ActiveOLTSEngines = new List<OLTSEngine>();
                     if (engineB != null)
@@ -547,14 +547,14 @@ namespace Gemini.Services
 
                     break;
 
-                case Engine.Both:
+                case Engine.LeftEngine | Engine.RightEngine:
                     // When main and remote engines are mixed, no modes are set and
                     // ActiveOLTSEngines keeps its previous value.
                     if (!hasMixedEngines)
                     {
-                        modes.Add(0, GeminiModes.MainButRemote);
+                        modes.Add(0, GeminiModes.AutoTest);
 
-                        modes.Add(1, GeminiModes.MainButRemote);
+                        modes.Add(1, GeminiModes.AutoTest);
 
                         var engines1 = new List<OLTSEngine>();
 
@@ -573,10 +573,10 @@ namespace Gemini.Services
                 // list.
                 case Engine.None:
                     if (engineA != null)
-                        modes.Add(0, GeminiModes.Off);
+                        modes.Add(0, GeminiModes.IDLE);
 
                     if (engineB != null)
-                        modes.Add(1, GeminiModes.Off);
+                        modes.Add(1, GeminiModes.IDLE);
 
                     ActiveOLTSEngines = new List<OLTSEngine>();
                     break;

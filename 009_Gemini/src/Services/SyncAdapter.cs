@@ -105,7 +105,7 @@ namespace Gemini.Services
 
             // When not connected, nothing runs and none of SyncStart, SyncStop or SyncFailed is
             // raised.
-            if (_cloudConnectionState.ConnectionState == CloudConnectionStateEnum.Connected)
+            if (_cloudConnectionState.ConnectionState == CloudConnectionStateEnum.Online)
             {
                 _cloudConnectionState.CheckConnectivity($"SyncAdapter.OnPerformSync about to begin sync", true);
 
@@ -177,7 +177,7 @@ namespace Gemini.Services
                     if (!SyncServiceHelper.IsAutoSync(account))
                     {
                         await WaitForIt(2 * 60 * 1000);
-                        if (_cloudConnectionState.ConnectionState == CloudConnectionStateEnum.Connected)
+                        if (_cloudConnectionState.ConnectionState == CloudConnectionStateEnum.Online)
                         {
                             SyncServiceHelper.EnableAutomaticSync(account, true);
                         }

@@ -166,10 +166,10 @@ namespace Gemini.ViewModels
                     return;
                 }
 
-                // Engine index 1 selects OLTS port 2; every other value selects port 4.
+                // Engine index 1 selects the right port; every other value selects the left port.
                 var engineToUse = _engineIndex == 1 
-                    ? PhysicalPorts.OLTSPORT2 
-                    : PhysicalPorts.OLTSPORT4;
+                    ? PhysicalPorts.Right 
+                    : PhysicalPorts.Left;
 
                 // First throws if the device has no engine on that port, which is reported through
                 // the general exception message.
@@ -180,7 +180,7 @@ namespace Gemini.ViewModels
                 await mpoDevice.EnableMainMode();
                 Dictionary<int, GeminiModes> engineMap = new Dictionary<int, GeminiModes>
                 {
-                    {engineIndex, GeminiModes.GEMINI_PLUS_MODE}
+                    {engineIndex, GeminiModes.AutoTest}
                 };
                 cancellationToken.ThrowIfCancellationRequested();
 
@@ -189,7 +189,7 @@ namespace Gemini.ViewModels
                 // number of loops. With 3, the log shows Counter - 1, 2, 3.
                 var counter = _testCounter;
 
-                var channelsToTest = MpoHelperUtility.GetMpoChannelsForPolarity(MPOPolarity.POLARITY_A);
+                var channelsToTest = MpoHelperUtility.GetMpoChannelsForPolarity(MPOPolarity.MethodA);
 
                 // Cancels any test still running on the device before the first loop.
                 mpoDevice.CancelTest();
@@ -198,14 +198,14 @@ namespace Gemini.ViewModels
                 {
                     Log = $"Counter - {_testCounter - counter}";
                     CurrentLoopCount = _testCounter - counter;
-                    var fiber = engine.ModeType == EngineModeType.MODE_MULTI ? FiberType.MMF : FiberType.SMF;
+                    var fiber = engine.ModeType == EngineModeType.MULTIMODE ? FiberType.MMF : FiberType.SMF;
 
                     var results = await mpoDevice.RunOltsTest(
                         engineIndex,
                         fiber,
                         MpoPolarity.A,
                         channelsToTest,
-                        TestDirections.TWOWAY,
+                        TestDirections.Bidirectional,
                         "Testing",
                         "Test FG",
                         TestMethod.ONE_JUMPER_MPO,
@@ -219,7 +219,7 @@ namespace Gemini.ViewModels
                     // Show results
                     foreach (var result in results)
                     {
-                        var visibleChannel = MpoHelperUtility.GetChannelBasedOnFiberCount(MPOPolarity.POLARITY_A, result.Key);
+                        var visibleChannel = MpoHelperUtility.GetChannelBasedOnFiberCount(MPOPolarity.MethodA, result.Key);
                         Log = $"Channel: {visibleChannel} Length: {Math.Round(result.Value.LengthMeasurement.Length)} Loss: ";
                         result.Value.LossMeasurements.ForEach(loss =>
                         {
@@ -258,7 +258,7 @@ namespace Gemini.ViewModels
 
         private void OnProgressDetails(KeyValuePair<int, OLTSResult> percentCompleteDetails)
         {
-            var visibleChannel = MpoHelperUtility.GetChannelBasedOnFiberCount(MPOPolarity.POLARITY_A, percentCompleteDetails.Key);
+            var visibleChannel = MpoHelperUtility.GetChannelBasedOnFiberCount(MPOPolarity.MethodA, percentCompleteDetails.Key);
             CurrentChannelCount = visibleChannel;
         }
 

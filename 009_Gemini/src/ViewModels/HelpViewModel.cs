@@ -118,7 +118,7 @@ namespace Gemini.ViewModels
         /// </summary>
         public void LoadHelpFile(DownloadableFileViewModel fileToLoad)
         {
-            if (_cloudConnectionStateService.NetworkState == NetworkStateEnum.Connected)
+            if (_cloudConnectionStateService.NetworkState == NetworkStateEnum.NetworkAvailable)
             {
                 _fileService.CreateLocalFileFromUrl(fileToLoad.FileLocationCloud, fileToLoad.FileLocationLocal, fileToLoad.FileNameLocal);
             } else

@@ -24,7 +24,7 @@ namespace Gemini.ViewModels
 
             // Seeded from the current state, so the setting is right before the first change
             // message arrives.
-            DeleteEnabled = _cloudConnectionState.ConnectionState == CloudConnectionStateEnum.CONNECTED;
+            DeleteEnabled = _cloudConnectionState.ConnectionState == CloudConnectionStateEnum.Online;
 
             _messenger.Register<CloudConnectStateChangedMessage>(this, msg =>
             {
@@ -34,7 +34,7 @@ namespace Gemini.ViewModels
 
         private void OnCloudConnectionStateChanged(CloudConnectStateChangedMessage msg)
         {
-            DeleteEnabled = msg.CurrentState == CloudConnectionStateEnum.CONNECTED;
+            DeleteEnabled = msg.CurrentState == CloudConnectionStateEnum.Online;
         }
 
         public bool DeleteEnabled

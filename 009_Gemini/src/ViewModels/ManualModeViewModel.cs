@@ -375,7 +375,7 @@ namespace Gemini.ViewModels
 
             _logger.Info("Transition to ORL");
             _navigation.TransitionToView(ManualModeViews.ORL_VIEW);
-            StartActivateHardware(ManualHardware.ORL, _orlViewModel, new HardwareSelection { HasManualOrl = true, Mode = EngineModeType.Manual });
+            StartActivateHardware(ManualHardware.ORL, _orlViewModel, new HardwareSelection { HasManualOrl = true, Mode = EngineModeType.BOTH });
 
         }
 
@@ -394,7 +394,7 @@ namespace Gemini.ViewModels
 
             _logger.Error("Transition to OPM");
             _navigation.TransitionToView(ManualModeViews.OPM_VIEW);
-            StartActivateHardware(ManualHardware.OPM, _opmViewModel, new HardwareSelection { HasOls = true, HasOpm = true, HasOlts = false, Mode = EngineModeType.Manual });
+            StartActivateHardware(ManualHardware.OPM, _opmViewModel, new HardwareSelection { HasOls = true, HasOpm = true, HasOlts = false, Mode = EngineModeType.BOTH });
         }
 
         private void TransitionToOls()
@@ -411,7 +411,7 @@ namespace Gemini.ViewModels
 
             _logger.Error("Transition to OLS");
             _navigation.TransitionToView(ManualModeViews.OLS_VIEW);
-            StartActivateHardware(ManualHardware.OLS, _olsViewModel, new HardwareSelection { HasOls = true, HasOpm = true, HasOlts = false, Mode = EngineModeType.Manual });
+            StartActivateHardware(ManualHardware.OLS, _olsViewModel, new HardwareSelection { HasOls = true, HasOpm = true, HasOlts = false, Mode = EngineModeType.BOTH });
         }
 
         private void TransitionToOlts()
@@ -434,7 +434,7 @@ namespace Gemini.ViewModels
 
             // Uses the mode of the first Cw or Laser engine already active, or Cw when no engines
             // are known.
-            var attenuatedModeEnabled = _hardwareService.ActivatedEngines?.Find(engine => engine.ModeType == EngineModeType.Cw || engine.ModeType == EngineModeType.Laser).ModeType ?? EngineModeType.Cw;
+            var attenuatedModeEnabled = _hardwareService.ActivatedEngines?.Find(engine => engine.ModeType == EngineModeType.MULTIMODE || engine.ModeType == EngineModeType.SINGLEMODE).ModeType ?? EngineModeType.MULTIMODE;
 
             StartActivateHardware(ManualHardware.OLTS, _oltsFragment, new HardwareSelection { HasOls = false, HasOpm = false, HasOlts = true, Mode = attenuatedModeEnabled });
         }

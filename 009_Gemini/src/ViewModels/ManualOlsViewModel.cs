@@ -302,7 +302,7 @@ namespace Gemini.ViewModels
         private async void SetupEngines(List<OLTSEngine> enginesToUse)
         {
             // FindLast picks the last matching engine when several report the same port.
-            var leftEngine = enginesToUse.FindLast(x => x.Port == PhysicalPorts.Port1310Live);
+            var leftEngine = enginesToUse.FindLast(x => x.Port == PhysicalPorts.Left);
             if (leftEngine != null)
             {
                 _marshalService.RunOnUiThread(() =>
@@ -312,7 +312,7 @@ namespace Gemini.ViewModels
                 });
             }
 
-            var rightEngine = enginesToUse.FindLast(x => x.Port == PhysicalPorts.Port1550Live);
+            var rightEngine = enginesToUse.FindLast(x => x.Port == PhysicalPorts.Right);
             if (rightEngine != null)
             {
                 _marshalService.RunOnUiThread(() =>
@@ -324,7 +324,7 @@ namespace Gemini.ViewModels
 
             // True only when both a Cw and a Laser engine exist; OnOLSPortChanged uses this to
             // keep both ports from being on together.
-            _sMAndMMPresent = enginesToUse.Exists(x => x.ModeType == EngineModeType.Cw) && enginesToUse.Exists(x => x.ModeType == EngineModeType.Laser);
+            _sMAndMMPresent = enginesToUse.Exists(x => x.ModeType == EngineModeType.MULTIMODE) && enginesToUse.Exists(x => x.ModeType == EngineModeType.SINGLEMODE);
 
             try
             {
@@ -381,7 +381,7 @@ namespace Gemini.ViewModels
         {
             switch (message.Port)
             {
-                case PhysicalPorts.Port1310Live:
+                case PhysicalPorts.Left:
                     if (_sMAndMMPresent && LeftPortViewModel.On && RightPortViewModel.On)
                     {
                         LeftPortViewModel.On = false;
@@ -391,7 +391,7 @@ namespace Gemini.ViewModels
                         InfoMessage = _context.GetString(Resource.String.ols_test_port_already_turned_on);
                     }
                     break;
-                case PhysicalPorts.Port1550Live:
+                case PhysicalPorts.Right:
                     if (_sMAndMMPresent && LeftPortViewModel.On && RightPortViewModel.On)
                     {
                         RightPortViewModel.On = false;

@@ -104,7 +104,7 @@ namespace Gemini.ViewModels
 
             try
             {
-                var testDirection = TestDirections.TwoWay;
+                var testDirection = TestDirections.Bidirectional;
                 // Cancelling the token also cancels the device's pending event callbacks, not just
                 // the checks between steps.
                 token.Register(OltsDevice.CancelEventCallbacks);
@@ -113,7 +113,7 @@ namespace Gemini.ViewModels
                 // before testing.
                 await OltsDevice.EnableMainMode();
                 Dictionary<int, GeminiModes> modes = new Dictionary<int, GeminiModes>();
-                modes.Add(engineIndex, GeminiModes.OLTSMain);
+                modes.Add(engineIndex, GeminiModes.AutoTest);
                 token.ThrowIfCancellationRequested();
                 await OltsDevice.SetOltsMode(modes);
 
@@ -158,7 +158,7 @@ namespace Gemini.ViewModels
                 // A null engine list leaves the previous OLTSEngines untouched.
                 if (availableEngines == null) return;
 
-                OLTSEngines = availableEngines.Where(a => a.Port == PhysicalPorts.Port_1 || a.Port == PhysicalPorts.Port_2).ToList();
+                OLTSEngines = availableEngines.Where(a => a.Port == PhysicalPorts.Left || a.Port == PhysicalPorts.Right).ToList();
             }
             catch (TimeoutException)
             {

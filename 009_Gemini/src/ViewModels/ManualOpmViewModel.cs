@@ -77,7 +77,7 @@ namespace Gemini.ViewModels
             ModeText = "Unknown";
             _started = false;
             _isStopped = true;
-            DisplayUnits = OpmUnits.AbsolutePower;
+            DisplayUnits = OpmUnits.DBM;
             _resumed = false;
         }
 
@@ -169,7 +169,7 @@ namespace Gemini.ViewModels
             if (IsReferenced) // Toggle
             {
                 _references = null;
-                DisplayUnits = OpmUnits.AbsolutePower;
+                DisplayUnits = OpmUnits.DBM;
                 IsReferenced = false;
             }
             else // Take
@@ -177,7 +177,7 @@ namespace Gemini.ViewModels
                 // The reference itself is captured from the next batch of readings on the UI
                 // thread, not here.
                 _takeReference = true;
-                DisplayUnits = OpmUnits.Referenced;
+                DisplayUnits = OpmUnits.DB;
                 IsReferenced = true;
             }
         }
@@ -437,7 +437,7 @@ namespace Gemini.ViewModels
             foreach (var engine in engines)
             {
                 // The first engine on the fiber optic sensor port is used; others are ignored.
-                if (engine.Port == PhysicalPorts.FiberOpticSensor)
+                if (engine.Port == PhysicalPorts.Left)
                 {
                     opmEngine = engine;
                     break;

@@ -455,7 +455,7 @@ namespace Gemini.ViewModels
         {
             _selectedEngine = oltsEngine;
             // Engines in bouncing mode cannot run ORL; a null engine also disables the command.
-            CanRunORL = (_selectedEngine != null && _selectedEngine.ModeType != EngineModeType.Bouncing);
+            CanRunORL = (_selectedEngine != null && _selectedEngine.ModeType != EngineModeType.MULTIMODE);
         }
 
         private void SafeCompleteOrlTestSuccess(IList<object> results)

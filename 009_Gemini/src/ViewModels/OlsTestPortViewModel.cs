@@ -64,13 +64,13 @@ namespace Gemini.ViewModels
             _messenger = messenger;
             WavelengthOptions = new List<string>();
             SelectedTone = DEFAULT_TONE;
-            SelectedModulation = OLSModes.OLS_OPERATING_WR;
+            SelectedModulation = OLSModes.WaveId;
             SelectedWavelength = new List<int>();
             Modulations = new List<OLSModes>
             {
-                OLSModes.OLS_OPERATING_WR,
-                OLSModes.OLS_OPERATING_NONMOD,
-                OLSModes.OLS_OPERATING_LOW
+                OLSModes.WaveId,
+                OLSModes.ContinuousWave,
+                OLSModes.Tone
             };
         }
 
@@ -194,7 +194,7 @@ namespace Gemini.ViewModels
                 _messenger.Send(new OLSPortStatusChangedMessage(_portType));
 
                 // Passing true lets a switch to off reach the device, because it is sent as
-                // OLS_OPERATING_OFF mode.
+                // Off mode.
                 UpdateDeviceBasedOnMembers(true);
             }
         }
@@ -285,9 +285,9 @@ namespace Gemini.ViewModels
         public void ModulationSelected(OLSModes modulation)
         {
             SelectedModulation = modulation;
-            // Only OLS_OPERATING_LOW adds paired wavelength options; choosing any other mode
+            // Only Tone adds paired wavelength options; choosing any other mode
             // rebuilds the single-wavelength list.
-            if (modulation == OLSModes.OLS_OPERATING_LOW)
+            if (modulation == OLSModes.Tone)
             {
                 WavelengthOptions = WavelengthsToWavelengthOptions(_engine.Wavelengths, true);
             }
@@ -324,7 +324,7 @@ namespace Gemini.ViewModels
 
             // While off, the last chosen modulation is kept in SelectedModulation so it can be
             // restored when the port is switched back on.
-            var modulation = _on ? SelectedModulation : OLSModes.OLS_OPERATING_OFF;
+            var modulation = _on ? SelectedModulation : OLSModes.Off;
             var wavelength = SelectedWavelength;
 
             if (wavelength == null)
@@ -380,7 +380,7 @@ namespace Gemini.ViewModels
 
         void UpdateState(OLSModes mode, int tone, IList<int> wavelengths)
         {
-            On = mode != OLSModes.OLS_OPERATING_OFF;
+            On = mode != OLSModes.Off;
 
             // The same list instance is refilled in place, so no property change is raised for
             // SelectedWavelength.
@@ -391,7 +391,7 @@ namespace Gemini.ViewModels
             }
             // An OFF report keeps the previous modulation, so switching the port back on uses the
             // last active mode.
-            SelectedModulation = mode == OLSModes.OLS_OPERATING_OFF ? SelectedModulation : mode;
+            SelectedModulation = mode == OLSModes.Off ? SelectedModulation : mode;
             SelectedWavelength.Clear();
             foreach (var item in wavelengths)
             {
@@ -487,18 +487,18 @@ namespace Gemini.ViewModels
         {
             switch (modes)
             {
-                case OLSModes.OLS_OPERATING_OFF:
+                case OLSModes.Off:
                     // This needs Activity to be set before any status text is built, including the
                     // first build in SetPortAndDevice.
                     return Activity.Resources.GetString(Resource.String.OLS_Status_Off);
 
-                case OLSModes.OLS_OPERATING_WR:
+                case OLSModes.WaveId:
                     return Activity.Resources.GetString(Resource.String.OLS_Status_WR);
 
-                case OLSModes.OLS_OPERATING_NONMOD:
+                case OLSModes.ContinuousWave:
                     return Activity.Resources.GetString(Resource.String.OLS_Status_CW);
 
-                case OLSModes.OLS_OPERATING_LOW:
+                case OLSModes.Tone:
                     return Activity.Resources.GetString(Resource.String.OLS_Status_LFSD);
 
                 default:

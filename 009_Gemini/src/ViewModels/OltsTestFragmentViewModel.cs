@@ -216,7 +216,7 @@ namespace Gemini.ViewModels
 
             // Subscribe to the OLTS Device Engine changed
             _rogueDeviceSupportService.DeviceEngineChanged += OnDeviceEngineChanged;
-            _validOLTSPorts = new List<PhysicalPorts>() { PhysicalPorts.SM, PhysicalPorts.MM };
+            _validOLTSPorts = new List<PhysicalPorts>() { PhysicalPorts.Left, PhysicalPorts.Right };
             // Setting the list here also sets ModesChanged through the setter; the explicit
             // assignment below keeps it true after ResetState.
             ActiveOLTSEngines = new List<OLTSEngine>();
@@ -273,18 +273,18 @@ namespace Gemini.ViewModels
         public async System.Threading.Tasks.Task SwitchEngines(Engine engine)
         {
             // Any other engine value falls through and asks for FirstBit alone.
-            var newEngine = Engine.FirstBit;
+            var newEngine = Engine.LeftEngine;
 
             var currentEngines = _rogueDeviceSupportService.CurrentActiveEngines;
             switch (engine)
             {
-                case Engine.FirstBit:
+                case Engine.LeftEngine:
                     // XOR toggles just this engine's bit. For example, with both bits active,
                     // asking for FirstBit leaves only SecondBit; asking again turns it back on.
-                    newEngine = currentEngines ^ Engine.FirstBit;
+                    newEngine = currentEngines ^ Engine.LeftEngine;
                     break;
-                case Engine.SecondBit:
-                    newEngine = currentEngines ^ Engine.SecondBit;
+                case Engine.RightEngine:
+                    newEngine = currentEngines ^ Engine.RightEngine;
                     break;
             }
 
@@ -393,7 +393,7 @@ namespace Gemini.ViewModels
             // outside the try block, so that exception is not caught.
             var gemModes = new Dictionary<int, GeminiModes>();
             ActiveOLTSEngines.ForEach((eng) => {
-                gemModes.Add(eng.Port.GetEngineIndex(), GeminiModes.Main);
+                gemModes.Add(eng.Port.GetEngineIndex(), GeminiModes.AutoTest);
             });
             try
             {
@@ -505,7 +505,7 @@ namespace Gemini.ViewModels
                 return true;
             }
 
-            return ts.FiberMode != Models.Constants.FiberMode.MULTIMODE;
+            return ts.FiberMode != FiberMode.MULTIMODE;
         }
 
         public IList<TestMethod> GetTestMethods()
@@ -565,7 +565,7 @@ namespace Gemini.ViewModels
             var isSingleEngine = OLTSDeviceIsSingleEngine();
             // With no active engine, SNA is passed as the port; with several engines, only the
             // first one's port is used.
-            return HardwareFamily.Create(hasBothEngines, LossTestSetup?.FiberMode, ActiveEngineCount > 0 ? ActiveOLTSEngines[0].Port : PhysicalPorts.SNA, isSingleEngine);
+            return HardwareFamily.Create(hasBothEngines, LossTestSetup?.FiberMode, ActiveEngineCount > 0 ? ActiveOLTSEngines[0].Port : PhysicalPorts.Unknown, isSingleEngine);
         }
 
 

@@ -239,16 +239,16 @@ namespace Gemini.ViewModels
 		}
 
 		/// <summary>
-		/// Any level other than FULL or LITE leaves the previous LicenseID in place rather than
+		/// Any level other than Full or Basic leaves the previous LicenseID in place rather than
 		/// clearing it.
 		/// </summary>
 		private void SetLicenseInfo(Licenses license)
 		{
 			switch (license) {
-			case Licenses.FULL:
+			case Licenses.Full:
 				LicenseID = Resource.String.SettingsRogueLicenseFull;
 				break;
-			case Licenses.LITE:
+			case Licenses.Basic:
 				LicenseID = Resource.String.SettingsRogueLicenseLite;
 				break;
 			default:

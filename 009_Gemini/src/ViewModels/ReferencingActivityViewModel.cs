@@ -28,7 +28,7 @@ namespace Gemini.ViewModels
         /// <summary>
         /// Only engines on these ports are offered for referencing.
         /// </summary>
-        List<PhysicalPorts> _validOLTSPorts = new List<PhysicalPorts>() { PhysicalPorts.Port_1, PhysicalPorts.Port_2 };
+        List<PhysicalPorts> _validOLTSPorts = new List<PhysicalPorts>() { PhysicalPorts.Left, PhysicalPorts.Right };
 
         OLTSDevice _oltsDevice;
         public OLTSDevice OltsDevice
@@ -82,7 +82,7 @@ namespace Gemini.ViewModels
             {
                 // The ORL methods need the engine with manual ORL; other methods request nothing
                 // here.
-                _hardwareService.RequestHardware(new HardwareSelection() { Mode = Olts.EngineModeType.OLTSMain, HasManualOrl = true }, false);
+                _hardwareService.RequestHardware(new HardwareSelection() { Mode = Olts.EngineModeType.BOTH, HasManualOrl = true }, false);
             }
         }
         /// <summary>
@@ -96,7 +96,7 @@ namespace Gemini.ViewModels
             {
                 // Switches the ORL methods back to a plain OLTS selection; must be given the same
                 // method passed to SetReferencingMode.
-                _hardwareService.RequestHardware(new HardwareSelection() { Mode = Olts.EngineModeType.OLTSMain, HasOlts = true }, false);
+                _hardwareService.RequestHardware(new HardwareSelection() { Mode = Olts.EngineModeType.BOTH, HasOlts = true }, false);
             }
         }
 

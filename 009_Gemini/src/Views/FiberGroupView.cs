@@ -134,12 +134,12 @@ namespace Gemini.Views {
             // a two-way arrow.
             var directions = fiberGroup.GetCertOrOltsTestSetup()?.Direction?.TestDirection;
             switch (directions) {
-                case TestDirections.AClickB:
+                case TestDirections.MainToRemote:
                     from = "M";
                     to = "R";
                     arrow = Utilities.Constants.RightArrow;
                     break;
-                case TestDirections.BClickA:
+                case TestDirections.RemoteToMain:
                     from = "R";
                     to = "M";
                     arrow = Utilities.Constants.RightArrow;

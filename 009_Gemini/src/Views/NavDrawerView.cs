@@ -157,7 +157,7 @@ namespace Gemini.Views
 
             // Check for Updates depends only on network; the cloud and sync states decide the
             // remaining items.
-            if (_cloudConnectionState.NetworkState == NetworkStateEnum.NETWORK_ON)
+            if (_cloudConnectionState.NetworkState == NetworkStateEnum.NetworkAvailable)
             {
                 // Show CheckForUpdates if we've got network
                 hideCheckForUpdates = false;
@@ -165,11 +165,11 @@ namespace Gemini.Views
                 // Determine the settings feedback\
                 switch (_cloudConnectionState.ConnectionState)
                 {
-                    case CloudConnectionStateEnum.CLOUD_CONNECT_NONE:
+                    case CloudConnectionStateEnum.Offline:
 
                         switch (_cloudConnectionState.SyncState)
                         {
-                            case CloudSyncStateEnum.SYNC_STATE_IN_PROGRESS:
+                            case CloudSyncStateEnum.Syncing:
                                 hidePause = true;
 
                                 hideSignIn = false;
@@ -180,18 +180,18 @@ namespace Gemini.Views
                                 break;
                             // Resuming and paused without a cloud connection leave every item
                             // shown.
-                            case CloudSyncStateEnum.SYNC_STATE_RESUMING:
+                            case CloudSyncStateEnum.SyncingWithBacklog:
                                 break;
-                            case CloudSyncStateEnum.SYNC_STATE_PAUSED:
+                            case CloudSyncStateEnum.NotSyncing:
                                 break;
                         }
 
                         break;
-                    case CloudConnectionStateEnum.CLOUD_CONNECT_WEAK:
+                    case CloudConnectionStateEnum.Paused:
 
                         switch (_cloudConnectionState.SyncState)
                         {
-                            case CloudSyncStateEnum.SYNC_STATE_IN_PROGRESS:
+                            case CloudSyncStateEnum.Syncing:
                                 hidePause = false;
                                 hideResume = true;
 
@@ -200,7 +200,7 @@ namespace Gemini.Views
 
                                 hideSync = false;
                                 break;
-                            case CloudSyncStateEnum.SYNC_STATE_RESUMING:
+                            case CloudSyncStateEnum.SyncingWithBacklog:
                                 hidePause = false;
                                 hideResume = true;
 
@@ -209,7 +209,7 @@ namespace Gemini.Views
 
                                 hideSync = false;
                                 break;
-                            case CloudSyncStateEnum.SYNC_STATE_PAUSED:
+                            case CloudSyncStateEnum.NotSyncing:
                                 // user is paused, so they don't have a Sync button available
                                 hideSync = true;
 
@@ -224,7 +224,7 @@ namespace Gemini.Views
                         break;
                     // When connected, only Resume stays visible, and both Sign In and Sign Out are
                     // hidden.
-                    case CloudConnectionStateEnum.CLOUD_CONNECT_ON:
+                    case CloudConnectionStateEnum.Online:
 
                         // user is connected, so they don't have a Sync button available
                         hideSync = true;
@@ -235,7 +235,7 @@ namespace Gemini.Views
                         hideSignIn = true;
                         hideSignOut = true;
                         break;
-                    case CloudConnectionStateEnum.CLOUD_CONNECT_OFFLINE:
+                    case CloudConnectionStateEnum.LoggingOut:
                         // Not connected.  Do not show anything
                         hideSync = true;
                         hidePause = true;

@@ -4,7 +4,8 @@ namespace Gemini.Olts
     {
         SINGLEMODE = 0,
         MULTIMODE = 1,
-        BOTH = 2
+        BOTH = 2,
+        Off = 3
     }
     /// <summary>
     /// The numbers are set explicitly and do not follow declaration order. Do not treat them as a

@@ -8,7 +8,7 @@ namespace Gemini.Olts
         /// Creates the key for the cache dictionary.  The key takes into account the 
         /// engine, physical port, OPM type, direction and the wavelength.
         /// </summary>
-        public static string MakeOltsRefKey(OLTSEngine engine, OPMType opmType,
+        public static string MakeOltsRefKey(this OLTSEngine engine, OPMType opmType,
             TestDirections direction, int wavelength)
         {
             var port = engine.Port;

@@ -28,5 +28,5 @@ namespace Gemini.Olts
     /// <summary>
     /// Starts at 0, unlike the OlsModes wire enum, which starts at 1.
     /// </summary>
-    public enum OLSModes { Off, Tone, WaveId, ContinuousWave };
+    public enum OLSModes { Off, Tone, WaveId, ContinuousWave, Universal };
 }

@@ -28,6 +28,12 @@ namespace Gemini.Shared
         Help,
         MitetoStatus,
         ConnectStatus,
+        Home,
+        About,
+        Results,
+        Legal,
+        Sync,
+        PushNotification,
     }
 
     /// <summary>

@@ -15,7 +15,7 @@ using Gemini.Adapters;
 using Gemini.Shared;
 using Gemini.Views;
 
-namespace Gemini.Fragment.Test
+namespace Gemini.Fragments.Test
 {
     /// <summary>
     /// Hosts the test-type tabs and the fiber group navigation. Navigation is hidden while a test

@@ -256,7 +256,7 @@ namespace Gemini.Fragments.Test
 		/// </summary>
 		double GetResultsInUnits(OPMTestData result)
 		{
-			if (ViewModel.DisplayUnits == OpmUnits.DBm)
+			if (ViewModel.DisplayUnits == OpmUnits.DBM)
 			{
 				return result.PowerMeasurement;
 			}

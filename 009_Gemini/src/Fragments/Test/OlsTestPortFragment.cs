@@ -167,7 +167,7 @@ namespace Gemini.Fragments.Test
         /// </summary>
         private void UpdateSelectedModulation()
         {
-            if (ViewModel.SelectedModulation == OLSModes.Cw)
+            if (ViewModel.SelectedModulation == OLSModes.ContinuousWave)
             {
                 _toneSpinner.Visibility = ViewStates.Visible;
                 _toneLabel.Visibility = ViewStates.Visible;
@@ -319,13 +319,13 @@ namespace Gemini.Fragments.Test
             {
                 switch (mode)
                 {
-                    case OLSModes.Modulated:
+                    case OLSModes.Tone:
                         displayNames.Add(Activity.GetString(Resource.String.dialog_ols_modulated));
                         break;
-                    case OLSModes.Cw:
+                    case OLSModes.ContinuousWave:
                         displayNames.Add(Activity.GetString(Resource.String.dialog_ols_cw));
                         break;
-                    case OLSModes.Standard:
+                    case OLSModes.WaveId:
                         displayNames.Add(Activity.GetString(Resource.String.dialog_ols_standard));
                         break;
                     case OLSModes.Universal:
@@ -342,7 +342,7 @@ namespace Gemini.Fragments.Test
         /// </summary>
         private string PortTypeToPortName(PhysicalPorts port)
         {
-            if (port == PhysicalPorts.Tx)
+            if (port == PhysicalPorts.Left)
             {
                 return Activity.Resources.GetString(Resource.String.ols_test_send);
             }

@@ -437,7 +437,7 @@ namespace Gemini.Fragments.Test
         });
         Android.Util.Log.Info("TURBO_TIMING", $"OltsTestFragment.OnStateChanged/{poolId} after UpdateStateOnUi: engine{engine} is {state} |{(DateTime.Now - DateTime.MinValue).TotalMilliseconds}|{DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss.ffff")}");
 
-        if (state == OLTSStates.STATE_CONNECTED)
+        if (state == OLTSStates.Linked)
         {
           await SendCurrentTestingFiberToRemote();
         }
@@ -527,8 +527,8 @@ namespace Gemini.Fragments.Test
 
     private void ShowCardsAndInstructions(bool hasBothSMandMM)
     {
-      var engineLeft = ViewModel.GetActiveOLTSEngineByPort(PhysicalPorts.OLTSEngineLeft);
-      var engineRight = ViewModel.GetActiveOLTSEngineByPort(PhysicalPorts.OLTSEngineRight);
+      var engineLeft = ViewModel.GetActiveOLTSEngineByPort(PhysicalPorts.Left);
+      var engineRight = ViewModel.GetActiveOLTSEngineByPort(PhysicalPorts.Right);
 
       _oltsResultCardLeftEngine.Visibility = engineLeft != null ? ViewStates.Visible : ViewStates.Gone;
       _oltsResultCardRightEngine.Visibility = engineRight != null ? ViewStates.Visible : ViewStates.Gone;
@@ -586,7 +586,7 @@ namespace Gemini.Fragments.Test
       {
         if (ViewModel.ActiveEngineCount != 1)
         {
-          await ViewModel.SwitchEngines(Engine.Left);
+          await ViewModel.SwitchEngines(Engine.LeftEngine);
         }
       }
     }
@@ -913,7 +913,7 @@ namespace Gemini.Fragments.Test
           foreach (OLTSEngine engine in ViewModel.ActiveOLTSEngines)
           {
             var enginIndex = GeminiEngineUtility.GetEngineIndex(engine.Port);
-            modes.Add(enginIndex, GeminiModes.Olts);
+            modes.Add(enginIndex, GeminiModes.AutoTest);
             _autoIncrementCancelledCallbackByEngine[GeminiEngineUtility.GetEngineIndex(engine.Port)] = null;
           }
 
@@ -1017,12 +1017,12 @@ namespace Gemini.Fragments.Test
 
         if (certOrOltsTestSetup.RunOLTSTest)
         {
-          combinedTests |= TestTypes.Loss;
-          combinedTests |= TestTypes.Wavelength1310;
+          combinedTests |= TestTypes.Olts;
+          combinedTests |= TestTypes.Length;
         }
         if (certOrOltsTestSetup.RunORLTest)
         {
-          combinedTests |= TestTypes.ORL;
+          combinedTests |= TestTypes.Orl;
         }
 
         // A missing entry for this engine falls back to fiber 1, not to the group's StartFiber.
@@ -1829,7 +1829,7 @@ namespace Gemini.Fragments.Test
 
         mpoDevice.TestBeganEvent += OnMpoTestBegan;
         _testingCancellationTokenSource.Token.ThrowIfCancellationRequested();
-        var modes = new Dictionary<int, GeminiModes>() { { engineIndex, GeminiModes.Olts } };
+        var modes = new Dictionary<int, GeminiModes>() { { engineIndex, GeminiModes.AutoTest } };
 
         _testingCancellationTokenSource.Token.ThrowIfCancellationRequested();
         // Each engine in the mode map gets the default MPO link delay, one entry per engine.
@@ -1865,11 +1865,11 @@ namespace Gemini.Fragments.Test
             var keys = new List<string>();
             foreach (int wavelength in wavelengths)
             {
-              var key = GeminiReferenceUtility.MakeMpoOltsRefKey(mpoDevice.Engines[engineIndex], OPMType.MPO, TestDirections.MainToRemote, wavelength, polarity.FoundationPolarity,
+              var key = GeminiReferenceUtility.MakeMpoOltsRefKey(mpoDevice.Engines[engineIndex], OPMType.Coupled, TestDirections.MainToRemote, wavelength, polarity.FoundationPolarity,
                               channel);
               keys.Add(key);
 
-              key = GeminiReferenceUtility.MakeMpoOltsRefKey(mpoDevice.Engines[engineIndex], OPMType.MPO, TestDirections.RemoteToMain, wavelength, polarity.FoundationPolarity,
+              key = GeminiReferenceUtility.MakeMpoOltsRefKey(mpoDevice.Engines[engineIndex], OPMType.Coupled, TestDirections.RemoteToMain, wavelength, polarity.FoundationPolarity,
                           channel);
               keys.Add(key);
             }
@@ -1916,11 +1916,11 @@ namespace Gemini.Fragments.Test
             var channelReferenceData = mpoDevice.GetReferenceData(engineIndex).GetReferenceForTest(testMethod);
             foreach (int engineWavelength in engineWavelengths)
             {
-              var refKey = GeminiReferenceUtility.MakeMpoOltsRefKey(mpoDevice.Engines[engineIndex], OPMType.MPO, TestDirections.MainToRemote, engineWavelength, polarity.FoundationPolarity,
+              var refKey = GeminiReferenceUtility.MakeMpoOltsRefKey(mpoDevice.Engines[engineIndex], OPMType.Coupled, TestDirections.MainToRemote, engineWavelength, polarity.FoundationPolarity,
                               fiberChannel);
               resultKeys.Add(refKey);
 
-              refKey = GeminiReferenceUtility.MakeMpoOltsRefKey(mpoDevice.Engines[engineIndex], OPMType.MPO, TestDirections.RemoteToMain, engineWavelength, polarity.FoundationPolarity,
+              refKey = GeminiReferenceUtility.MakeMpoOltsRefKey(mpoDevice.Engines[engineIndex], OPMType.Coupled, TestDirections.RemoteToMain, engineWavelength, polarity.FoundationPolarity,
                           fiberChannel);
               resultKeys.Add(refKey);
             }
@@ -3052,12 +3052,12 @@ namespace Gemini.Fragments.Test
 
     private void OnToggleLeftEngine(object sender, EventArgs e)
     {
-      OnToggleEngine(Engine.Left);
+      OnToggleEngine(Engine.LeftEngine);
     }
 
     private void OnToggleRightEngine(object sender, EventArgs e)
     {
-      OnToggleEngine(Engine.Right);
+      OnToggleEngine(Engine.RightEngine);
     }
 
     private async void OnToggleEngine(Engine engine)
@@ -3391,7 +3391,7 @@ namespace Gemini.Fragments.Test
 
     private string GetSwitchEngineString(bool hasSMandMM)
     {
-      return hasSMandMM ? (ViewModel.GetActiveOLTSEngineByPort(PhysicalPorts.OLTSEngineRight) != null 
+      return hasSMandMM ? (ViewModel.GetActiveOLTSEngineByPort(PhysicalPorts.Right) != null 
                                          ? GetString(Resource.String.useSingleMode)
                                          : GetString(Resource.String.useMultiMode))
                                        : GetString(Resource.String.useBothModes);

@@ -11,10 +11,6 @@ using Gemini.Providers;
 
 namespace Gemini.Services.Sync
 {
-    public interface IProjectSyncOperation : ISyncOperation
-    {
-    }
-
     public class ProjectSyncOperation : IProjectSyncOperation
     {
         private readonly IProjectManager _projectManager;

@@ -144,8 +144,8 @@ namespace Gemini.Views.Playground
 
             // Engine is a flag set, so both engines can be active at once, e.g. Engine0 | Engine1
             // shows both fibres.
-            var engine0Active = (engine & Engine.Engine0) > 0;
-            var engine1Active = (engine & Engine.Engine1) > 0;
+            var engine0Active = (engine & Engine.LeftEngine) > 0;
+            var engine1Active = (engine & Engine.RightEngine) > 0;
 
             // Cleared before being set from the flags, so an inactive engine always ends
             // unchecked.
@@ -194,8 +194,8 @@ namespace Gemini.Views.Playground
         {
             // NIM2 is treated as the left engine and NIM8 as the right; other ports are ignored
             // here.
-            var leftEngineExists = availableEngines.ToList().Exists(engine => engine.Port == PhysicalPorts.NIM2);
-            var rightEngineExists = availableEngines.ToList().Exists(engine => engine.Port == PhysicalPorts.NIM8);
+            var leftEngineExists = availableEngines.ToList().Exists(engine => engine.Port == PhysicalPorts.Left);
+            var rightEngineExists = availableEngines.ToList().Exists(engine => engine.Port == PhysicalPorts.Right);
 
             _engine0FiberView.Visibility = leftEngineExists ? ViewStates.Visible : ViewStates.Gone;
             _engine1FiberView.Visibility = rightEngineExists ? ViewStates.Visible : ViewStates.Gone;

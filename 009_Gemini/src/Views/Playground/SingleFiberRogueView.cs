@@ -118,8 +118,8 @@ namespace Gemini.Views.Playground
             // programmatic change does not raise toggle events.
             UnSetEventHandlers();
             
-            var leftEngine = activeOLTSEngines.FirstOrDefault(a => a.Port == PhysicalPorts.NIM2);
-            var rightEngine = activeOLTSEngines.FirstOrDefault(a => a.Port == PhysicalPorts.NIM8);
+            var leftEngine = activeOLTSEngines.FirstOrDefault(a => a.Port == PhysicalPorts.Left);
+            var rightEngine = activeOLTSEngines.FirstOrDefault(a => a.Port == PhysicalPorts.Right);
 
             _fiber1Image.Visibility = leftEngine != null ? ViewStates.Visible : ViewStates.Gone;
             _port1Number.Visibility = leftEngine != null ? ViewStates.Visible : ViewStates.Gone;
@@ -231,13 +231,13 @@ namespace Gemini.Views.Playground
                 SetLeftEngineEngineMode(EngineModeType.Off, isDCQ);
                 return;
             }
-            var leftEngine = currentEngines.FirstOrDefault(a => a.Port == PhysicalPorts.NIM2);
+            var leftEngine = currentEngines.FirstOrDefault(a => a.Port == PhysicalPorts.Left);
             if (leftEngine != null)
             {
                 SetLeftEngineEngineMode(leftEngine.ModeType, isDCQ);
             }
 
-            var rightEngine = currentEngines.FirstOrDefault(a => a.Port == PhysicalPorts.NIM8);
+            var rightEngine = currentEngines.FirstOrDefault(a => a.Port == PhysicalPorts.Right);
             if (rightEngine != null)
             {
                 SetRightEngineEngineMode(rightEngine.ModeType, isDCQ);
@@ -246,13 +246,13 @@ namespace Gemini.Views.Playground
 
         private void SetLeftEngineEngineMode(EngineModeType engineMode, bool isDCQ)
         {
-            var engineIndex = GeminiEngineUtility.GetEngineIndex(PhysicalPorts.NIM2);
+            var engineIndex = GeminiEngineUtility.GetEngineIndex(PhysicalPorts.Left);
             _leftEngineMode.Text = engineMode.GetShortString(engineIndex, isDCQ);
         }
 
         private void SetRightEngineEngineMode(EngineModeType engineMode, bool isDCQ)
         {
-            var engineIndex = GeminiEngineUtility.GetEngineIndex(PhysicalPorts.NIM8);
+            var engineIndex = GeminiEngineUtility.GetEngineIndex(PhysicalPorts.Right);
             _rightEngineMode.Text = engineMode.GetShortString(engineIndex, isDCQ);
         }
 

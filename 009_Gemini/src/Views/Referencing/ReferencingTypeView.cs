@@ -313,8 +313,8 @@ namespace Gemini.Views.Referencing
             // the single-mode rules.
             foreach (var engine in rogueDevice.Engines)
             {
-                hasSM |= engine.ModeType == Olts.EngineModeType.SINGLE_MODE;
-                hasMM |= engine.ModeType == Olts.EngineModeType.MULTI_MODE;
+                hasSM |= engine.ModeType == Olts.EngineModeType.SINGLEMODE;
+                hasMM |= engine.ModeType == Olts.EngineModeType.MULTIMODE;
             }
 
             if (hasMM && hasSM)
