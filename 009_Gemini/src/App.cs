@@ -5,7 +5,6 @@ using CommonServiceLocator;
 using Gemini.Services;
 using GalaSoft.MvvmLight.Ioc;
 using ZXing.Mobile;
-using GalaSoft.MvvmLight.Platform;
 
 namespace Gemini
 {

@@ -53,7 +53,7 @@ using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Views;
 using Gemini.Shared;
-using ScreenNames = Gemini.ViewModels.ScreenNames;
+using ScreenNames = Gemini.ScreenNames;
 using Application = Android.App.Application;
 using AutoConnectService = LANLADOR.RoguePlatform.CoreServices.AutoConnectService;
 using Debug = Android.Util.Log;
@@ -74,6 +74,13 @@ using SettingItem = LANLADOR.AppShell.BusinessModels.SettingItem;
 using PageKey = LANLADOR.AppShell.ViewModels.PageKey;
 using SettingsPageViewModel2 = LANLADOR.AppShell.ViewModels.SettingsPageViewModel2;
 using LoggingSettingsViewModel = LANLADOR.AppShell.ViewModels.LoggingSettingsViewModel;
+using OpenSourceLicenseViewModel = LANLADOR.AppShell.ViewModels.OpenSourceLicenseViewModel;
+using ILimitSyncOperation = Gemini.Services.Sync.ILimitSyncOperation;
+using LimitSyncOperation = Gemini.Services.Sync.LimitSyncOperation;
+using SyncAdapter = Gemini.Services.SyncAdapter;
+using INotificationBuilderService = LANLADOR.AppShell.Services.Interfaces.INotificationBuilderService;
+using NotificationBuilderService = LANLADOR.AppShell.Services.Android.NotificationBuilderService;
+using PushyNotificationService = Gemini.Services.PushyNotificationService;
 using LANLADOR.AppShell.AppCore;
 
 namespace Gemini
@@ -317,7 +324,7 @@ namespace Gemini
         {
             _nav = new NavigationService();
             _progress = new ProgressDialogService();
-            _postOfficeService = new PostOfficeService();
+            _postOfficeService = new PostOfficeService(_container.GetInstance<IMessenger>(), _container.GetInstance<LANLADOR.AppShell.Services.Interfaces.ILogger>(), _container.GetInstance<IToastNotificationService>());
         }
 
         /// <summary>
@@ -454,7 +461,7 @@ namespace Gemini
             // The context is captured now, so both factories below are built from the context that
             // is current at registration.
             var context = (Context) _container.GetInstance<IContextService>().GetCurrentContext();
-            _container.Register<INotificationBuilderService>(() => NotificationBuilderService.Init(context));
+            _container.Register<INotificationBuilderService>(() => new NotificationBuilderService(context));
             _container.Register<ITranslationService>(() => TranslationService.Init(context));
 
             // IConfigurationService is registered in RegisterCoreServices, so that method must run

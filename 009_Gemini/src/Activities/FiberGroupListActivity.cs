@@ -13,12 +13,10 @@ using GalaSoft.MvvmLight.Helpers;
 using V7 = Android.Support.V7.Widget;
 
 using Gemini.Adapters;
-using Gemini.Enums;
 using Gemini.ExtensionMethods;
 using Gemini.Fragments.DialogFragments;
 using Gemini.Models;
 using Gemini.Models.Constants;
-using Gemini.Observables;
 using Gemini.ObservableObjects;
 using Gemini.Repository;
 using Gemini.Services;

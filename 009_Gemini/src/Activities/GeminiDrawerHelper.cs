@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Android.App;
-using Gemini.Resources;
 using Gemini.Models.Constants;
 using GalaSoft.MvvmLight.Views;
 using Gemini.Services;

@@ -17,9 +17,7 @@ using Gemini.Playground;
 using Gemini.Shared;
 using LANLADOR.AppShell.Services.Interfaces;
 using Mindscape.Raygun4Net;
-using Gemini.Alerts;
 using LANLADOR.Foundation.Common;
-using Gemini.Shared.Exceptions;
 using Android.Support.V7.Widget;
 using Android.Views.InputMethods;
 using Android.Locations;
@@ -33,9 +31,9 @@ using ZXing.Net.Mobile.Forms;
 using ZXing;
 using ZXing.Common;
 using LANLADOR.AppShell.Kernel;
-using LANLADOR.AppShell.Views.Android.Support.V4.App.Dialogs;
 using Plugin.Connectivity;
 using Android.Graphics;
+using INavigationService = GalaSoft.MvvmLight.Views.INavigationService;
 
 namespace Gemini.Activities
 {

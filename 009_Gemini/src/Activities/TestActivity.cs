@@ -12,7 +12,6 @@ using Android.Views;
 using Android.Widget;
 using static Gemini.Activities.FiberGroupListActivity;
 using static Gemini.Activities.ProjectListActivity;
-using Gemini.Adapters.Test;
 using Gemini.Fragments.Test;
 using Gemini.Fragments.DialogFragments;
 using Gemini.Models;

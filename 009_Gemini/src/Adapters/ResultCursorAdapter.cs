@@ -18,6 +18,7 @@ using Gemini.Repository;
 using Gemini.Shared;
 using Gemini.Views.TestResult;
 using Constants = Gemini.Models.Constants;
+using Convert = System.Convert;
 
 namespace Gemini.Adapters
 {

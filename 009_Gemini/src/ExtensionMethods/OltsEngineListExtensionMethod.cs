@@ -1,7 +1,6 @@
 using System.Linq;
 using System.Collections.Generic;
 using Gemini.Olts;
-using Gemini.Resx;
 using Gemini.Shared;
 
 namespace Gemini.ExtensionMethods

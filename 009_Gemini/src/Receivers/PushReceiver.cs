@@ -5,6 +5,7 @@ using AtdSerializer;
 using CommonServiceLocator;
 using Gemini.DependencyInjection;
 using Gemini.Services;
+using Gemini.Shared;
 using Gemini.Shared.Services;
 
 namespace Gemini.Receivers

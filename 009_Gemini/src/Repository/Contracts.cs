@@ -111,7 +111,7 @@ namespace Gemini.Repository
 		}
 	}
 
-	public class LimitContract
+	public class LimitContract : CommonContract
 	{
 		public static string TABLE_NAME = "test_limit";
 

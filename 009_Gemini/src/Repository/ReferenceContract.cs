@@ -1,6 +1,5 @@
 using Android.Database;
 using Android.Net;
-using Gemini.Mappers;
 using Gemini.Models;
 using Gemini.Providers;
 using Newtonsoft.Json;

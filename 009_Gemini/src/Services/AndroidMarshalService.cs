@@ -3,7 +3,7 @@ using Android.App;
 using CommonServiceLocator;
 using GalaSoft.MvvmLight.Ioc;
 using Gemini.Shared;
-using ILogger = LANLADOR.Foundation.Common.ILogger;
+using ILogger = Gemini.Services.ILogger;
 
 namespace Gemini.Services
 {

@@ -5,7 +5,6 @@ using CommonServiceLocator;
 using Gemini.Shared;
 using GalaSoft.MvvmLight.Views;
 using Gemini.Services;
-using Gemini.Resources.Text;
 
 
 namespace Gemini.Services

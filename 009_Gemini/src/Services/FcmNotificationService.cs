@@ -8,6 +8,8 @@ using Firebase.Iid;
 using Gemini.Client;
 using Gemini.Shared;
 using Gemini.Shared.Services;
+using RemoteNotificationMessage = LANLADOR.AppShell.AppCore.RemoteNotificationMessage;
+using RemoteNotificationAction = LANLADOR.AppShell.AppCore.Enums.RemoteNotificationAction;
 
 namespace Gemini.Services
 {
@@ -17,9 +19,9 @@ namespace Gemini.Services
     /// </summary>
     public class FcmNotificationService : IPushNotificationService
     {
-        private readonly INotificationBuilderService _notificationBuilderService;
+        private readonly LANLADOR.AppShell.Services.Interfaces.INotificationBuilderService _notificationBuilderService;
 
-        public FcmNotificationService(INotificationBuilderService notificationBuilderService)
+        public FcmNotificationService(LANLADOR.AppShell.Services.Interfaces.INotificationBuilderService notificationBuilderService)
         {
             _notificationBuilderService = notificationBuilderService;
         }
@@ -41,7 +43,9 @@ namespace Gemini.Services
 
         public void ShowNotification(string action, string projectUid, string projectName = null)
         {
-            _notificationBuilderService.SendNotification(projectUid, projectName, action);
+            RemoteNotificationAction notificationAction;
+            Enum.TryParse(action, true, out notificationAction);
+            _notificationBuilderService.SendNotification(new RemoteNotificationMessage { ProjectUid = projectUid, ProjectName = projectName, Action = notificationAction });
         }
 
         public async System.Threading.Tasks.Task UnregisterAsync()
@@ -65,7 +69,7 @@ namespace Gemini.Services
                 return;
             }
 
-            Context context = _notificationBuilderService.Context;
+            Context context = Android.App.Application.Context;
 
             var channel = new Android.App.NotificationChannel(context.GetString(Resource.String.default_notification_channel_id),
                                                   context.GetString(Resource.String.default_notification_channel_name),
@@ -81,7 +85,7 @@ namespace Gemini.Services
 
         public bool IsPlayServicesAvailable()
         {
-            Context context = _notificationBuilderService.Context;
+            Context context = Android.App.Application.Context;
             // Any result other than Success counts as unavailable; the user-resolvable case is
             // logged but never offered to the user.
             int resultCode = Android.Gms.Common.GoogleApiAvailability.Instance.IsGooglePlayServicesAvailable(context);
@@ -121,7 +125,7 @@ namespace Gemini.Services
 
         private void InitFirebase()
         {
-            Context context = _notificationBuilderService.Context;
+            Context context = Android.App.Application.Context;
             try
             {
                 var apps = Firebase.FirebaseApp.GetApps(context);

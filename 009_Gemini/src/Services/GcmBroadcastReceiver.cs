@@ -1,7 +1,6 @@
 using Android.App;
 using Android.Content;
 using Gcm.Client;
-using Gemini.Extensions;
 
 namespace Gemini.Services
 {

@@ -4,7 +4,6 @@ using System.Threading;
 using Gemini.Olts;
 using LANLADOR.Foundation.Common;
 using Gemini.Shared;
-using Gemini.ReferenceData;
 using GalaSoft.MvvmLight.Messaging;
 using Gemini.Devices;
 

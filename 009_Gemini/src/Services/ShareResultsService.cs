@@ -96,7 +96,7 @@ namespace Gemini.Services
 
                     // The help dialog appears only before the first ATD export, and the export
                     // waits until the user confirms it.
-                    if (preFKey != null && !_preferencesService.GetBool(preFKey))
+                    if (preFKey != null && !_preferencesService.GetBool(preFKey, false))
                     {
                         ShowHelp(activity, format, true);
                         _preferencesService.PutBool(preFKey, true);
@@ -227,7 +227,7 @@ namespace Gemini.Services
             var zipFile = System.IO.Path.Combine(outDir.Path, GetString(activity, Resource.String.atd_zip_output_file_name, GetCurrentDateTimeStringArg()));
             // The arguments are recursive with no file filter, so the whole Results tree goes into
             // the zip.
-            _zipper.CreateZip(zipFile, exportDir, true, null, null);
+            _zipper.CreateZip(zipFile, exportDir, true, (string)null, null);
 
             // The loose result files are removed once the zip exists, leaving only the archive
             // under TempExport.

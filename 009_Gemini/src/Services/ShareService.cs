@@ -26,7 +26,7 @@ namespace Gemini.Services
 	public class ShareService : IShareService
 	{
 		private readonly Context _context;
-		private readonly LANLADOR.Foundation.Common.ILogger _logger;
+		private readonly ILogger _logger;
 		private const string DB_ZIP_FILE_NAME = "TurboAppDiagnostics.zip";
 		private const string TARGET_DIR_EXTRA = "target.directory";
 
@@ -35,7 +35,7 @@ namespace Gemini.Services
 		private ILogReader _appShellLogReader;
 		private readonly IMarshalService _marshalService;
 
-        public ShareService(IContextService service, LANLADOR.Foundation.Common.ILogger logger, LANLADOR.AppShell.Services.Interfaces.IFileService fileService,
+        public ShareService(IContextService service, ILogger logger, LANLADOR.AppShell.Services.Interfaces.IFileService fileService,
 			LANLADOR.AppShell.Services.Interfaces.ILogger appShellLogger, ILogReader appShellLogReader,
 			IMarshalService marshalService)
 		{

@@ -7,13 +7,13 @@ using Android.OS;
 using LANLADOR.AppShell.AppCore.Messages;
 using LANLADOR.AppShell.Services.Interfaces;
 using LANLADOR.Foundation.Common;
-using Gemini.Models.Entities;
 using Gemini.Preferences;
 using Gemini.Providers;
 using Gemini.Services.Sync;
 using GalaSoft.MvvmLight.Messaging;
 using Gemini.Shared;
 using Gemini.DependencyInjection;
+using SyncFailedMessage = LANLADOR.AppShell.AppCore.Messages.SyncFailedMessage;
 
 namespace Gemini.Services
 {
@@ -39,13 +39,13 @@ namespace Gemini.Services
         protected internal readonly IAccountService _accountService;
         private readonly IMessenger _messenger;
 
-        protected internal ILogger _logger;
+        protected internal LANLADOR.AppShell.Services.Interfaces.ILogger _logger;
 
         private SyncServiceHelper _syncHelper;
 
         private bool isWakeInitialized;
 
-        public SyncAdapter(Context context, bool autoInitialize, SimpleDI simpleDi, ILogger logger) : base(context, autoInitialize)
+        public SyncAdapter(Context context, bool autoInitialize, SimpleDI simpleDi, LANLADOR.AppShell.Services.Interfaces.ILogger logger) : base(context, autoInitialize)
         {
             _accountService = CommonServiceLocator.ServiceLocator.Current.GetInstance<IAccountService>();
             _messenger = CommonServiceLocator.ServiceLocator.Current.GetInstance<IMessenger>();

@@ -24,7 +24,7 @@ namespace Gemini.Services
         /// </summary>
         private static SyncAdapter _syncAdapter = null;
         private SimpleDI _simpleDi;
-        private static ILogger _logger;
+        private static LANLADOR.AppShell.Services.Interfaces.ILogger _logger;
 
         /// <summary>
         /// Process-wide flag read by every sync step. SyncStop and a successful sync both clear it.
@@ -156,7 +156,7 @@ namespace Gemini.Services
             _syncAdapter.SyncStop += SyncStop;
             _syncAdapter.SyncFailed += SyncFailed;
 
-            _logger = CommonServiceLocator.ServiceLocator.Current.GetInstance<ILogger>();
+            _logger = CommonServiceLocator.ServiceLocator.Current.GetInstance<LANLADOR.AppShell.Services.Interfaces.ILogger>();
         }
     }
 }

@@ -113,7 +113,7 @@ namespace Gemini.Shared
         {
             // Any exception also cancels the timeout.
             this.StopTimer();
-            Logger.GetLogger().Log("LogCatReaderService Exception: {0}", new object[] { exception });
+            LANLADOR.Foundation.Common.Logger.GetLogger().Log("LogCatReaderService Exception: {0}", new object[] { exception });
         }
     }
 }

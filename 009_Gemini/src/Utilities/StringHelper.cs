@@ -4,7 +4,7 @@ namespace Gemini.Utilities {
         /// A non-empty prepend keeps the end: ("abcdef", 3, "…", "") gives "…def". Otherwise the
         /// start is kept and append is added, so the result can be longer than maxLength.
         /// </summary>
-        public static string Truncate(string value, int maxLength, string prepend, string append) {
+        public static string Truncate(string value, int maxLength, string prepend = "", string append = "") {
             if (string.IsNullOrEmpty(value))
                 return value;
 

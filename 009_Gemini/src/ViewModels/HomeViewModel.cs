@@ -9,6 +9,7 @@ using Gemini.Shared;
 using System.IO;
 using LANLADOR.AppShell.Services.Interfaces;
 using Console = System.Console;
+using ILogger = LANLADOR.AppShell.Services.Interfaces.ILogger;
 
 namespace Gemini.ViewModels
 {

@@ -20,7 +20,7 @@ namespace Gemini.ViewModels
     /// messenger messages and are only acted on when an activity later calls the matching Handle
     /// method.
     /// </summary>
-    public class LoginViewModel : GeminiViewModelBase, ILoginViewModel
+    public class LoginViewModel : GeminiViewModelBase, ILoginViewModel, LANLADOR.AppShell.ViewModels.Interfaces.ILoginViewModel
     {
         private readonly IAccountService _accountService;
         private readonly ILogger _logger;

@@ -305,7 +305,7 @@ namespace Gemini.ViewModels
 
             // Check for a reference
 
-            if (_referencedDevice == null || !_referencedDevice.HasReferenceData(_selectedEngine.Port.GetEngineIndex()))
+            if (_referencedDevice == null || !_referencedDevice.HasReferenceData(GeminiEngineUtility.GetEngineIndex(_selectedEngine.Port)))
             {
                 // A missing referenced device and a port without reference data are handled the
                 // same way: the test is not run.
@@ -314,7 +314,7 @@ namespace Gemini.ViewModels
 
             if (!displayReferenceDialog)
             {
-                var orlReference = _referencedDevice.GetReferenceData(_selectedEngine.Port.GetEngineIndex()).GetReferenceForTest(Models.Constants.TestMethod.ORL);
+                var orlReference = _referencedDevice.GetReferenceData(GeminiEngineUtility.GetEngineIndex(_selectedEngine.Port)).GetReferenceForTest(Models.Constants.TestMethod.ORL);
 
                 if (orlReference == null)
                 {
@@ -466,7 +466,7 @@ namespace Gemini.ViewModels
 
             // The reference is read again on every result, so results stay normalised against the
             // current reference for this port.
-            var orlReference = _referencedDevice.GetReferenceData(_selectedEngine.Port.GetEngineIndex()).GetReferenceForTest(Models.Constants.TestMethod.ORL);
+            var orlReference = _referencedDevice.GetReferenceData(GeminiEngineUtility.GetEngineIndex(_selectedEngine.Port)).GetReferenceForTest(Models.Constants.TestMethod.ORL);
 
             // Update the results
             this.Results.Clear();

@@ -393,7 +393,7 @@ namespace Gemini.ViewModels
             // outside the try block, so that exception is not caught.
             var gemModes = new Dictionary<int, GeminiModes>();
             ActiveOLTSEngines.ForEach((eng) => {
-                gemModes.Add(eng.Port.GetEngineIndex(), GeminiModes.AutoTest);
+                gemModes.Add(GeminiEngineUtility.GetEngineIndex(eng.Port), GeminiModes.AutoTest);
             });
             try
             {
@@ -525,7 +525,7 @@ namespace Gemini.ViewModels
 			// With zero or more than one active engine the index defaults to 0.
 			if (ActiveEngineCount == 1)
 			{
-				index = ActiveOLTSEngines[0].Port.GetEngineIndex();
+				index = GeminiEngineUtility.GetEngineIndex(ActiveOLTSEngines[0].Port);
 			}
 			return index;
 		}
@@ -542,7 +542,7 @@ namespace Gemini.ViewModels
                 return true;
             }
             List<int> oltsModes = OltsDevice.Modes.Keys.ToList();
-            List<int> activeOltsEngines = ActiveOLTSEngines.Select(a => a.Port.GetEngineIndex()).ToList();
+            List<int> activeOltsEngines = ActiveOLTSEngines.Select(a => GeminiEngineUtility.GetEngineIndex(a.Port)).ToList();
             if (oltsModes.Count != activeOltsEngines.Count)
             {
                 return true;

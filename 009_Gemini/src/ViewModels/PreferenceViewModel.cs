@@ -1,15 +1,12 @@
 using System;
 using System.Collections.Generic;
 using LANLADOR.Foundation.Common;
-using LANLADOR.RoguePlatform.Services;
-using LANLADOR.RoguePlatform.Services.Listeners;
 using Gemini.Olts;
 using Gemini.Olts.Messages;
 using Gemini.Shared;
 using Gemini.Shared.Licensing;
 using Gemini.Services;
 using LANLADOR.AppShell.AppCore;
-using LANLADOR.RoguePlatform.CoreServices.Services;
 
 namespace Gemini.ViewModels
 {

@@ -14,7 +14,6 @@ using Gemini.Repository;
 using Gemini.Models;
 using Gemini.Services;
 using LANLADOR.Foundation.Common;
-using Gemini.Helpers;
 using System.Threading.Tasks;
 
 namespace Gemini.ViewModels

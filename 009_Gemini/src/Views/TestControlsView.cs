@@ -93,7 +93,7 @@ namespace Gemini.Views
             CancelTest?.Invoke();
         }
 
-        public void NotTesting(bool withFiberNav)
+        public void NotTesting(bool withFiberNav = false)
         {
             var id = System.Threading.Thread.CurrentThread.ManagedThreadId;
             Android.Util.Log.Info("TURBO_TIMING", $"TestControlsView.NotTesting/{id} entered |{(DateTime.Now - DateTime.MinValue).TotalMilliseconds}|{DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss.ffff")}");

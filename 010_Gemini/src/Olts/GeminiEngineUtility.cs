@@ -6,7 +6,7 @@ namespace Gemini.Olts
     /// </summary>
     public static class GeminiEngineUtility
     {
-        public static int GetEngineIndex(this PhysicalPorts port)
+        public static int GetEngineIndex(PhysicalPorts port)
         {
             switch (port)
             {

@@ -81,6 +81,12 @@ namespace Gemini.Shared
     /// </summary>
     public class TestCancelledEventArgs : EventArgs
     {
+        public TestCancelledEventArgs(string message)
+        {
+            Message = message;
+        }
+
+        public string Message { get; private set; }
     }
 
     public class EngineStateEventArgs : EventArgs

@@ -9,7 +9,6 @@ using Gemini.Shared.Security;
 using GalaSoft.MvvmLight.Messaging;
 using System;
 using Android.Support.V4.View;
-using Gemini.Common;
 using Logger = LANLADOR.Foundation.Common.Logger;
 using Gemini.Adapters;
 using Gemini.Shared;

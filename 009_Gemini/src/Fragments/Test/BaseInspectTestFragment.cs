@@ -7,6 +7,7 @@ using Gemini.Models;
 using Gemini.Services;
 using Gemini.Shared;
 using Gemini.Shared.Messages;
+using Constants = Gemini.Models.Constants;
 using System.Collections.Generic;
 
 

@@ -13,6 +13,7 @@ using Gemini.Views;
 using Gemini.Views.TestResult;
 using Gemini.Shared.Messages;
 using LANLADOR.Foundation.Common;
+using Constants = Gemini.Models.Constants;
 
 namespace Gemini.Fragments.Test
 {

@@ -4,8 +4,6 @@ using Android.OS;
 using Android.Support.V4.App;
 using Android.Views;
 using Gemini.Adapters;
-using Gemini.Helpers;
-using Gemini.Interfaces;
 using Gemini.Services;
 using Gemini.ViewModels;
 using GalaSoft.MvvmLight.Helpers;
@@ -13,10 +11,8 @@ using CommonServiceLocator;
 using GalaSoft.MvvmLight.Ioc;
 using Android.Widget;
 using Android.App;
-using static Gemini.Helpers.PrimitiveHelper;
 using Android.Graphics;
 using Gemini.Olts;
-using Gemini.ViewModels.Base;
 using Gemini.Shared;
 
 namespace Gemini.Fragments.Test

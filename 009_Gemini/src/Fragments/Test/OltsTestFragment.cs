@@ -15,7 +15,6 @@ using Gemini.Activities;
 using GalaSoft.MvvmLight.Messaging;
 using Gemini.Devices;
 using Gemini.Exceptions;
-using Gemini.Extensions;
 using Gemini.ExtensionMethods;
 using Gemini.Models;
 using Gemini.Models.Constants;

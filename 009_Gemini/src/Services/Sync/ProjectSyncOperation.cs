@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Gemini.Client;
-using Gemini.Mappers;
 using Gemini.Models;
 using Gemini.Repository;
 using Gemini.Sync;

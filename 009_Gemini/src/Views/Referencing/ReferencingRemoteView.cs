@@ -3,8 +3,6 @@ using Android.Content;
 using Android.Util;
 using Android.Widget;
 using Android.Views;
-using Event = Foundation.Analytics.Event;
-using Dictionary = Foundation.Analytics.Dictionary;
 using Gemini.Activities;
 using Gemini.Devices;
 using Gemini.Olts;

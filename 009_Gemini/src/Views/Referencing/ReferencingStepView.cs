@@ -5,8 +5,6 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 using LANLADOR.Foundation.Common;
-using Event = Foundation.Analytics.Event;
-using Dictionary = Foundation.Analytics.Dictionary;
 using Gemini.Activities;
 using Gemini.Devices;
 using Gemini.Olts;

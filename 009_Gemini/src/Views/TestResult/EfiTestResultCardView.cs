@@ -8,7 +8,6 @@ using Android.Widget;
 using Gemini.Models;
 using Gemini.Models.Constants;
 using Gemini.Views.TestResult;
-using Mobile.LANLADOR.Gemini;
 
 namespace Gemini.Views.TestResult
 {

@@ -4,11 +4,9 @@ using Android.Graphics;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
-using Gemini.Helpers;
 using Gemini.Models;
 using Gemini.Models.Constants;
 using Gemini.Views.TestResult;
-using Mobile.LANLADOR.Gemini;
 using System;
 
 namespace Gemini.Views.TestResult

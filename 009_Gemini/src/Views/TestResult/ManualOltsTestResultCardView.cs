@@ -5,7 +5,6 @@ using Android.Views;
 using Android.Widget;
 using Gemini.Devices;
 using Gemini.Views.TestResult;
-using Mobile.LANLADOR.Gemini;
 using System;
 
 namespace Gemini.Views.TestResult

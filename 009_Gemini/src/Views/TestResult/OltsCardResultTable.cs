@@ -10,6 +10,7 @@ using Gemini.Models;
 using System.Linq;
 using Rg.Plugins.Popup.Services;
 using Gemini.Views.ViewPagerIndicator;
+using TestType = Gemini.Models.Constants.TestType;
 
 namespace Gemini.Views.TestResult
 {

@@ -106,7 +106,7 @@ namespace Gemini.Views.TestResult
 		/// Fills the card from a result and returns true unless the result failed a limit; a result
 		/// with no loss or ORL readings returns true.
 		/// </summary>
-		public bool Show(FiberGroup fiberGroup, Result result, Limit limit, bool connected, Limit orlLimit)
+		public bool Show(FiberGroup fiberGroup, Result result, Limit limit, bool connected, Limit orlLimit = null)
 		{
 			_fiberGroup = fiberGroup;
 			_result = result;

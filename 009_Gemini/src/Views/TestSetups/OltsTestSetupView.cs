@@ -7,10 +7,8 @@ using Android.Widget;
 using LANLADOR.Foundation.Android;
 using Gemini.Models;
 using Gemini.Models.Constants;
-using Gemini.Views.MultimodeOlts;
 using Gemini.Views.ViewHelpers;
 using Java.Lang;
-using Mobile.LANLADOR.Gemini;
 
 namespace Gemini.Views.TestSetups
 {

@@ -2,7 +2,6 @@ using Android.Content;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
-using Mobile.LANLADOR.Gemini;
 
 namespace Gemini.Views.TestSetups
 {

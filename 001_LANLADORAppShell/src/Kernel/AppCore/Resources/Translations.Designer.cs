@@ -84,6 +84,15 @@ namespace LANLADOR.AppShell.Kernel.AppCore.Resources {
         }
 
         /// <summary>
+        ///   Looks up a localized string similar to Automatic sign-in failed. Please sign in again..
+        /// </summary>
+        public static string Automatic_Login_Failed {
+            get {
+                return ResourceManager.GetString("Automatic_Login_Failed", resourceCulture);
+            }
+        }
+
+        /// <summary>
         ///   Looks up a localized string similar to Bluetooth pairing version.
         /// </summary>
         public static string BluetoothPairingVersionLabel {

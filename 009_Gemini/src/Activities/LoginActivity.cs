@@ -1,0 +1,31 @@
+using Android.App;
+using Android.OS;
+using Gemini.Fragments.DialogFragments;
+
+namespace Gemini.Activities
+{
+    /// <summary>
+    /// The sign-in screen: it shows the log-in dialog, which signs the user in and hands on to the
+    /// organization choice; the login view model closes the screen once the database is chosen.
+    /// </summary>
+    [Activity(Label = "Log In", Theme = "@style/Gemini", ScreenOrientation = Android.Content.PM.ScreenOrientation.Portrait)]
+    public class LoginActivity : BaseFragmentActivity
+    {
+        protected override void OnCreate(Bundle savedInstanceState)
+        {
+            base.OnCreate(savedInstanceState);
+            _titleText.Text = Resources.GetString(Resource.String.login_label_login);
+
+            // After a recreation the fragment manager restores the dialog itself.
+            if (savedInstanceState == null)
+            {
+                new LogInDialogFragment().Show(FragmentManager, "LogIn");
+            }
+        }
+
+        public void CloseLoginPage()
+        {
+            RunOnUiThread(Finish);
+        }
+    }
+}

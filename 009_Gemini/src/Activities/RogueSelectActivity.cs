@@ -1,0 +1,23 @@
+using Android.App;
+using Android.OS;
+using Gemini.Fragments;
+
+namespace Gemini.Activities
+{
+    /// <summary>
+    /// Hosts the Rogue device choice: scanning a device's QR code, pairing and connecting.
+    /// </summary>
+    [Activity(Label = "Pair", Theme = "@style/Gemini", ScreenOrientation = Android.Content.PM.ScreenOrientation.Portrait)]
+    public class RogueSelectActivity : BaseFragmentActivity
+    {
+        protected override void OnCreate(Bundle savedInstanceState)
+        {
+            base.OnCreate(savedInstanceState);
+
+            if (savedInstanceState == null)
+            {
+                SupportFragmentManager.BeginTransaction().Replace(Android.Resource.Id.Content, new RogueSelectFragment()).Commit();
+            }
+        }
+    }
+}
