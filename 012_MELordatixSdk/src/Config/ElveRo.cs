@@ -50,7 +50,7 @@ namespace ME.Lordatix.Sdk.Config
         /// Builds a Java instance through the no-argument constructor unless a peer already exists.
         /// </summary>
         [Register(".ctor", "()V", "")]
-        public ElveRo() : base(IntPtr.Zero, JniHandleOwnership.DoNotTransfer)
+        public unsafe ElveRo() : base(IntPtr.Zero, JniHandleOwnership.DoNotTransfer)
         {
             // A derived managed type may already have created the Java peer.
             if (Handle != IntPtr.Zero)

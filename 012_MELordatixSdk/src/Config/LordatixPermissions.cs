@@ -49,7 +49,7 @@ namespace ME.Lordatix.Sdk.Config {
 	        }
 
 	        [Register(".ctor", "()V", "")]
-	        public LordatixPermissions() : base(IntPtr.Zero, JniHandleOwnership.DoNotTransfer) {
+	        public unsafe LordatixPermissions() : base(IntPtr.Zero, JniHandleOwnership.DoNotTransfer) {
 	            // A derived managed type may already have created the Java peer; creating a second
 	            // would leak it.
 	            if (Handle != IntPtr.Zero)

@@ -75,7 +75,7 @@ namespace ME.Lordatix.Sdk.Config
         }
 
         [Register(".ctor", "()V", "")]
-        public LordatixPreferenceKeys() : base(IntPtr.Zero, JniHandleOwnership.DoNotTransfer)
+        public unsafe LordatixPreferenceKeys() : base(IntPtr.Zero, JniHandleOwnership.DoNotTransfer)
         {
             // A subclass may already have a Java peer; skip creating a second one.
             if (Handle != IntPtr.Zero)

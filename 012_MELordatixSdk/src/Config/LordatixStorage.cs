@@ -65,7 +65,7 @@ namespace ME.Lordatix.Sdk.Config
         /// Creates the Java peer only if no handle is set yet.
         /// </summary>
         [Register(".ctor", "()V", "")]
-        public LordatixStorage() : base(IntPtr.Zero, JniHandleOwnership.DoNotTransfer)
+        public unsafe LordatixStorage() : base(IntPtr.Zero, JniHandleOwnership.DoNotTransfer)
         {
             if (Handle != IntPtr.Zero)
                 return;

@@ -21,6 +21,27 @@ namespace Java.Lang
 
         public IntPtr Handle { get; private set; }
 
+        /// <summary>The bound Java class's members; generated bindings override it.</summary>
+        public virtual Java.Interop.JniPeerMembers JniPeerMembers
+        {
+            get { return null; }
+        }
+
+        protected virtual IntPtr ThresholdClass
+        {
+            get { return IntPtr.Zero; }
+        }
+
+        protected virtual Type ThresholdType
+        {
+            get { return GetType(); }
+        }
+
+        protected void SetHandle(IntPtr value, Android.Runtime.JniHandleOwnership transfer)
+        {
+            Handle = value;
+        }
+
         public Class Class
         {
             get { return new Class(GetType()); }
@@ -155,6 +176,100 @@ namespace Java.Lang
                 throw new NoSuchMethodException(name);
             }
             return new Reflect.Method(method);
+        }
+    }
+
+    public class IllegalStateException : RuntimeException
+    {
+        public IllegalStateException(string message) : base(message)
+        {
+        }
+    }
+
+    public sealed class Boolean : Object
+    {
+        private readonly bool _value;
+
+        public Boolean(bool value)
+        {
+            _value = value;
+        }
+
+        public bool BooleanValue()
+        {
+            return _value;
+        }
+
+        public override string ToString()
+        {
+            return _value ? "true" : "false";
+        }
+    }
+
+    /// <summary>Runs programs of this machine; a program that is not there fails as in Java ("Cannot run program").</summary>
+    public sealed class Runtime : Object
+    {
+        private static readonly Runtime s_runtime = new Runtime();
+
+        public static Runtime GetRuntime()
+        {
+            return s_runtime;
+        }
+
+        public Process Exec(string command)
+        {
+            string[] parts = command.Split(new[] { ' ' }, 2);
+            var info = new System.Diagnostics.ProcessStartInfo(parts[0], parts.Length > 1 ? parts[1] : "")
+            {
+                RedirectStandardOutput = true,
+                RedirectStandardInput = true,
+                RedirectStandardError = true,
+                UseShellExecute = false,
+            };
+            try
+            {
+                return new Process(System.Diagnostics.Process.Start(info));
+            }
+            catch (System.ComponentModel.Win32Exception e)
+            {
+                throw new Java.IO.IOException("Cannot run program \"" + parts[0] + "\": " + e.Message, e);
+            }
+        }
+    }
+
+    public sealed class Process : Object
+    {
+        private readonly System.Diagnostics.Process _process;
+
+        internal Process(System.Diagnostics.Process process)
+        {
+            _process = process;
+        }
+
+        public System.IO.Stream InputStream
+        {
+            get { return _process.StandardOutput.BaseStream; }
+        }
+
+        public System.IO.Stream ErrorStream
+        {
+            get { return _process.StandardError.BaseStream; }
+        }
+
+        public System.IO.Stream OutputStream
+        {
+            get { return _process.StandardInput.BaseStream; }
+        }
+
+        public int WaitFor()
+        {
+            _process.WaitForExit();
+            return _process.ExitCode;
+        }
+
+        public int ExitValue()
+        {
+            return _process.ExitCode;
         }
     }
 

@@ -14,11 +14,25 @@ namespace Android.App
         {
         }
 
+        /// <summary>The running app's application context.</summary>
+        public static Context Context
+        {
+            get { return ActivityThread.Current == null ? null : ActivityThread.Current.Application; }
+        }
+
         public virtual void OnCreate()
         {
         }
 
         public virtual void OnTerminate()
+        {
+        }
+
+        public virtual void OnLowMemory()
+        {
+        }
+
+        public virtual void OnTrimMemory(Android.Content.TrimMemory level)
         {
         }
     }

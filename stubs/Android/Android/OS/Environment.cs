@@ -1,0 +1,35 @@
+// Stands in for Mono.Android's Android.OS.Environment: the external storage is the sdcard/ folder of the app's
+// data folder.
+using System.IO;
+
+namespace Android.OS
+{
+    public static class Environment
+    {
+        public const string DirectoryDownloads = "Download";
+        public const string DirectoryDocuments = "Documents";
+        public const string MediaMounted = "mounted";
+
+        public static string ExternalStorageState
+        {
+            get { return MediaMounted; }
+        }
+
+        public static Java.IO.File ExternalStorageDirectory
+        {
+            get
+            {
+                string path = Path.Combine(Android.Content.Context.DataFolder, "sdcard");
+                Directory.CreateDirectory(path);
+                return new Java.IO.File(path);
+            }
+        }
+
+        public static Java.IO.File GetExternalStoragePublicDirectory(string type)
+        {
+            string path = Path.Combine(ExternalStorageDirectory.AbsolutePath, type);
+            Directory.CreateDirectory(path);
+            return new Java.IO.File(path);
+        }
+    }
+}
