@@ -105,6 +105,7 @@ namespace Android.App
             Current = null;
             Context.ClearReceivers();
             ContentResolver.ResetSync();
+            ZXing.Mobile.MobileBarcodeScanner.Reset();
             NotificationManager.Reset();
         }
 
