@@ -25,8 +25,6 @@ namespace Android.Content
         public const string NotificationService = "notification";
         public const string PowerService = "power";
         public const string AccountService = "account";
-        public const string LayoutInflaterService = "layout_inflater";
-        public const string InputMethodService = "input_method";
 
         private static readonly Dictionary<string, SharedPreferences> s_preferences = new Dictionary<string, SharedPreferences>();
 
@@ -169,14 +167,9 @@ namespace Android.Content
                 case AccountService:
                     return Android.Accounts.AccountManager.Get(this);
                 default:
-                    Java.Lang.Object service = null;
-                    GetViewService(name, ref service);
-                    return service;
+                    return GetViewService(name);
             }
         }
-
-        /// <summary>The UI services (layout inflater, input method), in the views' part of Context.</summary>
-        partial void GetViewService(string name, ref Java.Lang.Object service);
 
         public virtual Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter)
         {
