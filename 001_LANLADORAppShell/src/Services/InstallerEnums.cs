@@ -42,6 +42,7 @@ namespace LANLADOR.AppShell.Services
         DOWNLOADING,
         INSTALLING,
         DONE,
+        COMPLETED,
         /// <summary>
         /// Values are not in workflow order: PUSHING comes after DONE.
         /// </summary>

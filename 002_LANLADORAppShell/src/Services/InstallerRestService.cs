@@ -8,6 +8,7 @@ using LANLADOR.AppShell.AppCore;
 using LANLADOR.AppShell.DAL.MitetoClient;
 using LANLADOR.AppShell.DAL.Exceptions;
 using LANLADOR.AppShell.Services.Interfaces;
+using Models = LANLADOR.AppShell.Services;
 using LANLADOR.Foundation.Common;
 using LANLADOR.Foundation.Converter;
 using Android.OS;

@@ -60,6 +60,11 @@ namespace Java.IO
             get { return System.IO.Path.GetDirectoryName(_path); }
         }
 
+        public File ParentFile
+        {
+            get { return Parent == null ? null : new File(Parent); }
+        }
+
         public bool IsDirectory
         {
             get { return Directory.Exists(_path); }
@@ -173,6 +178,11 @@ namespace Java.IO
         public string ReadLine()
         {
             return _reader.ReadLine();
+        }
+
+        public void Close()
+        {
+            _reader.Dispose();
         }
     }
 }

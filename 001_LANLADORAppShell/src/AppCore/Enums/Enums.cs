@@ -27,6 +27,8 @@ namespace LANLADOR.AppShell.AppCore.Enums
         ProjectTool,
         OrganizationTool,
         Project,
+        Organization,
+        PostInstallation,
     }
 
     public enum RemoteNotificationAction
@@ -41,7 +43,10 @@ namespace LANLADOR.AppShell.AppCore.Enums
     {
         GCM,
         PushyMe,
-        Firebase
+        Firebase,
+        Foundation,
+        SystemTray,
+        IntegratedInboxWithCustomEvent
     }
 
     public enum ProgressMeterType
@@ -54,6 +59,7 @@ namespace LANLADOR.AppShell.AppCore.Enums
     {
         Android,
         IOS,
-        UBase1
+        UBase1,
+        Foundation
     }
 }

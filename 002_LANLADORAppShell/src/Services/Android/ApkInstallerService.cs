@@ -3,6 +3,7 @@ using System.IO;
 using System.Runtime.CompilerServices;
 using LANLADOR.AppShell.Services.Android.Internals;
 using LANLADOR.AppShell.Services.Interfaces;
+using Models = LANLADOR.AppShell.Services;
 using Android.Content;
 using Android.Net;
 using LANLADOR.AppShell.Services.Android;

@@ -62,5 +62,23 @@ namespace LANLADOR.AppShell.Services.Android
 
             return log;
         }
+
+        /// <summary>
+        /// The console log is the system's, not files of the app: there are none to list.
+        /// </summary>
+        public string[] GetLogFiles()
+        {
+            return new string[0];
+        }
+
+        public string GetLogDir()
+        {
+            return null;
+        }
+
+        public string GetEnvironmentDetails()
+        {
+            return string.Format("Device : {0} {1} {2}\n", global::Android.OS.Build.Manufacturer, global::Android.OS.Build.Brand, global::Android.OS.Build.Model);
+        }
     }
 }

@@ -193,7 +193,7 @@ namespace LANLADOR.AppShell.Services.Android
         public string GetLogDirectory()
         {
             // On Android the Personal folder is app-private internal storage.
-            string documentsDirectory = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+            string documentsDirectory = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
             string path = System.IO.Path.Combine(documentsDirectory, _folderName);
 
             try

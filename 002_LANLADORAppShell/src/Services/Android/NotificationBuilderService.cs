@@ -2,7 +2,6 @@ using LANLADOR.AppShell.AppCore.Enums;
 using LANLADOR.AppShell.Kernel.AppCore.Resources;
 using LANLADOR.AppShell.Services.Interfaces;
 using LANLADOR.AppShell.ViewModels;
-using LANLADOR.AppShell.Views.Android.Receivers;
 using Android.Content;
 using Android.OS;
 using Android.Service.Notification;
@@ -52,6 +51,11 @@ namespace LANLADOR.AppShell.Services.Android
         public NotificationBuilderService(Context context)
         {
             this.Context = context;
+        }
+
+        public static NotificationBuilderService Init(Context context)
+        {
+            return new NotificationBuilderService(context);
         }
 
         public void SendNotification(AppCore.RemoteNotificationMessage message)

@@ -23,7 +23,7 @@ namespace LANLADOR.AppShell.Services.Android
         {
             try
             {
-                var messenger = Messenger.Default;
+                var messenger = GalaSoft.MvvmLight.Messaging.Messenger.Default;
                 messenger.Send(new SyncMessage());
             }
             catch (Exception)

@@ -10,7 +10,6 @@ using LANLADOR.AppShell.AppCore.Enums;
 using LANLADOR.AppShell.Kernel.AppCore.Resources;
 using LANLADOR.AppShell.Kernel.Services.RogueConnectivity;
 using LANLADOR.AppShell.Kernel.Services.RogueConnectivity.ModuleClient;
-using LANLADOR.AppShell.Kernel.Services.Shell;
 using LANLADOR.AppShell.Services;
 using LANLADOR.AppShell.Services.Android;
 using LANLADOR.AppShell.Services.Interfaces;
@@ -20,9 +19,7 @@ using LANLADOR.AppShell.ViewModels.Types;
 using LANLADOR.Foundation.Android;
 using LANLADOR.Foundation.Common;
 using LANLADOR.Foundation.Converter;
-using LANLADOR.Foundation.Net;
 using LANLADOR.Foundation.Protocols;
-using LANLADOR.Foundation.Service;
 using LANLADOR.RoguePlatform.CoreServices;
 using LANLADOR.RoguePlatform.CoreServices.Android;
 using LANLADOR.RoguePlatform.CoreServices.FileStorage;
@@ -175,7 +172,7 @@ namespace LANLADOR.AppShell.Views.Android
         /// </summary>
         public ILogger RegisterLogger(string appName = "LANLADOR.AppShell")
         {
-            var logger = new Logger(appName);
+            var logger = new AppShell.Services.Logger(appName);
 
             _logger = logger;
 
@@ -211,7 +208,7 @@ namespace LANLADOR.AppShell.Views.Android
             // else CrossSettings.Current.
             if (!_ioc.IsRegistered<IMessenger>())
             {
-                var xx = Messenger.Default;
+                var xx = GalaSoft.MvvmLight.Messaging.Messenger.Default;
 
                 _ioc.Register<IMessenger>(() => xx);
             }

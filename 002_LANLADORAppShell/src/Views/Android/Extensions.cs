@@ -23,7 +23,7 @@ namespace LANLADOR.AppShell.Views.Android
             s_aspectFill,
             s_aspectFit;
 
-        public static bool IsEqualTo(this Rect a, Rect b)
+        public static bool IsEqualTo(this global::Android.Graphics.Rect a, global::Android.Graphics.Rect b)
         {
             return a.Left == b.Left &&
                    a.Right == b.Right &&

@@ -25,6 +25,12 @@ namespace Android.Bluetooth
         {
         }
 
+        /// <summary>This device's Bluetooth name: the host's machine name.</summary>
+        public string Name
+        {
+            get { return System.Environment.MachineName; }
+        }
+
         public static BluetoothAdapter DefaultAdapter
         {
             get { return s_default; }

@@ -12,6 +12,12 @@ namespace Android.OS
         public static string Hardware { get { return System.Runtime.InteropServices.RuntimeInformation.OSArchitecture.ToString(); } }
         public static string User { get { return System.Environment.UserName; } }
 
+        /// <summary>The host's machine name stands for the device's serial number.</summary>
+        public static string GetSerial()
+        {
+            return System.Environment.MachineName;
+        }
+
         public static class VERSION
         {
             public static BuildVersionCodes SdkInt { get { return BuildVersionCodes.P; } }

@@ -136,7 +136,7 @@ namespace LANLADOR.AppShell.Views.Android.Services
             }
             else
             {
-                _logger.Information(message, source: "InfoToLogOrConsole");
+                _logger.Information(message, callerMember: "InfoToLogOrConsole");
             }
         }
 
@@ -148,7 +148,7 @@ namespace LANLADOR.AppShell.Views.Android.Services
 
             if (_logger != null)
             {
-                _logger.Debug(message, source: "DebugToLogOrConsole");
+                _logger.Debug(message, callerMember: "DebugToLogOrConsole");
             }
         }
 

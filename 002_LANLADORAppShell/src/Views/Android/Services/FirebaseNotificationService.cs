@@ -54,7 +54,7 @@ namespace LANLADOR.AppShell.Views.Android.Services
         public void RegisterToken(string deviceToken)
         {
             // Logs before the token is replaced so both the previous and the new value appear.
-            _logger.Information($"{GetType()} got Firebase token {deviceToken}.  Previous Firebase token was{CurrentRegistrationToken}", source: "RegisterToken");
+            _logger.Information($"{GetType()} got Firebase token {deviceToken}.  Previous Firebase token was{CurrentRegistrationToken}", callerMember: "RegisterToken");
 
             // Raise an event with the token
             _messenger.Send(new RemoteNotificationTokenReceivedMessage(CurrentRegistrationToken, deviceToken));
@@ -63,7 +63,7 @@ namespace LANLADOR.AppShell.Views.Android.Services
 
         public async Task<string> RegisterAsync()
         {
-            _logger?.Information($"{GetType()} about to invoke code that will init Firebase....", source: "RegisterAsync");
+            _logger?.Information($"{GetType()} about to invoke code that will init Firebase....", callerMember: "RegisterAsync");
 
             // Firebase is initialised on a worker thread, and its errors are handled inside that
             // call rather than thrown here.
@@ -84,12 +84,12 @@ namespace LANLADOR.AppShell.Views.Android.Services
                     // Registers only a real token; a later token reaches the service through the
                     // token refresh service.
                     RegisterToken(token);
-                    _logger?.Information($"{GetType()} Firebase intialized successfully and generated toke {token}", source: "RegisterAsync");
+                    _logger?.Information($"{GetType()} Firebase intialized successfully and generated toke {token}", callerMember: "RegisterAsync");
                 }
             }
             catch (Exception ex)
             {
-                _logger?.Exception("Error accessing FireBaseInstanceId token", ex, source: "RegisterAsync");
+                _logger?.Exception("Error accessing FireBaseInstanceId token", ex, callerMember: "RegisterAsync");
             }
 
             // Never returns null, so callers can test the result with string.IsNullOrEmpty or
@@ -110,7 +110,7 @@ namespace LANLADOR.AppShell.Views.Android.Services
         {
             try
             {
-                _logger.Information($"{GetType()} about to initialize Firebase and generate token....", source: "RegisterForNotifications");
+                _logger.Information($"{GetType()} about to initialize Firebase and generate token....", callerMember: "RegisterForNotifications");
 
                 FirebaseApp.InitializeApp(global::Android.App.Application.Context);
             }
@@ -120,7 +120,7 @@ namespace LANLADOR.AppShell.Views.Android.Services
                 // rethrown, so callers go on even when initialisation fails.
                 RaygunClient.Current.SendInBackground(new Exception($"FirebaseNotificationService.RegisterForNotifications() Error Registering device", ex));
                 _toastNotificationService.Notify(Translations.RemoteNotificationService_UnableToRegister);
-                _logger.Exception("Error while registering Firebase", ex, source: "RegisterForNotifications");
+                _logger.Exception("Error while registering Firebase", ex, callerMember: "RegisterForNotifications");
             }
         }
 
@@ -128,14 +128,14 @@ namespace LANLADOR.AppShell.Views.Android.Services
         {
             try
             {
-                _logger.Information($"{GetType()} about to unregister for Firebase notifications.", source: "UnRegisterNotifications");
+                _logger.Information($"{GetType()} about to unregister for Firebase notifications.", callerMember: "UnRegisterNotifications");
                 // Deleting the instance id invalidates the current token; CurrentRegistrationToken
                 // is not cleared here.
                 FirebaseInstanceId.Instance.DeleteInstanceId();
             }
             catch (Exception ex)
             {
-                _logger.Exception($"Error un-registering device for notifications", ex, source: "UnRegisterNotifications");
+                _logger.Exception($"Error un-registering device for notifications", ex, callerMember: "UnRegisterNotifications");
             }
         }
         #endregion
