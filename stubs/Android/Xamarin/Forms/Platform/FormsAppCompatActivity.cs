@@ -1,8 +1,10 @@
 // Stands in for Xamarin.Forms.Platform.Android's FormsAppCompatActivity: the activity that hosts a Forms
 // Application. LoadApplication keeps the Application (Application.Current) and its MainPage; the activity's
 // lifecycle runs the Application's OnStart, OnSleep and OnResume; the back key pops the Forms navigation.
-// Nothing is drawn: the host shows and drives the pages (AndroidHost's FormsScreen).
+// As the platform does when it shows a page, the page the user sees (CurrentPage) gets its Appearing and the
+// one it replaces its Disappearing. Nothing is drawn: the host shows and drives the pages (AndroidHost's FormsScreen).
 using System.Linq;
+using System.Threading;
 using Android.OS;
 
 namespace Xamarin.Forms.Platform.Android
@@ -10,6 +12,8 @@ namespace Xamarin.Forms.Platform.Android
     public class FormsAppCompatActivity : global::Android.App.Activity
     {
         private bool _started;
+        private Page _shown;
+        private Timer _watch;
 
         /// <summary>The layouts of the tab bar and the toolbar, set before OnCreate.</summary>
         public static int TabLayoutResource { get; set; }
@@ -30,6 +34,55 @@ namespace Xamarin.Forms.Platform.Android
             FormsApplication = application;
             if (_started)
                 application.SendStart();
+            ShowCurrentPage();
+            _watch = _watch ?? new Timer(_ => RunOnUiThread(ShowCurrentPage), null, 100, 100);
+        }
+
+        /// <summary>The page the user sees: the top modal page, else the main page, down through its detail, navigation and tab pages.</summary>
+        public Page CurrentPage
+        {
+            get { return Shown(true); }
+        }
+
+        /// <summary>The shown page; an open drawer (a master page shown over its detail) counts only when asked.</summary>
+        private Page Shown(bool withDrawer)
+        {
+            {
+                Page main = FormsApplication?.MainPage;
+                if (main == null)
+                    return null;
+                Page page = main.Navigation.ModalStack.LastOrDefault() ?? main;
+                while (true)
+                {
+                    if (page is MasterDetailPage shell)
+                        page = shell.IsPresented && withDrawer ? shell.Master : shell.Detail;
+                    else if (page is NavigationPage navigation)
+                        page = navigation.CurrentPage;
+                    else if (page is TabbedPage tabs)
+                        page = tabs.CurrentPage;
+                    else
+                        return page;
+                }
+            }
+        }
+
+        /// <summary>Sends Appearing to the page now shown, and Disappearing to the one shown before, when they differ.</summary>
+        public void ShowCurrentPage()
+        {
+            if (IsDestroyed)
+                return;
+            Page page = Shown(false);
+            if (page == _shown)
+                return;
+            _shown?.SendDisappearing();
+            _shown = page;
+            page?.SendAppearing();
+        }
+
+        protected override void OnDestroy()
+        {
+            _watch?.Dispose();
+            base.OnDestroy();
         }
 
         protected override void OnStart()

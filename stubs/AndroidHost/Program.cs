@@ -1,0 +1,40 @@
+// The Android host: dotnet run --project stubs/AndroidHost -- <app project folder or assembly> [--data <folder>]
+// starts the app and reads commands from standard input (see Host.Help).
+using System;
+using System.IO;
+
+namespace AndroidHost
+{
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            string app = null;
+            string data = null;
+            for (int i = 0; i < args.Length; i++)
+            {
+                if (args[i] == "--data" && i + 1 < args.Length)
+                    data = args[++i];
+                else
+                    app = args[i];
+            }
+            if (app == null)
+            {
+                Console.Error.WriteLine("usage: AndroidHost <app project folder or assembly> [--data <folder>]");
+                return 2;
+            }
+            data = data ?? Path.Combine(Path.GetTempPath(), "android-host", Path.GetFileNameWithoutExtension(app.TrimEnd('/', '\\')));
+            using (Host host = Host.Start(Host.Load(app), data, Console.Out))
+            {
+                Console.Out.WriteLine("data folder " + host.Thread.DataFolder + "; commands: " + Host.Help);
+                string line;
+                while ((line = Console.In.ReadLine()) != null)
+                {
+                    if (!host.Execute(line))
+                        break;
+                }
+            }
+            return 0;
+        }
+    }
+}
