@@ -33,6 +33,9 @@ namespace AndroidHost
                 return;
             }
             output.WriteLine("page " + page.GetType().FullName + Quote(page.Title) + (page.IsBusy ? " [busy]" : ""));
+            MasterDetailPage drawer = Drawer(activity);
+            if (drawer != null && !drawer.IsPresented && page != drawer.Master)
+                output.WriteLine("  toolbar \"drawer\" (opens " + drawer.Master.GetType().FullName + ")");
             foreach (ToolbarItem item in page.ToolbarItems)
                 output.WriteLine("  toolbar" + Quote(item.Text) + Id(item) + (item.IsEnabled ? "" : " [disabled]"));
             foreach (Element child in Children(page))
@@ -42,6 +45,8 @@ namespace AndroidHost
         public static string Click(FormsAppCompatActivity activity, string target)
         {
             Page page = Page(activity);
+            if (OpenDrawer(activity, target))
+                return null;
             ToolbarItem tool = Find(page.ToolbarItems, target, t => t.Text, t => t.AutomationId);
             if (tool != null)
             {
@@ -98,6 +103,8 @@ namespace AndroidHost
 
         public static string Menu(FormsAppCompatActivity activity, string idOrTitle)
         {
+            if (OpenDrawer(activity, idOrTitle))
+                return null;
             ToolbarItem tool = Find(Page(activity).ToolbarItems, idOrTitle, t => t.Text, t => t.AutomationId);
             if (tool == null)
                 return "no menu item " + idOrTitle;
@@ -111,6 +118,25 @@ namespace AndroidHost
             if (PopupNavigation.Instance.PopupStack.Count == 0)
                 return false;
             PopupNavigation.Instance.PopAsync();
+            return true;
+        }
+
+        /// <summary>The app's drawer page (a master page beside the detail the user sees), if it has one.</summary>
+        private static MasterDetailPage Drawer(FormsAppCompatActivity activity)
+        {
+            Page page = activity.FormsApplication?.MainPage;
+            while (page != null && !(page is MasterDetailPage))
+                page = page is NavigationPage navigation ? navigation.RootPage : null;
+            return PopupNavigation.Instance.PopupStack.Count == 0 && (page?.Navigation.ModalStack.Count ?? 1) == 0 ? (MasterDetailPage)page : null;
+        }
+
+        /// <summary>The toolbar's drawer button: opens the drawer.</summary>
+        private static bool OpenDrawer(FormsAppCompatActivity activity, string target)
+        {
+            MasterDetailPage drawer = Drawer(activity);
+            if (drawer == null || drawer.IsPresented || !string.Equals(target, "drawer", StringComparison.OrdinalIgnoreCase))
+                return false;
+            drawer.IsPresented = true;
             return true;
         }
 

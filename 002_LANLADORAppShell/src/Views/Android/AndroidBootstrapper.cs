@@ -405,6 +405,8 @@ namespace LANLADOR.AppShell.Views.Android
             // registers, so this must run after it.
             bool isFoundation = _ioc.GetInstance<IConfigurationService>().IsFoundation;
 
+            _ioc.Register<IRemoteNotificationContext, RemoteNotificationContext>();
+
             if (isFoundation)
             {
                 _ioc.Register<IRemoteNotificationService, PushyNotificationService>();

@@ -97,6 +97,8 @@ namespace LANLADOR.AppShell.Views.Android
             OnRegisterThirdPartyLibs();
             OnBuildDrawerMenu();
             OnBuildHomeScreen();
+            // The drawer lists the home screen's Quick Apps, so it is drawn once they exist.
+            DrawDrawerMenu();
             OnBuildSettingsPage();
 
             // Both Rogue steps are skipped when ApplicationConstants.DisableRogue is set, which is
@@ -110,6 +112,7 @@ namespace LANLADOR.AppShell.Views.Android
             // Built after post-bootstrap so the about page can read the Rogue items gathered
             // above.
             OnBuildAboutScreen();
+            LoadApplication(new App());
             OnPerformAppSpecificInits();
 
             // Called last so permissions are requested only once the app is fully set up and
