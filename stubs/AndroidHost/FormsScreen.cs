@@ -36,8 +36,11 @@ namespace AndroidHost
             MasterDetailPage drawer = Drawer(activity);
             if (drawer != null && !drawer.IsPresented && page != drawer.Master)
                 output.WriteLine("  toolbar \"drawer\" (opens " + drawer.Master.GetType().FullName + ")");
-            foreach (ToolbarItem item in page.ToolbarItems)
-                output.WriteLine("  toolbar" + Quote(item.Text) + Id(item) + (item.IsEnabled ? "" : " [disabled]"));
+            for (int i = 0; i < page.ToolbarItems.Count; i++)
+            {
+                ToolbarItem item = page.ToolbarItems[i];
+                output.WriteLine("  toolbar " + i + Quote(item.Text) + Id(item) + (item.IconImageSource is FileImageSource icon ? " (" + icon.File + ")" : "") + (item.IsEnabled ? "" : " [disabled]"));
+            }
             foreach (Element child in Children(page))
                 DumpElement(child, output, 1);
         }
@@ -62,7 +65,7 @@ namespace AndroidHost
         public static string Text(FormsAppCompatActivity activity, string target, string value)
         {
             Target found = Targets(Page(activity)).Where(t => t.Element is InputView)
-                .OrderByDescending(t => t.Is(target, exact: true)).FirstOrDefault(t => t.Is(target, exact: false));
+                .OrderByDescending(t => t.Is(target, exact: true)).FirstOrDefault(t => t.Is(target, exact: true) || t.Is(target, exact: false));
             if (found == null)
                 return "no text field " + target;
             if (found.Element is VisualElement visual && !visual.IsEnabled)
@@ -76,7 +79,7 @@ namespace AndroidHost
         public static string Item(FormsAppCompatActivity activity, string list, int n)
         {
             Target found = Targets(Page(activity)).Where(t => t.Element is ListView || t.Element is Picker || t.Element is SelectableItemsView)
-                .OrderByDescending(t => t.Is(list, exact: true)).FirstOrDefault(t => t.Is(list, exact: false));
+                .OrderByDescending(t => t.Is(list, exact: true)).FirstOrDefault(t => t.Is(list, exact: true) || t.Is(list, exact: false));
             if (found == null)
                 return "no list " + list;
             switch (found.Element)
@@ -105,7 +108,9 @@ namespace AndroidHost
         {
             if (OpenDrawer(activity, idOrTitle))
                 return null;
-            ToolbarItem tool = Find(Page(activity).ToolbarItems, idOrTitle, t => t.Text, t => t.AutomationId);
+            IList<ToolbarItem> tools = Page(activity).ToolbarItems;
+            ToolbarItem tool = Find(tools, idOrTitle, t => t.Text, t => t.AutomationId)
+                ?? (int.TryParse(idOrTitle, out int index) && index >= 0 && index < tools.Count ? tools[index] : null);
             if (tool == null)
                 return "no menu item " + idOrTitle;
             ((IMenuItemController)tool).Activate();
@@ -412,6 +417,7 @@ namespace AndroidHost
                 string text = Element is Cell cell ? Cell(cell).Trim() : TextOf(Element);
                 if (exact)
                     return string.Equals(id, target, StringComparison.OrdinalIgnoreCase) || string.Equals(text, target, StringComparison.OrdinalIgnoreCase)
+                        || string.Equals(Element.GetType().Name, target, StringComparison.OrdinalIgnoreCase)
                         || Element is TextCell textCell && string.Equals(textCell.Text, target, StringComparison.OrdinalIgnoreCase);
                 return text != null && text.IndexOf(target, StringComparison.OrdinalIgnoreCase) >= 0;
             }

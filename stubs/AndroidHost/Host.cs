@@ -107,6 +107,8 @@ namespace AndroidHost
         private void Settle()
         {
             Thread.WaitIdle();
+            System.Threading.Thread.Sleep(50);
+            Thread.WaitIdle();
             Thread.Run(() => (Thread.CurrentActivity as FormsAppCompatActivity)?.ShowCurrentPage());
             Thread.WaitIdle();
         }
