@@ -1,4 +1,5 @@
 using Android.App;
+using LANLADOR.AppShell.AppCore;
 using LANLADOR.AppShell.Views.Android;
 using LANLADOR.Foundation.Android;
 using ME.Lordatix.Sdk;
@@ -28,11 +29,14 @@ namespace AppShellApp
         protected override void OnRegisterCrashReporting()
         {
             RaygunClient.Attach(PackageName);
-            RaygunClient.Current.User = LANLADOR.AppShell.AppCore.ApplicationConstants.UserName;
         }
 
+        /// <summary>
+        /// What the AppShell takes from each app: the address its help page opens.
+        /// </summary>
         protected override void OnPerformAppSpecificInits()
         {
+            ApplicationConstants.HelpURL = "https://lanlador.example/help";
         }
     }
 }

@@ -13,7 +13,7 @@ namespace LANLADOR.AppShell.AppCore
     {
 
         public static string HelpURL { get; set; }
-        public static string DatabaseFileName { get; set; }
+        public static string DatabaseFileName { get; set; } = "appshell.db3";
         /// <summary>
         /// These plain fields are not persisted and return to these values on every launch.
         /// </summary>

@@ -212,8 +212,8 @@ namespace LANLADOR.AppShell.ViewModels
                 // shown.
                 if (string.IsNullOrEmpty(Username) || string.IsNullOrEmpty(Password))
                 {
-                    // The dialog is cancelled here and again by AfterSignInCommand in finally, so
-                    // Cancel runs twice on this path.
+                    // The dialog is cancelled here; the second Cancel, by AfterSignInCommand in
+                    // finally, finds it gone.
                     await _progressDialogVm.Cancel();
                     var message = string.IsNullOrEmpty(Username)
                         ? Translations.ViewModel_Login_UsernameRequired

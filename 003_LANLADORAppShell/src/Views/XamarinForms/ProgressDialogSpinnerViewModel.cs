@@ -135,7 +135,9 @@ namespace LANLADOR.AppShell.Views.XamarinForms
         public override async Task Cancel()
         {
             // Off the main thread the removal is only queued, so _dialogRunning is cleared before
-            // the popup is actually gone.
+            // the popup is actually gone. A dialog already cancelled is not removed twice.
+            if (!_dialogRunning)
+                return;
             if (_threadHelper.IsOnMainThread())
                 await Application.Current.MainPage.Navigation.RemovePopupPageAsync(_dialog);
             else

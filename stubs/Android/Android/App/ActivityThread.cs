@@ -54,8 +54,8 @@ namespace Android.App
         }
 
         /// <summary>
-        /// Starts an app: the data folder becomes its home (so Environment's Personal folder is its files/ folder,
-        /// as on Android), then on the main looper its [Application] class (or a plain Application) is created,
+        /// Starts an app: the data folder becomes its home (so Environment's Personal folder, the app's own files
+        /// on Android, is its Documents/ folder), then on the main looper its [Application] class (or a plain Application) is created,
         /// and its MainLauncher activity started.
         /// </summary>
         public static ActivityThread Start(Assembly app, string dataFolder, TextWriter output = null)
@@ -63,8 +63,9 @@ namespace Android.App
             if (Current != null)
                 throw new InvalidOperationException("An app is already running; Reset first.");
             var thread = new ActivityThread(app, dataFolder, output);
-            Directory.CreateDirectory(Path.Combine(thread.DataFolder, "files"));
-            System.Environment.SetEnvironmentVariable("HOME", Path.Combine(thread.DataFolder, "files"));
+            Directory.CreateDirectory(Path.Combine(thread.DataFolder, "Documents"));
+            Directory.CreateDirectory(Path.Combine(thread.DataFolder, ".local", "share"));
+            System.Environment.SetEnvironmentVariable("HOME", thread.DataFolder);
             System.Environment.SetEnvironmentVariable("PLUGIN_SETTINGS_FILE", Path.Combine(thread.DataFolder, "shared_prefs", "settings.json"));
             System.Environment.SetEnvironmentVariable("XAMARIN_ESSENTIALS_PREFERENCES", Path.Combine(thread.DataFolder, "shared_prefs", "preferences.json"));
             Current = thread;
