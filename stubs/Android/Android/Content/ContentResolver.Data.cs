@@ -64,13 +64,6 @@ namespace Android.Content
             }
         }
 
-        /// <summary>A hold on the provider of the authority, or null when none serves it.</summary>
-        public ContentProviderClient AcquireContentProviderClient(string name)
-        {
-            ContentProvider provider = AcquireProvider(name);
-            return provider == null ? null : new ContentProviderClient(provider);
-        }
-
         public void RegisterContentObserver(Uri uri, bool notifyDescendents, ContentObserver observer)
         {
             if (observer == null)
@@ -88,11 +81,6 @@ namespace Android.Content
             {
                 s_observers.RemoveAll(e => e.Observer == observer);
             }
-        }
-
-        public void NotifyChange(Uri uri, ContentObserver observer)
-        {
-            NotifyChange(uri, observer, true);
         }
 
         /// <summary>Tells, on the main looper, each observer of the URI, of a URI below it, or of a URI above it that

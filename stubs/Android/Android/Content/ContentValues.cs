@@ -60,7 +60,7 @@ namespace Android.Content
         }
 
         /// <summary>The stored value as it was put (null when absent).</summary>
-        public object Get(string key)
+        internal object Get(string key)
         {
             object value;
             return _values.TryGetValue(key, out value) ? value : null;

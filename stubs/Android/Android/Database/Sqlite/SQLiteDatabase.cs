@@ -74,17 +74,6 @@ namespace Android.Database.Sqlite
             get { return _handle != null; }
         }
 
-        public bool IsReadOnly
-        {
-            get
-            {
-                lock (_lock)
-                {
-                    return raw.sqlite3_db_readonly(Connection, "main") == 1;
-                }
-            }
-        }
-
         /// <summary>The database's user_version.</summary>
         public int Version
         {
@@ -178,11 +167,6 @@ namespace Android.Database.Sqlite
             return Execute(sql, whereArgs);
         }
 
-        public ICursor RawQuery(string sql, string[] selectionArgs)
-        {
-            return Query(sql, selectionArgs);
-        }
-
         /// <summary>Starts a transaction, or a nested one inside the thread's open transaction; other threads wait until it ends.</summary>
         public void BeginTransaction()
         {
@@ -232,17 +216,6 @@ namespace Android.Database.Sqlite
                 finally
                 {
                     System.Threading.Monitor.Exit(_lock);
-                }
-            }
-        }
-
-        public bool InTransaction
-        {
-            get
-            {
-                lock (_lock)
-                {
-                    return _transactions.Count > 0;
                 }
             }
         }
