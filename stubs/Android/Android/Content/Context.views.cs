@@ -10,21 +10,16 @@ namespace Android.Content
 {
     public abstract partial class Context
     {
-        public const string LayoutInflaterService = "layout_inflater";
-        public const string InputMethodService = "input_method";
-        public const string WindowService = "window";
-
-        /// <summary>The view services by name (GetSystemService hands these names here), else null.</summary>
-        internal Java.Lang.Object GetViewService(string name)
+        partial void GetViewService(string name, ref Java.Lang.Object service)
         {
             switch (name)
             {
                 case LayoutInflaterService:
-                    return LayoutInflater.From(this);
+                    service = LayoutInflater.From(this);
+                    break;
                 case InputMethodService:
-                    return Android.Views.InputMethods.InputMethodManager.Instance;
-                default:
-                    return null;
+                    service = Android.Views.InputMethods.InputMethodManager.Instance;
+                    break;
             }
         }
 
