@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Android.App;
+using Android.Support.V4.Widget;
 using Android.Views;
 using Android.Widget;
 
@@ -16,6 +17,11 @@ namespace AndroidHost
         {
             output.WriteLine("activity " + activity.GetType().FullName);
             DumpView(((ViewGroup)activity.Window.DecorView).GetChildAt(0), output, 1);
+            List<string> items = activity.OptionsMenu.Items.Where(i => i.IsVisible).Select(i => MenuName(i) + Quote(i.TitleFormatted) + (i.IsEnabled ? "" : " [disabled]")).ToList();
+            if (activity.ActionBar.HomeAsUp)
+                items.Insert(0, "Home");
+            if (items.Count > 0)
+                output.WriteLine("menu " + string.Join(", ", items));
             Dialog dialog = TopDialog();
             if (dialog != null)
             {
@@ -28,7 +34,7 @@ namespace AndroidHost
         {
             View view = Find(activity, target, v => true);
             if (view == null)
-                return "no view " + target;
+                return TopDialog() == null && FindMenuItem(activity, target) != null ? Menu(activity, target) : "no view " + target;
             string why = WhyNot(view);
             if (why != null)
                 return why;
@@ -79,11 +85,35 @@ namespace AndroidHost
             return null;
         }
 
+        /// <summary>An options menu item (by id name or title; "home" is the action bar's home), else a row of an open drawer's list by its text.</summary>
         public static string Menu(Activity activity, string idOrTitle)
         {
+            IMenuItem item = FindMenuItem(activity, idOrTitle);
+            if (item != null)
+            {
+                if (!item.IsEnabled)
+                    return "menu item " + idOrTitle + " is disabled";
+                activity.PerformOptionsItemSelected(item);
+                return null;
+            }
+            foreach (DrawerLayout drawerLayout in All(activity.Window.DecorView).OfType<DrawerLayout>())
+            {
+                foreach (AdapterView list in drawerLayout.Drawers.SelectMany(All).OfType<AdapterView>())
+                {
+                    for (int position = 0; position < list.Count; position++)
+                    {
+                        if (Same(RowText(list.RowView(position)), idOrTitle))
+                        {
+                            list.PerformItemClick(list.RowView(position), position, list.GetItemIdAtPosition(position));
+                            return null;
+                        }
+                    }
+                }
+            }
             return "no menu item " + idOrTitle;
         }
 
+        /// <summary>Closes the open dialog (as back does: a cancelable one is cancelled), else an open drawer, else pops a fragment back stack.</summary>
         public static bool Back(Activity activity)
         {
             Dialog dialog = TopDialog();
@@ -92,7 +122,28 @@ namespace AndroidHost
                 dialog.OnBackPressed();
                 return true;
             }
-            return false;
+            foreach (DrawerLayout drawerLayout in All(activity.Window.DecorView).OfType<DrawerLayout>())
+            {
+                if (drawerLayout.Drawers.Any(d => drawerLayout.IsDrawerOpen(d)))
+                {
+                    drawerLayout.CloseDrawers();
+                    return true;
+                }
+            }
+            return activity.PopFragmentBackStack();
+        }
+
+        private static IMenuItem FindMenuItem(Activity activity, string idOrTitle)
+        {
+            if (string.Equals(idOrTitle, "home", StringComparison.OrdinalIgnoreCase) && activity.ActionBar.HomeAsUp)
+                return activity.HomeItem;
+            return activity.OptionsMenu.Items.FirstOrDefault(i => i.IsVisible && (string.Equals(MenuName(i), idOrTitle, StringComparison.OrdinalIgnoreCase) || Same(i.TitleFormatted, idOrTitle)));
+        }
+
+        private static string MenuName(IMenuItem item)
+        {
+            Android.Content.Res.Resources.Entry entry = item.ItemId > 0 ? Android.Content.Res.Resources.Find(item.ItemId) : null;
+            return entry == null ? "item" : entry.Name;
         }
 
         private static Dialog TopDialog()

@@ -268,7 +268,7 @@ namespace Android.Animation
         }
     }
 
-    /// <summary>Animates a property of a target: "progress" sets Progress (or SetProgress), "TopMargin" sets TopMargin.</summary>
+    /// <summary>Animates a property of a target: "progress" sets Progress, or calls its setter (setProgress, as Java finds it).</summary>
     public sealed class ObjectAnimator : ValueAnimator
     {
         private Java.Lang.Object _target;
@@ -320,7 +320,7 @@ namespace Android.Animation
                 return;
             }
             MethodInfo setter = type.GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance)
-                .FirstOrDefault(m => m.Name == "Set" + name && m.GetParameters().Length == 1);
+                .FirstOrDefault(m => string.Equals(m.Name, "Set" + name, StringComparison.OrdinalIgnoreCase) && m.GetParameters().Length == 1);
             if (setter != null)
                 setter.Invoke(_target, new[] { Convert.ChangeType(value, setter.GetParameters()[0].ParameterType) });
         }

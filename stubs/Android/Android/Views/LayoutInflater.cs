@@ -168,7 +168,17 @@ namespace Android.Views
         /// <summary>A framework tag's simple name, a support view's Java name (each package segment capitalised) or a full .NET type name.</summary>
         internal static Type FindViewType(string name)
         {
-            return s_types.GetOrAdd(name, n =>
+            Type found;
+            if (s_types.TryGetValue(name, out found))
+                return found;
+            found = Find(name);
+            if (found != null)
+                s_types[name] = found;
+            return found;
+        }
+
+        private static Type Find(string n)
+        {
             {
                 Assembly self = typeof(View).Assembly;
                 if (!n.Contains('.'))
@@ -179,7 +189,7 @@ namespace Android.Views
                         if (type != null)
                             return type;
                     }
-                    return null;
+                    return UniqueViewNamed(n);
                 }
                 string dotnet = n.StartsWith("android.") ? string.Join(".", n.Split('.').Select(s => char.ToUpperInvariant(s[0]) + s.Substring(1))) : n;
                 foreach (Assembly assembly in new[] { self }.Concat(AppDomain.CurrentDomain.GetAssemblies()))
@@ -189,7 +199,26 @@ namespace Android.Views
                         return type;
                 }
                 return null;
-            });
+            }
+        }
+
+        /// <summary>A project's view written by its simple name: the one view class of that name in the loaded assemblies, else null.</summary>
+        private static Type UniqueViewNamed(string name)
+        {
+            Type[] matches = AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic)
+                .SelectMany(a =>
+                {
+                    try
+                    {
+                        return a.GetTypes();
+                    }
+                    catch (ReflectionTypeLoadException e)
+                    {
+                        return e.Types.Where(t => t != null).ToArray();
+                    }
+                })
+                .Where(t => t.Name == name && typeof(View).IsAssignableFrom(t)).ToArray();
+            return matches.Length == 1 ? matches[0] : null;
         }
     }
 
