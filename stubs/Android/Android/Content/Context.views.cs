@@ -10,16 +10,21 @@ namespace Android.Content
 {
     public abstract partial class Context
     {
-        partial void GetViewService(string name, ref Java.Lang.Object service)
+        public const string LayoutInflaterService = "layout_inflater";
+        public const string InputMethodService = "input_method";
+        public const string WindowService = "window";
+
+        /// <summary>The view services by name (GetSystemService hands these names here), else null.</summary>
+        internal Java.Lang.Object GetViewService(string name)
         {
             switch (name)
             {
                 case LayoutInflaterService:
-                    service = LayoutInflater.From(this);
-                    break;
+                    return LayoutInflater.From(this);
                 case InputMethodService:
-                    service = Android.Views.InputMethods.InputMethodManager.Instance;
-                    break;
+                    return Android.Views.InputMethods.InputMethodManager.Instance;
+                default:
+                    return null;
             }
         }
 
