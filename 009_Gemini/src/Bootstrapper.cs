@@ -461,7 +461,7 @@ namespace Gemini
             // The context is captured now, so both factories below are built from the context that
             // is current at registration.
             var context = (Context) _container.GetInstance<IContextService>().GetCurrentContext();
-            _container.Register<INotificationBuilderService>(() => new NotificationBuilderService(context));
+            _container.Register<INotificationBuilderService>(() => NotificationBuilderService.Init(context));
             _container.Register<ITranslationService>(() => TranslationService.Init(context));
 
             // IConfigurationService is registered in RegisterCoreServices, so that method must run

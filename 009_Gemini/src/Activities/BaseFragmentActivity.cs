@@ -58,7 +58,7 @@ namespace Gemini.Activities
             _titleText = new TextView(ActionBar.ThemedContext);
             ActionBar.SetDisplayShowTitleEnabled(false);
             ActionBar.SetDisplayShowCustomEnabled(true);
-            ActionBar.CustomView = _titleText;
+            ActionBar.SetCustomView(_titleText);
         }
 
         protected override void OnResume()

@@ -326,7 +326,7 @@ namespace Gemini.Playground
 
         private void OnEngineStateChanged(OLTSStates engineState)
         {
-            Activity.RunOnUiThread(() => { _mpoCardAndJumper.Show(engineState == OLTSStates.ENGINE_READY); });
+            Activity.RunOnUiThread(() => { _mpoCardAndJumper.Show(engineState == OLTSStates.Linked); });
         }
 
         public override void OnResume()

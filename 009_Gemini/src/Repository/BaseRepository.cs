@@ -20,7 +20,7 @@ namespace Gemini.Repository
             _messenger = messenger;
         }
 
-        protected List<T> List(Uri uri, string selection, params object[] args)
+        protected List<T> List(Uri uri, string selection = null, params object[] args)
         {
             var list = new List<T>();
             ICursor cursor = null;
@@ -42,7 +42,7 @@ namespace Gemini.Repository
             return list;
         }
 
-        protected internal virtual T First(Uri uri, string selection, params object[] args)
+        protected internal virtual T First(Uri uri, string selection = null, params object[] args)
         {
             ICursor cursor = null;
             

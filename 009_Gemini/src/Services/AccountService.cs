@@ -396,7 +396,7 @@ namespace Gemini.Services
             if (string.IsNullOrEmpty(CurrentOrganizationId))
                 return;
 
-            SyncServiceHelper.EnableAutomaticSync(CurrentAccount, allowSyncDuringMaintenanceMode:false);
+            SyncServiceHelper.EnableAutomaticSync(CurrentAccount, syncAutomatically:false);
 
             RegisterForPush(_context);
 

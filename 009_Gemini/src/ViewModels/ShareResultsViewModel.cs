@@ -15,6 +15,7 @@ using Gemini.Models;
 using Gemini.Services;
 using LANLADOR.Foundation.Common;
 using System.Threading.Tasks;
+using Activity = Android.App.Activity;
 
 namespace Gemini.ViewModels
 {

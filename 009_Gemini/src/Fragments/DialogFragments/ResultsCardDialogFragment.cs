@@ -1,6 +1,7 @@
 using Android.App;
 using Android.OS;
 using Gemini.Models;
+using Result = Gemini.Models.Result;
 using Gemini.Views;
 using Gemini.Views.TestResult;
 using System;

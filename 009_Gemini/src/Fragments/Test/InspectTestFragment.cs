@@ -5,6 +5,7 @@ using Android.Views;
 using Android.Widget;
 using Gemini.Activities;
 using Gemini.Models;
+using Result = Gemini.Models.Result;
 using Gemini.Utilities;
 using Gemini.Repository;
 using Gemini.Services;

@@ -19,6 +19,7 @@ using Gemini.ExtensionMethods;
 using Gemini.Views.TestResult;
 using Gemini.ManualMode;
 using Debug = System.Diagnostics.Debug;
+using ViewHelpers = Gemini.Views.ViewHelpers;
 
 namespace Gemini.Fragments.Test
 {

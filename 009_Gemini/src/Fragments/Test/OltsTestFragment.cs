@@ -17,6 +17,7 @@ using Gemini.Devices;
 using Gemini.Exceptions;
 using Gemini.ExtensionMethods;
 using Gemini.Models;
+using Result = Gemini.Models.Result;
 using Gemini.Models.Constants;
 using Gemini.Olts;
 using Gemini.Providers;
@@ -2022,7 +2023,7 @@ namespace Gemini.Fragments.Test
 
       if (e.EngineIndex == index)
       {
-        Activity.RunOnUiThread(() => _mpoOltsEngineGView.Show(e.EngineState == OLTSStates.STATE_CONNECTED));
+        Activity.RunOnUiThread(() => _mpoOltsEngineGView.Show(e.EngineState == OLTSStates.Linked));
       }
     }
 

@@ -6,6 +6,7 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 using Gemini.Models;
+using Result = Gemini.Models.Result;
 using Android.Graphics.Drawables;
 using Gemini.Models.Constants;
 using LANLADOR.Foundation.Common;

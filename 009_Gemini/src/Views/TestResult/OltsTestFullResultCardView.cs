@@ -9,6 +9,7 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 using Gemini.Models;
+using Result = Gemini.Models.Result;
 using TestType = Gemini.Models.Constants.TestType;
 
 namespace Gemini.Views.TestResult
