@@ -20,12 +20,13 @@ KINDS = {"anim": "Animation", "animator": "Animator", "array": "Array", "attr": 
          "font": "Font", "id": "Id", "integer": "Integer", "layout": "Layout", "menu": "Menu",
          "mipmap": "Mipmap", "plurals": "Plurals", "raw": "Raw", "string": "String", "style": "Style",
          "styleable": "Styleable", "xml": "Xml"}
+FILE_KINDS = {"anim", "animator", "drawable", "font", "layout", "menu", "mipmap", "raw", "xml"}
 
 
 def source_names(folder):
     """Maps (kind, lower-case name) to the name as the C# sources under folder write it."""
     names = {}
-    pattern = re.compile(r"\bResource\.(\w+)\.(\w+)")
+    pattern = re.compile(r"(?<!Android\.)\bResource\.(\w+)\.(\w+)")
     for root, dirs, files in os.walk(folder):
         dirs[:] = [d for d in dirs if d not in ("bin", "obj")]
         for f in files:
@@ -66,7 +67,8 @@ def main():
         lines.append("\t\tpublic partial class %s" % cs_kind)
         lines.append("\t\t{")
         for name, value in re.findall(r"public static final int (\w+)\s*=\s*(0x[0-9a-fA-F]+|\d+);", body):
-            name = names.get((cs_kind, name.lower()), name)
+            if kind in FILE_KINDS:
+                name = names.get((cs_kind, name.lower()), name)
             lines.append("\t\t\tpublic const int %s = %s;" % (name, value))
         for name, values in re.findall(r"public static final int\[\] (\w+)\s*=\s*\{(.*?)\};", body, re.S):
             items = ", ".join(v.strip() for v in values.split(",") if v.strip())
