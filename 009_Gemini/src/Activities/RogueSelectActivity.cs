@@ -19,5 +19,13 @@ namespace Gemini.Activities
                 SupportFragmentManager.BeginTransaction().Replace(Android.Resource.Id.Content, new RogueSelectFragment()).Commit();
             }
         }
+
+        /// <summary>
+        /// Closes the screen once the Rogue is connected, back to the screen that opened it.
+        /// </summary>
+        public void ExecuteDone()
+        {
+            RunOnUiThread(Finish);
+        }
     }
 }

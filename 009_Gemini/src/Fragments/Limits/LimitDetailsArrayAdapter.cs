@@ -108,6 +108,23 @@ namespace Gemini.Fragments.Limits
 
       #endregion
 
+      #region Rows
+
+      /// <summary>
+      /// Shows the given loss thresholds in place of the current rows.
+      /// </summary>
+      public void Add(IList<Limit> lossValues)
+      {
+         _lossValues.Clear();
+         foreach (var lossValue in lossValues ?? new List<Limit>())
+         {
+            _lossValues.Add(lossValue);
+         }
+         NotifyDataSetChanged();
+      }
+
+      #endregion
+
       #region Fields
       readonly IList<Limit> _lossValues;
       readonly Context _context;

@@ -4,6 +4,7 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 using CommonServiceLocator;
+using GalaSoft.MvvmLight.Helpers;
 using Gemini.Models;
 using Gemini.ViewModels;
 using System;

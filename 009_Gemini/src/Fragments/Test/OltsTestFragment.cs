@@ -1840,7 +1840,7 @@ namespace Gemini.Fragments.Test
         Models.Constants.MpoPolarity polarity = MpoPolarity.ForId(fiberGroup.MpoPolarity);
         FiberType fiberType = fiberGroup.FiberType;
         TestDirections direction = GetTestDirection(fiberGroup);
-        IList<int> channels = MpoHelperUtility.GetMpoChannelsForPolarity(polarity.FoundationPolarity);
+        List<int> channels = MpoHelperUtility.GetMpoChannelsForPolarity(polarity.FoundationPolarity);
 
         _mpoTestControls.SwitchInProgress();
         var PlayPassSound = true;
