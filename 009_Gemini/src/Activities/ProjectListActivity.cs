@@ -9,6 +9,7 @@ using GalaSoft.MvvmLight.Helpers;
 using V7 = Android.Support.V7.Widget;
 
 using Gemini.Adapters;
+using Gemini.ExtensionMethods;
 using Gemini.Fragments.DialogFragments;
 using Gemini.Models;
 using Gemini.ObservableObjects;
