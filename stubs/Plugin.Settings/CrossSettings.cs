@@ -1,5 +1,5 @@
 // Stands in for Xam.Plugins.Settings' Plugin.Settings.CrossSettings: one settings store per process,
-// kept in the file named by PLUGIN_SETTINGS_FILE, or Settings.json in the user's local data folder.
+// kept in the file named by PLUGIN_SETTINGS_FILE (read on each use), or Settings.json in the user's local data folder.
 using System;
 using System.IO;
 using Plugin.Settings.Abstractions;
@@ -8,9 +8,27 @@ namespace Plugin.Settings
 {
     public static class CrossSettings
     {
-        static readonly Lazy<ISettings> implementation = new Lazy<ISettings>(() => new FileSettings(DefaultPath()));
+        static readonly object locker = new object();
+        static string currentPath;
+        static ISettings implementation;
 
-        public static ISettings Current => implementation.Value;
+        /// <summary>The store of the file the setting names now (an app started later in the process may name another).</summary>
+        public static ISettings Current
+        {
+            get
+            {
+                lock (locker)
+                {
+                    var path = DefaultPath();
+                    if (implementation == null || path != currentPath)
+                    {
+                        implementation = new FileSettings(path);
+                        currentPath = path;
+                    }
+                    return implementation;
+                }
+            }
+        }
 
         static string DefaultPath()
         {

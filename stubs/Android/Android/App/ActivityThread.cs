@@ -20,6 +20,8 @@ namespace Android.App
         private readonly Dictionary<Type, Service> _services = new Dictionary<Type, Service>();
         private readonly object _outputLock = new object();
         private Type[] _types;
+        private Dictionary<string, string> _environment;
+        private static readonly string[] s_appEnvironment = { "HOME", "PLUGIN_SETTINGS_FILE", "XAMARIN_ESSENTIALS_PREFERENCES" };
 
         private ActivityThread(Assembly app, string dataFolder, TextWriter output)
         {
@@ -63,6 +65,7 @@ namespace Android.App
             if (Current != null)
                 throw new InvalidOperationException("An app is already running; Reset first.");
             var thread = new ActivityThread(app, dataFolder, output);
+            thread._environment = s_appEnvironment.ToDictionary(name => name, System.Environment.GetEnvironmentVariable);
             Directory.CreateDirectory(Path.Combine(thread.DataFolder, "Documents"));
             Directory.CreateDirectory(Path.Combine(thread.DataFolder, ".local", "share"));
             System.Environment.SetEnvironmentVariable("HOME", thread.DataFolder);
@@ -83,7 +86,7 @@ namespace Android.App
             return thread;
         }
 
-        /// <summary>Ends the running app (its activities are destroyed) and forgets it, so another can start in this process.</summary>
+        /// <summary>Ends the running app (its activities are destroyed) and forgets it, so another can start in this process; the process's home is its own again.</summary>
         public static void Reset()
         {
             ActivityThread thread = Current;
@@ -104,6 +107,9 @@ namespace Android.App
                 });
             }
             Current = null;
+            if (thread != null)
+                foreach (var variable in thread._environment)
+                    System.Environment.SetEnvironmentVariable(variable.Key, variable.Value);
             Context.ClearReceivers();
             ContentResolver.ResetSync();
             ZXing.Mobile.MobileBarcodeScanner.Reset();

@@ -68,10 +68,10 @@ namespace Android.Content.Res
             return HasValue(index) ? (int)GetDimension(index, defValue) : defValue;
         }
 
-        public int GetColor(int index, int defValue)
+        public Android.Graphics.Color GetColor(int index, int defValue)
         {
             string value = Value(index);
-            return value == null ? defValue : Resources.ParseColor(value, _resources).ToArgb();
+            return value == null ? new Android.Graphics.Color(defValue) : Resources.ParseColor(value, _resources);
         }
 
         public string GetString(int index)

@@ -1,0 +1,94 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using AndroidHost;
+using Gemini.Tests.Cloud;
+using Gemini.Tests.Instrument;
+using Plugin.Settings;
+using Xunit;
+
+namespace Gemini.Tests.AppShell
+{
+    /// <summary>
+    /// The AppShell's example start on the Android host, used by typed commands as a person would. Each start
+    /// runs in a load context of its own, as each start of the app runs in a process of its own.
+    /// </summary>
+    [Collection("AppShell")]
+    public class AppShellHostTests : IClassFixture<MitetoFixture>, IDisposable
+    {
+        private readonly string _data = Directory.CreateTempSubdirectory("appshell-host").FullName;
+        private readonly MitetoFixture _miteto;
+
+        public AppShellHostTests(MitetoFixture miteto)
+        {
+            _miteto = miteto;
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(_data, true);
+        }
+
+        /// <summary>Starts the example on the data folder, runs the commands and returns the screen ("screen") and what the host printed ("output").</summary>
+        public static Dictionary<string, string> Session(string data, string[] commands, string waitFor)
+        {
+            var output = new StringWriter();
+            using (Host host = Host.Start(typeof(AppShellApp.MainActivity).Assembly, data, TextWriter.Synchronized(output)))
+            {
+                host.WaitFor("AppShell2HomePage");
+                foreach (string command in commands)
+                {
+                    if (command.StartsWith("?"))
+                        host.WaitFor(command.Substring(1));
+                    else
+                        host.Execute(command);
+                }
+                host.WaitFor(waitFor);
+                return new Dictionary<string, string> { { "screen", host.Screen() }, { "output", output.ToString() } };
+            }
+        }
+
+        private Dictionary<string, string> Run(string waitFor, params string[] commands)
+        {
+            return IsolatedScenario.Run(typeof(AppShellHostTests), nameof(Session), _data, commands, waitFor);
+        }
+
+        [Fact]
+        public void StartsToTheHomePageWithItsTilesAndDrawer()
+        {
+            string home = Run("AppShell2HomePage")["screen"];
+            foreach (string tile in new[] { "\"Projects\"", "\"Test setups\"", "\"Limits\"", "\"Settings\"", "Quick Apps" })
+                Assert.Contains(tile, home);
+
+            string drawer = Run("AppShell2DrawerPage", "click drawer")["screen"];
+            Assert.Contains("AppShell2DrawerPage", drawer);
+            Assert.Contains("\"Sign in\"", drawer);
+        }
+
+        [Fact]
+        public void SignsInAgainstMitetoAndAWrongPasswordStaysOnTheLoginPage()
+        {
+            new FileSettings(Path.Combine(_data, "shared_prefs", "settings.json")).AddOrUpdateValue("MitetoBaseUrl", _miteto.Server.BaseUrl);
+            string[] signIn = { "click drawer", "click Sign in", "?LoginPage", "text mitetoUserName " + MitetoFixture.Email };
+
+            var wrong = Run("toast:", signIn[0], signIn[1], signIn[2], signIn[3], "text mitetoPassword not-the-password", "click btnSignIn", "wait 1000");
+            Assert.Contains("toast: Invalid email or password.", wrong["output"]);
+            Assert.Contains("LoginPage", wrong["screen"]);
+
+            var right = Run("\"Acme Fiber\"", signIn[0], signIn[1], signIn[2], signIn[3], "text mitetoPassword " + MitetoFixture.Password, "click btnSignIn");
+            Assert.Contains("OrganizationPage", right["screen"]);
+            Assert.Contains("\"North Networks\"", right["screen"]);
+        }
+
+        [Fact]
+        public void TheLogLevelChosenInSettingsIsKept()
+        {
+            string[] logging = { "click Settings", "menu 0", "menu 0", "menu 0", "menu 0", "menu 0", "click Logging", "?LevelPicker" };
+            Assert.Contains("#LevelPicker \"Info\"", Run("#LevelPicker", logging)["screen"]);
+
+            Assert.Contains("LoggingSettingsPage", Run("#LevelPicker \"Warning\"", logging[0], logging[1], logging[2], logging[3], logging[4], logging[5], logging[6], logging[7], "item LevelPicker 3")["screen"]);
+
+            Assert.Contains("#LevelPicker \"Warning\"", Run("#LevelPicker \"Warning\"", logging)["screen"]);
+        }
+    }
+}
