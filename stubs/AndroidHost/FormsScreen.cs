@@ -108,12 +108,28 @@ namespace AndroidHost
         {
             if (OpenDrawer(activity, idOrTitle))
                 return null;
+            int slash = idOrTitle.LastIndexOf('/');
+            if (slash > 0)
+                return RowMenu(activity, idOrTitle.Substring(0, slash).Trim(), idOrTitle.Substring(slash + 1).Trim());
             IList<ToolbarItem> tools = Page(activity).ToolbarItems;
             ToolbarItem tool = Find(tools, idOrTitle, t => t.Text, t => t.AutomationId)
                 ?? (int.TryParse(idOrTitle, out int index) && index >= 0 && index < tools.Count ? tools[index] : null);
             if (tool == null)
                 return "no menu item " + idOrTitle;
             ((IMenuItemController)tool).Activate();
+            return null;
+        }
+
+        /// <summary>A list row's long-press menu item: the first row whose element or cell shows the text (or row number n).</summary>
+        private static string RowMenu(FormsAppCompatActivity activity, string row, string action)
+        {
+            Target target = Targets(Page(activity)).FirstOrDefault(t => t.Row != null && (t.Is(row, exact: true) || t.Row.Label == "[" + row + "]"));
+            if (target == null)
+                return "no row " + row;
+            MenuItem item = Find(target.Row.Cell.ContextActions, action, m => m.Text, m => m.AutomationId);
+            if (item == null)
+                return "no menu item " + action + " on row " + row;
+            ((IMenuItemController)item).Activate();
             return null;
         }
 
@@ -172,7 +188,8 @@ namespace AndroidHost
             {
                 foreach (Row row in Rows(listView))
                 {
-                    output.WriteLine(new string(' ', inner * 2) + row.Label + Cell(row.Cell));
+                    string actions = row.Cell == null || row.Cell.ContextActions.Count == 0 ? "" : " (menu: " + string.Join(", ", row.Cell.ContextActions.Select(a => a.Text)) + ")";
+                    output.WriteLine(new string(' ', inner * 2) + row.Label + Cell(row.Cell) + actions);
                     if (row.Cell is ViewCell viewCell && viewCell.View != null)
                         DumpElement(viewCell.View, output, inner + 1);
                 }
@@ -410,6 +427,11 @@ namespace AndroidHost
             }
 
             public Element Element { get; }
+
+            public Row Row
+            {
+                get { return _row; }
+            }
 
             public bool Is(string target, bool exact)
             {
