@@ -20,7 +20,6 @@ using Mindscape.Raygun4Net;
 using LANLADOR.Foundation.Common;
 using Android.Support.V7.Widget;
 using Android.Views.InputMethods;
-using Android.Locations;
 using Android.Content;
 using Android.Webkit;
 using Java.Lang;

@@ -10,7 +10,6 @@ using Gemini.Client;
 using Gemini.Exceptions;
 using Gemini.Providers;
 using Gemini.Shared;
-using Pushy.Android;
 using Xamarin.Forms.Internals;
 using System.Diagnostics;
 using CommonServiceLocator;
