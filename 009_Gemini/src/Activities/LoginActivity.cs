@@ -23,6 +23,19 @@ namespace Gemini.Activities
             }
         }
 
+        /// <summary>
+        /// Back from the screens the sign-in opened (the organization choice), the sign-in is over
+        /// once its dialog is gone, so this screen closes too.
+        /// </summary>
+        protected override void OnRestart()
+        {
+            base.OnRestart();
+            if (!_turboLoginViewModel.LoginUiVisible)
+            {
+                Finish();
+            }
+        }
+
         public void CloseLoginPage()
         {
             RunOnUiThread(Finish);

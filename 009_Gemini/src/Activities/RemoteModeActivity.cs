@@ -250,8 +250,8 @@ namespace Gemini.Activities
 				CommonServiceLocator.ServiceLocator.Current.GetInstance<ILoginViewModel>(),
 				CommonServiceLocator.ServiceLocator.Current.GetInstance<IVersionService>());
 			
-			_drawerHelper.HideOptionById (Resource.String.menu_item_cloud_login);
-			_drawerHelper.HideOptionById (Resource.String.menu_item_cloud_logout);
+			_drawerHelper.HideOptionById (Resource.String.Menu_Login);
+			_drawerHelper.HideOptionById (Resource.String.Menu_Logout);
 		}
 
 		protected override void OnPostCreate (Bundle savedInstanceState)

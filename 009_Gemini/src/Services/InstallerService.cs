@@ -238,7 +238,7 @@ namespace Gemini.Services
                 URL url = new URL(version.Url);
                 HttpURLConnection connection = (HttpURLConnection)url.OpenConnection();
                 connection.Connect();
-                if (connection.ResponseCode != (int)HttpStatus.Ok)
+                if (connection.ResponseCode != HttpStatus.Ok)
                 {
                     listener.Invoke(InstallerStatusType.Downlaoding, info, 0, new InvalidFoundationStateException(string.Format("Could not download: {0} code: {1}", version.Url, connection.ResponseCode)));
                     return;
