@@ -1,5 +1,6 @@
 // Stands in for Java.Interop's peer members: there is no Java VM here, so a "Java instance" is a field store kept
 // in the JNI handle table (Android.Runtime.JNIEnv), and the generated bindings' fields are read and written there.
+// [Export] names a method Java reaches by name (a layout's android:onClick, an animator's setter).
 using System;
 using System.Collections.Generic;
 using Android.Runtime;
@@ -107,5 +108,21 @@ namespace Java.Interop
         public void SetValue(string encodedMember, bool value) { SetValue(encodedMember, null, value); }
         public void SetValue(string encodedMember, short value) { SetValue(encodedMember, null, value); }
         public void SetValue(string encodedMember, int value) { SetValue(encodedMember, null, value); }
+    }
+
+    /// <summary>A method Java calls by name: Name, else the method's own name.</summary>
+    [AttributeUsage(AttributeTargets.Method | AttributeTargets.Constructor, AllowMultiple = false)]
+    public sealed class ExportAttribute : Attribute
+    {
+        public ExportAttribute()
+        {
+        }
+
+        public ExportAttribute(string name)
+        {
+            Name = name;
+        }
+
+        public string Name { get; }
     }
 }

@@ -1,5 +1,7 @@
-// Stands in for Mono.Android's Java.Util: UUID, Locale (the host's current culture) and Java.Util.Zip's ZipException.
+// Stands in for Mono.Android's Java.Util: UUID, Locale (the host's current culture), Date, TimeZone (the host's
+// time zones by their ids) and Java.Util.Zip's ZipException.
 using System;
+using System.Linq;
 
 namespace Java.Util
 {
@@ -69,6 +71,76 @@ namespace Java.Util
         public override string ToString()
         {
             return _culture.Name.Replace("-", "_");
+        }
+    }
+}
+
+namespace Java.Util
+{
+    /// <summary>An instant.</summary>
+    public class Date : Java.Lang.Object
+    {
+        /// <summary>Midnight, local time, of the day given as Java's deprecated constructor takes it: year - 1900, month from 0.</summary>
+        public Date(int year, int month, int date)
+        {
+            Instant = new DateTime(year + 1900, 1, 1, 0, 0, 0, DateTimeKind.Local).AddMonths(month).AddDays(date - 1).ToUniversalTime();
+        }
+
+        internal DateTime Instant { get; }
+    }
+
+    public enum TimeZoneStyle
+    {
+        Short = 0,
+        Long = 1,
+    }
+
+    /// <summary>A zone of the host's time zone database; an id it doesn't know is GMT, as in Java.</summary>
+    public class TimeZone : Java.Lang.Object
+    {
+        private readonly TimeZoneInfo _zone;
+
+        private TimeZone(string id, TimeZoneInfo zone)
+        {
+            ID = id;
+            _zone = zone;
+        }
+
+        public static TimeZone Default
+        {
+            get { return new TimeZone(TimeZoneInfo.Local.Id, TimeZoneInfo.Local); }
+        }
+
+        public string ID { get; }
+
+        public static TimeZone GetTimeZone(string id)
+        {
+            TimeZoneInfo zone;
+            if (id != null && TimeZoneInfo.TryFindSystemTimeZoneById(id, out zone))
+                return new TimeZone(id, zone);
+            return new TimeZone("GMT", TimeZoneInfo.Utc);
+        }
+
+        public bool InDaylightTime(Date date)
+        {
+            return _zone.IsDaylightSavingTime(TimeZoneInfo.ConvertTimeFromUtc(date.Instant, _zone));
+        }
+
+        /// <summary>Long: the zone's standard or daylight name. Short: its offset from GMT ("GMT-05:00", "GMT" at 0), Java's form where it knows no abbreviation.</summary>
+        public string GetDisplayName(bool daylight, TimeZoneStyle style, Locale locale)
+        {
+            if (style == TimeZoneStyle.Long)
+                return daylight ? _zone.DaylightName : _zone.StandardName;
+            TimeSpan offset = _zone.BaseUtcOffset;
+            if (daylight)
+            {
+                TimeZoneInfo.AdjustmentRule rule = _zone.GetAdjustmentRules().LastOrDefault(r => r.DateStart <= DateTime.UtcNow);
+                if (rule != null)
+                    offset += rule.DaylightDelta;
+            }
+            if (offset == TimeSpan.Zero)
+                return "GMT";
+            return "GMT" + (offset < TimeSpan.Zero ? "-" : "+") + offset.Duration().ToString(@"hh\:mm");
         }
     }
 }

@@ -1,6 +1,7 @@
 // Stands in for the view side of Mono.Android's Android.App.Activity: its window and content views, the layout and
 // menu inflaters, the options menu (built after the activity first shows, rebuilt on InvalidateOptionsMenu), the
-// action bar, the focused view and the framework FragmentManager.
+// action bar, the focused view and the framework FragmentManager (its fragments follow the activity's steps, and
+// back pops its back stack).
 using System.Collections.Generic;
 using Android.OS;
 using Android.Views;
@@ -46,6 +47,16 @@ namespace Android.App
         public View CurrentFocus
         {
             get { return Window.CurrentFocus; }
+        }
+
+        partial void DispatchFragmentStage(FragmentStage stage)
+        {
+            if (_fragmentManager == null)
+                return;
+            if (stage == FragmentStage.None)
+                _fragmentManager.Engine.DispatchDestroy();
+            else
+                _fragmentManager.Engine.Dispatch(stage);
         }
 
         public virtual void SetContentView(int layoutResID)

@@ -1,5 +1,6 @@
 // Stands in for Mono.Android's Android.App.Activity: one screen of the app, created and driven through its
-// lifecycle on the main looper by the host (ActivityThread). View members live in Activity.Views.cs.
+// lifecycle on the main looper by the host (ActivityThread); each step is told to the application's lifecycle
+// callbacks and to the framework fragments (Activity.Views.cs holds the view members and the FragmentManager).
 using System;
 using Android.Content;
 using Android.OS;
@@ -39,11 +40,21 @@ namespace Android.App
 
         internal Intent ResultData { get; private set; }
 
+        /// <summary>How far the activity is in its lifecycle, in the steps its framework fragments take.</summary>
+        internal FragmentStage Stage { get; private set; }
+
         protected virtual void OnCreate(Bundle savedInstanceState)
         {
+            DispatchLifecycle(callbacks => callbacks.OnActivityCreated(this, savedInstanceState));
         }
 
         protected virtual void OnStart()
+        {
+            DispatchLifecycle(callbacks => callbacks.OnActivityStarted(this));
+        }
+
+        /// <summary>After OnStart, once the activity is set up.</summary>
+        protected virtual void OnPostCreate(Bundle savedInstanceState)
         {
         }
 
@@ -53,21 +64,31 @@ namespace Android.App
 
         protected virtual void OnResume()
         {
+            DispatchLifecycle(callbacks => callbacks.OnActivityResumed(this));
         }
 
         protected virtual void OnPause()
         {
+            DispatchLifecycle(callbacks => callbacks.OnActivityPaused(this));
         }
 
         protected virtual void OnStop()
         {
+            DispatchLifecycle(callbacks => callbacks.OnActivityStopped(this));
         }
 
         protected virtual void OnDestroy()
         {
+            DispatchLifecycle(callbacks => callbacks.OnActivityDestroyed(this));
         }
 
         protected virtual void OnSaveInstanceState(Bundle outState)
+        {
+            DispatchLifecycle(callbacks => callbacks.OnActivitySaveInstanceState(this, outState));
+        }
+
+        /// <summary>A configuration change the activity handles itself (none happens on the host).</summary>
+        public virtual void OnConfigurationChanged(Android.Content.Res.Configuration newConfig)
         {
         }
 
@@ -83,9 +104,11 @@ namespace Android.App
         {
         }
 
-        /// <summary>The back key: finishes the activity, unless a subclass takes it.</summary>
+        /// <summary>The back key: pops the framework fragment back stack, else finishes the activity, unless a subclass takes it.</summary>
         public virtual void OnBackPressed()
         {
+            if (_fragmentManager != null && _fragmentManager.Engine.PopBackStack())
+                return;
             Finish();
         }
 
@@ -130,15 +153,31 @@ namespace Android.App
             new Handler(Looper.MainLooper).Post(() => OnRequestPermissionsResult(requestCode, permissions, granted));
         }
 
-        internal void PerformCreate(Bundle savedInstanceState) { OnCreate(savedInstanceState); }
-        internal void PerformStart() { OnStart(); }
+        internal void PerformCreate(Bundle savedInstanceState) { MoveFragments(FragmentStage.Created); OnCreate(savedInstanceState); MoveFragments(FragmentStage.ActivityCreated); }
+        internal void PerformStart() { OnStart(); MoveFragments(FragmentStage.Started); }
+        internal void PerformPostCreate(Bundle savedInstanceState) { OnPostCreate(savedInstanceState); }
         internal void PerformRestart() { OnRestart(); }
-        internal void PerformResume() { OnResume(); }
-        internal void PerformPause() { OnPause(); }
-        internal void PerformStop() { OnStop(); }
-        internal void PerformDestroy() { IsDestroyed = true; OnDestroy(); }
+        internal void PerformResume() { OnResume(); MoveFragments(FragmentStage.Resumed); }
+        internal void PerformPause() { MoveFragments(FragmentStage.Started); OnPause(); }
+        internal void PerformStop() { MoveFragments(FragmentStage.ActivityCreated); OnStop(); }
+        internal void PerformDestroy() { IsDestroyed = true; MoveFragments(FragmentStage.None); OnDestroy(); }
         internal void PerformNewIntent(Intent intent) { OnNewIntent(intent); }
         internal void PerformActivityResult(int requestCode, Result resultCode, Intent data) { OnActivityResult(requestCode, resultCode, data); }
+
+        private void MoveFragments(FragmentStage stage)
+        {
+            Stage = stage;
+            DispatchFragmentStage(stage);
+        }
+
+        /// <summary>The framework fragment manager follows the activity (Activity.Views.cs).</summary>
+        partial void DispatchFragmentStage(FragmentStage stage);
+
+        private void DispatchLifecycle(Action<Application.IActivityLifecycleCallbacks> call)
+        {
+            if (Application != null)
+                Application.DispatchActivityLifecycle(call);
+        }
     }
 
     public enum Result

@@ -237,6 +237,7 @@ namespace Android.App
             if (activity.IsFinishing)
                 return;
             activity.PerformStart();
+            activity.PerformPostCreate(null);
             activity.PerformResume();
             if (below != null && !below.IsFinishing)
                 below.PerformStop();

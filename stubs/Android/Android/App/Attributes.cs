@@ -17,6 +17,7 @@ namespace Android.App
         public Android.Content.PM.ConfigChanges ConfigurationChanges { get; set; }
         public Android.Content.PM.ScreenOrientation ScreenOrientation { get; set; }
         public Android.Content.PM.LaunchMode LaunchMode { get; set; }
+        public Android.Views.SoftInput WindowSoftInputMode { get; set; }
         public Type ParentActivity { get; set; }
     }
 

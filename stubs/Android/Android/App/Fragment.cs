@@ -327,7 +327,7 @@ namespace Android.App
     {
         internal FragmentManager(Activity activity)
         {
-            Engine = new FragmentEngine(activity, false);
+            Engine = new FragmentEngine(activity, activity.Stage);
         }
 
         internal FragmentEngine Engine { get; private set; }

@@ -119,11 +119,11 @@ namespace Android.App
         private readonly List<TransactionCore> _pending = new List<TransactionCore>();
         private bool _posted;
 
-        /// <summary>A manager whose activity tells it its lifecycle (a FragmentActivity) follows it; others take fragments all the way up (resumed) at once.</summary>
-        public FragmentEngine(Activity activity, bool followsActivity)
+        /// <summary>A manager starts at its activity's stage and follows it (a FragmentActivity dispatches to its support manager, Activity's steps to the framework one).</summary>
+        public FragmentEngine(Activity activity, FragmentStage stage)
         {
             Activity = activity;
-            HostStage = followsActivity ? FragmentStage.None : FragmentStage.Resumed;
+            HostStage = stage;
             activity.FragmentEngines.Add(this);
         }
 
@@ -442,6 +442,8 @@ namespace Android.App
                         break;
                     case FragmentStage.Started:
                         fragment.DoStop();
+                        if (r.Dialog != null)
+                            r.Dialog.Stop();
                         r.Stage = FragmentStage.ActivityCreated;
                         break;
                     case FragmentStage.ActivityCreated:
@@ -542,6 +544,13 @@ namespace Android.App
         {
             if (Dialog != null)
                 Dialog.Show();
+        }
+
+        /// <summary>The fragment stopped (its activity went behind another): the dialog is hidden until it starts again.</summary>
+        public void Stop()
+        {
+            if (Dialog != null)
+                Dialog.Hide();
         }
 
         public void DestroyView()

@@ -1,12 +1,16 @@
-// Stands in for Mono.Android's Android.Bluetooth.BluetoothAdapter. The devices in range, all bonded unless
-// unpaired, come from the setting ANDROID_BLUETOOTH_DEVICES: "name=port" entries (or "name=host:port")
+// Stands in for Mono.Android's Android.Bluetooth.BluetoothAdapter (always on). The devices in range, all bonded
+// unless unpaired, come from the setting ANDROID_BLUETOOTH_DEVICES: "name=port" entries (or "name=host:port")
 // separated by ';'. A device's RFCOMM socket is a TCP connection to that port on 127.0.0.1 (or the host given).
+// This device's own RFCOMM server socket listens on 127.0.0.1 at the port of ANDROID_BLUETOOTH_LISTEN_PORT.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading.Tasks;
 using Android.Content;
+using Java.Util;
 
 namespace Android.Bluetooth
 {
@@ -15,6 +19,7 @@ namespace Android.Bluetooth
         public const string ActionDiscoveryStarted = "android.bluetooth.adapter.action.DISCOVERY_STARTED";
         public const string ActionDiscoveryFinished = "android.bluetooth.adapter.action.DISCOVERY_FINISHED";
         public const string DevicesSetting = "ANDROID_BLUETOOTH_DEVICES";
+        public const string ListenPortSetting = "ANDROID_BLUETOOTH_LISTEN_PORT";
         public const string DefaultHost = "127.0.0.1";
 
         private static readonly BluetoothAdapter s_default = new BluetoothAdapter();
@@ -34,6 +39,11 @@ namespace Android.Bluetooth
         public static BluetoothAdapter DefaultAdapter
         {
             get { return s_default; }
+        }
+
+        public bool IsEnabled
+        {
+            get { return true; }
         }
 
         public ICollection<BluetoothDevice> BondedDevices
@@ -66,6 +76,27 @@ namespace Android.Bluetooth
         {
             _discovering = false;
             return true;
+        }
+
+        /// <summary>
+        /// A server socket for the service: a TCP listener on 127.0.0.1 at the port of the setting
+        /// ANDROID_BLUETOOTH_LISTEN_PORT (unset: a free port, logged); a port in use fails with an IOException.
+        /// </summary>
+        public BluetoothServerSocket ListenUsingInsecureRfcommWithServiceRecord(string name, UUID uuid)
+        {
+            string setting = Environment.GetEnvironmentVariable(ListenPortSetting);
+            int port = string.IsNullOrWhiteSpace(setting) ? 0 : int.Parse(setting.Trim(), CultureInfo.InvariantCulture);
+            var listener = new TcpListener(IPAddress.Parse(DefaultHost), port);
+            try
+            {
+                listener.Start();
+            }
+            catch (SocketException e)
+            {
+                throw new Java.IO.IOException("Error: " + e.Message, e);
+            }
+            Android.Util.Log.Info("BluetoothAdapter", name + " (" + uuid + ") listens on " + listener.LocalEndpoint);
+            return new BluetoothServerSocket(listener);
         }
 
         internal static bool IsBonded(string address)
@@ -115,7 +146,7 @@ namespace Android.Bluetooth
             return devices;
         }
 
-        private static string AddressOf(int port)
+        internal static string AddressOf(int port)
         {
             return string.Format(CultureInfo.InvariantCulture, "02:00:00:00:{0:X2}:{1:X2}", (port >> 8) & 0xFF, port & 0xFF);
         }

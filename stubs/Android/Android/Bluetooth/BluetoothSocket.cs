@@ -1,5 +1,5 @@
 // Stands in for Mono.Android's Android.Bluetooth.BluetoothSocket: the RFCOMM connection is a TCP connection
-// to the device's port, so whatever runs over the socket (framing, protocol) runs unchanged.
+// to the device's port (or one a server socket accepted), so whatever runs over it (framing, protocol) runs unchanged.
 using System;
 using System.IO;
 using System.Net.Sockets;
@@ -18,6 +18,16 @@ namespace Android.Bluetooth
         internal BluetoothSocket(BluetoothDevice device)
         {
             RemoteDevice = device;
+        }
+
+        /// <summary>A connection a server socket accepted.</summary>
+        internal BluetoothSocket(BluetoothDevice device, TcpClient client) : this(device)
+        {
+            NetworkStream stream = client.GetStream();
+            _client = client;
+            _input = new InputStreamInvoker(stream);
+            _output = new OutputStreamInvoker(stream);
+            _connected = true;
         }
 
         public BluetoothDevice RemoteDevice { get; }

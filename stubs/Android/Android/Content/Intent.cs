@@ -201,6 +201,7 @@ namespace Android.Content
     [Flags]
     public enum ActivityFlags
     {
+        None = 0,
         ClearTop = 0x04000000,
         NewTask = 0x10000000,
         SingleTop = 0x20000000,

@@ -1,9 +1,11 @@
 // Stands in for Mono.Android's Android.Content.ISharedPreferences: typed values by key, kept as JSON in the
-// app's shared_prefs/ folder; an editor's changes land on Commit or Apply.
+// app's shared_prefs/ folder; an editor's changes land on Commit or Apply, and the registered change listeners
+// hear of each changed key on the main looper.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text.Json;
+using Android.OS;
 
 namespace Android.Content
 {
@@ -17,6 +19,13 @@ namespace Android.Content
         long GetLong(string key, long defValue);
         float GetFloat(string key, float defValue);
         IDictionary<string, object> All { get; }
+        void RegisterOnSharedPreferenceChangeListener(ISharedPreferencesOnSharedPreferenceChangeListener listener);
+        void UnregisterOnSharedPreferenceChangeListener(ISharedPreferencesOnSharedPreferenceChangeListener listener);
+    }
+
+    public interface ISharedPreferencesOnSharedPreferenceChangeListener : Android.Runtime.IJavaObject
+    {
+        void OnSharedPreferenceChanged(ISharedPreferences sharedPreferences, string key);
     }
 
     public interface ISharedPreferencesEditor
@@ -36,6 +45,7 @@ namespace Android.Content
     {
         private readonly string _path;
         private readonly Dictionary<string, JsonElement> _values;
+        private readonly List<ISharedPreferencesOnSharedPreferenceChangeListener> _listeners = new List<ISharedPreferencesOnSharedPreferenceChangeListener>();
 
         public SharedPreferences(string path)
         {
@@ -67,22 +77,68 @@ namespace Android.Content
 
         public ISharedPreferencesEditor Edit() { return new Editor(this); }
 
+        public void RegisterOnSharedPreferenceChangeListener(ISharedPreferencesOnSharedPreferenceChangeListener listener)
+        {
+            lock (_listeners)
+            {
+                if (!_listeners.Contains(listener))
+                    _listeners.Add(listener);
+            }
+        }
+
+        public void UnregisterOnSharedPreferenceChangeListener(ISharedPreferencesOnSharedPreferenceChangeListener listener)
+        {
+            lock (_listeners)
+                _listeners.Remove(listener);
+        }
+
         private void Save(Dictionary<string, object> changes, bool clear)
         {
+            var changed = new List<string>();
             lock (_values)
             {
                 if (clear)
                     _values.Clear();
                 foreach (var change in changes)
                 {
+                    JsonElement old;
+                    bool had = _values.TryGetValue(change.Key, out old);
                     if (change.Value == null)
+                    {
+                        if (had)
+                            changed.Add(change.Key);
                         _values.Remove(change.Key);
-                    else
-                        _values[change.Key] = JsonSerializer.SerializeToElement(change.Value);
+                        continue;
+                    }
+                    JsonElement value = JsonSerializer.SerializeToElement(change.Value);
+                    if (!had || old.GetRawText() != value.GetRawText())
+                        changed.Add(change.Key);
+                    _values[change.Key] = value;
                 }
                 Directory.CreateDirectory(Path.GetDirectoryName(_path));
                 File.WriteAllText(_path, JsonSerializer.Serialize(_values));
             }
+            NotifyListeners(changed);
+        }
+
+        /// <summary>Each listener hears of each changed key, on the main looper (at once when the change was made there).</summary>
+        private void NotifyListeners(List<string> keys)
+        {
+            ISharedPreferencesOnSharedPreferenceChangeListener[] listeners;
+            lock (_listeners)
+                listeners = _listeners.ToArray();
+            if (keys.Count == 0 || listeners.Length == 0)
+                return;
+            Action notify = () =>
+            {
+                foreach (string key in keys)
+                    foreach (var listener in listeners)
+                        listener.OnSharedPreferenceChanged(this, key);
+            };
+            if (Looper.MainLooper.IsCurrentThread)
+                notify();
+            else
+                new Handler(Looper.MainLooper).Post(notify);
         }
 
         private sealed class Editor : Java.Lang.Object, ISharedPreferencesEditor

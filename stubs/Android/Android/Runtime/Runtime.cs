@@ -1,5 +1,6 @@
-// Stands in for Mono.Android's Android.Runtime: the resource id hook of generated Resource classes, and the
-// stream invokers that hand Java streams to .NET callers (their I/O failures surface as Java.IO.IOException).
+// Stands in for Mono.Android's Android.Runtime: the resource id hook of generated Resource classes, [Preserve]
+// (a note to the linker, which doesn't run here), and the stream invokers that hand Java streams to .NET callers
+// (their I/O failures surface as Java.IO.IOException).
 using System;
 using System.IO;
 
@@ -11,6 +12,12 @@ namespace Android.Runtime
         TransferLocalRef = 1,
         DoNotRegister = 16,
         TransferGlobalRef = 2,
+    }
+
+    [AttributeUsage(AttributeTargets.All)]
+    public sealed class PreserveAttribute : Attribute
+    {
+        public bool AllMembers { get; set; }
     }
 
     public static class ResourceIdManager

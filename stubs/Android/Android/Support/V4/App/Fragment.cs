@@ -322,7 +322,7 @@ namespace Android.Support.V4.App
     {
         internal FragmentManager(FragmentActivity activity)
         {
-            Engine = new FragmentEngine(activity, true);
+            Engine = new FragmentEngine(activity, FragmentStage.None);
         }
 
         internal FragmentEngine Engine { get; private set; }
