@@ -1,5 +1,5 @@
 // Stands in for Mono.Android's Android.OS.Environment: the external storage is the sdcard/ folder of the app's
-// data folder.
+// data folder, with its Download folder as on a device.
 using System.IO;
 
 namespace Android.OS
@@ -20,7 +20,7 @@ namespace Android.OS
             get
             {
                 string path = Path.Combine(Android.Content.Context.DataFolder, "sdcard");
-                Directory.CreateDirectory(path);
+                Directory.CreateDirectory(Path.Combine(path, DirectoryDownloads));
                 return new Java.IO.File(path);
             }
         }
