@@ -56,7 +56,7 @@ namespace AndroidHost
                 ((IMenuItemController)tool).Activate();
                 return null;
             }
-            Target found = Targets(page).FirstOrDefault(t => t.Is(target, exact: true)) ?? Targets(page).FirstOrDefault(t => t.Is(target, exact: false));
+            Target found = Pick(Targets(page), target);
             if (found == null)
                 return "no element " + target;
             return found.Tap();
@@ -64,8 +64,7 @@ namespace AndroidHost
 
         public static string Text(FormsAppCompatActivity activity, string target, string value)
         {
-            Target found = Targets(Page(activity)).Where(t => t.Element is InputView)
-                .OrderByDescending(t => t.Is(target, exact: true)).FirstOrDefault(t => t.Is(target, exact: true) || t.Is(target, exact: false));
+            Target found = Pick(Targets(Page(activity)).Where(t => t.Element is InputView), target);
             if (found == null)
                 return "no text field " + target;
             if (found.Element is VisualElement visual && !visual.IsEnabled)
@@ -78,8 +77,7 @@ namespace AndroidHost
 
         public static string Item(FormsAppCompatActivity activity, string list, int n)
         {
-            Target found = Targets(Page(activity)).Where(t => t.Element is ListView || t.Element is Picker || t.Element is SelectableItemsView)
-                .OrderByDescending(t => t.Is(list, exact: true)).FirstOrDefault(t => t.Is(list, exact: true) || t.Is(list, exact: false));
+            Target found = Pick(Targets(Page(activity)).Where(t => t.Element is ListView || t.Element is Picker || t.Element is SelectableItemsView), list);
             if (found == null)
                 return "no list " + list;
             switch (found.Element)
@@ -159,6 +157,16 @@ namespace AndroidHost
                 return false;
             drawer.IsPresented = true;
             return true;
+        }
+
+        /// <summary>The element a target names: an exact match (id, text or type name) before a partial one; "target:n" is the n-th exact match (0 the first).</summary>
+        private static Target Pick(IEnumerable<Target> targets, string target)
+        {
+            List<Target> all = targets.ToList();
+            System.Text.RegularExpressions.Match nth = System.Text.RegularExpressions.Regex.Match(target, @"^(.+):(\d+)$");
+            if (nth.Success)
+                return all.Where(t => t.Is(nth.Groups[1].Value, exact: true)).Skip(int.Parse(nth.Groups[2].Value)).FirstOrDefault();
+            return all.FirstOrDefault(t => t.Is(target, exact: true)) ?? all.FirstOrDefault(t => t.Is(target, exact: false));
         }
 
         private static T Find<T>(IEnumerable<T> items, string target, params Func<T, string>[] names)

@@ -48,8 +48,8 @@ namespace LANLADOR.AppShell.DAL.DataStorage
         }
 
         /// <summary>
-        /// Inserts the predefined rows for T. Only PolarityType, Organization and FiberMode are
-        /// handled; any other T does nothing. Calling it again adds no duplicates.
+        /// Inserts the predefined rows for T. Only PolarityType, Organization, FiberMode and FiberType
+        /// are handled; any other T does nothing. Calling it again adds no duplicates.
         /// </summary>
         public virtual void Seed<T>()
         {
@@ -73,6 +73,13 @@ namespace LANLADOR.AppShell.DAL.DataStorage
                 foreach (var fiberMode in FiberMode.Values)
                 {
                     InsertIfNotExist(fiberMode, e => e.Id == fiberMode.Id);
+                }
+            }
+            else if (typeof(T) == typeof(FiberType))
+            {
+                foreach (var fiberType in FiberType.Values)
+                {
+                    InsertIfNotExist(fiberType, e => e.Id == fiberType.Id);
                 }
             }
         }

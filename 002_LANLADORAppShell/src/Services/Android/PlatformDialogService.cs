@@ -44,7 +44,7 @@ namespace LANLADOR.AppShell.Services.Android
                 alert.SetTitle(title);
                 alert.SetMessage(content);
                 // The single button is set as the negative button. The callback is optional here,
-                // while AlertConfirm calls its callback without a null check.
+                // as in AlertConfirm.
                 alert.SetNegativeButton(okButton, (sender, e) =>
                 {
                     if (!object.Equals(callback, null))
@@ -79,11 +79,11 @@ namespace LANLADOR.AppShell.Services.Android
                 alert.SetMessage(content);
                 alert.SetPositiveButton(confirmButton, (sender, e) =>
                 {
-                    callback(true);
+                    callback?.Invoke(true);
                 });
                 alert.SetNegativeButton(cancelButton, (sender, e) =>
                 {
-                    callback(false);
+                    callback?.Invoke(false);
                 });
 
                 Device.BeginInvokeOnMainThread(() =>

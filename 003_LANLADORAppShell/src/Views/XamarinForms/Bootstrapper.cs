@@ -422,7 +422,8 @@ namespace LANLADOR.AppShell.Views.XamarinForms
             _ioc.Register<ILimitCreateViewModel, LimitCreateViewModel>();
             _ioc.Register<ILimitDetailsViewModel, LimitDetailsViewModel>();
 
-            // test setups
+            // test setups: the setup the create steps fill in
+            _ioc.Register<TestSetupBase>();
             _ioc.Register<ITestSetupsCreateFirstViewModel, TestSetupsCreateFirstViewModel>();
             _ioc.Register<ITestSetupsListViewModel, TestSetupsListViewModel>();
             _ioc.Register<ITestSetupsDetailsViewModel, TestSetupsDetailsViewModel>();
