@@ -1,10 +1,12 @@
 using Android.App;
 using LANLADOR.AppShell.AppCore;
+using LANLADOR.AppShell.ViewModels;
 using LANLADOR.AppShell.Views.Android;
 using LANLADOR.Foundation.Android;
 using ME.Lordatix.Sdk;
 using Mindscape.Raygun4Net;
 using Firebase;
+using Xamarin.Forms;
 
 namespace AppShellApp
 {
@@ -24,6 +26,23 @@ namespace AppShellApp
                 Pushy.Listen(this);
             else
                 FirebaseApp.InitializeApp(this);
+        }
+
+        /// <summary>
+        /// The app's Quick Apps on the home screen, added between the drawer and the home screen as
+        /// the AppShell takes them: the AppShell's instrument pages that its own menus do not list.
+        /// </summary>
+        protected override void OnBuildDrawerMenu()
+        {
+            base.OnBuildDrawerMenu();
+            AddQuickApp("File browser", "filebrowser", PageKey.FileBrowserPageURL);
+            AddQuickApp("Wireless", "bluetooth_name", PageKey.WirelessConfigPage);
+            AddQuickApp("Wake lock", "transparenticon", PageKey.WakeLockPageURL);
+        }
+
+        private void AddQuickApp(string name, string image, string pageKey)
+        {
+            BootStrapHelper.AppSpecificMenuItems.Add(new LANLADOR.AppShell.DAL.DataStorage.MenuItem { Name = name, ImagePath = image, AutomationId = pageKey, Command = new Command(async () => await NavService.NavigateTo(pageKey, true)) });
         }
 
         protected override void OnRegisterCrashReporting()

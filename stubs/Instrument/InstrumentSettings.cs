@@ -13,7 +13,8 @@ namespace Instrument
         [JsonProperty("port")] public int Port = 7700;
         [JsonProperty("serialNumber")] public string SerialNumber = "GEM-000123";
         [JsonProperty("remoteSerialNumber")] public string RemoteSerialNumber = "GEM-000124";
-        [JsonProperty("carrierSerialNumber")] public string CarrierSerialNumber = "ROGUE-000042";
+        /// <summary>The carrier's serial number, also its Bluetooth name; no dash, as the installer's package items split on '-'.</summary>
+        [JsonProperty("carrierSerialNumber")] public string CarrierSerialNumber = "ROGUE000042";
         [JsonProperty("model")] public string Model = "Gemini OLTS";
         [JsonProperty("description")] public string Description = "Gemini optical loss test set (simulated)";
         [JsonProperty("firmwareVersion")] public string FirmwareVersion = "v1.0.A170";

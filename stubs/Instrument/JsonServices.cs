@@ -90,7 +90,7 @@ namespace Instrument
     }
 
     /// <summary>
-    /// IInstaller: reports the installed packages; a package is sent in base64 chunks and, on
+    /// IInstaller: reports the installed packages and the carrier's serial number; a package is sent in base64 chunks and, on
     /// startInstall, every fully received package replaces the installed version of its name.
     /// </summary>
     public class InstallerService
@@ -115,13 +115,15 @@ namespace Instrument
                 switch (request["command"])
                 {
                     case "getVersion":
+                        // The carrier lists its serial number as a package of that name, after the installed ones.
                         Dictionary<string, string> versions = JsonService.Success();
-                        versions.Add("count", _settings.Packages.Count.ToString(CultureInfo.InvariantCulture));
+                        versions.Add("count", (_settings.Packages.Count + 1).ToString(CultureInfo.InvariantCulture));
                         for (int i = 0; i < _settings.Packages.Count; i++)
                         {
                             PackageSettings p = _settings.Packages[i];
                             versions.Add("item" + i, p.Model + "-" + p.Package + "-" + p.Version);
                         }
+                        versions.Add("item" + _settings.Packages.Count, "Rogue-SerialNumber-" + _settings.CarrierSerialNumber);
                         return versions;
                     case "startPackageTransfer":
                         if (!request.ContainsKey("packageName"))

@@ -108,19 +108,20 @@ namespace LANLADOR.AppShell.ViewModels
             _pairingParameters = new BluetoothConnectionParameters() { ForceRepair = true, Pair = true };
             _monitorParameters = new BluetoothConnectionParameters() { ForceRepair = false, Pair = false };
             _monitor.LogStateTransitions = true;
-        }
-
-        /// <summary>
-        /// Registers for paired-device requests only while active; OnDeactivated must unregister or
-        /// a later message would start a second connection.
-        /// </summary>
-        public void OnActivated()
-        {
+            // The already-paired page sends its choice as it closes, before this page is active
+            // again, so the request is taken whenever it comes; registered once, one request starts
+            // one connection.
             _messenger.Register<ConnectToPairedDeviceMessage>(this, async (obj) =>
             {
                 await ConnectNoPair(obj.DeviceName);
             });
+        }
 
+        /// <summary>
+        /// Shows the already-paired link when a bonded device has a serial number for a name.
+        /// </summary>
+        public void OnActivated()
+        {
             // The button shows only if at least one paired device name passes the serial number
             // check. Any error while reading paired devices leaves it hidden.
             var showAlreadyPaired = false;
@@ -157,7 +158,6 @@ namespace LANLADOR.AppShell.ViewModels
 
         public void OnDeactivated()
         {
-            _messenger.Unregister<ConnectToPairedDeviceMessage>(this);
         }
 
         private bool _showAlreadyPaired;

@@ -267,6 +267,8 @@ namespace LANLADOR.AppShell.Views.Android
             _ioc.Register<IBase64, AndroidBase64>();
 
             _ioc.Register<IRemoteIntentLauncher, RemoteIntentLauncher>();
+
+            _ioc.Register<IWakeLockService, AndroidWakeLockService>();
         }
 
         private void InitalizeFoundation()
