@@ -9,15 +9,65 @@ namespace Firebase
 {
     public sealed class FirebaseApp : Java.Lang.Object
     {
-        private FirebaseApp()
+        private FirebaseApp(FirebaseOptions options)
         {
+            Options = options;
         }
 
         public static FirebaseApp Instance { get; private set; }
 
+        public FirebaseOptions Options { get; }
+
         public static FirebaseApp InitializeApp(Context context)
         {
-            return Instance ?? (Instance = new FirebaseApp());
+            return Instance ?? (Instance = new FirebaseApp(null));
+        }
+
+        public static FirebaseApp InitializeApp(Context context, FirebaseOptions options)
+        {
+            return Instance ?? (Instance = new FirebaseApp(options));
+        }
+
+        /// <summary>The apps initialised so far (the default one, once it is).</summary>
+        public static IList<FirebaseApp> GetApps(Context context)
+        {
+            return Instance == null ? new List<FirebaseApp>() : new List<FirebaseApp> { Instance };
+        }
+    }
+
+    public sealed class FirebaseOptions : Java.Lang.Object
+    {
+        private FirebaseOptions(string applicationId, string gcmSenderId)
+        {
+            ApplicationId = applicationId;
+            GcmSenderId = gcmSenderId;
+        }
+
+        public string ApplicationId { get; }
+
+        public string GcmSenderId { get; }
+
+        public sealed class Builder : Java.Lang.Object
+        {
+            private string _applicationId;
+            private string _gcmSenderId;
+
+            public Builder SetApplicationId(string applicationId)
+            {
+                _applicationId = applicationId;
+                return this;
+            }
+
+            public Builder SetGcmSenderId(string gcmSenderId)
+            {
+                _gcmSenderId = gcmSenderId;
+                return this;
+            }
+
+            public FirebaseOptions Build()
+            {
+                return new FirebaseOptions(_applicationId, _gcmSenderId);
+            }
         }
     }
 }

@@ -114,6 +114,32 @@ namespace Java.IO
             }
         }
 
+        public bool Mkdir()
+        {
+            if (Exists() || !Directory.Exists(System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(_path))))
+                return false;
+            return Mkdirs();
+        }
+
+        /// <summary>Moves the file or folder to dest's path; false when it can't (no such file, dest exists, another file system).</summary>
+        public bool RenameTo(File dest)
+        {
+            try
+            {
+                if (System.IO.File.Exists(_path))
+                    System.IO.File.Move(_path, dest.Path, true);
+                else if (Directory.Exists(_path))
+                    Directory.Move(_path, dest.Path);
+                else
+                    return false;
+                return true;
+            }
+            catch (System.Exception e) when (e is System.IO.IOException || e is System.UnauthorizedAccessException)
+            {
+                return false;
+            }
+        }
+
         public bool Delete()
         {
             try
@@ -151,6 +177,10 @@ namespace Java.IO
     public class FileOutputStream : FileStream
     {
         public FileOutputStream(string name, bool append) : base(name, append ? FileMode.Append : FileMode.Create, FileAccess.Write)
+        {
+        }
+
+        public FileOutputStream(File file) : this(file.Path, false)
         {
         }
     }

@@ -21,6 +21,12 @@ namespace Java.Lang
 
         public IntPtr Handle { get; private set; }
 
+        /// <summary>A .NET string where Java wants an object becomes a Java String, as Xamarin converts it.</summary>
+        public static implicit operator Object(string value)
+        {
+            return value == null ? null : new String(value);
+        }
+
         /// <summary>The bound Java class's members; generated bindings override it.</summary>
         public virtual Java.Interop.JniPeerMembers JniPeerMembers
         {
@@ -270,6 +276,13 @@ namespace Java.Lang
         public int ExitValue()
         {
             return _process.ExitCode;
+        }
+
+        /// <summary>Ends the process if it still runs.</summary>
+        public void Destroy()
+        {
+            if (!_process.HasExited)
+                _process.Kill();
         }
     }
 

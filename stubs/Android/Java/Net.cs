@@ -30,12 +30,13 @@ namespace Java.Net
         public abstract void Connect();
     }
 
-    /// <summary>Connect sends a GET and reads the status and headers; the body is not read.</summary>
+    /// <summary>Connect sends a GET and reads the status and headers; InputStream reads the body.</summary>
     public class HttpURLConnection : URLConnection
     {
         private static readonly HttpClient s_client = new HttpClient();
         private readonly Uri _uri;
         private HttpResponseMessage _response;
+        private System.IO.Stream _body;
 
         internal HttpURLConnection(Uri uri)
         {
@@ -62,6 +63,20 @@ namespace Java.Net
         public int ContentLength
         {
             get { if (_response == null) Connect(); return (int)(_response.Content.Headers.ContentLength ?? -1); }
+        }
+
+        public System.IO.Stream InputStream
+        {
+            get
+            {
+                if (_response == null)
+                    Connect();
+                if ((int)_response.StatusCode >= 400)
+                    throw new Java.IO.FileNotFoundException(_uri.ToString());
+                if (_body == null)
+                    _body = new Android.Runtime.InputStreamInvoker(_response.Content.ReadAsStreamAsync().GetAwaiter().GetResult());
+                return _body;
+            }
         }
 
         public void Disconnect()

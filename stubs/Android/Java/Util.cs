@@ -1,5 +1,6 @@
 // Stands in for Mono.Android's Java.Util: UUID, Locale (the host's current culture), Date, TimeZone (the host's
-// time zones by their ids) and Java.Util.Zip's ZipException.
+// time zones by their ids), Java.Util.Regex's Pattern (over .NET's regular expressions) and Java.Util.Zip's
+// ZipException.
 using System;
 using System.Linq;
 
@@ -141,6 +142,47 @@ namespace Java.Util
             if (offset == TimeSpan.Zero)
                 return "GMT";
             return "GMT" + (offset < TimeSpan.Zero ? "-" : "+") + offset.Duration().ToString(@"hh\:mm");
+        }
+    }
+}
+
+namespace Java.Util.Regex
+{
+    public sealed class Pattern : Java.Lang.Object
+    {
+        private readonly System.Text.RegularExpressions.Regex _whole;
+
+        private Pattern(string regex)
+        {
+            _whole = new System.Text.RegularExpressions.Regex("\\A(?:" + regex + ")\\z");
+        }
+
+        public static Pattern Compile(string regex)
+        {
+            return new Pattern(regex);
+        }
+
+        public Matcher Matcher(string input)
+        {
+            return new Matcher(_whole, input);
+        }
+    }
+
+    public sealed class Matcher : Java.Lang.Object
+    {
+        private readonly System.Text.RegularExpressions.Regex _whole;
+        private readonly string _input;
+
+        internal Matcher(System.Text.RegularExpressions.Regex whole, string input)
+        {
+            _whole = whole;
+            _input = input;
+        }
+
+        /// <summary>Whether the whole input matches.</summary>
+        public bool Matches()
+        {
+            return _whole.IsMatch(_input);
         }
     }
 }

@@ -2,6 +2,7 @@
 // lifecycle on the main looper by the host (ActivityThread); each step is told to the application's lifecycle
 // callbacks and to the framework fragments (Activity.Views.cs holds the view members and the FragmentManager).
 using System;
+using System.Linq;
 using Android.Content;
 using Android.OS;
 
@@ -26,6 +27,17 @@ namespace Android.App
         }
 
         public bool IsFinishing { get; internal set; }
+
+        public ComponentName ComponentName
+        {
+            get { return new ComponentName(this, GetType()); }
+        }
+
+        /// <summary>Whether this activity is the bottom of the app's task.</summary>
+        public bool IsTaskRoot
+        {
+            get { return ActivityThread.Current.Activities.FirstOrDefault() == this; }
+        }
 
         public bool IsDestroyed { get; internal set; }
 
@@ -115,6 +127,17 @@ namespace Android.App
         public virtual void Finish()
         {
             ActivityThread.Current.FinishActivity(this);
+        }
+
+        /// <summary>Puts the app's task behind the launcher (nonRoot false: only from the task's root activity); false when it didn't move.</summary>
+        public bool MoveTaskToBack(bool nonRoot)
+        {
+            return ActivityThread.Current.MoveTaskToBack(this, nonRoot);
+        }
+
+        /// <summary>The animations of the switch just asked for; nothing is drawn here.</summary>
+        public void OverridePendingTransition(int enterAnim, int exitAnim)
+        {
         }
 
         public void SetResult(Result resultCode)

@@ -49,6 +49,9 @@ namespace Android.App
             get { lock (_activities) return _activities.ToList(); }
         }
 
+        /// <summary>The app's task is behind the launcher (MoveTaskToBack): its top activity is stopped until BringTaskToFront.</summary>
+        public bool InBackground { get; private set; }
+
         /// <summary>The activity on top, the one the user sees; null when the app has none left.</summary>
         public Activity CurrentActivity
         {
@@ -229,6 +232,11 @@ namespace Android.App
             activity.Intent = intent;
             activity.Caller = caller;
             activity.RequestCode = requestCode;
+            if (InBackground)
+            {
+                InBackground = false;
+                below = null;
+            }
             if (below != null)
                 below.PerformPause();
             lock (_activities)
@@ -283,15 +291,48 @@ namespace Android.App
             });
         }
 
-        /// <summary>The back key, on the main looper: the top activity's OnBackPressed. False when no activity is left.</summary>
+        /// <summary>The back key, on the main looper: the top activity's OnBackPressed (nothing while the task is in the background). False when no activity is left.</summary>
         public bool Back()
         {
             Activity top = CurrentActivity;
             if (top == null)
                 return false;
-            Run(() => top.OnBackPressed());
+            if (!InBackground)
+                Run(() => top.OnBackPressed());
             WaitIdle();
             return true;
+        }
+
+        /// <summary>The task goes behind the launcher: the top activity pauses and stops (it stays on the stack) and the application hears its UI is hidden.</summary>
+        internal bool MoveTaskToBack(Activity activity, bool nonRoot)
+        {
+            if (!nonRoot && Activities.FirstOrDefault() != activity)
+                return false;
+            if (InBackground)
+                return true;
+            InBackground = true;
+            new Handler(Looper.MainLooper).Post(() =>
+            {
+                Activity top = CurrentActivity;
+                top.PerformPause();
+                top.PerformStop();
+                Application.OnTrimMemory(TrimMemory.UiHidden);
+                Print("task moved to back: the launcher shows");
+            });
+            return true;
+        }
+
+        /// <summary>The user opens the app again from the launcher: its top activity restarts.</summary>
+        public void BringTaskToFront()
+        {
+            Run(() =>
+            {
+                if (!InBackground)
+                    return;
+                InBackground = false;
+                Show(CurrentActivity, restart: true);
+            });
+            WaitIdle();
         }
 
         /// <summary>The app's service an intent names (its component type, else the one whose filter holds the action), created once.</summary>

@@ -171,10 +171,14 @@ namespace Android.Content
         {
             Account = account;
             Authority = authority;
+            StartTime = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
         }
 
         public Account Account { get; }
         public string Authority { get; }
+
+        /// <summary>When the sync started, in milliseconds since 1970.</summary>
+        public long StartTime { get; }
     }
 
     /// <summary>The counts and flags a sync adapter reports.</summary>

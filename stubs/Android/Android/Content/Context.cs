@@ -103,6 +103,12 @@ namespace Android.Content
             return new Java.IO.File(Folder("databases").AbsolutePath, name);
         }
 
+        /// <summary>The names of the files in the app's databases/ folder.</summary>
+        public virtual string[] DatabaseList()
+        {
+            return Directory.GetFiles(Folder("databases").AbsolutePath).Select(Path.GetFileName).ToArray();
+        }
+
         /// <summary>Preferences by name, kept in shared_prefs/&lt;name&gt;.json; one instance per name, as on Android.</summary>
         public virtual ISharedPreferences GetSharedPreferences(string name, FileCreationMode mode)
         {
@@ -242,6 +248,8 @@ namespace Android.Content
 
     public partial class ContextWrapper : Context
     {
+        private Context _baseContext;
+
         public ContextWrapper()
         {
         }
@@ -249,5 +257,16 @@ namespace Android.Content
         public ContextWrapper(System.IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer)
         {
         }
+
+        /// <summary>The app's plain context under this one (no activity, window or theme of its own), as Android's ContextImpl.</summary>
+        public Context BaseContext
+        {
+            get { return _baseContext ?? (_baseContext = new ContextImpl()); }
+        }
+    }
+
+    /// <summary>The app's package context: its files, preferences, resources and services.</summary>
+    internal sealed class ContextImpl : Context
+    {
     }
 }

@@ -37,6 +37,12 @@ namespace Android.Content
             Action = action;
         }
 
+        public Intent(string action, Android.Net.Uri uri)
+        {
+            Action = action;
+            Data = uri;
+        }
+
         public Intent(Context packageContext, Type type)
         {
             ComponentType = type;
@@ -45,6 +51,7 @@ namespace Android.Content
         public Intent(Intent other)
         {
             Action = other.Action;
+            Data = other.Data;
             ComponentType = other.ComponentType;
             Flags = other.Flags;
             Type = other.Type;
@@ -53,6 +60,9 @@ namespace Android.Content
         }
 
         public string Action { get; set; }
+
+        /// <summary>The URI the intent acts on, or null.</summary>
+        public Android.Net.Uri Data { get; set; }
 
         /// <summary>The activity or service class the intent names (its component), or null.</summary>
         public Type ComponentType { get; set; }
@@ -159,6 +169,8 @@ namespace Android.Content
         public override string ToString()
         {
             var parts = new List<string> { Action ?? "(no action)" };
+            if (Data != null)
+                parts.Add("data=" + Data);
             if (Type != null)
                 parts.Add("type=" + Type);
             if (ComponentType != null)
@@ -196,6 +208,20 @@ namespace Android.Content
         public string PackageName { get; }
         public string ClassName { get; }
         internal Type Type { get; }
+
+        /// <summary>The class name, shortened to ".Name" when it lies in the package.</summary>
+        public string ShortClassName
+        {
+            get { return ClassName.StartsWith(PackageName + ".", StringComparison.Ordinal) ? ClassName.Substring(PackageName.Length) : ClassName; }
+        }
+    }
+
+    /// <summary>No activity takes the intent.</summary>
+    public class ActivityNotFoundException : Java.Lang.RuntimeException
+    {
+        public ActivityNotFoundException(string message) : base(message)
+        {
+        }
     }
 
     [Flags]

@@ -101,6 +101,12 @@ namespace Android.OS
             return Get(key) as string;
         }
 
+        /// <summary>The string, or defaultValue when the key is missing or holds null.</summary>
+        public string GetString(string key, string defaultValue)
+        {
+            return GetString(key) ?? defaultValue;
+        }
+
         public int GetInt(string key)
         {
             object value = Get(key);

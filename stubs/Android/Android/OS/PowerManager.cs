@@ -24,6 +24,11 @@ namespace Android.OS
             get { return true; }
         }
 
+        public bool IsScreenOn
+        {
+            get { return IsInteractive; }
+        }
+
         public WakeLock NewWakeLock(WakeLockFlags levelAndFlags, string tag)
         {
             return new WakeLock(levelAndFlags, tag);

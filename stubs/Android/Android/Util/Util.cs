@@ -1,10 +1,16 @@
-// Stands in for Mono.Android's Android.Util: Log (logcat; lines go to standard error as "P/tag: message") and AndroidException.
+// Stands in for Mono.Android's Android.Util: Log (logcat; lines go to standard error as "P/tag: message"),
+// AndroidException and Patterns (e-mail addresses).
 using System;
 
 namespace Android.Util
 {
     public static class Log
     {
+        public static int Verbose(string tag, string msg)
+        {
+            return Write('V', tag, msg);
+        }
+
         public static int Debug(string tag, string msg)
         {
             return Write('D', tag, msg);
@@ -62,5 +68,11 @@ namespace Android.Util
         public AndroidException(string message) : base(message)
         {
         }
+    }
+
+    public static class Patterns
+    {
+        /// <summary>name@host.domain: letters, digits and . _ % + - before the @, dot-separated labels after it.</summary>
+        public static readonly Java.Util.Regex.Pattern EmailAddress = Java.Util.Regex.Pattern.Compile("[a-zA-Z0-9+._%-]{1,256}@[a-zA-Z0-9][a-zA-Z0-9-]{0,64}(\\.[a-zA-Z0-9][a-zA-Z0-9-]{0,25})+");
     }
 }

@@ -164,6 +164,10 @@ namespace Android.Widget
         {
         }
 
+        public ArrayAdapter(Context context, int textViewResourceId, System.Collections.IList objects) : this(context, textViewResourceId, 0, objects.Cast<object>().ToList())
+        {
+        }
+
         internal ArrayAdapter(Context context, int resource, int textViewResourceId, List<object> items)
         {
             Context = context;
@@ -199,6 +203,12 @@ namespace Android.Widget
         public void Add(Java.Lang.Object @object)
         {
             _items.Add(@object);
+            NotifyDataSetChanged();
+        }
+
+        public void AddAll(System.Collections.ICollection collection)
+        {
+            _items.AddRange(collection.Cast<object>());
             NotifyDataSetChanged();
         }
 

@@ -33,6 +33,9 @@ namespace Android.Widget
         /// <summary>The drawable resource shown, 0 when the image came from a bitmap or drawable.</summary>
         public int ImageResourceId { get; private set; }
 
+        /// <summary>The image's opacity, 0 to 255.</summary>
+        public int ImageAlpha { get; set; } = 255;
+
         public Bitmap ImageBitmap { get; private set; }
 
         private Drawable _drawable;

@@ -241,6 +241,10 @@ namespace Android.Widget
         {
         }
 
+        public void SetColumnCollapsed(int columnIndex, bool isCollapsed)
+        {
+        }
+
         public bool StretchAllColumns { get; set; }
 
         public new class LayoutParams : LinearLayout.LayoutParams

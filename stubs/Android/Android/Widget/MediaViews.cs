@@ -87,6 +87,9 @@ namespace Android.Widget
 
         public event EventHandler<CloseEventArgs> Close;
 
+        /// <summary>The query field (the search view here) gained or lost focus.</summary>
+        public event EventHandler<FocusChangeEventArgs> QueryTextFocusChange;
+
         public string Query
         {
             get { return _query; }
@@ -98,6 +101,13 @@ namespace Android.Widget
         public void SetIconifiedByDefault(bool iconified)
         {
             Iconified = iconified;
+        }
+
+        protected override void OnFocusChanged(bool gainFocus, FocusSearchDirection direction, Android.Graphics.Rect previouslyFocusedRect)
+        {
+            base.OnFocusChanged(gainFocus, direction, previouslyFocusedRect);
+            if (QueryTextFocusChange != null)
+                QueryTextFocusChange(this, new FocusChangeEventArgs(gainFocus));
         }
 
         /// <summary>Sets the query (QueryTextChange), and with submit also submits it (QueryTextSubmit).</summary>

@@ -85,6 +85,7 @@ namespace Android.Widget
         public virtual string Hint { get; set; }
         public virtual string Error { get; set; }
         public virtual Color CurrentTextColor { get; private set; } = Color.Black;
+        public virtual Color CurrentHintTextColor { get; private set; } = Color.Gray;
         public virtual float TextSize { get; set; } = 28f;
         public virtual Typeface Typeface { get; set; } = Typeface.Default;
         public virtual PaintFlags PaintFlags { get; set; } = PaintFlags.AntiAlias;
@@ -118,6 +119,17 @@ namespace Android.Widget
         public void SetTextColor(Color color)
         {
             CurrentTextColor = color;
+        }
+
+        public void SetHintTextColor(Color color)
+        {
+            CurrentHintTextColor = color;
+        }
+
+        /// <summary>The input type alone, without the key handling that setting InputType would choose.</summary>
+        public void SetRawInputType(InputTypes type)
+        {
+            InputType = type;
         }
 
         public virtual void SetTextSize(ComplexUnitType unit, float size)
