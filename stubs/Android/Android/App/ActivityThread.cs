@@ -78,7 +78,7 @@ namespace Android.App
             thread.Run(() =>
             {
                 Type applicationType = thread.AppTypes.FirstOrDefault(t => typeof(Application).IsAssignableFrom(t) && t.GetCustomAttribute<ApplicationAttribute>() != null);
-                thread.Application = applicationType == null ? new Application() : (Application)Activator.CreateInstance(applicationType);
+                thread.Application = applicationType == null ? new Application() : (Application)CreateComponent(applicationType);
                 thread.Application.OnCreate();
                 Type launcher = thread.AppTypes.FirstOrDefault(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
                 if (launcher == null)
@@ -166,6 +166,14 @@ namespace Android.App
             }
         }
 
+        /// <summary>A component of the app made as Xamarin makes it: its parameterless constructor, else the one taking a Java handle.</summary>
+        private static object CreateComponent(Type type)
+        {
+            if (type.GetConstructor(Type.EmptyTypes) != null)
+                return Activator.CreateInstance(type);
+            return Activator.CreateInstance(type, IntPtr.Zero, Android.Runtime.JniHandleOwnership.DoNotTransfer);
+        }
+
         /// <summary>The app's types and those of the libraries it references (their manifests merge into the app's).</summary>
         internal IEnumerable<Type> AppTypes
         {
@@ -228,7 +236,7 @@ namespace Android.App
                     return;
                 }
             }
-            var activity = (Activity)Activator.CreateInstance(type);
+            var activity = (Activity)CreateComponent(type);
             activity.Intent = intent;
             activity.Caller = caller;
             activity.RequestCode = requestCode;
@@ -347,7 +355,7 @@ namespace Android.App
                 Service service;
                 if (!_services.TryGetValue(type, out service))
                 {
-                    service = (Service)Activator.CreateInstance(type);
+                    service = (Service)CreateComponent(type);
                     _services[type] = service;
                     Run(service.OnCreate);
                 }
@@ -381,7 +389,7 @@ namespace Android.App
                 && t.GetCustomAttribute<BroadcastReceiverAttribute>()?.Enabled == true
                 && t.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions.Contains(intent.Action))))
             {
-                new Handler(Looper.MainLooper).Post(() => ((BroadcastReceiver)Activator.CreateInstance(type)).OnReceive(Application, intent));
+                new Handler(Looper.MainLooper).Post(() => ((BroadcastReceiver)CreateComponent(type)).OnReceive(Application, intent));
             }
         }
     }

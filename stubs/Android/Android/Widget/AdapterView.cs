@@ -186,6 +186,11 @@ namespace Android.Widget
             SelectPosition(position);
         }
 
+        internal override void OnLayoutPass()
+        {
+            NotifySelection();
+        }
+
         /// <summary>Moves the selection; the listeners hear of a change once the main looper runs (as after Android's layout pass).</summary>
         internal void SelectPosition(int position)
         {
@@ -196,10 +201,12 @@ namespace Android.Widget
             new Handler(Looper.MainLooper).Post(NotifySelection);
         }
 
-        /// <summary>Raises ItemSelected (or NothingSelected) now when the selection differs from the one last told.</summary>
+        /// <summary>Raises ItemSelected (or NothingSelected) now when the selection differs from the one last told (once the view is laid out).</summary>
         internal void NotifySelection()
         {
             _selectionPosted = false;
+            if (!InLayout)
+                return;
             int position = _selected;
             if (position >= Count)
                 position = _selected = Count > 0 ? Count - 1 : InvalidPosition;

@@ -189,10 +189,15 @@ namespace Android.Support.V4.View
             });
         }
 
-        /// <summary>Makes the pages within the offscreen limit of the current one and drops the others.</summary>
+        internal override void OnLayoutPass()
+        {
+            Populate();
+        }
+
+        /// <summary>Makes the pages within the offscreen limit of the current one and drops the others (once the pager is laid out).</summary>
         private void Populate()
         {
-            if (_adapter == null)
+            if (_adapter == null || !InLayout)
                 return;
             int count = _adapter.Count;
             _adapter.StartUpdate(this);
