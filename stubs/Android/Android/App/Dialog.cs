@@ -15,6 +15,7 @@ namespace Android.App
         private static readonly List<Dialog> s_showing = new List<Dialog>();
 
         private bool _created;
+        private bool _hidden;
         private IDialogInterfaceOnDismissListener _onDismissListener;
         private IDialogInterfaceOnCancelListener _onCancelListener;
         private IDialogInterfaceOnShowListener _onShowListener;
@@ -160,11 +161,21 @@ namespace Android.App
         {
         }
 
-        /// <summary>Puts the dialog on top of the screen: OnCreate the first time, OnStart, then the show listeners.</summary>
+        /// <summary>Puts the dialog on top of the screen: OnCreate the first time, OnStart, then the show listeners (a hidden one just shows again).</summary>
         public virtual void Show()
         {
             if (IsShowing)
+            {
+                if (_hidden)
+                {
+                    _hidden = false;
+                    lock (s_lock)
+                    {
+                        s_showing.Add(this);
+                    }
+                }
                 return;
+            }
             EnsureCreated();
             IsShowing = true;
             lock (s_lock)
@@ -178,14 +189,26 @@ namespace Android.App
                 ShowEvent(this, EventArgs.Empty);
         }
 
+        /// <summary>Takes the dialog off the screen without dismissing it: it still counts as showing, and Show or Dismiss end the hiding.</summary>
         public void Hide()
         {
-            Remove();
+            if (!IsShowing || _hidden)
+                return;
+            _hidden = true;
+            lock (s_lock)
+            {
+                s_showing.Remove(this);
+            }
         }
 
-        /// <summary>Takes the dialog off the screen and tells the dismiss listeners.</summary>
+        /// <summary>Takes the dialog off the screen and tells the dismiss listeners; from another thread, on the main looper (as Android posts it).</summary>
         public virtual void Dismiss()
         {
+            if (!Looper.MainLooper.IsCurrentThread)
+            {
+                new Handler(Looper.MainLooper).Post(Dismiss);
+                return;
+            }
             if (!IsShowing)
                 return;
             Remove();
@@ -228,6 +251,7 @@ namespace Android.App
         private void Remove()
         {
             IsShowing = false;
+            _hidden = false;
             lock (s_lock)
             {
                 s_showing.Remove(this);

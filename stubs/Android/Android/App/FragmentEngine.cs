@@ -562,9 +562,14 @@ namespace Android.App
             Dialog = null;
         }
 
-        /// <summary>DialogFragment.Dismiss: the fragment is removed (which dismisses its dialog).</summary>
+        /// <summary>DialogFragment.Dismiss: the fragment is removed (which dismisses its dialog); from another thread, on the main looper.</summary>
         public void Dismiss()
         {
+            if (!Looper.MainLooper.IsCurrentThread)
+            {
+                new Handler(Looper.MainLooper).Post(Dismiss);
+                return;
+            }
             FragmentRecord r = _fragment.Record;
             if (_removing || r.Engine == null || !r.Added)
             {
