@@ -29,6 +29,7 @@ namespace Android.Widget
         private IOnItemSelectedListener _onItemSelectedListener;
         private int _selected = InvalidPosition;
         private int _notifiedSelection = InvalidPosition;
+        private View _emptyView;
         private bool _selectionPosted;
 
         protected AdapterView(Context context) : base(context)
@@ -59,7 +60,25 @@ namespace Android.Widget
             get { return RawAdapter == null ? 0 : RawAdapter.Count; }
         }
 
-        public View EmptyView { get; set; }
+        /// <summary>The view shown in place of an empty list: setting it, and each change of the data, shows the one of the two that fits (the other is gone), as on Android.</summary>
+        public View EmptyView
+        {
+            get { return _emptyView; }
+            set
+            {
+                _emptyView = value;
+                UpdateEmptyStatus();
+            }
+        }
+
+        internal void UpdateEmptyStatus()
+        {
+            if (_emptyView == null)
+                return;
+            bool empty = RawAdapter == null || RawAdapter.IsEmpty;
+            _emptyView.Visibility = empty ? ViewStates.Visible : ViewStates.Gone;
+            Visibility = empty ? ViewStates.Gone : ViewStates.Visible;
+        }
 
         public virtual int SelectedItemPosition
         {
@@ -516,8 +535,7 @@ namespace Android.Widget
         private void OnDataSetChanged(object sender, EventArgs e)
         {
             Rebuild();
-            if (EmptyView != null)
-                EmptyView.Visibility = Count == 0 ? ViewStates.Visible : ViewStates.Gone;
+            UpdateEmptyStatus();
         }
 
         private void Rebuild()

@@ -1,10 +1,12 @@
 // Stands in for the support library's Android.Support.V7.Widget RecyclerView and LinearLayoutManager: the list has
-// its adapter create and bind a view holder for each item (the rows are its children, rebuilt when the adapter
-// notifies a change); a tap on a row is the row view's own click.
+// its adapter create and bind a view holder for each item (the rows are its children, rebuilt on the main looper,
+// as after Android's layout pass, when the adapter is set or notifies a change); a tap on a row is the row view's
+// own click.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using Android.Content;
+using Android.OS;
 using Android.Util;
 using Android.Views;
 
@@ -14,6 +16,7 @@ namespace Android.Support.V7.Widget
     {
         private Adapter _adapter;
         private List<ViewHolder> _holders;
+        private bool _layoutPosted;
 
         public RecyclerView(Context context) : base(context)
         {
@@ -63,6 +66,7 @@ namespace Android.Support.V7.Widget
             if (adapter != null)
                 adapter.Changed += OnChanged;
             _holders = null;
+            PostLayout();
         }
 
         public void ScrollToPosition(int position)
@@ -95,6 +99,25 @@ namespace Android.Support.V7.Widget
         private void OnChanged(object sender, EventArgs e)
         {
             _holders = null;
+            PostLayout();
+        }
+
+        private void PostLayout()
+        {
+            if (_layoutPosted)
+                return;
+            _layoutPosted = true;
+            new Handler(Looper.MainLooper).Post(() =>
+            {
+                _layoutPosted = false;
+                if (InLayout)
+                    EnsureRows();
+            });
+        }
+
+        internal override void OnLayoutPass()
+        {
+            EnsureRows();
         }
 
         /// <summary>One holder per item: created for its view type (reusing the old holder of that position when the type matches) and bound.</summary>
