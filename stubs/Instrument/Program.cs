@@ -46,7 +46,9 @@ namespace Instrument
             module.Serve(manager.CreateServicePipe("IOLS", IOLS_PORT, settings.Description));
             JsonService.Serve(manager.CreateServicePipe("IModule", IMODULE_PORT, settings.Model), new ModuleService(settings).Handle);
             JsonService.Serve(manager.CreateServicePipe("IInstaller", IINSTALLER_PORT, settings.Model), new InstallerService(settings).Handle);
-            new FileStorageService(settings.StorageFolder, new JsonConverterService { ByteEncoding = Encoding.UTF8 })
+            var bulkConverter = new ConverterService { DefaultService = new JsonConverterService { ByteEncoding = Encoding.UTF8 } };
+            bulkConverter.RegisterType(new BulkPacketForms());
+            new FileStorageService(settings.StorageFolder, bulkConverter)
                 .Serve(manager.CreateServicePipe("IBulkFileStorage", IBULKFILESTORAGE_PORT, settings.CarrierSerialNumber));
 
             int port = creator.Listen(settings.Port);

@@ -381,9 +381,9 @@ namespace LANLADOR.AppShell.Views.XamarinForms
             }
 
             _ioc.Register<IRestClient, RestClient>();
-            // Resolved only when the file browser opens, once the Foundation services it takes are
-            // registered.
-            _ioc.Register<IFileStorageClient, FileStorageClient>();
+            // Created here, before any Rogue connects, so that it registers its interface with the
+            // Foundation services (registered by the platform bootstrap before this) and sees it come.
+            _ioc.Register<IFileStorageClient, FileStorageClient>(true);
             _ioc.Register<ILocalizeResourceManager<Translations>, LocalizeResourceManager<Translations>>(true);
             // The resource manager is resolved immediately so that its resource name is set before
             // anything reads a translation.
