@@ -39,7 +39,7 @@ namespace Gemini.Tests.AppShell
             Ioc.Register<IRemoteNotificationService>(() => new NoPush());
             Ioc.Register<ISyncService>(() => new NoBackgroundSync());
 
-            var bootstrapper = new Bootstrapper(Ioc);
+            var bootstrapper = new LANLADOR.AppShell.Views.XamarinForms.Bootstrapper(Ioc);
             bootstrapper.RegisterInjectableServices();
             bootstrapper.RegisterServices();
             bootstrapper.RegisterRepositories();

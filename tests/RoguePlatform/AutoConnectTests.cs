@@ -36,7 +36,7 @@ namespace Gemini.Tests.RoguePlatform
         [Fact]
         public async Task OffTheCarrierItReconnectsOverBluetoothToTheLastConnectedDevice()
         {
-            Preferences.FilePath = Path.Combine(Path.GetTempPath(), "rogue-prefs-" + Guid.NewGuid() + ".json");
+            Xamarin.Essentials.Preferences.FilePath = Path.Combine(Path.GetTempPath(), "rogue-prefs-" + Guid.NewGuid() + ".json");
             var messenger = new Messenger();
             var monitor = new RecordingMonitor();
             var config = new Config() { IsFoundation = false };
@@ -53,7 +53,7 @@ namespace Gemini.Tests.RoguePlatform
             Assert.Same(bluetooth, monitor.Service);
             Assert.Equal("RG-42", monitor.Parameters.Name);
             Assert.IsType<BluetoothConnectionParameters>(monitor.Parameters);
-            Assert.Contains("RG-42", File.ReadAllText(Preferences.FilePath));
+            Assert.Contains("RG-42", File.ReadAllText(Xamarin.Essentials.Preferences.FilePath));
         }
 
         private class RecordingMonitor : IRogueConnectionMonitor

@@ -30,7 +30,7 @@ namespace Android.App
         /// <summary>A fragment by .NET type name (any loaded assembly), made with its public parameterless constructor.</summary>
         internal static object Instantiate(string name)
         {
-            Type type = AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic)
+            Type type = Android.Runtime.AppAssemblies.All.Where(a => !a.IsDynamic)
                 .Select(a => a.GetType(name, false, false) ?? a.GetType(name, false, true)).FirstOrDefault(t => t != null);
             if (type == null)
                 throw new InflateException("Unable to instantiate fragment " + name + ": no such class");

@@ -20,6 +20,15 @@ namespace Android.Runtime
         public bool AllMembers { get; set; }
     }
 
+    /// <summary>The assemblies of the app's process: those loaded in this stand-in's own load context.</summary>
+    internal static class AppAssemblies
+    {
+        public static System.Collections.Generic.IEnumerable<System.Reflection.Assembly> All
+        {
+            get { return System.Runtime.Loader.AssemblyLoadContext.GetLoadContext(typeof(AppAssemblies).Assembly).Assemblies; }
+        }
+    }
+
     public static class ResourceIdManager
     {
         /// <summary>Library ids are final as generated here, so there is nothing to update.</summary>

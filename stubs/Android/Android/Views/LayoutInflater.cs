@@ -197,7 +197,7 @@ namespace Android.Views
                     return UniqueViewNamed(n);
                 }
                 string dotnet = n.StartsWith("android.") ? string.Join(".", n.Split('.').Select(s => char.ToUpperInvariant(s[0]) + s.Substring(1))) : n;
-                foreach (Assembly assembly in new[] { self }.Concat(AppDomain.CurrentDomain.GetAssemblies()))
+                foreach (Assembly assembly in new[] { self }.Concat(Android.Runtime.AppAssemblies.All))
                 {
                     Type type = assembly.IsDynamic ? null : assembly.GetType(dotnet, false, false) ?? assembly.GetType(dotnet, false, true);
                     if (type != null && typeof(View).IsAssignableFrom(type))
@@ -210,7 +210,7 @@ namespace Android.Views
         /// <summary>A project's view written by its simple name: the one view class of that name in the loaded assemblies, else null.</summary>
         private static Type UniqueViewNamed(string name)
         {
-            Type[] matches = AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic)
+            Type[] matches = Android.Runtime.AppAssemblies.All.Where(a => !a.IsDynamic)
                 .SelectMany(a =>
                 {
                     try

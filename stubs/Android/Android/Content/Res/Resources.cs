@@ -197,7 +197,7 @@ namespace Android.Content.Res
         /// <summary>Reads the Resource class of each loaded assembly not yet read: its nested classes' const ints are the ids.</summary>
         private static void Scan()
         {
-            foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+            foreach (Assembly assembly in Android.Runtime.AppAssemblies.All)
             {
                 if (!s_scanned.Add(assembly) || assembly.IsDynamic)
                     continue;

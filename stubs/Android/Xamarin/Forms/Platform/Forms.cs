@@ -73,7 +73,7 @@ namespace Xamarin.Forms
 
             public Assembly[] GetAssemblies()
             {
-                return AppDomain.CurrentDomain.GetAssemblies();
+                return Android.Runtime.AppAssemblies.All.ToArray();
             }
 
             public string GetHash(string input)
