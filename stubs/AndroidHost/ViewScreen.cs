@@ -186,7 +186,7 @@ namespace AndroidHost
             var text = view as TextView;
             if (text != null && (Same(text.Text, target) || (string.IsNullOrEmpty(text.Text) && Same(text.Hint, target))))
                 return true;
-            return Same(view.ContentDescription, target);
+            return Same(view.ContentDescription, target) || Same(view.GetType().Name, target);
         }
 
         private static bool Same(string a, string b)
