@@ -38,6 +38,10 @@ namespace Gemini.Tests.AppShell
             Ioc.Register<IConnectivity>(() => new Loopback());
             Ioc.Register<IRemoteNotificationService>(() => new NoPush());
             Ioc.Register<ISyncService>(() => new NoBackgroundSync());
+            // The platform bootstrap registers these before the AppShell's, for the file storage client.
+            Ioc.Register<LANLADOR.Foundation.Converter.IConverterService, LANLADOR.Foundation.Converter.ConverterService>();
+            Ioc.Register<LANLADOR.Foundation.Common.IFoundationInterfaceService>(() =>
+                new LANLADOR.Foundation.Common.FoundationInterfaceService(new RoguePlatform.TcpNode("30201", false)));
 
             var bootstrapper = new LANLADOR.AppShell.Views.XamarinForms.Bootstrapper(Ioc);
             bootstrapper.RegisterInjectableServices();
