@@ -34,6 +34,8 @@ namespace AndroidHost
                         break;
                 }
             }
+            // the app's own foreground threads (a Bluetooth accept waiting) must not keep the process, as Android ends it
+            Environment.Exit(0);
             return 0;
         }
     }
