@@ -1,8 +1,8 @@
 // Stand-in for the Miteto/Galaxy cloud service: starts Server on 127.0.0.1.
 // Settings come from appsettings.json beside the program (or the file named by --settings),
 // each overridden by the command line:
-//   dotnet run --project stubs/MitetoServer -- [--port 5080] [--users users.json] [--settings file]
-// A relative users file is read from the settings file's folder, else from the current folder.
+//   dotnet run --project stubs/MitetoServer -- [--port 5080] [--users users.json] [--software folder] [--settings file]
+// A relative users file or software folder is read from the settings file's folder, else from the current folder.
 using System;
 using System.IO;
 using System.Text.Json.Nodes;
@@ -15,7 +15,7 @@ namespace MitetoServer
         public static int Main(string[] args)
         {
             var settingsFile = Path.Combine(AppContext.BaseDirectory, "appsettings.json");
-            string portArg = null, usersArg = null;
+            string portArg = null, usersArg = null, softwareArg = null;
             for (var i = 0; i + 1 < args.Length; i += 2)
             {
                 switch (args[i])
@@ -23,8 +23,9 @@ namespace MitetoServer
                     case "--settings": settingsFile = args[i + 1]; break;
                     case "--port": portArg = args[i + 1]; break;
                     case "--users": usersArg = args[i + 1]; break;
+                    case "--software": softwareArg = args[i + 1]; break;
                     default:
-                        Console.Error.WriteLine("usage: MitetoServer [--port N] [--users FILE] [--settings FILE]");
+                        Console.Error.WriteLine("usage: MitetoServer [--port N] [--users FILE] [--software FOLDER] [--settings FILE]");
                         return 2;
                 }
             }
@@ -39,10 +40,14 @@ namespace MitetoServer
                     usersFile = Path.Combine(Path.GetDirectoryName(Path.GetFullPath(settingsFile)), usersFile);
             }
 
+            var softwareFolder = softwareArg;
+            if (softwareFolder == null && (string)settings?["softwareFolder"] != null)
+                softwareFolder = Path.Combine(Path.GetDirectoryName(Path.GetFullPath(settingsFile)), (string)settings["softwareFolder"]);
+
             var stop = new ManualResetEventSlim();
             Console.CancelKeyPress += (s, e) => { e.Cancel = true; stop.Set(); };
             AppDomain.CurrentDomain.ProcessExit += (s, e) => stop.Set();
-            using (var server = Server.Start(port, usersFile, Console.WriteLine))
+            using (var server = Server.Start(port, usersFile, Console.WriteLine, softwareFolder))
             {
                 Console.WriteLine($"Miteto stand-in listening on {server.BaseUrl} (users from {Path.GetFullPath(usersFile)})");
                 stop.Wait();

@@ -1,7 +1,7 @@
 // Stand-in for the Miteto/Galaxy cloud service's HTTP API, as called by the AppShell's RestClient
 // (001 DAL/MitetoClient) and Gemini's GalaxyClient (011 Client/): sign-in with a token checked
 // through the X-User-Auth header, organizations, password reset, push-device registration,
-// software versions, configuration, and projects, test setups and limits per organization
+// software versions (the package files listed served from a folder), configuration, and projects, test setups and limits per organization
 // (fetched since a time in ms since 1970 UTC, pushed, archived). Serves 127.0.0.1 only.
 using System;
 using System.Collections.Generic;
@@ -23,20 +23,23 @@ namespace MitetoServer
         public int Port { get; }
         public string BaseUrl => $"http://127.0.0.1:{Port}";
         public Store Store { get; }
+        /// <summary>The folder whose files GET software/&lt;file&gt; serves; a listed package's relative url names one.</summary>
+        public string SoftwareFolder { get; }
         /// <summary>Receives one line per request when set.</summary>
         public Action<string> Log { get; set; }
 
-        private Server(int port, Store store)
+        private Server(int port, Store store, string softwareFolder)
         {
             Port = port;
             Store = store;
+            SoftwareFolder = softwareFolder;
             _listener.Prefixes.Add(BaseUrl + "/");
         }
 
         /// <summary>Starts serving on 127.0.0.1:<paramref name="port"/> (0 picks a free port) with the users file given.</summary>
-        public static Server Start(int port, string usersFile, Action<string> log = null)
+        public static Server Start(int port, string usersFile, Action<string> log = null, string softwareFolder = null)
         {
-            var server = new Server(port == 0 ? FreePort() : port, new Store(usersFile)) { Log = log };
+            var server = new Server(port == 0 ? FreePort() : port, new Store(usersFile), softwareFolder) { Log = log };
             server._listener.Start();
             Task.Run(server.Loop);
             return server;
@@ -86,8 +89,10 @@ namespace MitetoServer
             Log?.Invoke($"{request.HttpMethod} {request.Url.PathAndQuery} -> {reply.Status}");
             try
             {
-                var bytes = Encoding.UTF8.GetBytes(reply.Body);
+                var bytes = reply.Bytes ?? Encoding.UTF8.GetBytes(reply.Body);
                 context.Response.StatusCode = reply.Status;
+                if (reply.Status == 206)
+                    context.Response.Headers["Content-Range"] = $"bytes {reply.From}-{reply.From + bytes.Length - 1}/{reply.From + bytes.Length}";
                 context.Response.ContentType = reply.ContentType;
                 context.Response.ContentLength64 = bytes.Length;
                 context.Response.OutputStream.Write(bytes, 0, bytes.Length);
@@ -117,7 +122,9 @@ namespace MitetoServer
                 return Store.RequestPasswordReset(path[path.Length - 1]) ? Json(new JsonObject { ["email"] = path[path.Length - 1] }) : Error(404, "unknown user");
             }
             if (method == "GET" && (route == "api/v2/software" || route == "api/common/v1/software"))
-                return Json(Store.Software());
+                return Json(WithFileUrls(Store.Software()));
+            if (method == "GET" && path.Length == 2 && path[0] == "software")
+                return SoftwareFile(path[1], request.Headers["Range"]);
             if (method == "GET" && route == "api/v2/config")
                 return Json(Store.Config());
 
@@ -175,6 +182,29 @@ namespace MitetoServer
             return Error(405, "method not allowed");
         }
 
+        /// <summary>A listed package whose url is relative names a file of the software folder: its url is made whole.</summary>
+        private JsonArray WithFileUrls(JsonArray software)
+        {
+            foreach (var package in software.OfType<JsonObject>())
+            {
+                var url = (string)package["url"];
+                if (!string.IsNullOrEmpty(url) && !Uri.IsWellFormedUriString(url, UriKind.Absolute))
+                    package["url"] = BaseUrl + "/" + url.TrimStart('/');
+            }
+            return software;
+        }
+
+        /// <summary>A package file of the software folder, from the byte a "bytes=N-" range asks for (a download resumed).</summary>
+        private Reply SoftwareFile(string name, string range)
+        {
+            var file = SoftwareFolder == null || name != Path.GetFileName(name) ? null : Path.Combine(SoftwareFolder, name);
+            if (file == null || !File.Exists(file))
+                return Error(404, "no such package file");
+            var bytes = File.ReadAllBytes(file);
+            var from = range != null && range.StartsWith("bytes=") && range.EndsWith("-") ? long.Parse(range.Substring(6, range.Length - 7)) : 0;
+            return from == 0 ? new Reply(200, bytes, 0) : new Reply(206, bytes.Skip((int)from).ToArray(), from);
+        }
+
         private static bool IsKnownRoute(string[] path)
         {
             var route = string.Join("/", path);
@@ -220,12 +250,25 @@ namespace MitetoServer
             public readonly int Status;
             public readonly string Body;
             public readonly string ContentType;
+            public readonly byte[] Bytes;
+            public readonly long From;
 
             public Reply(int status, string body, string contentType)
             {
                 Status = status;
                 Body = body;
                 ContentType = contentType;
+                Bytes = null;
+                From = 0;
+            }
+
+            public Reply(int status, byte[] bytes, long from)
+            {
+                Status = status;
+                Body = null;
+                ContentType = "application/octet-stream";
+                Bytes = bytes;
+                From = from;
             }
         }
     }
