@@ -38,6 +38,7 @@ namespace AppShellApp
             AddQuickApp("File browser", "filebrowser", PageKey.FileBrowserPageURL);
             AddQuickApp("Wireless", "bluetooth_name", PageKey.WirelessConfigPage);
             AddQuickApp("Wake lock", "transparenticon", PageKey.WakeLockPageURL);
+            AddQuickApp(LANLADOR.AppShell.Kernel.AppCore.Resources.Translations.DrawerMenu_CheckUpdates, "aflpackage", PageKey.InstallerPageURL);
         }
 
         private void AddQuickApp(string name, string image, string pageKey)

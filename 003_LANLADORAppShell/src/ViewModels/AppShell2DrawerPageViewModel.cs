@@ -488,6 +488,13 @@ namespace LANLADOR.AppShell.ViewModels
                     await NavigationService.NavigateTo(PageKey.ManualModePage, true);
                     return;
                 }
+
+                //Check for updates
+                if (tag == Menu.Updates.ToString())
+                {
+                    await NavigationService.NavigateTo(PageKey.InstallerPageURL, true);
+                    return;
+                }
             }
             catch (Exception ex)
             {

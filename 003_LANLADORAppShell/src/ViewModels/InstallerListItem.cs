@@ -494,7 +494,7 @@ namespace LANLADOR.AppShell.ViewModels
         }
 
         /// <summary>
-        /// The Package.Installing flag wins. Otherwise any status other than NOTSTARTED, FINISHED
+        /// The Package.Installing flag wins. Otherwise any status other than NONE, DONE
         /// or ERROR counts, so an error ends the installing state and re-enables the button.
         /// </summary>
         public bool Installing
