@@ -493,11 +493,12 @@ namespace AndroidHost
                         ((IButtonController)button).SendReleased();
                         ((IButtonController)button).SendClicked();
                         return "";
+                    // set as a renderer sets them, so a one-way binding stays and can set the value back
                     case Switch toggle:
-                        toggle.IsToggled = !toggle.IsToggled;
+                        ((IElementController)toggle).SetValueFromRenderer(Switch.IsToggledProperty, !toggle.IsToggled);
                         return "";
                     case CheckBox check:
-                        check.IsChecked = !check.IsChecked;
+                        ((IElementController)check).SetValueFromRenderer(CheckBox.IsCheckedProperty, !check.IsChecked);
                         return "";
                     case Entry _:
                     case Editor _:

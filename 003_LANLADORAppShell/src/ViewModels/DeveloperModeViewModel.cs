@@ -132,6 +132,7 @@ namespace LANLADOR.AppShell.ViewModels
             }
 
             InstallerDeveloperModeEnabled = _installerService.DeveloperModeEnabled;
+            OnPropertyChanged(nameof(InstallerDeveloperModeEnabled));
         }
         #endregion
     }
