@@ -933,8 +933,9 @@ namespace Gemini
 			public const int label_start_stop = 0x7f0b01bb;
 			public const int label_test = 0x7f0b01bc;
 			public const int label_test_method = 0x7f0b01bd;
-			public const int label_total_loss = 0x7f0b01be;
-			public const int label_user_guide = 0x7f0b01bf;
+			public const int label_test_set = 0x7f0b01be;
+			public const int label_total_loss = 0x7f0b01bf;
+			public const int label_user_guide = 0x7f0b01c0;
 			public const int lblCustomValue = 0x7f0b0075;
 			public const int lblUseValue = 0x7f0b0076;
 			public const int lbl_delete_question = 0x7f0b0073;

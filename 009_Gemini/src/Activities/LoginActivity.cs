@@ -24,6 +24,25 @@ namespace Gemini.Activities
         }
 
         /// <summary>
+        /// Back on the sign-in dialog cancels it: the sign-in is over, so this screen closes with it.
+        /// </summary>
+        protected override void OnResume()
+        {
+            base.OnResume();
+            var logIn = FragmentManager.FindFragmentByTag("LogIn") as DialogFragment;
+            if (logIn?.Dialog != null)
+            {
+                logIn.Dialog.CancelEvent -= OnLogInCancelled;
+                logIn.Dialog.CancelEvent += OnLogInCancelled;
+            }
+        }
+
+        private void OnLogInCancelled(object sender, System.EventArgs e)
+        {
+            Finish();
+        }
+
+        /// <summary>
         /// Back from the screens the sign-in opened (the organization choice), the sign-in is over
         /// once its dialog is gone, so this screen closes too.
         /// </summary>

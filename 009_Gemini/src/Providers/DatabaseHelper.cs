@@ -411,11 +411,11 @@ namespace Gemini.Providers
             }
 
             string dbName = string.Empty;
-            if (_accountService.IsSignedIn())
+            if (_accountService.IsSignedIn() && _preferencesService.GetLastOrganization() != null)
             {
                 // The signed-in name comes from the last stored organization and user in
                 // preferences, not the account service; the two must agree or another file is
-                // opened.
+                // opened. An account stored before any organization was chosen uses the default.
                 dbName = GetUserSpecificDatabaseName(_preferencesService.GetLastOrganization().Id,
                     _preferencesService.GetLastUserId());
             }
@@ -457,9 +457,9 @@ namespace Gemini.Providers
         public static string GetDatabasePath()
         {
             string dbName = string.Empty;
-            if(ServiceLocator.Current.GetInstance<IAccountService>().IsSignedIn())
+            IPreferencesService preferencesService = ServiceLocator.Current.GetInstance<IPreferencesService>();
+            if(ServiceLocator.Current.GetInstance<IAccountService>().IsSignedIn() && preferencesService.GetLastOrganization() != null)
             {
-                IPreferencesService preferencesService = ServiceLocator.Current.GetInstance<IPreferencesService>();
                 dbName = GetUserSpecificDatabaseName(preferencesService.GetLastOrganization().Id, preferencesService.GetLastUserId());
             }
             else

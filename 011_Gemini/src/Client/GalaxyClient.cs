@@ -210,6 +210,8 @@ namespace Gemini.Client
 
         public virtual void ResetPassword(string email, Action<Exception> callback)
         {
+            // Asked before any sign-in, so the client is refreshed here as Authenticate does.
+            _restClient = MitetoClient;
             Task<bool> pushResult = null;
             try
             {
