@@ -15,6 +15,8 @@ namespace Instrument
     public class GeminiModule
     {
         public const string LINK_STATUS_EVENT = "gemini.linkstatus.changed";
+        public const string OPM_DATA_EVENT = "gemini.opm.new.data";
+        public const int LIVE_DATA_PERIOD_MS = 500;
         public const int MAIN = 1;
         public const int REMOTE = 0;
 
@@ -25,6 +27,7 @@ namespace Instrument
         private readonly Dictionary<int, GeminiOlsStateResponse> _olsStates = new Dictionary<int, GeminiOlsStateResponse>();
         private int _role = MAIN;
         private int _vflState;
+        private System.Threading.Timer _liveData;
 
         public GeminiModule(InstrumentSettings settings)
         {
@@ -55,6 +58,9 @@ namespace Instrument
                 // Once the units are set to test, the link between them comes up.
                 if (request.type == MessageTypes.SetMode && response.error_code == 0)
                     SendLinkStatus(pipe, address, request.set_modes);
+                // A power meter started at a wavelength sends its readings as events until a start at -1 stops it.
+                if (request.type == MessageTypes.PerformOpmTest && response.error_code == 0)
+                    SetLiveData(pipe, address, request.opm_request);
             });
         }
 
@@ -218,6 +224,8 @@ namespace Instrument
             if (request == null)
                 throw new ModuleException(GeminiErrorCodes.NotImplemented);
             EngineSettings engine = Engine(request.engine_id);
+            if (request.wavelengths.Contains(-1))
+                return new GeminiOpmTestResponse { engine_id = request.engine_id, tone = -1 };
             List<int> wavelengths = request.wavelengths.Count > 0 ? request.wavelengths : engine.Wavelengths.Take(1).ToList();
             CheckWavelengths(engine, wavelengths);
 
@@ -277,6 +285,23 @@ namespace Instrument
                 response.orl_results_m_to_r.Add(Hundredths(_settings.SourcePowerDbm - _settings.Link.OrlDb));
             }
             return response;
+        }
+
+        private void SetLiveData(FoundationPipe pipe, string address, GeminiPerformOpmTestRequest request)
+        {
+            lock (_lock)
+            {
+                _liveData?.Dispose();
+                _liveData = request.wavelengths.Contains(-1) ? null : new System.Threading.Timer(_ =>
+                {
+                    var reading = new GeminiResponse { type = MessageTypes.PerformOpmTest, opm_response = PerformOpmTest(request) };
+                    using (var stream = new MemoryStream())
+                    {
+                        ProtoBuf.Serializer.Serialize(stream, reading);
+                        pipe.WriteEvent(address, OPM_DATA_EVENT, stream.ToArray());
+                    }
+                }, null, LIVE_DATA_PERIOD_MS, LIVE_DATA_PERIOD_MS);
+            }
         }
 
         private void SendLinkStatus(FoundationPipe pipe, string address, GeminiSetModeRequest modes)

@@ -135,7 +135,9 @@ namespace Gemini.ViewModels
             {
                 try
                 {
-                    await _activeDeviceControl.StopDevice(new System.Threading.CancellationTokenSource());
+                    var stopTask = _activeDeviceControl.StopDevice(new System.Threading.CancellationTokenSource());
+                    if (stopTask != null)
+                        await stopTask;
                 }
                 catch (Exception e)
                 {
