@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using Android.Bluetooth;
 using Gemini.Tests.Instrument;
 using Newtonsoft.Json.Linq;
@@ -32,10 +33,13 @@ namespace Gemini.Tests.App
             Directory.Delete(_data, true);
         }
 
-        private Dictionary<string, string> Run(string waitFor, params string[] then)
+        /// <summary>A session from Home once the instrument is connected: paired by scanning its name, else reconnected by itself.</summary>
+        private Dictionary<string, string> Run(string waitFor, bool pair, params string[] then)
         {
-            var commands = new List<string> { "?activity Gemini.Activities.RogueSelectActivity", "click Scan to Connect", "scan " + _carrier, "wait 3000",
-                "home", "?connected_status_device \"" + _carrier + "\"" };
+            var commands = new List<string>();
+            if (pair)
+                commands.AddRange(new[] { "?activity Gemini.Activities.RogueSelectActivity", "click Scan to Connect", "scan " + _carrier, "wait 3000" });
+            commands.AddRange(new[] { "home", "?connected_status_device \"" + _carrier + "\"" });
             commands.AddRange(then);
             return IsolatedScenario.Run(typeof(GeminiApp), nameof(GeminiApp.Session), _data, commands.ToArray(), waitFor);
         }
@@ -47,8 +51,30 @@ namespace Gemini.Tests.App
             double power = (double)settings["sourcePowerDbm"] - (double)settings["link"]["lossDb"]["1310"];
             string reading = "1310 nm | " + power.ToString("0.00", CultureInfo.InvariantCulture) + " dBm";
 
-            var screen = Run(reading, "wait 2000", "click Manual Test", "?manual_mode_opm_button \"OPM\"\n", "click OPM")["screen"];
+            var screen = Run(reading, true, "wait 2000", "click Manual Test", "?manual_mode_opm_button \"OPM\"\n", "click OPM")["screen"];
             Assert.Contains(reading, screen);
+        }
+
+        [Fact]
+        public void APackageFromTheCloudIsInstalledOnTheInstrument()
+        {
+            string software = Directory.CreateTempSubdirectory("gemini-software").FullName;
+            File.WriteAllText(Path.Combine(software, "carrier.bin"), "carrier software 1.1");
+            File.WriteAllText(software + ".json", "{\"users\":[],\"software\":[{\"pkg\":\"rogue1.carrier\",\"version\":\"1.1\",\"url\":\"software/carrier.bin\"}]}");
+            using (var miteto = MitetoServer.Server.Start(0, software + ".json", null, software))
+            {
+                GeminiApp.SetMitetoUrl(_data, miteto.BaseUrl);
+                string[] toUpdates = { "wait 2000", "click Remote Mode", "?sm_engine_toggle", "menu Home", "?Updates", "click Updates", "?activity Gemini.Activities.UpdateActivity" };
+
+                // The row names the package the instrument lacks; once pushed, the instrument is told to install it.
+                string started = "carrier 1.1 | Check for Updates |";
+                Assert.Contains(started, Run(started, true, toUpdates.Concat(new[] { "?carrier 1.1", "click update_button" }).ToArray())["screen"]);
+
+                // The instrument now reports the version it was sent, so the next start finds nothing newer.
+                Assert.Contains("No updates available.", Run("No updates available.", false, toUpdates)["screen"]);
+            }
+            File.Delete(software + ".json");
+            Directory.Delete(software, true);
         }
     }
 }

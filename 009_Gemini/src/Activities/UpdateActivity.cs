@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Android.App;
 using Android.OS;
 using Android.Widget;
@@ -90,6 +91,8 @@ namespace Gemini.Activities
         {
             _updateItem.PackageUpdates = packages;
             _updateItem.MaxIndex = packages.Count;
+            _updateItem.PackageText = packages.Count == 0 ? Resources.GetString(Resource.String.label_no_updates)
+                : string.Join(", ", packages.Select(p => p.Package + " " + p.Version));
             RunOnUiThread(_adapter.NotifyDataSetChanged);
         }
 

@@ -123,6 +123,11 @@ namespace Gemini.Olts
                         TimeoutTimer = pollingTimer,
                         Start = DateTime.Now
                     };
+                    // A fresh event is created before a CleanSlate is written, so that a signal left
+                    // over from an earlier CleanSlate cannot release the wait below early, and a fast
+                    // response signals the event that is waited on.
+                    if (requestToSend.Request.type == MessageTypes.CleanSlate)
+                        _blockingCalls = new System.Threading.AutoResetEvent(false);
                     // The entry must be in the list before the request is written. Otherwise a
                     // fast response would find no match and be dropped.
                     _list.Add(new KeyValuePair<int, ParallelProtocolItem>(requestToSend.Request.message_id, toBeAdded));
@@ -142,9 +147,6 @@ namespace Gemini.Olts
                         _list.RemoveAll((obj) => {
                                         return obj.Key != requestToSend.Request.message_id;
                                     });
-                        // A fresh event is created before waiting so that a signal left over from
-                        // an earlier CleanSlate cannot release this wait early.
-                        _blockingCalls = new System.Threading.AutoResetEvent(false);
                         _blockingCalls.WaitOne(20000);
                     }
                     // Spaces consecutive writes at least 50 ms apart, because the lock is still

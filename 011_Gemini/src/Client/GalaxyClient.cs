@@ -431,9 +431,10 @@ namespace Gemini.Client
         public async Task<List<JsonSoftwareVersion>> GetSoftwareVersionsFromWeb()
         {
             // Unauthenticated - do NOT include the _authToken
+            var client = MitetoClient;
             var softwareUri = new Uri(new Uri(CachedGalaxyEndpoint), _uriPrefix + "/software");
             var url = softwareUri.ToString();
-            return await MitetoClient.GetAsync<List<JsonSoftwareVersion>>(url, null, CancellationToken.None, 100000);
+            return await client.GetAsync<List<JsonSoftwareVersion>>(url, null, CancellationToken.None, 100000);
         }
 
         /// <summary>
