@@ -26,7 +26,8 @@ namespace Gemini.Tests.AppShell
 
         public void Dispose()
         {
-            Directory.Delete(_data, true);
+            // The app's threads may still be writing its logs there.
+            try { Directory.Delete(_data, true); } catch (IOException) { }
         }
 
         /// <summary>Starts the example on the data folder, runs the commands and returns the screen ("screen") and what the host printed ("output").</summary>

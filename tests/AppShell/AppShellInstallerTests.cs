@@ -35,7 +35,8 @@ namespace Gemini.Tests.AppShell
             _miteto.Dispose();
             File.Delete(_software + ".json");
             Directory.Delete(_software, true);
-            Directory.Delete(_data, true);
+            // The app's threads may still be writing its logs there.
+            try { Directory.Delete(_data, true); } catch (IOException) { }
         }
 
         private Dictionary<string, string> Run(string waitFor, params string[] commands)

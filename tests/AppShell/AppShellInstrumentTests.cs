@@ -25,7 +25,8 @@ namespace Gemini.Tests.AppShell
 
         public void Dispose()
         {
-            Directory.Delete(_data, true);
+            // The app's threads may still be writing its logs there.
+            try { Directory.Delete(_data, true); } catch (IOException) { }
         }
 
         private Dictionary<string, string> Run(string waitFor, params string[] commands)

@@ -67,6 +67,7 @@ namespace Android.App
         {
             if (Current != null)
                 throw new InvalidOperationException("An app is already running; Reset first.");
+            Android.Bluetooth.BluetoothSocket.AppEnded(false);
             var thread = new ActivityThread(app, dataFolder, output);
             thread._environment = s_appEnvironment.ToDictionary(name => name, System.Environment.GetEnvironmentVariable);
             Directory.CreateDirectory(Path.Combine(thread.DataFolder, "Documents"));
@@ -117,6 +118,7 @@ namespace Android.App
             ContentResolver.ResetSync();
             ZXing.Mobile.MobileBarcodeScanner.Reset();
             NotificationManager.Reset();
+            Android.Bluetooth.BluetoothSocket.AppEnded(true);
         }
 
         /// <summary>Runs an action on the main looper and waits for it; its exception is rethrown here.</summary>

@@ -9,6 +9,8 @@ namespace Android.Bluetooth
 {
     public sealed class BluetoothSocket : Java.Lang.Object
     {
+        private static readonly System.Collections.Generic.List<BluetoothSocket> s_open = new System.Collections.Generic.List<BluetoothSocket>();
+        private static volatile bool s_appEnded;
         private readonly object _lock = new object();
         private TcpClient _client;
         private Stream _input;
@@ -28,6 +30,7 @@ namespace Android.Bluetooth
             _input = new InputStreamInvoker(stream);
             _output = new OutputStreamInvoker(stream);
             _connected = true;
+            lock (s_open) s_open.Add(this);
         }
 
         public BluetoothDevice RemoteDevice { get; }
@@ -54,6 +57,8 @@ namespace Android.Bluetooth
             {
                 if (_connected)
                     throw new Java.IO.IOException("socket already connected");
+                if (s_appEnded)
+                    throw new Java.IO.IOException("the app's process has ended");
                 var client = new TcpClient { NoDelay = true };
                 try
                 {
@@ -69,7 +74,21 @@ namespace Android.Bluetooth
                 _input = new InputStreamInvoker(stream);
                 _output = new OutputStreamInvoker(stream);
                 _connected = true;
+                lock (s_open) s_open.Add(this);
             }
+        }
+
+        /// <summary>
+        /// The app's process ends (ended true) or a new one starts: its connections close, and an ended app's
+        /// threads connect no more, as they would be gone with the process on Android.
+        /// </summary>
+        internal static void AppEnded(bool ended)
+        {
+            s_appEnded = ended;
+            BluetoothSocket[] open;
+            lock (s_open) { open = s_open.ToArray(); s_open.Clear(); }
+            foreach (BluetoothSocket socket in open)
+                socket.Close();
         }
 
         public void Close()
