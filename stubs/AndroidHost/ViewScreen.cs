@@ -158,10 +158,13 @@ namespace AndroidHost
             return dialog != null ? dialog.Window.DecorView : activity.Window.DecorView;
         }
 
-        /// <summary>A shown view whose id name, text or description is target (the first in tree order), else a hidden one.</summary>
+        /// <summary>A shown view whose id name, text or description is target (the first in tree order), else a hidden one; "target:n" is the n-th match (0 the first).</summary>
         private static View Find(Activity activity, string target, Func<View, bool> kind)
         {
             List<View> matches = All(Root(activity)).Where(v => kind(v) && Matches(v, target)).ToList();
+            System.Text.RegularExpressions.Match nth = System.Text.RegularExpressions.Regex.Match(target, @"^(.+):(\d+)$");
+            if (matches.Count == 0 && nth.Success)
+                return All(Root(activity)).Where(v => kind(v) && Matches(v, nth.Groups[1].Value)).Skip(int.Parse(nth.Groups[2].Value)).FirstOrDefault();
             return matches.FirstOrDefault(v => v.IsShown) ?? matches.FirstOrDefault();
         }
 

@@ -178,6 +178,10 @@ namespace Gemini.Activities
         {
             return Resource.Menu.sort_menu;
         }
+        protected override void OnSort()
+        {
+            ShowFiberGroupSortDialogPreference();
+        }
         /// <summary>
         /// Undoes everything OnResume registers, so observers, listeners and bindings live only
         /// while the screen is in the foreground.

@@ -39,8 +39,8 @@ namespace Gemini.Services
         public void initDict()
         {
             // Each value is a string resource ID from the generated Resource class. The IDs must
-            // match the resources compiled into this build. A key with no entry here, or an ID
-            // that no longer resolves, makes GetText return "No text".
+            // match the resources compiled into this build. An ID that no longer resolves makes
+            // GetText return "No text"; a key with no entry here is looked up by name below.
             translation_dict = new Dictionary<TranslationKeys.Key, int>();
             translation_dict[TranslationKeys.Key.OTPCodePrompt] = 2131755473;
             translation_dict[TranslationKeys.Key.OTPResentTitle] = 2131755862;
@@ -102,6 +102,11 @@ namespace Gemini.Services
             translation_dict[TranslationKeys.Key.SettingsLabelGenerateReport] = 2131755200;
             translation_dict[TranslationKeys.Key.SettingsLabelSynchronize] = 2131755825;
             translation_dict[TranslationKeys.Key.SettingsLabelAbout] = 2131755824;
+            // A key with no numbered entry takes the string resource named after it
+            // (TRANSLATION_YES: translation_yes).
+            foreach (TranslationKeys.Key key in Enum.GetValues(typeof(TranslationKeys.Key)))
+                if (!translation_dict.ContainsKey(key))
+                    translation_dict[key] = Context.Resources.GetIdentifier(key.ToString().ToLower(), "string", Context.PackageName);
         }
 
         /// <summary>

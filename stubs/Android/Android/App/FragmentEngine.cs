@@ -413,11 +413,14 @@ namespace Android.App
                             CreateView(fragment);
                         break;
                     case FragmentStage.Created:
+                        // a dialog fragment's dialog is made before its view (so OnCreateView sees Dialog), as on Android
+                        if (r.Dialog != null)
+                            r.Dialog.Create();
                         if (!r.FromLayout)
                             CreateView(fragment);
                         fragment.DoActivityCreated(null);
                         if (r.Dialog != null)
-                            r.Dialog.Create();
+                            r.Dialog.SetView();
                         r.Stage = FragmentStage.ActivityCreated;
                         break;
                     case FragmentStage.ActivityCreated:
@@ -535,9 +538,14 @@ namespace Android.App
                 return;
             Dialog = _onCreateDialog(null);
             Dialog.OwnerFragment = this;
-            if (_fragment.Record.View != null)
-                Dialog.SetContentView(_fragment.Record.View);
             Dialog.SetCancelable(Cancelable);
+        }
+
+        /// <summary>The fragment's view, once made, is the dialog's content.</summary>
+        public void SetView()
+        {
+            if (Dialog != null && _fragment.Record.View != null)
+                Dialog.SetContentView(_fragment.Record.View);
         }
 
         public void Start()
