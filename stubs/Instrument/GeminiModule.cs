@@ -1,7 +1,7 @@
 // The Gemini optical module of the instrument stand-in: answers GeminiRequest messages (the OLTS, OPM and
 // OLS interfaces share them) with values computed from the simulated link in the settings. A unit measures
-// the launch power less the link's loss at each wavelength; a self-reference is taken with the units'
-// reference cords joined, so the link is not in its path.
+// the launch power less the link's loss at each wavelength; a self-reference or a referencing step (a loss
+// measurement carrying no reference) is taken with the units' reference cords joined, so the link is not in its path.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -236,7 +236,8 @@ namespace Instrument
                 throw new ModuleException(GeminiErrorCodes.NotImplemented);
             CheckWavelengths(engine, request.wavelengths);
             var testTypes = (TestTypes)request.test_type;
-            bool linkInPath = (testTypes & TestTypes.SelfReference) == 0;
+            // A measurement that carries no loss reference is a referencing step, taken with the reference cords alone.
+            bool linkInPath = (testTypes & TestTypes.SelfReference) == 0 && request.wavelength_for_length != -1;
             var direction = (TestDirections)request.test_direction;
             bool m2r = direction == TestDirections.MainToRemote || direction == TestDirections.Bidirectional;
             bool r2m = direction == TestDirections.RemoteToMain || direction == TestDirections.Bidirectional;
@@ -259,9 +260,9 @@ namespace Instrument
                     if (r2m) response.orl_results_r_to_m.Add(reflected);
                 }
             }
-            // Length comes back in quarter units; with only the reference cords in the path there is none to measure.
-            if ((testTypes & TestTypes.Length) != 0 && linkInPath)
-                response.length_raw = (int)Math.Round(_settings.Link.LengthMeters * GeminiResultsParser.LENGTH_DIVISION);
+            // Length comes back in quarter units; a self-reference measures none, a referencing step the cords.
+            if ((testTypes & TestTypes.Length) != 0 && (testTypes & TestTypes.SelfReference) == 0)
+                response.length_raw = (int)Math.Round((linkInPath ? _settings.Link.LengthMeters : _settings.Link.CordLengthMeters) * GeminiResultsParser.LENGTH_DIVISION);
             return response;
         }
 

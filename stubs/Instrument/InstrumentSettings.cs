@@ -64,6 +64,8 @@ namespace Instrument
     {
         [JsonProperty("lengthMeters")] public double LengthMeters;
         [JsonProperty("orlDb")] public double OrlDb;
+        /// <summary>The length of the units' reference cords joined, what a referencing step measures.</summary>
+        [JsonProperty("cordLengthMeters")] public double CordLengthMeters = 2.0;
         /// <summary>Loss in dB, keyed by wavelength in nm.</summary>
         [JsonProperty("lossDb")] public Dictionary<string, double> LossDb = new Dictionary<string, double>();
     }

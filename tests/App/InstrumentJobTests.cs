@@ -17,10 +17,12 @@ namespace Gemini.Tests.App
     {
         private readonly string _data = Directory.CreateTempSubdirectory("gemini-instrument").FullName;
         private readonly string _carrier;
+        private readonly Newtonsoft.Json.Linq.JObject _link;
 
         public InstrumentJobTests(InstrumentProcess instrument)
         {
             _carrier = (string)instrument.Settings["carrierSerialNumber"];
+            _link = (Newtonsoft.Json.Linq.JObject)instrument.Settings["link"];
             Environment.SetEnvironmentVariable(BluetoothAdapter.DevicesSetting, _carrier + "=" + instrument.Port);
         }
 
@@ -49,6 +51,43 @@ namespace Gemini.Tests.App
             Assert.Contains("connected_status_device \"" + _carrier + "\"", paired["screen"]);
             Assert.Contains("toast: Connected to " + _carrier, paired["output"]);
             Assert.Contains(_carrier, File.ReadAllText(Path.Combine(_data, "shared_prefs", "preferences.json")));
+        }
+    
+        /// <summary>A project P1 and in it a fiber group FG1 of two fibers of the given type with the n-th loss test setup listed.</summary>
+        private static string[] FiberGroup(string fiberType, int setup)
+        {
+            return new[] { "click Projects", "?add_button", "click add_button", "?dialog_project_edit_name", "text dialog_project_edit_name P1", "click dialog_project_ok",
+                "?textView_projectName \"P1\"", "click linearLayout_projectContainer", "?activity Gemini.Activities.FiberGroupListActivity", "click add_button", "?fiber_name",
+                "text fiber_name FG1", "text end_fiber 2", "item fiber_type " + fiberType, "item olts_setup " + setup, "click save_button" };
+        }
+
+        /// <summary>From the fiber group's Loss button: the unit has no reference, so the one-jumper reference is taken first, then fiber 1 is tested.</summary>
+        private static readonly string[] ReferenceAndTest =
+        {
+            "?button_oltsTest", "click Loss", "?engine_1_port_number \"Fiber 1\"", "click testBtn", "?No reference", "click OK",
+            "?referencing_type_btn_continue", "click Continue", "?referencingStepNext", "click Next", "wait 8000", "click Next", "wait 8000", "click Next",
+            "?referencingdonebtn", "click Done", "?referenceCompleteBtn", "click referenceCompleteBtn", "?engine_1_port_number \"Fiber 1\"", "click testBtn", "wait 3000"
+        };
+
+        [Fact]
+        public void ALossTestOnAFiberGroupStoresTheSimulatedLinksLoss()
+        {
+            var commands = new List<string>(ScanAndPair(FiberGroup("1", 1)));
+            commands.AddRange(ReferenceAndTest);
+            commands.AddRange(new[] { "back", "?activity Gemini.Activities.FiberGroupListActivity", "click Results" });
+
+            string screen = Run("list_results", commands.ToArray())["screen"];
+            string row = screen.Split('\n').Single(l => l.Contains("[0] 1 |"));
+            Assert.Contains("| 1310 | " + ((double)_link["lossDb"]["1310"]).ToString("0.00") + " |", row);
+            Assert.Contains("| 1550 | " + ((double)_link["lossDb"]["1550"]).ToString("0.00") + " |", row);
+        }
+
+        [Fact]
+        public void ACertificationTestSetupIsRefusedAtTheBasicLicence()
+        {
+            var commands = new List<string>(ScanAndPair("click About", "?preferences_license \"Basic\"", "home"));
+            commands.AddRange(FiberGroup("3", 2));
+            Assert.Contains("Your license does not allow certification test setups.", Run("Restricted", commands.ToArray())["screen"]);
         }
     }
 }
