@@ -158,9 +158,13 @@ namespace AndroidHost
             return dialog != null ? dialog.Window.DecorView : activity.Window.DecorView;
         }
 
-        /// <summary>A shown view whose id name, text or description is target (the first in tree order), else a hidden one.</summary>
+        /// <summary>A shown view whose id name, text or description is target (the first in tree order), else a hidden one; "target:n" is the n-th shown match (0 the first).</summary>
         private static View Find(Activity activity, string target, Func<View, bool> kind)
         {
+            int colon = target.LastIndexOf(':');
+            int n;
+            if (colon > 0 && int.TryParse(target.Substring(colon + 1), out n))
+                return All(Root(activity)).Where(v => kind(v) && v.IsShown && Matches(v, target.Substring(0, colon))).ElementAtOrDefault(n);
             List<View> matches = All(Root(activity)).Where(v => kind(v) && Matches(v, target)).ToList();
             return matches.FirstOrDefault(v => v.IsShown) ?? matches.FirstOrDefault();
         }

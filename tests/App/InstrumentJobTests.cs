@@ -18,11 +18,13 @@ namespace Gemini.Tests.App
         private readonly string _data = Directory.CreateTempSubdirectory("gemini-instrument").FullName;
         private readonly string _carrier;
         private readonly Newtonsoft.Json.Linq.JObject _link;
+        private readonly string _sourcePower;
 
         public InstrumentJobTests(InstrumentProcess instrument)
         {
             _carrier = (string)instrument.Settings["carrierSerialNumber"];
             _link = (Newtonsoft.Json.Linq.JObject)instrument.Settings["link"];
+            _sourcePower = ((double)instrument.Settings["sourcePowerDbm"]).ToString("0.00");
             Environment.SetEnvironmentVariable(BluetoothAdapter.DevicesSetting, _carrier + "=" + instrument.Port);
         }
 
@@ -61,25 +63,55 @@ namespace Gemini.Tests.App
                 "text fiber_name FG1", "text end_fiber 2", "item fiber_type " + fiberType, "item olts_setup " + setup, "click save_button" };
         }
 
-        /// <summary>From the fiber group's Loss button: the unit has no reference, so the one-jumper reference is taken first, then fiber 1 is tested.</summary>
-        private static readonly string[] ReferenceAndTest =
+        /// <summary>The one-jumper reference's steps, from the choice of its method to the engines' cards.</summary>
+        private static readonly string[] ReferenceSteps =
         {
-            "?button_oltsTest", "click Loss", "?engine_1_port_number \"Fiber 1\"", "click testBtn", "?No reference", "click OK",
             "?referencing_type_btn_continue", "click Continue", "?referencingStepNext", "click Next", "wait 8000", "click Next", "wait 8000", "click Next",
-            "?referencingdonebtn", "click Done", "?referenceCompleteBtn", "click referenceCompleteBtn", "?engine_1_port_number \"Fiber 1\"", "click testBtn", "wait 3000"
+            "?referencingdonebtn", "click Done", "?referenceCompleteBtn", "click referenceCompleteBtn"
         };
+
+        /// <summary>From the fiber group's Loss button, fiber 1 tested (the reference asked first when the unit has none), then the group's results.</summary>
+        private static string[] Test(bool referenceFirst)
+        {
+            var commands = new List<string> { "?button_oltsTest", "click Loss", "?engine_1_port_number \"Fiber 1\"", "wait 3000", "click testBtn" };
+            if (referenceFirst)
+            {
+                commands.AddRange(new[] { "?No reference", "click OK" });
+                commands.AddRange(ReferenceSteps);
+                commands.AddRange(new[] { "?engine_1_port_number \"Fiber 1\"", "click testBtn" });
+            }
+            commands.AddRange(new[] { "wait 8000", "back", "?activity Gemini.Activities.FiberGroupListActivity", "click Results", "?list_results" });
+            return commands.ToArray();
+        }
+
+        private void AssertTheLinksLossIn(string screen)
+        {
+            string row = screen.Split('\n').Single(l => l.Contains("[0] 1 |"));
+            Assert.Contains("| 1310 | " + ((double)_link["lossDb"]["1310"]).ToString("0.00") + " |", row);
+            Assert.Contains("| 1550 | " + ((double)_link["lossDb"]["1550"]).ToString("0.00") + " |", row);
+        }
 
         [Fact]
         public void ALossTestOnAFiberGroupStoresTheSimulatedLinksLoss()
         {
             var commands = new List<string>(ScanAndPair(FiberGroup("1", 1)));
-            commands.AddRange(ReferenceAndTest);
-            commands.AddRange(new[] { "back", "?activity Gemini.Activities.FiberGroupListActivity", "click Results" });
+            commands.AddRange(Test(true));
+            AssertTheLinksLossIn(Run("list_results", commands.ToArray())["screen"]);
+        }
 
-            string screen = Run("list_results", commands.ToArray())["screen"];
-            string row = screen.Split('\n').Single(l => l.Contains("[0] 1 |"));
-            Assert.Contains("| 1310 | " + ((double)_link["lossDb"]["1310"]).ToString("0.00") + " |", row);
-            Assert.Contains("| 1550 | " + ((double)_link["lossDb"]["1550"]).ToString("0.00") + " |", row);
+        [Fact]
+        public void AReferenceTakenFromHomeIsUsedByTheNextTest()
+        {
+            var commands = new List<string>(ScanAndPair("click Reference", "?engine_number \"Engine 2\"", "wait 500", "click engine_reference_button:1"));
+            commands.AddRange(ReferenceSteps);
+            commands.AddRange(FiberGroup("1", 1).Prepend("?" + GeminiApp.Home));
+            commands.AddRange(Test(false));
+            commands.Add("click btnReference");
+
+            string screen = Run("testReferenceCardVIew_trace", commands.ToArray())["screen"];
+            AssertTheLinksLossIn(screen);
+            Assert.Contains("TextView \"1310nm\"", screen);
+            Assert.Contains("TextView \"" + _sourcePower + "\"", screen);
         }
 
         [Fact]

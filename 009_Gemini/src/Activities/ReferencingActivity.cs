@@ -219,6 +219,7 @@ namespace Gemini.Activities
                 _hasSM = false;
                 _hasMM = false;
                 OLTSDevice oltsDevice = await ViewModel.GetOltsDevice();
+                if (oltsDevice == null) return;
 
                 foreach (OLTSEngine engine in oltsDevice.Engines)
                 {
