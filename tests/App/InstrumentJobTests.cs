@@ -56,11 +56,11 @@ namespace Gemini.Tests.App
         }
     
         /// <summary>A project P1 and in it a fiber group FG1 of two fibers of the given type with the n-th loss test setup listed.</summary>
-        private static string[] FiberGroup(string fiberType, int setup)
+        private static string[] FiberGroup(string fiberType, int setup, int inspectionSetup = 0)
         {
             return new[] { "click Projects", "?add_button", "click add_button", "?dialog_project_edit_name", "text dialog_project_edit_name P1", "click dialog_project_ok",
                 "?textView_projectName \"P1\"", "click linearLayout_projectContainer", "?activity Gemini.Activities.FiberGroupListActivity", "click add_button", "?fiber_name",
-                "text fiber_name FG1", "text end_fiber 2", "item fiber_type " + fiberType, "item olts_setup " + setup, "click save_button" };
+                "text fiber_name FG1", "text end_fiber 2", "item fiber_type " + fiberType, "item olts_setup " + setup, "item efi_setup " + inspectionSetup, "click save_button" };
         }
 
         /// <summary>The one-jumper reference's steps, from the choice of its method to the engines' cards.</summary>
@@ -120,6 +120,41 @@ namespace Gemini.Tests.App
             var commands = new List<string>(ScanAndPair("click About", "?preferences_license \"Basic\"", "home"));
             commands.AddRange(FiberGroup("3", 2));
             Assert.Contains("Your license does not allow certification test setups.", Run("Restricted", commands.ToArray())["screen"]);
+        }
+    
+        [Fact]
+        public void AnImageInTheBluetoothReceiveFolderGivesAStoredInspectionResult()
+        {
+            string folder = Path.Combine(_data, "sdcard");
+            using (var stop = new System.Threading.CancellationTokenSource())
+            {
+                // The probe's image pair, as it arrives (again and again) in the receive folder while the inspection screen watches it.
+                var probe = System.Threading.Tasks.Task.Run(async () =>
+                {
+                    for (; !stop.IsCancellationRequested; await System.Threading.Tasks.Task.Delay(500))
+                    {
+                        Directory.CreateDirectory(folder);
+                        File.WriteAllBytes(Path.Combine(folder, "EFI0001.JPG"), ProbeJpeg('1', 'P'));
+                        File.WriteAllBytes(Path.Combine(folder, "EFI0001.GIF"), System.Text.Encoding.ASCII.GetBytes("GIF89a@\0\x30\0\0\0\0;"));
+                    }
+                });
+                var commands = new List<string> { "?activity Gemini.Activities.RogueSelectActivity", "home" };
+                commands.AddRange(FiberGroup("1", 0, 1));
+                commands.AddRange(new[] { "?button_EFITest", "click Inspection", "?efi_texto_resultado [invisible]", "back", "?button_testResult", "click Results" });
+
+                string screen = Run("IEC 61300-3-35 PC-SM-RL-45", commands.ToArray())["screen"];
+                stop.Cancel();
+                probe.Wait();
+                Assert.Contains("IEC 61300-3-35 PC-SM-RL-45", screen.Split('\n').Single(l => l.Contains("[0] 1 |")));
+            }
+        }
+
+        /// <summary>A 64x48 JPEG whose header holds the probe's standard (byte 13) and verdict (byte 15).</summary>
+        private static byte[] ProbeJpeg(char standard, char verdict)
+        {
+            byte[] app0 = { 0xFF, 0xE0, 0x00, 0x10, (byte)'J', (byte)'F', (byte)'I', (byte)'F', 0, 1, 1, (byte)standard, 0, (byte)verdict, 0, 1, 0, 0 };
+            byte[] frame = { 0xFF, 0xC0, 0x00, 0x11, 8, 0, 48, 0, 64, 3, 1, 0x22, 0, 2, 0x11, 1, 3, 0x11, 1 };
+            return new byte[] { 0xFF, 0xD8 }.Concat(app0).Concat(frame).Concat(new byte[] { 0xFF, 0xD9 }).ToArray();
         }
     }
 }

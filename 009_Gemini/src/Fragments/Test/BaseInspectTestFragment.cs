@@ -64,6 +64,7 @@ namespace Gemini.Fragments.Test
 
         protected void OnFileCreatedEvent(string path, string filename)
         {
+            HandleOBEXFileRecievedMessage(new OBEXFileRecievedMessage(Path.Combine(path, filename)));
         }
 
         /// <summary>
