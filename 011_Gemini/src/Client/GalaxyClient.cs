@@ -210,6 +210,8 @@ namespace Gemini.Client
 
         public virtual void ResetPassword(string email, Action<Exception> callback)
         {
+            // Asked before any sign-in, so the client is refreshed here as Authenticate does.
+            _restClient = MitetoClient;
             Task<bool> pushResult = null;
             try
             {
@@ -431,9 +433,10 @@ namespace Gemini.Client
         public async Task<List<JsonSoftwareVersion>> GetSoftwareVersionsFromWeb()
         {
             // Unauthenticated - do NOT include the _authToken
+            var client = MitetoClient;
             var softwareUri = new Uri(new Uri(CachedGalaxyEndpoint), _uriPrefix + "/software");
             var url = softwareUri.ToString();
-            return await MitetoClient.GetAsync<List<JsonSoftwareVersion>>(url, null, CancellationToken.None, 100000);
+            return await client.GetAsync<List<JsonSoftwareVersion>>(url, null, CancellationToken.None, 100000);
         }
 
         /// <summary>
