@@ -28,6 +28,8 @@ namespace Instrument
         [JsonProperty("engines")] public List<EngineSettings> Engines = new List<EngineSettings>();
         [JsonProperty("link")] public LinkSettings Link = new LinkSettings();
         [JsonProperty("packages")] public List<PackageSettings> Packages = new List<PackageSettings>();
+        /// <summary>Channels of an MPO switch joined to the module (12); 0, the default, joins none.</summary>
+        [JsonProperty("mpoSwitchChannels")] public int MpoSwitchChannels;
 
         public static InstrumentSettings Load(string path)
         {

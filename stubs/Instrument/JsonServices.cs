@@ -1,5 +1,5 @@
 // The instrument stand-in's JSON interfaces (flat string maps over a pipe, as 005's JSONProtocol sends
-// them): IModule (manifest files and licence) and IInstaller (versions, package transfer, install).
+// them): IModule (manifest files and licence), IInstaller (versions, package transfer, install) and IMPOSwitch (channel).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -169,6 +169,31 @@ namespace Instrument
         {
             public string Version;
             public readonly MemoryStream Data = new MemoryStream();
+        }
+    }
+
+    /// <summary>IMPOSwitch: the MPO switch in front of the module's port, set to one channel at a time.</summary>
+    public class MpoSwitchService
+    {
+        private readonly int _channels;
+        private int _channel = 1;
+
+        public MpoSwitchService(int channels)
+        {
+            _channels = channels;
+        }
+
+        public Dictionary<string, string> Handle(Dictionary<string, string> request)
+        {
+            int channel;
+            lock (this)
+            {
+                if (request["command"] == "setchannel" && request.ContainsKey("value") && int.TryParse(request["value"], out channel) && channel >= 1 && channel <= _channels)
+                    _channel = channel;
+                else if (request["command"] != "getchannel")
+                    return new Dictionary<string, string> { { "result", "fail" }, { "reason", "no such command or channel" } };
+                return new Dictionary<string, string> { { "result", "success" }, { "value", _channel.ToString(CultureInfo.InvariantCulture) } };
+            }
         }
     }
 }

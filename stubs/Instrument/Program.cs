@@ -1,6 +1,6 @@
 // The instrument stand-in: the Rogue carrier with its Gemini optical module. It runs a Foundation node,
 // takes phone links on 127.0.0.1 (each connection one data link, framed as 004's data links are), and
-// serves IOLTS, IOPM, IOLS, IModule, IInstaller and IBulkFileStorage.
+// serves IOLTS, IOPM, IOLS, IModule, IInstaller and IBulkFileStorage, and IMPOSwitch when its settings join an MPO switch.
 //   dotnet run --project stubs/Instrument [-- <settings.json>]      (default: instrument.json beside the program)
 using System;
 using System.IO;
@@ -22,6 +22,7 @@ namespace Instrument
         public const int IMODULE_PORT = 30;
         public const int IINSTALLER_PORT = 31;
         public const int IBULKFILESTORAGE_PORT = 40;
+        public const int IMPOSWITCH_PORT = 23;
 
         public static int Main(string[] args)
         {
@@ -46,6 +47,8 @@ namespace Instrument
             module.Serve(manager.CreateServicePipe("IOLS", IOLS_PORT, settings.Description));
             JsonService.Serve(manager.CreateServicePipe("IModule", IMODULE_PORT, settings.Model), new ModuleService(settings).Handle);
             JsonService.Serve(manager.CreateServicePipe("IInstaller", IINSTALLER_PORT, settings.Model), new InstallerService(settings).Handle);
+            if (settings.MpoSwitchChannels > 0)
+                JsonService.Serve(manager.CreateServicePipe("IMPOSwitch", IMPOSWITCH_PORT, settings.Description), new MpoSwitchService(settings.MpoSwitchChannels).Handle);
             var bulkConverter = new ConverterService { DefaultService = new JsonConverterService { ByteEncoding = Encoding.UTF8 } };
             bulkConverter.RegisterType(new BulkPacketForms());
             new FileStorageService(settings.StorageFolder, bulkConverter)

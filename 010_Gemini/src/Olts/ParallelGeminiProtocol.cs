@@ -130,7 +130,8 @@ namespace Gemini.Olts
                         _blockingCalls = new System.Threading.AutoResetEvent(false);
                     // The entry must be in the list before the request is written. Otherwise a
                     // fast response would find no match and be dropped.
-                    _list.Add(new KeyValuePair<int, ParallelProtocolItem>(requestToSend.Request.message_id, toBeAdded));
+                    lock (_list)
+                        _list.Add(new KeyValuePair<int, ParallelProtocolItem>(requestToSend.Request.message_id, toBeAdded));
                     Logger.GetLogger().Log($"TURBO_TIMING ParallelGeminiProtocol.SendRequest/{threadId}  sending request to _nextlayer " +
                                            $"|{(DateTime.Now - DateTime.MinValue).TotalMilliseconds}|{DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss.ffff")}");
                     
@@ -140,10 +141,11 @@ namespace Gemini.Olts
 
                     // CleanSlate drops every other pending entry, so their later responses and
                     // timeouts are ignored and their listeners are never called. The sender then
-                    // blocks here, holding the lock, until the CleanSlate response or timeout
-                    // signals, or until 20 s pass.
+                    // blocks here, holding the send lock (responses take the list's own lock), until
+                    // the CleanSlate response or timeout signals, or until 20 s pass.
                     if (requestToSend.Request.type == MessageTypes.CleanSlate)
                     {
+                        lock (_list)
                         _list.RemoveAll((obj) => {
                                         return obj.Key != requestToSend.Request.message_id;
                                     });
@@ -248,7 +250,7 @@ namespace Gemini.Olts
                 protocolItem.Value.ProtocolItem.Listener(response, exception);
             }
 
-            lock (_lock)
+            lock (_list)
             {
           
                 // This removes every entry with this id, including one that a wrapped id would
