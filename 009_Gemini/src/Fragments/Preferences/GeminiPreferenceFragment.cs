@@ -91,6 +91,7 @@ namespace Gemini.Fragments.Preferences
 
             SetBindings();
             _mitetoUrlButton.Click += OnMitetoUrlButtonClick;
+            ViewModel.MitetoUrlChangedByUser += OnMitetoUrlChangedByUser;
             _popupConfirmation.CheckedChange += OnPopupConfirmationCheckedChange;
             _enhancedSyncLogging.CheckedChange += OnEnhancedSyncLoggingCheckedChange;
             _fetchLogButton.Click += OnFetchLogButtonClick;
@@ -105,6 +106,7 @@ namespace Gemini.Fragments.Preferences
             ViewModel.CancelRogueLogFetch();
             _bindings.ForEach(binding => binding.Detach());
             _mitetoUrlButton.Click -= OnMitetoUrlButtonClick;
+            ViewModel.MitetoUrlChangedByUser -= OnMitetoUrlChangedByUser;
             _popupConfirmation.CheckedChange -= OnPopupConfirmationCheckedChange;
             _enhancedSyncLogging.CheckedChange -= OnEnhancedSyncLoggingCheckedChange;
             _fetchLogButton.Click -= OnFetchLogButtonClick;
@@ -147,6 +149,14 @@ namespace Gemini.Fragments.Preferences
             editor.PutString(PreferenceViewModel.MitetoUrlPreferenceKey, ViewModel.MitetoUrl);
             editor.Commit();
             ViewModel.SwitchToDifferentMitetoCloud();
+        }
+
+        /// <summary>
+        /// The account belongs to the cloud left behind, so the user is signed out of it.
+        /// </summary>
+        void OnMitetoUrlChangedByUser(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            GetService<Services.IAccountService>().SignOut();
         }
 
         void OnPopupConfirmationCheckedChange(object sender, CompoundButton.CheckedChangeEventArgs e)
