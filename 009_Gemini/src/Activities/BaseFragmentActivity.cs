@@ -65,6 +65,8 @@ namespace Gemini.Activities
         {
             base.OnResume();
             CurrentFragmentActivity = this;
+            // Services that post to the UI thread (sharing, e-mail) run on the screen shown.
+            ServiceLocator.Current.GetInstance<Gemini.Shared.IMarshalService>().SetThreadMarshal(this);
         }
 
         /// <summary>

@@ -11,14 +11,13 @@ namespace Gemini.Activities
 {
     /// <summary>
     /// Offers the user guide and the quick reference. A tapped manual is fetched (downloaded when
-    /// online, else taken from the bundled copy) and handed to an app that can show it.
+    /// online, else taken from the bundled copy) and opened in an app that can show it.
     /// </summary>
     [Activity(Label = "Help", Theme = "@style/Gemini", ScreenOrientation = Android.Content.PM.ScreenOrientation.Portrait)]
     public class HelpActivity : BaseFragmentActivity
     {
         private Button _userGuideButton;
         private Button _quickReferenceButton;
-        private IShareService _shareService;
 
         public HelpViewModel ViewModel { get; private set; }
 
@@ -26,7 +25,6 @@ namespace Gemini.Activities
         {
             base.InjectDependenciesAndInitialiseData();
             ViewModel = ServiceLocator.Current.GetInstance<HelpViewModel>();
-            _shareService = ServiceLocator.Current.GetInstance<IShareService>();
         }
 
         protected override void OnCreate(Bundle savedInstanceState)
@@ -91,7 +89,10 @@ namespace Gemini.Activities
             {
                 if (downloadable.FileLoadSucceeded == true)
                 {
-                    _shareService.ShareFile(new Java.IO.File(downloadable.FullFilePathLocal));
+                    var uri = Android.Support.V4.Content.FileProvider.GetUriForFile(this, PackageName + ".provider", new Java.IO.File(downloadable.FullFilePathLocal));
+                    var intent = new Android.Content.Intent(Android.Content.Intent.ActionView, uri);
+                    intent.AddFlags(Android.Content.ActivityFlags.GrantReadUriPermission);
+                    StartActivity(intent);
                 }
                 else
                 {
