@@ -28,6 +28,8 @@ namespace Instrument
         [JsonProperty("engines")] public List<EngineSettings> Engines = new List<EngineSettings>();
         [JsonProperty("link")] public LinkSettings Link = new LinkSettings();
         [JsonProperty("packages")] public List<PackageSettings> Packages = new List<PackageSettings>();
+        /// <summary>Channels of an MPO switch joined to the module (12); 0, the default, joins none.</summary>
+        [JsonProperty("mpoSwitchChannels")] public int MpoSwitchChannels;
 
         public static InstrumentSettings Load(string path)
         {
@@ -64,6 +66,8 @@ namespace Instrument
     {
         [JsonProperty("lengthMeters")] public double LengthMeters;
         [JsonProperty("orlDb")] public double OrlDb;
+        /// <summary>The length of the units' reference cords joined, what a referencing step measures.</summary>
+        [JsonProperty("cordLengthMeters")] public double CordLengthMeters = 2.0;
         /// <summary>Loss in dB, keyed by wavelength in nm.</summary>
         [JsonProperty("lossDb")] public Dictionary<string, double> LossDb = new Dictionary<string, double>();
     }
