@@ -169,7 +169,7 @@ namespace Instrument
             };
             engine.ols_ids.Add(EngineId(index));
             engine.wavelengths.AddRange(settings.Wavelengths);
-            engine.opm_wavelengths.AddRange(settings.Wavelengths);
+            engine.opm_wavelengths.AddRange(OpmWavelengths());
             return engine;
         }
 
@@ -178,6 +178,12 @@ namespace Instrument
             if (engineId < 1 || engineId > _settings.Engines.Count)
                 throw new ModuleException(GeminiErrorCodes.EngineDoesNotExist);
             return _settings.Engines[engineId - 1];
+        }
+
+        /// <summary>Each unit's power meter is broadband: it reads every wavelength the module's sources send.</summary>
+        private List<int> OpmWavelengths()
+        {
+            return _settings.Engines.SelectMany(e => e.Wavelengths).Distinct().OrderBy(w => w).ToList();
         }
 
         private void CheckWavelengths(EngineSettings engine, IEnumerable<int> wavelengths)
@@ -227,7 +233,7 @@ namespace Instrument
             if (request.wavelengths.Contains(-1))
                 return new GeminiOpmTestResponse { engine_id = request.engine_id, tone = -1 };
             List<int> wavelengths = request.wavelengths.Count > 0 ? request.wavelengths : engine.Wavelengths.Take(1).ToList();
-            CheckWavelengths(engine, wavelengths);
+            CheckWavelengths(new EngineSettings { Wavelengths = OpmWavelengths() }, wavelengths);
 
             var response = new GeminiOpmTestResponse { engine_id = request.engine_id, tone = -1 };
             foreach (int wavelength in wavelengths)

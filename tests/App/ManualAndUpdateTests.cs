@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Android.Bluetooth;
 using Gemini.Tests.Instrument;
 using Newtonsoft.Json.Linq;
@@ -47,12 +48,13 @@ namespace Gemini.Tests.App
         [Fact]
         public void TheOpmReadsTheInstrumentsPower()
         {
-            JObject settings = _instrument.Settings;
-            double power = (double)settings["sourcePowerDbm"] - (double)settings["link"]["lossDb"]["1310"];
-            string reading = "1310 nm | " + power.ToString("0.00", CultureInfo.InvariantCulture) + " dBm";
+            var screen = Run(" dBm", true, "wait 2000", "click Manual Test", "?manual_mode_opm_button \"OPM\"\n", "click OPM")["screen"];
 
-            var screen = Run(reading, true, "wait 2000", "click Manual Test", "?manual_mode_opm_button \"OPM\"\n", "click OPM")["screen"];
-            Assert.Contains(reading, screen);
+            // The meter reads the far source's power less the simulated link's loss at the wavelength shown.
+            Match reading = Regex.Match(screen, @"(\d+) nm \| (-?[\d.]+) dBm");
+            JObject settings = _instrument.Settings;
+            double power = (double)settings["sourcePowerDbm"] - (double)settings["link"]["lossDb"][reading.Groups[1].Value];
+            Assert.Equal(power.ToString("0.00", CultureInfo.InvariantCulture), reading.Groups[2].Value);
         }
 
         [Fact]

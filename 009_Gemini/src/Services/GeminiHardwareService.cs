@@ -478,9 +478,9 @@ namespace Gemini.Services
 			//OLTS Only, only works in Single Power Modes.
 			HardwareSelection olts = new HardwareSelection(){HasOlts = true};
 			_validSelections.Add(olts);
-			// OLTS uses ports ONE and TWO, as the OPM and OLS selections and the test screens do;
-			// manual ORL uses TWO and THREE.
-			_selectionToPortMap.Add(olts, new List<PhysicalPorts>() { PhysicalPorts.Left, PhysicalPorts.Right});
+			// OLTS and manual ORL use ports TWO and THREE, while the OPM and OLS selections use
+			// ONE and TWO.
+			_selectionToPortMap.Add(olts, new List<PhysicalPorts>() { PhysicalPorts.Right, PhysicalPorts.LeftCenter});
 			_selectionToModeMap.Add(olts, GeminiModes.AutoTest);
 
 			//Manual Orieng, only works in Dual Power Modes.
