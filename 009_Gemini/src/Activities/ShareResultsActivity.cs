@@ -46,6 +46,8 @@ namespace Gemini.Activities
         protected override void OnResume()
         {
             base.OnResume();
+            // The export shows its progress over this screen.
+            ServiceLocator.Current.GetInstance<Services.IProgressDialogService>().SetContext(this);
             SetBindings();
             _projects.ItemSelected += OnProjectSelected;
             _shareButton.Click += OnShareClicked;

@@ -208,12 +208,13 @@ namespace Gemini.ViewModels
                 List<Project> sortedProjects = _projectModels.ToList();
                 sortedProjects.Sort((x, y) => { return string.Compare(x.Name, y.Name, StringComparison.InvariantCultureIgnoreCase); });
 
-                Projects = new List<string>(
+                var projects = new List<string>(
                         from project in sortedProjects
                         select project.Name);
 
-                // Inserted after the sort so ALL always stays first.
-                Projects.Insert(0, ALL_PROJECTS);
+                // Inserted after the sort so ALL always stays first, before the list is published.
+                projects.Insert(0, ALL_PROJECTS);
+                Projects = projects;
             });
         }
 
