@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using AndroidHost;
 using Gemini.Tests.Cloud;
 using Gemini.Tests.Instrument;
@@ -84,10 +85,10 @@ namespace Gemini.Tests.AppShell
         [Fact]
         public void TheLogLevelChosenInSettingsIsKept()
         {
-            string[] logging = { "click Settings", "menu 0", "menu 0", "menu 0", "menu 0", "menu 0", "click Logging", "?LevelPicker" };
+            string[] logging = { "click Settings", "?SettingsPage2", "menu 0", "menu 0", "menu 0", "menu 0", "menu 0", "click Logging", "?LevelPicker" };
             Assert.Contains("#LevelPicker \"Info\"", Run("#LevelPicker", logging)["screen"]);
 
-            Assert.Contains("LoggingSettingsPage", Run("#LevelPicker \"Warning\"", logging[0], logging[1], logging[2], logging[3], logging[4], logging[5], logging[6], logging[7], "item LevelPicker 3")["screen"]);
+            Assert.Contains("LoggingSettingsPage", Run("#LevelPicker \"Warning\"", logging.Append("item LevelPicker 3").ToArray())["screen"]);
 
             Assert.Contains("#LevelPicker \"Warning\"", Run("#LevelPicker \"Warning\"", logging)["screen"]);
         }
