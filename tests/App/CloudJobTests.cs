@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Text.Json.Nodes;
 using Gemini.Tests.Cloud;
@@ -10,7 +11,7 @@ using Xunit;
 namespace Gemini.Tests.App
 {
     /// <summary>
-    /// G3, G4, G17: Gemini's account and cloud jobs from its start on the host, against the Miteto stand-in on a free port.
+    /// G3, G4, G17, G16: Gemini's account and cloud jobs from its start on the host, against the Miteto stand-in on a free port.
     /// </summary>
     [Collection("Gemini")]
     public class CloudJobTests : IClassFixture<MitetoFixture>, IDisposable
@@ -74,6 +75,36 @@ namespace Gemini.Tests.App
 
             Assert.Contains("\"Trunk A\"", screen);
             Assert.Contains(store.ProjectSummaries(org), project => (string)project["name"] == "Trunk A");
+        }
+
+        [Fact]
+        public void SharedResultsAreAZipOfAtdReports()
+        {
+            long now = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+            string loss = "[{\"wavelength\":1310,\"timestamp\":" + now + ",\"mainToRemoteLoss\":0.42,\"remoteToMainLoss\":0.44,\"length\":2.0,\"referenceMethod\":\"TIA_526_7_A_1\"}]";
+            string fiber = "{\"fiberId\":\"1\",\"fiberGroupUuid\":\"fg-share\",\"lastUpdated\":" + now + ",\"mismatchLossMeasurements\":" + loss + "}";
+            var project = JsonNode.Parse("{\"name\":\"Results Trunk\",\"fiberGroups\":[{\"uuid\":\"fg-share\",\"name\":\"FG 1\",\"startFiber\":1,\"fiberCount\":1,"
+                + "\"fiberType\":\"OS2\",\"lastUpdated\":" + now + ",\"end1Name\":\"A\",\"end2Name\":\"B\",\"testSetupIds\":[\"8c2d4e6f-1a3b-4c5d-8e7f-0a1b2c3d0001\"]}],"
+                + "\"results\":[" + fiber + "],\"referenceResults\":[" + fiber + "]}").AsObject();
+            var store = _miteto.Server.Store;
+            store.PutProject(store.OrganizationOf(store.UserForToken(store.Authenticate(MitetoFixture.Email, MitetoFixture.Password)), "org-north"), "p-share", project);
+
+            var commands = new List<string>(SignIn(MitetoFixture.Password))
+            {
+                "?North Networks", "item spOrganizations 1", "click Organization_Select_Button", "?Signed in", "wait 1500", "click Share Results",
+                "?Results Trunk", "click share_results_share_button", "?Instructions", "click OK", "wait 3000"
+            };
+            string output = Run("ShareResultsActivity", commands.ToArray())["output"];
+
+            Assert.Contains("android.intent.action.SEND", output);
+            string zip = Directory.GetFiles(Path.Combine(_data, "files", "TempExport", "Export"), "*.zip").Single();
+            using (var archive = ZipFile.OpenRead(zip))
+            using (var atd = archive.Entries.Single(e => e.Name.EndsWith(".atd")).Open())
+            {
+                var report = new global::AtdSerializer.AtdSerializer().Deserialize(atd);
+                Assert.Equal("Results Trunk", report.Job[0].Name);
+                Assert.Equal("FG 1", report.Job[0].Route[0].Cable[0].CableID);
+            }
         }
 
         [Fact]
