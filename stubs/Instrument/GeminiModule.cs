@@ -1,7 +1,7 @@
 // The Gemini optical module of the instrument stand-in: answers GeminiRequest messages (the OLTS, OPM and
 // OLS interfaces share them) with values computed from the simulated link in the settings. A unit measures
-// the launch power less the link's loss at each wavelength; a self-reference is taken with the units'
-// reference cords joined, so the link is not in its path.
+// the launch power less the link's loss at each wavelength; a self-reference or a referencing step (a loss
+// measurement carrying no reference) is taken with the units' reference cords joined, so the link is not in its path.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -15,6 +15,8 @@ namespace Instrument
     public class GeminiModule
     {
         public const string LINK_STATUS_EVENT = "gemini.linkstatus.changed";
+        public const string OPM_DATA_EVENT = "gemini.opm.new.data";
+        public const int LIVE_DATA_PERIOD_MS = 500;
         public const int MAIN = 1;
         public const int REMOTE = 0;
 
@@ -25,6 +27,7 @@ namespace Instrument
         private readonly Dictionary<int, GeminiOlsStateResponse> _olsStates = new Dictionary<int, GeminiOlsStateResponse>();
         private int _role = MAIN;
         private int _vflState;
+        private System.Threading.Timer _liveData;
 
         public GeminiModule(InstrumentSettings settings)
         {
@@ -55,6 +58,9 @@ namespace Instrument
                 // Once the units are set to test, the link between them comes up.
                 if (request.type == MessageTypes.SetMode && response.error_code == 0)
                     SendLinkStatus(pipe, address, request.set_modes);
+                // A power meter started at a wavelength sends its readings as events until a start at -1 stops it.
+                if (request.type == MessageTypes.PerformOpmTest && response.error_code == 0)
+                    SetLiveData(pipe, address, request.opm_request);
             });
         }
 
@@ -163,7 +169,7 @@ namespace Instrument
             };
             engine.ols_ids.Add(EngineId(index));
             engine.wavelengths.AddRange(settings.Wavelengths);
-            engine.opm_wavelengths.AddRange(settings.Wavelengths);
+            engine.opm_wavelengths.AddRange(OpmWavelengths());
             return engine;
         }
 
@@ -172,6 +178,12 @@ namespace Instrument
             if (engineId < 1 || engineId > _settings.Engines.Count)
                 throw new ModuleException(GeminiErrorCodes.EngineDoesNotExist);
             return _settings.Engines[engineId - 1];
+        }
+
+        /// <summary>Each unit's power meter is broadband: it reads every wavelength the module's sources send.</summary>
+        private List<int> OpmWavelengths()
+        {
+            return _settings.Engines.SelectMany(e => e.Wavelengths).Distinct().OrderBy(w => w).ToList();
         }
 
         private void CheckWavelengths(EngineSettings engine, IEnumerable<int> wavelengths)
@@ -218,8 +230,10 @@ namespace Instrument
             if (request == null)
                 throw new ModuleException(GeminiErrorCodes.NotImplemented);
             EngineSettings engine = Engine(request.engine_id);
+            if (request.wavelengths.Contains(-1))
+                return new GeminiOpmTestResponse { engine_id = request.engine_id, tone = -1 };
             List<int> wavelengths = request.wavelengths.Count > 0 ? request.wavelengths : engine.Wavelengths.Take(1).ToList();
-            CheckWavelengths(engine, wavelengths);
+            CheckWavelengths(new EngineSettings { Wavelengths = OpmWavelengths() }, wavelengths);
 
             var response = new GeminiOpmTestResponse { engine_id = request.engine_id, tone = -1 };
             foreach (int wavelength in wavelengths)
@@ -236,7 +250,8 @@ namespace Instrument
                 throw new ModuleException(GeminiErrorCodes.NotImplemented);
             CheckWavelengths(engine, request.wavelengths);
             var testTypes = (TestTypes)request.test_type;
-            bool linkInPath = (testTypes & TestTypes.SelfReference) == 0;
+            // A measurement that carries no loss reference is a referencing step, taken with the reference cords alone.
+            bool linkInPath = (testTypes & TestTypes.SelfReference) == 0 && request.wavelength_for_length != -1;
             var direction = (TestDirections)request.test_direction;
             bool m2r = direction == TestDirections.MainToRemote || direction == TestDirections.Bidirectional;
             bool r2m = direction == TestDirections.RemoteToMain || direction == TestDirections.Bidirectional;
@@ -259,9 +274,9 @@ namespace Instrument
                     if (r2m) response.orl_results_r_to_m.Add(reflected);
                 }
             }
-            // Length comes back in quarter units; with only the reference cords in the path there is none to measure.
-            if ((testTypes & TestTypes.Length) != 0 && linkInPath)
-                response.length_raw = (int)Math.Round(_settings.Link.LengthMeters * GeminiResultsParser.LENGTH_DIVISION);
+            // Length comes back in quarter units; a self-reference measures none, a referencing step the cords.
+            if ((testTypes & TestTypes.Length) != 0 && (testTypes & TestTypes.SelfReference) == 0)
+                response.length_raw = (int)Math.Round((linkInPath ? _settings.Link.LengthMeters : _settings.Link.CordLengthMeters) * GeminiResultsParser.LENGTH_DIVISION);
             return response;
         }
 
@@ -277,6 +292,23 @@ namespace Instrument
                 response.orl_results_m_to_r.Add(Hundredths(_settings.SourcePowerDbm - _settings.Link.OrlDb));
             }
             return response;
+        }
+
+        private void SetLiveData(FoundationPipe pipe, string address, GeminiPerformOpmTestRequest request)
+        {
+            lock (_lock)
+            {
+                _liveData?.Dispose();
+                _liveData = request.wavelengths.Contains(-1) ? null : new System.Threading.Timer(_ =>
+                {
+                    var reading = new GeminiResponse { type = MessageTypes.PerformOpmTest, opm_response = PerformOpmTest(request) };
+                    using (var stream = new MemoryStream())
+                    {
+                        ProtoBuf.Serializer.Serialize(stream, reading);
+                        pipe.WriteEvent(address, OPM_DATA_EVENT, stream.ToArray());
+                    }
+                }, null, LIVE_DATA_PERIOD_MS, LIVE_DATA_PERIOD_MS);
+            }
         }
 
         private void SendLinkStatus(FoundationPipe pipe, string address, GeminiSetModeRequest modes)

@@ -123,9 +123,15 @@ namespace Gemini.Olts
                         TimeoutTimer = pollingTimer,
                         Start = DateTime.Now
                     };
+                    // A fresh event is created before a CleanSlate is written, so that a signal left
+                    // over from an earlier CleanSlate cannot release the wait below early, and a fast
+                    // response signals the event that is waited on.
+                    if (requestToSend.Request.type == MessageTypes.CleanSlate)
+                        _blockingCalls = new System.Threading.AutoResetEvent(false);
                     // The entry must be in the list before the request is written. Otherwise a
                     // fast response would find no match and be dropped.
-                    _list.Add(new KeyValuePair<int, ParallelProtocolItem>(requestToSend.Request.message_id, toBeAdded));
+                    lock (_list)
+                        _list.Add(new KeyValuePair<int, ParallelProtocolItem>(requestToSend.Request.message_id, toBeAdded));
                     Logger.GetLogger().Log($"TURBO_TIMING ParallelGeminiProtocol.SendRequest/{threadId}  sending request to _nextlayer " +
                                            $"|{(DateTime.Now - DateTime.MinValue).TotalMilliseconds}|{DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss.ffff")}");
                     
@@ -135,16 +141,14 @@ namespace Gemini.Olts
 
                     // CleanSlate drops every other pending entry, so their later responses and
                     // timeouts are ignored and their listeners are never called. The sender then
-                    // blocks here, holding the lock, until the CleanSlate response or timeout
-                    // signals, or until 20 s pass.
+                    // blocks here, holding the send lock (responses take the list's own lock), until
+                    // the CleanSlate response or timeout signals, or until 20 s pass.
                     if (requestToSend.Request.type == MessageTypes.CleanSlate)
                     {
+                        lock (_list)
                         _list.RemoveAll((obj) => {
                                         return obj.Key != requestToSend.Request.message_id;
                                     });
-                        // A fresh event is created before waiting so that a signal left over from
-                        // an earlier CleanSlate cannot release this wait early.
-                        _blockingCalls = new System.Threading.AutoResetEvent(false);
                         _blockingCalls.WaitOne(20000);
                     }
                     // Spaces consecutive writes at least 50 ms apart, because the lock is still
@@ -246,7 +250,7 @@ namespace Gemini.Olts
                 protocolItem.Value.ProtocolItem.Listener(response, exception);
             }
 
-            lock (_lock)
+            lock (_list)
             {
           
                 // This removes every entry with this id, including one that a wrapped id would
