@@ -9,7 +9,6 @@ namespace Android.Bluetooth
 {
     public sealed class BluetoothSocket : Java.Lang.Object
     {
-        private static readonly System.Collections.Generic.List<BluetoothSocket> s_open = new System.Collections.Generic.List<BluetoothSocket>();
         private static volatile bool s_appEnded;
         private readonly object _lock = new object();
         private TcpClient _client;
@@ -30,7 +29,6 @@ namespace Android.Bluetooth
             _input = new InputStreamInvoker(stream);
             _output = new OutputStreamInvoker(stream);
             _connected = true;
-            lock (s_open) s_open.Add(this);
         }
 
         public BluetoothDevice RemoteDevice { get; }
@@ -74,21 +72,17 @@ namespace Android.Bluetooth
                 _input = new InputStreamInvoker(stream);
                 _output = new OutputStreamInvoker(stream);
                 _connected = true;
-                lock (s_open) s_open.Add(this);
             }
         }
 
         /// <summary>
-        /// The app's process ends (ended true) or a new one starts: its connections close, and an ended app's
-        /// threads connect no more, as they would be gone with the process on Android.
+        /// The app's process ends (ended true) or a new one starts: an ended app's threads connect no more, as they
+        /// would be gone with the process on Android. Its open connections are left to end with the other side, so
+        /// that a request it has under way is still answered.
         /// </summary>
         internal static void AppEnded(bool ended)
         {
             s_appEnded = ended;
-            BluetoothSocket[] open;
-            lock (s_open) { open = s_open.ToArray(); s_open.Clear(); }
-            foreach (BluetoothSocket socket in open)
-                socket.Close();
         }
 
         public void Close()
