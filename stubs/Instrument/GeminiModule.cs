@@ -169,7 +169,7 @@ namespace Instrument
             };
             engine.ols_ids.Add(EngineId(index));
             engine.wavelengths.AddRange(settings.Wavelengths);
-            engine.opm_wavelengths.AddRange(settings.Wavelengths);
+            engine.opm_wavelengths.AddRange(settings.MeterWavelengths);
             return engine;
         }
 
@@ -180,11 +180,11 @@ namespace Instrument
             return _settings.Engines[engineId - 1];
         }
 
-        private void CheckWavelengths(EngineSettings engine, IEnumerable<int> wavelengths)
+        private void CheckWavelengths(List<int> available, IEnumerable<int> wavelengths)
         {
             foreach (int wavelength in wavelengths)
             {
-                if (!engine.Wavelengths.Contains(wavelength) || !_settings.Link.LossDb.ContainsKey(wavelength.ToString()))
+                if (!available.Contains(wavelength) || !_settings.Link.LossDb.ContainsKey(wavelength.ToString()))
                     throw new ModuleException(GeminiErrorCodes.FailedToGetWavelength);
             }
         }
@@ -205,7 +205,7 @@ namespace Instrument
             if (request == null)
                 throw new ModuleException(GeminiErrorCodes.NotImplemented);
             EngineSettings engine = Engine(request.engine_id);
-            CheckWavelengths(engine, request.wavelengths);
+            CheckWavelengths(engine.Wavelengths, request.wavelengths);
             if (request.mode == OlsModes.Tone && !Tones.Contains(request.tone))
                 throw new ModuleException(GeminiErrorCodes.InvalidOlsWaveIdMode);
 
@@ -226,8 +226,8 @@ namespace Instrument
             EngineSettings engine = Engine(request.engine_id);
             if (request.wavelengths.Contains(-1))
                 return new GeminiOpmTestResponse { engine_id = request.engine_id, tone = -1 };
-            List<int> wavelengths = request.wavelengths.Count > 0 ? request.wavelengths : engine.Wavelengths.Take(1).ToList();
-            CheckWavelengths(engine, wavelengths);
+            List<int> wavelengths = request.wavelengths.Count > 0 ? request.wavelengths : engine.MeterWavelengths.Take(1).ToList();
+            CheckWavelengths(engine.MeterWavelengths, wavelengths);
 
             var response = new GeminiOpmTestResponse { engine_id = request.engine_id, tone = -1 };
             foreach (int wavelength in wavelengths)
@@ -242,7 +242,7 @@ namespace Instrument
         {
             if (request == null)
                 throw new ModuleException(GeminiErrorCodes.NotImplemented);
-            CheckWavelengths(engine, request.wavelengths);
+            CheckWavelengths(engine.Wavelengths, request.wavelengths);
             var testTypes = (TestTypes)request.test_type;
             // A measurement that carries no loss reference is a referencing step, taken with the reference cords alone.
             bool linkInPath = (testTypes & TestTypes.SelfReference) == 0 && request.wavelength_for_length != -1;

@@ -58,6 +58,10 @@ namespace Instrument
         [JsonProperty("port")] public int Port;
         [JsonProperty("wavelengths")] public List<int> Wavelengths = new List<int>();
         [JsonProperty("commWavelength")] public int CommWavelength;
+        /// <summary>What its power meter reads (unset: its sources' wavelengths).</summary>
+        [JsonProperty("opmWavelengths")] public List<int> OpmWavelengths;
+
+        public List<int> MeterWavelengths => OpmWavelengths ?? Wavelengths;
     }
 
     public class LinkSettings

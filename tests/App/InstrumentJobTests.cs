@@ -18,13 +18,11 @@ namespace Gemini.Tests.App
         private readonly string _data = Directory.CreateTempSubdirectory("gemini-instrument").FullName;
         private readonly string _carrier;
         private readonly Newtonsoft.Json.Linq.JObject _link;
-        private readonly string _sourcePower;
 
         public InstrumentJobTests(InstrumentProcess instrument)
         {
             _carrier = (string)instrument.Settings["carrierSerialNumber"];
             _link = (Newtonsoft.Json.Linq.JObject)instrument.Settings["link"];
-            _sourcePower = ((double)instrument.Settings["sourcePowerDbm"]).ToString("0.00");
             Environment.SetEnvironmentVariable(BluetoothAdapter.DevicesSetting, _carrier + "=" + instrument.Port);
         }
 
@@ -66,7 +64,9 @@ namespace Gemini.Tests.App
         /// <summary>The one-jumper reference's steps, from the choice of its method to the engines' cards.</summary>
         private static readonly string[] ReferenceSteps =
         {
-            "?referencing_type_btn_continue", "click Continue", "?referencingStepNext", "click Next", "wait 8000", "click Next", "wait 8000", "click Next",
+            "?referencing_type_btn_continue", "click Continue", "?referencingStepNext",
+            // Three steps; Next is tapped again each few seconds, and while a step measures its dialog takes the tap.
+            "click Next", "wait 3000", "click Next", "wait 3000", "click Next", "wait 3000", "click Next", "wait 3000", "click Next", "wait 3000", "click Next",
             "?referencingdonebtn", "click Done", "?referenceCompleteBtn", "click referenceCompleteBtn"
         };
 
@@ -80,8 +80,22 @@ namespace Gemini.Tests.App
                 commands.AddRange(ReferenceSteps);
                 commands.AddRange(new[] { "?engine_1_port_number \"Fiber 1\"", "click testBtn" });
             }
-            commands.AddRange(new[] { "wait 8000", "back", "?activity Gemini.Activities.FiberGroupListActivity", "click Results", "?list_results" });
+            // A tap before the engines are set is not taken; the test runs once the button turns to Cancel.
+            commands.AddRange(new[] { "wait 2000", "click testBtn", "wait 2000", "click testBtn", "?cancelBtn", "wait 12000" });
+            commands.AddRange(Results);
+            commands.Add("?list_results");
             return commands.ToArray();
+        }
+
+        /// <summary>The fiber group's results, from Home's Results button.</summary>
+        private static readonly string[] Results =
+        {
+            "home", "click Results", "?textView_projectName \"P1\"", "click linearLayout_projectContainer", "?button_testResult", "click button_testResult"
+        };
+
+        private string Loss(int wavelength)
+        {
+            return ((double)_link["lossDb"][wavelength.ToString()]).ToString("0.00");
         }
 
         private void AssertTheLinksLossIn(string screen)
@@ -105,13 +119,13 @@ namespace Gemini.Tests.App
             var commands = new List<string>(ScanAndPair("click Reference", "?engine_number \"Engine 2\"", "wait 500", "click engine_reference_button:1"));
             commands.AddRange(ReferenceSteps);
             commands.AddRange(FiberGroup("1", 1).Prepend("?" + GeminiApp.Home));
-            commands.AddRange(Test(false));
-            commands.Add("click btnReference");
+            commands.AddRange(new[] { "?button_oltsTest", "click Loss", "?engine_1_port_number \"Fiber 1\"", "wait 3000", "click testBtn", "wait 2000", "click testBtn", "?cancelBtn",
+                "?TextView \"" + Loss(1310) + "\"", "click card_result_inner:1" });
 
-            string screen = Run("testReferenceCardVIew_trace", commands.ToArray())["screen"];
-            AssertTheLinksLossIn(screen);
-            Assert.Contains("TextView \"1310nm\"", screen);
-            Assert.Contains("TextView \"" + _sourcePower + "\"", screen);
+            string screen = Run("\ndialog", commands.ToArray())["screen"];
+            string dialog = screen.Substring(screen.IndexOf("\ndialog"));
+            Assert.Contains("TextView \"" + Loss(1310) + "\"", dialog);
+            Assert.Contains("TextView \"" + Loss(1550) + "\"", dialog);
         }
 
         [Fact]
@@ -140,7 +154,8 @@ namespace Gemini.Tests.App
                 });
                 var commands = new List<string> { "?activity Gemini.Activities.RogueSelectActivity", "home" };
                 commands.AddRange(FiberGroup("1", 0, 1));
-                commands.AddRange(new[] { "?button_EFITest", "click Inspection", "?efi_texto_resultado [invisible]", "back", "?button_testResult", "click Results" });
+                commands.AddRange(new[] { "?button_EFITest", "click Inspection", "?efi_texto_resultado [invisible]" });
+                commands.AddRange(Results);
 
                 string screen = Run("IEC 61300-3-35 PC-SM-RL-45", commands.ToArray())["screen"];
                 stop.Cancel();
