@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Gemini.Tests.App
 {
-    /// <summary>G5, G6 and G8: Gemini's projects, fiber groups and limits on their screens, not signed in (the default database).</summary>
+    /// <summary>G5-G8: Gemini's projects, fiber groups, test setups and limits on their screens, not signed in (the default database).</summary>
     [Collection("Gemini")]
     public class DataJobTests : IDisposable
     {
@@ -80,6 +80,25 @@ namespace Gemini.Tests.App
 
             Assert.Contains("toast: Lab limit deleted", run["output"]);
             Assert.DoesNotContain("\"Lab limit\"", run["screen"]);
+        }
+
+        [Fact]
+        public void ATestSetupIsCreatedShownAndDeleted()
+        {
+            string[] commands =
+            {
+                AtStart, "home", "click Test Setups", "?activity Gemini.Activities.TestSetupListActivity", "click button_add",
+                "?txtFiberName", "text txtFiberName Lab setup", "item cboTestType 0", "click btnNext", "?description",
+                "text description Patch panel", "click btnSave", "?No limit is selected", "click Yes", "?\"Lab setup\"",
+                "click linearLayout_TestSetupContainer:4", "?test_setup_details_description \"Patch panel\"", "?test_mode \"Loss\"", "back",
+                "?activity Gemini.Activities.TestSetupListActivity", "click deleteActionView:4", "?cancel_or_confirm_dialog_message \"Lab setup\"",
+                "click OK", "wait 1000",
+            };
+            Dictionary<string, string> run = Run("textView_testSetupName", commands);
+
+            Assert.Contains("toast: Lab setup created", run["output"]);
+            Assert.Contains("toast: Lab setup deleted", run["output"]);
+            Assert.DoesNotContain("\"Lab setup\"", run["screen"]);
         }
     }
 }
