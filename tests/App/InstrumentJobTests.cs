@@ -67,6 +67,7 @@ namespace Gemini.Tests.App
             "?referencing_type_btn_continue", "click Continue", "?referencingStepNext",
             // Three steps; Next is tapped again each few seconds, and while a step measures its dialog takes the tap.
             "click Next", "wait 3000", "click Next", "wait 3000", "click Next", "wait 3000", "click Next", "wait 3000", "click Next", "wait 3000", "click Next",
+            "wait 3000", "click Next", "wait 3000", "click Next", "wait 3000", "click Next",
             "?referencingdonebtn", "click Done", "?referenceCompleteBtn", "click referenceCompleteBtn"
         };
 
