@@ -2,6 +2,9 @@
 // OLS interfaces share them) with values computed from the simulated link in the settings. A unit measures
 // the launch power less the link's loss at each wavelength; a self-reference or a referencing step (a loss
 // measurement carrying no reference) is taken with the units' reference cords joined, so the link is not in its path.
+// The far unit is played too: the link comes up a moment after the units are set to test, and with an MPO switch
+// joined, the far unit's switch follows "channel:" messages (the link drops until the local switch is set again)
+// and a run announced with a project name tests the MPO link itself.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -17,6 +20,10 @@ namespace Instrument
         public const string LINK_STATUS_EVENT = "gemini.linkstatus.changed";
         public const string OPM_DATA_EVENT = "gemini.opm.new.data";
         public const int LIVE_DATA_PERIOD_MS = 500;
+        /// <summary>How long the units take to find each other once set to test, or once both switches are set.</summary>
+        public const int LINK_UP_DELAY_MS = 1000;
+        /// <summary>How long the far unit takes to move its MPO switch after a "channel:" message.</summary>
+        public const int FAR_SWITCH_DELAY_MS = 300;
         public const int MAIN = 1;
         public const int REMOTE = 0;
 
@@ -28,6 +35,10 @@ namespace Instrument
         private int _role = MAIN;
         private int _vflState;
         private System.Threading.Timer _liveData;
+        private FoundationPipe _linkPipe;
+        private string _linkAddress;
+        private readonly HashSet<int> _farSwitched = new HashSet<int>();
+        private bool _mpoTestRun;
 
         public GeminiModule(InstrumentSettings settings)
         {
@@ -56,8 +67,13 @@ namespace Instrument
                 pipe.WriteData(bytes, 0, bytes.Length, address, port);
 
                 // Once the units are set to test, the link between them comes up.
-                if (request.type == MessageTypes.SetMode && response.error_code == 0)
-                    SendLinkStatus(pipe, address, request.set_modes);
+                if (request.type == MessageTypes.SetMode && response.error_code == 0 && request.set_modes != null)
+                {
+                    lock (_lock) { _linkPipe = pipe; _linkAddress = address; _mpoTestRun = false; }
+                    Later(LINK_UP_DELAY_MS, () => SendLinkStatus(pipe, address, request.set_modes.engine_ids, LinkStatus.Linked));
+                }
+                if (request.type == MessageTypes.SendMessageToRemote && response.error_code == 0 && _settings.MpoSwitchChannels > 0)
+                    FarUnitReceived(pipe, address, request.engine_id, request.send_request?.message_to_send ?? "");
                 // A power meter started at a wavelength sends its readings as events until a start at -1 stops it.
                 if (request.type == MessageTypes.PerformOpmTest && response.error_code == 0)
                     SetLiveData(pipe, address, request.opm_request);
@@ -142,7 +158,7 @@ namespace Instrument
                         break;
                     case MessageTypes.SoftReset:
                     case MessageTypes.CleanSlate:
-                        lock (_lock) { _olsStates.Clear(); _vflState = 0; }
+                        lock (_lock) { _olsStates.Clear(); _vflState = 0; _mpoTestRun = false; }
                         break;
                     default:
                         response.error_code = (int)GeminiErrorCodes.NotImplemented;
@@ -250,8 +266,9 @@ namespace Instrument
                 throw new ModuleException(GeminiErrorCodes.NotImplemented);
             CheckWavelengths(engine, request.wavelengths);
             var testTypes = (TestTypes)request.test_type;
-            // A measurement that carries no loss reference is a referencing step, taken with the reference cords alone.
-            bool linkInPath = (testTypes & TestTypes.SelfReference) == 0 && request.wavelength_for_length != -1;
+            // A measurement that carries no loss reference is a referencing step, taken with the reference cords alone,
+            // unless it belongs to an MPO run that named its project.
+            bool linkInPath = (testTypes & TestTypes.SelfReference) == 0 && (request.wavelength_for_length != -1 || _mpoTestRun);
             var direction = (TestDirections)request.test_direction;
             bool m2r = direction == TestDirections.MainToRemote || direction == TestDirections.Bidirectional;
             bool r2m = direction == TestDirections.RemoteToMain || direction == TestDirections.Bidirectional;
@@ -311,11 +328,51 @@ namespace Instrument
             }
         }
 
-        private void SendLinkStatus(FoundationPipe pipe, string address, GeminiSetModeRequest modes)
+        /// <summary>
+        /// The far unit's side of an MPO run: "channel:" moves its switch, so the link drops until the local switch is
+        /// set again; a run that names its project ("project:") measures the link, one that names none (a reference)
+        /// the cords; "test complete:" ends the run.
+        /// </summary>
+        private void FarUnitReceived(FoundationPipe pipe, string address, int engineId, string message)
         {
-            if (modes == null)
-                return;
-            foreach (int engineId in modes.engine_ids)
+            lock (_lock)
+            {
+                if (message.StartsWith("channel:", StringComparison.OrdinalIgnoreCase))
+                    _farSwitched.Add(engineId);
+                else if (message.StartsWith("project:", StringComparison.OrdinalIgnoreCase))
+                    _mpoTestRun = true;
+                else if (message.StartsWith("test complete:", StringComparison.OrdinalIgnoreCase))
+                    _mpoTestRun = false;
+            }
+            if (message.StartsWith("channel:", StringComparison.OrdinalIgnoreCase))
+                Later(FAR_SWITCH_DELAY_MS, () => SendLinkStatus(pipe, address, new[] { engineId }, LinkStatus.NotLinked));
+        }
+
+        /// <summary>The local MPO switch was set: a link dropped by the far unit's switch comes up again.</summary>
+        public void MpoChannelSet()
+        {
+            int[] engines;
+            FoundationPipe pipe;
+            string address;
+            lock (_lock)
+            {
+                engines = _farSwitched.ToArray();
+                _farSwitched.Clear();
+                pipe = _linkPipe;
+                address = _linkAddress;
+            }
+            if (engines.Length > 0 && pipe != null)
+                Later(LINK_UP_DELAY_MS, () => SendLinkStatus(pipe, address, engines, LinkStatus.Linked));
+        }
+
+        private static void Later(int delayMs, Action action)
+        {
+            System.Threading.Tasks.Task.Delay(delayMs).ContinueWith(_ => action());
+        }
+
+        private void SendLinkStatus(FoundationPipe pipe, string address, IEnumerable<int> engineIds, LinkStatus status)
+        {
+            foreach (int engineId in engineIds)
             {
                 var linked = new GeminiEvents
                 {
@@ -323,7 +380,7 @@ namespace Instrument
                     engine_id = engineId,
                     remote_engine_id = engineId,
                     remote_serial_number = _settings.RemoteSerialNumber,
-                    linked_status = LinkStatus.Linked
+                    linked_status = status
                 };
                 using (var stream = new MemoryStream())
                 {

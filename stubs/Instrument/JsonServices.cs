@@ -176,11 +176,14 @@ namespace Instrument
     public class MpoSwitchService
     {
         private readonly int _channels;
+        private readonly Action _channelSet;
         private int _channel = 1;
 
-        public MpoSwitchService(int channels)
+        /// <summary>channelSet runs after each channel set (the module's link follows the switch).</summary>
+        public MpoSwitchService(int channels, Action channelSet)
         {
             _channels = channels;
+            _channelSet = channelSet;
         }
 
         public Dictionary<string, string> Handle(Dictionary<string, string> request)
@@ -189,7 +192,10 @@ namespace Instrument
             lock (this)
             {
                 if (request["command"] == "setchannel" && request.ContainsKey("value") && int.TryParse(request["value"], out channel) && channel >= 1 && channel <= _channels)
+                {
                     _channel = channel;
+                    _channelSet();
+                }
                 else if (request["command"] != "getchannel")
                     return new Dictionary<string, string> { { "result", "fail" }, { "reason", "no such command or channel" } };
                 return new Dictionary<string, string> { { "result", "success" }, { "value", _channel.ToString(CultureInfo.InvariantCulture) } };

@@ -48,7 +48,7 @@ namespace Instrument
             JsonService.Serve(manager.CreateServicePipe("IModule", IMODULE_PORT, settings.Model), new ModuleService(settings).Handle);
             JsonService.Serve(manager.CreateServicePipe("IInstaller", IINSTALLER_PORT, settings.Model), new InstallerService(settings).Handle);
             if (settings.MpoSwitchChannels > 0)
-                JsonService.Serve(manager.CreateServicePipe("IMPOSwitch", IMPOSWITCH_PORT, settings.Description), new MpoSwitchService(settings.MpoSwitchChannels).Handle);
+                JsonService.Serve(manager.CreateServicePipe("IMPOSwitch", IMPOSWITCH_PORT, settings.Description), new MpoSwitchService(settings.MpoSwitchChannels, module.MpoChannelSet).Handle);
             var bulkConverter = new ConverterService { DefaultService = new JsonConverterService { ByteEncoding = Encoding.UTF8 } };
             bulkConverter.RegisterType(new BulkPacketForms());
             new FileStorageService(settings.StorageFolder, bulkConverter)

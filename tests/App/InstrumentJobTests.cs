@@ -114,9 +114,7 @@ namespace Gemini.Tests.App
             AssertTheLinksLossIn(Run("list_results", commands.ToArray())["screen"]);
         }
 
-        // Run after the class's other sessions on the same instrument stand-in, a referencing step sometimes stays
-        // "Referencing…"; alone it passes. Skipped until that is found, so that it does not stop the suite.
-        [Fact(Skip = "a referencing step after earlier sessions on the shared instrument sometimes never completes")]
+        [Fact]
         public void AReferenceTakenFromHomeIsUsedByTheNextTest()
         {
             var commands = new List<string>(ScanAndPair("click Reference", "?engine_number \"Engine 2\"", "wait 500", "click engine_reference_button:1"));

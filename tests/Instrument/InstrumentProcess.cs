@@ -10,7 +10,7 @@ namespace Gemini.Tests.Instrument
     /// The instrument stand-in (stubs/Instrument) run as its own process, with its own settings: any free
     /// port on 127.0.0.1 and a storage folder holding one file.
     /// </summary>
-    public sealed class InstrumentProcess : IDisposable
+    public class InstrumentProcess : IDisposable
     {
         public const string StoredFile = "session.log";
 
@@ -18,7 +18,12 @@ namespace Gemini.Tests.Instrument
         private readonly string _storage;
         private readonly string _settingsPath;
 
-        public InstrumentProcess()
+        public InstrumentProcess() : this(0)
+        {
+        }
+
+        /// <summary>With an MPO switch of that many channels joined to the module (0: none).</summary>
+        protected InstrumentProcess(int mpoSwitchChannels)
         {
             string root = RepositoryRoot();
             Settings = JObject.Parse(File.ReadAllText(Path.Combine(root, "stubs", "Instrument", "instrument.json")));
@@ -26,6 +31,7 @@ namespace Gemini.Tests.Instrument
             File.WriteAllText(Path.Combine(_storage, StoredFile), "held by the instrument");
             Settings["port"] = 0;
             Settings["storageFolder"] = _storage;
+            Settings["mpoSwitchChannels"] = mpoSwitchChannels;
             _settingsPath = _storage + ".json";
             File.WriteAllText(_settingsPath, Settings.ToString());
 

@@ -779,7 +779,7 @@ namespace Gemini.Olts {
 
         /// <summary>
         /// Waits until engine reaches the desired state and resolves true, or false if the
-        /// semaphore wait times out. A timeout of -1 waits without limit. The wanted state is
+        /// semaphore wait times out; it is cancelled with the token. A timeout of -1 waits without limit. The wanted state is
         /// registered before the current state is checked, both under _waitForLinkLock, so a state
         /// change that arrives after the check still finds the entry and releases the semaphore.
         /// </summary>
@@ -804,8 +804,16 @@ namespace Gemini.Olts {
                 Task.Run(async () => {
                     Logger.GetLogger().Log("GeminiMpoTesterEventDriven.WaitForLinkStatus() - eng {0} waiting for {1}", engine, desired);
                     // The semaphore starts at zero with a maximum of one, so this only returns
-                    // true after OnStateChanged releases it for a matching state.
-                    var acquired = await _waitingForEngineStateSemaphore.WaitAsync(timeout, token);
+                    // true after OnStateChanged releases it for a matching state. A cancelled
+                    // token cancels the returned task.
+                    bool acquired;
+                    try {
+                        acquired = await _waitingForEngineStateSemaphore.WaitAsync(timeout, token);
+                    }
+                    catch (OperationCanceledException) {
+                        tcs.TrySetCanceled();
+                        return;
+                    }
 
                     Logger.GetLogger().Log("GeminiMpoTesterEventDriven.WaitForLinkStatus() - eng {0} now at {1}", engine, desired);
                     Logger.GetLogger().Log("[GeminiMpoTesterEventDriven::WaitForLinkStatus] WaitingState: " + string.Join<KeyValuePair<int, OLTSStates>>(";", WaitingForEngineState));
