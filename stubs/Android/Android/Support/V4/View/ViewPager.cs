@@ -141,7 +141,11 @@ namespace Android.Support.V4.View
             item = Math.Max(0, Math.Min(_adapter.Count - 1, item));
             bool changed = item != _current;
             _current = item;
-            Populate();
+            // Before its first layout the pager only notes the page; the layout pass makes it.
+            if (_items.Count == 0)
+                PostPopulate();
+            else
+                Populate();
             if (changed)
                 RaisePageSelected(item);
         }
