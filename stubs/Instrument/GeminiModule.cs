@@ -335,16 +335,17 @@ namespace Instrument
         /// </summary>
         private void FarUnitReceived(FoundationPipe pipe, string address, int engineId, string message)
         {
+            bool channel = message.StartsWith("channel:", StringComparison.OrdinalIgnoreCase);
             lock (_lock)
             {
-                if (message.StartsWith("channel:", StringComparison.OrdinalIgnoreCase))
+                if (channel)
                     _farSwitched.Add(engineId);
                 else if (message.StartsWith("project:", StringComparison.OrdinalIgnoreCase))
                     _mpoTestRun = true;
                 else if (message.StartsWith("test complete:", StringComparison.OrdinalIgnoreCase))
                     _mpoTestRun = false;
             }
-            if (message.StartsWith("channel:", StringComparison.OrdinalIgnoreCase))
+            if (channel)
                 Later(FAR_SWITCH_DELAY_MS, () => SendLinkStatus(pipe, address, new[] { engineId }, LinkStatus.NotLinked));
         }
 

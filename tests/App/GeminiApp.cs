@@ -40,6 +40,14 @@ namespace Gemini.Tests.App
             }
         }
 
+        /// <summary>Device select opens at the start; the carrier's name scanned pairs it, and device select closes; then the commands.</summary>
+        public static string[] ScanAndPair(string carrier, params string[] then)
+        {
+            var commands = new List<string> { "?activity Gemini.Activities.RogueSelectActivity", "click Scan to Connect", "scan " + carrier, "?activity Gemini.Activities.LoginActivity", "home" };
+            commands.AddRange(then);
+            return commands.ToArray();
+        }
+
         /// <summary>The Miteto address the app's preference "mitetoUrl" holds, written before a start.</summary>
         public static void SetMitetoUrl(string data, string url)
         {

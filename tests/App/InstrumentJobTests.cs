@@ -36,12 +36,9 @@ namespace Gemini.Tests.App
             return IsolatedScenario.Run(typeof(GeminiApp), nameof(GeminiApp.Session), _data, commands, waitFor);
         }
 
-        /// <summary>Device select opens at the start; the carrier's name scanned pairs it, and device select closes.</summary>
         private string[] ScanAndPair(params string[] then)
         {
-            var commands = new List<string> { "?activity Gemini.Activities.RogueSelectActivity", "click Scan to Connect", "scan " + _carrier, "?activity Gemini.Activities.LoginActivity", "home" };
-            commands.AddRange(then);
-            return commands.ToArray();
+            return GeminiApp.ScanAndPair(_carrier, then);
         }
 
         [Fact]

@@ -39,13 +39,6 @@ namespace Gemini.Tests.App
             Directory.Delete(_data, true);
         }
 
-        private string[] Paired(params string[] then)
-        {
-            var commands = new List<string> { "?activity Gemini.Activities.RogueSelectActivity", "click Scan to Connect", "scan " + _carrier, "?activity Gemini.Activities.LoginActivity", "home" };
-            commands.AddRange(then);
-            return commands.ToArray();
-        }
-
         /// <summary>The one-cord MPO reference's step, from the choice of its method: the twelve channels are measured at once.</summary>
         private static readonly string[] MpoReference =
         {
@@ -61,7 +54,7 @@ namespace Gemini.Tests.App
         [Fact]
         public void AnMpoFiberGroupsTestStoresEachFibersLoss()
         {
-            var commands = new List<string>(Paired(
+            var commands = new List<string>(GeminiApp.ScanAndPair(_carrier,
                 // A multimode one-cord MPO loss setup, and a fiber group of twelve MPO fibers using it.
                 "click Test Setups", "?button_add", "click button_add", "?txtFiberName", "text txtFiberName MPO1", "item cboFiberMode 1", "click btnNext", "?testMethod",
                 "item direction 1", "item testMethod 4", "click runLossTestCheckBox", "click btnSave", "?Use value", "click Use value", "home",
@@ -80,7 +73,7 @@ namespace Gemini.Tests.App
         [Fact]
         public void TheDebugLoopTestsEachChannelAndStops()
         {
-            string[] commands = Paired(new[] { "click Reference", "?engine_number \"Engine 1\"", "wait 500", "click engine_reference_button:0" }
+            string[] commands = GeminiApp.ScanAndPair(_carrier, new[] { "click Reference", "?engine_number \"Engine 1\"", "wait 500", "click engine_reference_button:0" }
                 .Concat(MpoReference).Concat(new[] { "home", "click Debug MPO", "?debug_mpo_start_stop_button", "text debug_mpo_loop_count 1", "click debug_mpo_start_stop_button",
                 "wait 20000", "?Trying to set remote channel to 1",
                 // A second run of five loops, stopped while it tests.
