@@ -69,8 +69,8 @@ namespace Gemini.Tests.App
                 string[] toUpdates = { "wait 2000", "click Remote Mode", "?sm_engine_toggle", "menu Home", "?Updates", "click Updates", "?activity Gemini.Activities.UpdateActivity" };
 
                 // The row names the package the instrument lacks; once pushed, the instrument is told to install it.
-                string started = "carrier 1.1 | Check for Updates |";
-                Assert.Contains(started, Run(started, true, toUpdates.Concat(new[] { "?carrier 1.1", "click update_button" }).ToArray())["screen"]);
+                string started = "carrier 1.1 | Done |";
+                Assert.Contains(started, Run(started, true, toUpdates.Concat(new[] { "?carrier 1.1 | Waiting to download", "click update_button" }).ToArray())["screen"]);
 
                 // The instrument now reports the version it was sent, so the next start finds nothing newer.
                 Assert.Contains("No updates available.", Run("No updates available.", false, toUpdates)["screen"]);

@@ -46,6 +46,7 @@ namespace Gemini.Activities
             _updateItem = new UpdateItem(this)
             {
                 PackageText = Resources.GetString(Resource.String.check_for_updates_button),
+                Status = InstallerStatusType.PendingDownload,
                 PackageUpdates = new List<FoundationPackageInfo>()
             };
             _updateList = FindViewById<ListView>(Resource.Id.update_list);
@@ -116,7 +117,7 @@ namespace Gemini.Activities
         void OnInstallStarted(bool started, Exception exception)
         {
             _updateItem.Status = started ? InstallerStatusType.Complete : InstallerStatusType.Error;
-            _updateItem.StatusText = Resources.GetString(Resource.String.check_for_updates_button);
+            _updateItem.StatusText = Resources.GetString(Resource.String.label_done);
             _updateItem.ErrorMessage = exception?.Message;
             RunOnUiThread(_adapter.NotifyDataSetChanged);
         }

@@ -45,7 +45,7 @@ namespace Gemini.Services
         {
             RemoteNotificationAction notificationAction;
             Enum.TryParse(action, true, out notificationAction);
-            _notificationBuilderService.SendNotification(new RemoteNotificationMessage { ProjectUid = projectUid, ProjectName = projectName, Action = notificationAction });
+            _notificationBuilderService.SendNotification(new RemoteNotificationMessage { NotificationType = LANLADOR.AppShell.AppCore.Enums.RemoteNotificationType.Project, ProjectUid = projectUid, ProjectName = projectName, Action = notificationAction });
         }
 
         public async System.Threading.Tasks.Task UnregisterAsync()

@@ -280,8 +280,8 @@ namespace Gemini.ViewModels
 
 
         /// <summary>
-        /// IsStopped is cleared before the checks, so an early return for a null engine or missing
-        /// reference leaves the next tap going down the stop path.
+        /// IsStopped is cleared before the checks, so an early return for a null engine leaves the
+        /// next tap going down the stop path; a missing reference is put back by ReferencingCanceled.
         /// </summary>
         private async void StartOrStopOrlTestAsync()
         {
@@ -426,6 +426,7 @@ namespace Gemini.ViewModels
         public void ReferencingCanceled()
         {
             DisplayReferencingDialog = false;
+            IsStopped = true;
             _logger.Info("ManualOrlViewModel: Referencing Canceled");
         }
 
