@@ -15,7 +15,7 @@ namespace LANLADOR.RoguePlatform.CoreServices
     {
         private const string TAG = "[AutoConnectService] ";
 
-        private const string PREV_DEVICE_SERIAL_NUMBER_KEY = "last_rogue_device_serial_number";
+        public const string PREV_DEVICE_SERIAL_NUMBER_KEY = "last_rogue_device_serial_number";
         private const string DEFAULT_DEVICE_SERIAL_NUMBER = "default";
 
         private readonly IMessenger _messenger;

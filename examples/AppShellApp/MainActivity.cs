@@ -1,5 +1,7 @@
 using Android.App;
 using LANLADOR.AppShell.AppCore;
+using LANLADOR.AppShell.DAL.DataStorage;
+using LANLADOR.AppShell.DAL.Interfaces.Repositories;
 using LANLADOR.AppShell.ViewModels;
 using LANLADOR.AppShell.Views.Android;
 using LANLADOR.Foundation.Android;
@@ -52,11 +54,15 @@ namespace AppShellApp
         }
 
         /// <summary>
-        /// What the AppShell takes from each app: the address its help page opens.
+        /// What the AppShell takes from each app: the address its help page opens and the test types
+        /// its test setups offer (a later start puts them in again over the same ids).
         /// </summary>
-        protected override void OnPerformAppSpecificInits()
+        protected override async void OnPerformAppSpecificInits()
         {
             ApplicationConstants.HelpURL = "https://lanlador.example/help";
+            var testTypes = Ioc.GetInstance<ITestTypeRepository>();
+            await testTypes.InsertAsync(new TestType("OLTS", "Loss (OLTS)"));
+            await testTypes.InsertAsync(new TestType("EFI", "Inspection (EFI)"));
         }
     }
 }

@@ -92,5 +92,22 @@ namespace Gemini.Tests.AppShell
 
             Assert.Contains("#LevelPicker \"Warning\"", Run("#LevelPicker \"Warning\"", logging)["screen"]);
         }
+
+        [Fact]
+        public void CancelOnAProjectDeleteKeepsItAndYesRemovesIt()
+        {
+            var deleted = Run("#ListView [0 rows]", "click Projects", "?ProjectListPage", "menu 1", "?ProjectCreateEditPage", "text Entry Alpha", "click Save", "?\"Alpha\"",
+                "menu 0/Delete", "?Cancel", "click Cancel", "wait 1000", "dump", "menu 0/Delete", "?Yes", "click Yes");
+            Assert.Contains("Label #labelName \"Alpha\"", deleted["output"]);
+            Assert.Contains("#ListView [0 rows]", deleted["screen"]);
+        }
+
+        [Fact]
+        public void ATestSetupCreatedThroughBothStepsIsListed()
+        {
+            var listed = Run("[1 rows]", "click Test setups", "?TestSetupsListPage", "menu 1", "?Loss (OLTS)", "text Entry Tier 1", "click Next", "?TestSetupsCreateSecondPage", "click Save");
+            Assert.Contains("TestSetupsListPage", listed["screen"]);
+            Assert.Contains("Label \"Tier 1\"", listed["screen"]);
+        }
     }
 }

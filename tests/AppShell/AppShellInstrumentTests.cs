@@ -16,10 +16,12 @@ namespace Gemini.Tests.AppShell
     {
         private readonly string _data = Directory.CreateTempSubdirectory("appshell-instrument").FullName;
         private readonly string _carrier;
+        private readonly int _port;
 
         public AppShellInstrumentTests(InstrumentProcess instrument)
         {
             _carrier = (string)instrument.Settings["carrierSerialNumber"];
+            _port = instrument.Port;
             Environment.SetEnvironmentVariable(BluetoothAdapter.DevicesSetting, _carrier + "=" + instrument.Port);
         }
 
@@ -54,6 +56,13 @@ namespace Gemini.Tests.AppShell
         {
             var pulled = Run("held by the instrument", ScanAndConnect("click File browser", "?" + InstrumentProcess.StoredFile, "click " + InstrumentProcess.StoredFile));
             Assert.Contains("TextView Message \"held by the instrument\"", pulled["screen"]);
+        }
+
+        [Fact]
+        public void TheWirelessPagesTcpEntriesConnectTheMonitorToTheTypedPort()
+        {
+            var connected = Run("Launch Remote Debugging App", "click Wireless", "?Wireless Configuration", "item Picker 1", "text Entry:1 " + _port, "click Restart Connection Monitor");
+            Assert.Contains("Button \" Launch Remote Debugging App \"", connected["screen"]);
         }
     }
 }

@@ -110,6 +110,7 @@ namespace LANLADOR.AppShell.ViewModels
                     // index into LoggingLevelItems, so the item order in InitLoggingLevels has to
                     // follow the same numbering.
                     ApplicationConstants.LogLevelCurrent = (int)_selectedLogLevelItem.LogLevelValue;
+                    _logWriter.CurrentLogLevel = _selectedLogLevelItem.LogLevelValue;
                 }
                 
                 // Settings are applied even when the selection becomes null; in that case the
@@ -129,9 +130,9 @@ namespace LANLADOR.AppShell.ViewModels
             set
             { 
                 if (_maxLogFileSize == value) return;
-                // The chained assignment writes the same value to the field and to the global
-                // setting before the writer reapplies its settings.
-                _maxLogFileSize = ApplicationConstants.MaxLogFileSizeCurrent = value;
+                // The chained assignment writes the same value to the field, the global setting
+                // and the writer itself before the writer reapplies its settings.
+                _maxLogFileSize = ApplicationConstants.MaxLogFileSizeCurrent = _logWriter.CurrentMaxLogSize = value;
 
                 _logWriter.ApplySettings();
 

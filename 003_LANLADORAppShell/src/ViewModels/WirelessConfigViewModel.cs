@@ -1,5 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using CommonServiceLocator;
@@ -9,13 +10,15 @@ using LANLADOR.AppShell.Services.Interfaces;
 using LANLADOR.AppShell.ViewModels.Interfaces;
 using LANLADOR.Foundation.Common;
 using LANLADOR.RoguePlatform.CoreServices;
+using Xamarin.Essentials;
 using Xamarin.Forms;
 
 namespace LANLADOR.AppShell.ViewModels
 {
     /// <summary>
-    /// Chooses how the connection monitor reaches the Rogue (Bluetooth or TCP to the configured
-    /// address and port) and restarts the monitor with that choice.
+    /// Chooses how the connection monitor reaches the Rogue (Bluetooth or TCP to the address and
+    /// port on the page, which start from the configuration) and restarts the monitor with that
+    /// choice.
     /// </summary>
     public class WirelessConfigViewModel : BaseViewModel, IWirelessConfigViewModel
     {
@@ -43,6 +46,8 @@ namespace LANLADOR.AppShell.ViewModels
 
             Options = new ObservableCollection<string> { "Bluetooth", "TCP" };
             _configureTcp = config.IsTcpEnabled;
+            IpAddress = config.IpAddress;
+            Port = config.Port;
             RestartMonitorCommand = new Command(async () => await RestartMonitor());
             LaunchRemoteDebugAppCommand = new Command(LaunchRemoteDebugApp);
             SelectedIndexChanged = index => ConfigureTcpChosen(index == TcpOption);
@@ -65,9 +70,9 @@ namespace LANLADOR.AppShell.ViewModels
             }
         }
 
-        public string IpAddress => _config.IpAddress;
+        public string IpAddress { get; set; }
 
-        public string Port => _config.Port;
+        public string Port { get; set; }
 
         public ICommand RestartMonitorCommand { get; }
 
@@ -109,7 +114,12 @@ namespace LANLADOR.AppShell.ViewModels
                 IRogueConnectionService service = _configureTcp
                     ? (IRogueConnectionService)ServiceLocator.Current.GetInstance<ITCPConnectionService>()
                     : ServiceLocator.Current.GetInstance<IBluetoothConnectionService>();
-                var parameters = _parameterUtility.GetConnectionParameters(service, _config.SerialNumber);
+                // The Rogue is named as auto-connect names it: by the configuration on a Foundation
+                // device, else as the one this app last connected to.
+                var serialNumber = _config.IsFoundation ? _config.SerialNumber : Preferences.Get(AutoConnectService.PREV_DEVICE_SERIAL_NUMBER_KEY, _config.SerialNumber);
+                var parameters = _configureTcp
+                    ? new TCPConnectionParameters { Name = serialNumber, IpAddress = IpAddress, Port = int.Parse(Port, CultureInfo.InvariantCulture) }
+                    : _parameterUtility.GetConnectionParameters(service, serialNumber);
                 return _monitor.Start(service, parameters);
             }
             catch (Exception e)

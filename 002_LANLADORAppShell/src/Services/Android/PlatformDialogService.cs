@@ -70,20 +70,25 @@ namespace LANLADOR.AppShell.Services.Android
             }
         }
 
-        private bool AlertConfirm(string title, string content, string confirmButton, string cancelButton, Action<bool> callback)
+        private Task<bool> AlertConfirm(string title, string content, string confirmButton, string cancelButton, Action<bool> callback)
         {
             try
             {
+                // Ends with the button pressed (true: confirm); its awaiters go on off the main
+                // looper, not inside the click handler.
+                var pressed = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
                 var alert = new AlertDialog.Builder(_contextService.GetCurrentContext());
                 alert.SetTitle(title);
                 alert.SetMessage(content);
                 alert.SetPositiveButton(confirmButton, (sender, e) =>
                 {
                     callback?.Invoke(true);
+                    pressed.SetResult(true);
                 });
                 alert.SetNegativeButton(cancelButton, (sender, e) =>
                 {
                     callback?.Invoke(false);
+                    pressed.SetResult(false);
                 });
 
                 Device.BeginInvokeOnMainThread(() =>
@@ -92,12 +97,12 @@ namespace LANLADOR.AppShell.Services.Android
                     dlg.SetCanceledOnTouchOutside(false);
                     dlg.SetCancelable(false);
                 });
-                return true;
+                return pressed.Task;
             }
             catch (Exception ex)
             {
                 global::Android.Util.Log.Error("AlertConfirm Error: ", ex.ToString());
-                return false;
+                return Task.FromResult(false);
             }
         }
     }

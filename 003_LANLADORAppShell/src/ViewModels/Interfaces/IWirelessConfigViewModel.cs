@@ -15,8 +15,8 @@ namespace LANLADOR.AppShell.ViewModels.Interfaces
         bool ConfigureBluetooth { get;  }
         bool ConfigureTcp { get; }
         bool DeviceConnected { get; }
-        string IpAddress { get;  }
-        string Port { get; }
+        string IpAddress { get; set; }
+        string Port { get; set; }
         ICommand RestartMonitorCommand { get; }
         ICommand LaunchRemoteDebugAppCommand { get; }
         /// <summary>

@@ -425,6 +425,7 @@ namespace LANLADOR.AppShell.Views.XamarinForms
             // test setups: the setup the create steps fill in
             _ioc.Register<TestSetupBase>();
             _ioc.Register<ITestSetupsCreateFirstViewModel, TestSetupsCreateFirstViewModel>();
+            _ioc.Register<TestSetupsCreateSecondViewModel>();
             _ioc.Register<ITestSetupsListViewModel, TestSetupsListViewModel>();
             _ioc.Register<ITestSetupsDetailsViewModel, TestSetupsDetailsViewModel>();
 
@@ -516,6 +517,7 @@ namespace LANLADOR.AppShell.Views.XamarinForms
 
             nav.Configure(PageKey.TestSetupsListPageUrl, typeof(Pages.TestSetupsListPage));
             nav.Configure(PageKey.TestSetupsCreateFirstPageUrl, typeof(Pages.TestSetupsCreateFirstPage));
+            nav.Configure(PageKey.TestSetupsCreateSecondPageUrl, typeof(Pages.TestSetupsCreateSecondPage));
             nav.Configure(PageKey.TestSetupsDetailPageUrl, typeof(Pages.TestSetupsDetailPage));
 
             nav.Configure(PageKey.FiberGroupsListPageUrl, typeof(Pages.FiberGroupsListPage));
