@@ -23,8 +23,12 @@ namespace AndroidHost
                 Console.Error.WriteLine("usage: AndroidHost <app project folder or assembly> [--data <folder>]");
                 return 2;
             }
-            data = data ?? Path.Combine(Path.GetTempPath(), "android-host", Path.GetFileNameWithoutExtension(app.TrimEnd('/', '\\')));
-            using (Host host = Host.Start(Host.Load(app), data, Console.Out))
+            data = Path.GetFullPath(data ?? Path.Combine(Path.GetTempPath(), "android-host", Path.GetFileNameWithoutExtension(app.TrimEnd('/', '\\'))));
+            System.Reflection.Assembly assembly = Host.Load(app);
+            // the data folder is the app's current directory, as a device's root is (this process runs one app)
+            Directory.CreateDirectory(data);
+            Directory.SetCurrentDirectory(data);
+            using (Host host = Host.Start(assembly, data, Console.Out))
             {
                 Console.Out.WriteLine("data folder " + host.Thread.DataFolder + "; commands: " + Host.Help);
                 string line;

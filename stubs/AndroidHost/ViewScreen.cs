@@ -169,17 +169,10 @@ namespace AndroidHost
             return matches.FirstOrDefault(v => v.IsShown) ?? matches.FirstOrDefault();
         }
 
+        /// <summary>The view and those below it that show: a list's rows (built when first asked for), a pager's current page.</summary>
         private static IEnumerable<View> All(View view)
         {
-            yield return view;
-            var group = view as ViewGroup;
-            if (group == null)
-                yield break;
-            for (int i = 0; i < group.ChildCount; i++)
-            {
-                foreach (View child in All(group.GetChildAt(i)))
-                    yield return child;
-            }
+            return view.Descendants();
         }
 
         private static bool Matches(View view, string target)

@@ -2,7 +2,8 @@
 // Settings come from appsettings.json beside the program (or the file named by --settings),
 // each overridden by the command line:
 //   dotnet run --project stubs/MitetoServer -- [--port 5080] [--users users.json] [--software folder] [--settings file]
-// A relative users file or software folder is read from the settings file's folder, else from the current folder.
+// A relative users file, software folder or limits file is read from the settings file's folder, else from the current folder.
+// The limits file (setting limitsFile, the app's own limits.json asset) holds the standard limits each organization starts with.
 using System;
 using System.IO;
 using System.Text.Json.Nodes;
@@ -44,10 +45,14 @@ namespace MitetoServer
             if (softwareFolder == null && (string)settings?["softwareFolder"] != null)
                 softwareFolder = Path.Combine(Path.GetDirectoryName(Path.GetFullPath(settingsFile)), (string)settings["softwareFolder"]);
 
+            var limitsFile = (string)settings?["limitsFile"];
+            if (limitsFile != null)
+                limitsFile = Path.Combine(Path.GetDirectoryName(Path.GetFullPath(settingsFile)), limitsFile);
+
             var stop = new ManualResetEventSlim();
             Console.CancelKeyPress += (s, e) => { e.Cancel = true; stop.Set(); };
             AppDomain.CurrentDomain.ProcessExit += (s, e) => stop.Set();
-            using (var server = Server.Start(port, usersFile, Console.WriteLine, softwareFolder))
+            using (var server = Server.Start(port, usersFile, Console.WriteLine, softwareFolder, limitsFile))
             {
                 Console.WriteLine($"Miteto stand-in listening on {server.BaseUrl} (users from {Path.GetFullPath(usersFile)})");
                 stop.Wait();

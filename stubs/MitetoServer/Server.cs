@@ -36,10 +36,10 @@ namespace MitetoServer
             _listener.Prefixes.Add(BaseUrl + "/");
         }
 
-        /// <summary>Starts serving on 127.0.0.1:<paramref name="port"/> (0 picks a free port) with the users file given.</summary>
-        public static Server Start(int port, string usersFile, Action<string> log = null, string softwareFolder = null)
+        /// <summary>Starts serving on 127.0.0.1:<paramref name="port"/> (0 picks a free port) with the users file given; each organization starts with the limits file's limits.</summary>
+        public static Server Start(int port, string usersFile, Action<string> log = null, string softwareFolder = null, string limitsFile = null)
         {
-            var server = new Server(port == 0 ? FreePort() : port, new Store(usersFile), softwareFolder) { Log = log };
+            var server = new Server(port == 0 ? FreePort() : port, new Store(usersFile, limitsFile), softwareFolder) { Log = log };
             server._listener.Start();
             Task.Run(server.Loop);
             return server;

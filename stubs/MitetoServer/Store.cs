@@ -1,6 +1,7 @@
 // Stand-in for the Miteto/Galaxy cloud service's data: the accounts and organizations read from
-// the users file, sign-in tokens, and everything the clients push (projects with their fiber
-// groups, results and references, test setups, limits), kept in memory.
+// the users file (each organization starting with the standard limits of the limits file), sign-in
+// tokens, and everything the clients push (projects with their fiber groups, results and references,
+// test setups, limits), kept in memory.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -22,9 +23,10 @@ namespace MitetoServer
         /// <summary>E-mail addresses a password reset was requested for, in order.</summary>
         public List<string> ResetRequests { get; } = new List<string>();
 
-        public Store(string usersFile)
+        public Store(string usersFile, string limitsFile = null)
         {
             var root = JsonNode.Parse(File.ReadAllText(usersFile)).AsObject();
+            var standardLimits = limitsFile == null ? new JsonArray() : JsonNode.Parse(File.ReadAllText(limitsFile)).AsArray();
             foreach (var u in root["users"]?.AsArray() ?? new JsonArray())
             {
                 var user = new User { Email = (string)u["email"], Password = (string)u["password"] };
@@ -32,7 +34,11 @@ namespace MitetoServer
                 {
                     var id = (string)o["id"];
                     if (!_organizations.TryGetValue(id, out var org))
+                    {
                         _organizations[id] = org = new Organization { Id = id, Name = (string)o["name"] };
+                        foreach (var limit in standardLimits)
+                            Put(org, "limits", limit.DeepClone().AsObject());
+                    }
                     user.Organizations.Add(org);
                 }
                 _users[user.Email] = user;

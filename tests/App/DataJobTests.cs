@@ -36,13 +36,15 @@ namespace Gemini.Tests.App
             {
                 "click add_button", "?dialog_project_edit_name", "click OK", "?dialog_project_edit_name", "back",
                 "click editActionView", "?Edit Project", "text dialog_project_edit_name Campus East", "click OK", "?\"Campus East\"",
+                "click add_button", "?dialog_project_edit_name", "text dialog_project_edit_name Annex", "click OK", "?\"Annex\"",
                 "click deleteActionView", "?cancel_or_confirm_dialog_message \"Campus East\"", "click OK", "wait 1000",
             };
             Dictionary<string, string> run = Run("activity Gemini.Activities.ProjectListActivity", commands.ToArray());
 
             Assert.Contains("toast: Please enter a name.", run["output"]);
             Assert.Contains("toast: Project updated", run["output"]);
-            Assert.DoesNotContain("textView_projectName", run["screen"]);
+            Assert.DoesNotContain("\"Campus East\"", run["screen"]);
+            Assert.Single(System.Text.RegularExpressions.Regex.Matches(run["screen"], "textView_projectName"));
         }
 
         [Fact]
@@ -62,6 +64,22 @@ namespace Gemini.Tests.App
 
             Assert.Contains("textView_fiberGroupName \"Riser\"", run["screen"]);
             Assert.DoesNotContain("\"Backbone\"", run["screen"]);
+        }
+
+        [Fact]
+        public void TheMiddleGroupOfThreeShowsPreviousAndNextInTheChosenSort()
+        {
+            var commands = new List<string>(ToNewProject) { "click linearLayout_projectContainer", "?activity Gemini.Activities.FiberGroupListActivity" };
+            foreach (string name in new[] { "Alpha", "Bravo", "Charlie" })
+                commands.AddRange(new[] { "click add_button", "?fiber_name", "text fiber_name " + name, "item olts_setup 1", "click save_button", "?\"" + name + "\"" });
+            commands.AddRange(new[]
+            {
+                "menu SortMenu", "?Name, Z to A", "click Name, Z to A", "click button_save", "click button_oltsTest:1", "?fiber_group_text \"Bravo\"",
+                "?ImageButton previous_fiber_group_button\n", "?ImageButton next_fiber_group_button\n", "click next_fiber_group_button",
+            });
+            Dictionary<string, string> run = Run("fiber_group_text \"Alpha\"", commands.ToArray());
+
+            Assert.Contains("fiber_group_text \"Alpha\"", run["screen"]);
         }
 
         [Fact]

@@ -62,10 +62,11 @@ namespace Gemini.ViewModels
             // IsBusy stays true if the repository call throws, because there is no finally block
             // here.
             IsBusy = true;
-            Projects.Clear();
             // A null, empty or whitespace-only filter lists every project. The query runs off the
             // UI thread, while Clear and Add run on the calling context after the await.
-            foreach (Project p in await Task.Run(() => { return (String.IsNullOrWhiteSpace(filter)) ? _projectRepository.List() : _projectRepository.FilterByName(filter); }))
+            var projects = await Task.Run(() => { return (String.IsNullOrWhiteSpace(filter)) ? _projectRepository.List() : _projectRepository.FilterByName(filter); });
+            Projects.Clear();
+            foreach (Project p in projects)
             {
                 Projects.Add(new ProjectObservableObject(p));
             }

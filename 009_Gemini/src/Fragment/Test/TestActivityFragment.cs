@@ -58,9 +58,9 @@ namespace Gemini.Fragments.Test
 
 	    public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
 	    {
-	        // Inflation goes through Activity.BaseContext rather than the supplied inflater, and
+	        // Inflation goes through the activity rather than the supplied inflater, and
 	        // the view is not attached to the container because the fragment returns it.
-	        View view = LayoutInflater.From(Activity.BaseContext).Inflate(Resource.Layout.test_tab_layout, container, false);
+	        View view = LayoutInflater.From(Activity).Inflate(Resource.Layout.test_tab_layout, container, false);
             _pagerAdapter = new TestTypePagerAdapter(FragmentManager, Activity.BaseContext);
 
 			_fiberGroupView = view.FindViewById<FiberGroupView>(Resource.Id.fiber_group);
