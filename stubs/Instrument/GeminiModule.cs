@@ -2,9 +2,11 @@
 // OLS interfaces share them) with values computed from the simulated link in the settings. A unit measures
 // the launch power less the link's loss at each wavelength; a self-reference or a referencing step (a loss
 // measurement carrying no reference) is taken with the units' reference cords joined, so the link is not in its path.
-// The far unit is played too: the link comes up a moment after the units are set to test, and with an MPO switch
-// joined, the far unit's switch follows "channel:" messages (the link drops until the local switch is set again)
-// and a run announced with a project name tests the MPO link itself.
+// The far unit is played too: the link comes up a moment after the units are set to test, the app's shift to the
+// next fiber moves the cable (the link drops and comes up again), and with an MPO switch joined, the far unit's
+// switch follows "channel:" messages (the link drops until the local switch is set again) and a run announced with
+// a project name tests the MPO link itself. A single-sided ORL measurement sees what the ORL reference's steps put
+// on the port: the reference cord's end open, then terminated, then the link (see SingleSidedReturnLossDb).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -24,6 +26,12 @@ namespace Instrument
         public const int LINK_UP_DELAY_MS = 1000;
         /// <summary>How long the far unit takes to move its MPO switch after a "channel:" message.</summary>
         public const int FAR_SWITCH_DELAY_MS = 300;
+        /// <summary>Return loss of the reference cord's open end (a flat end's reflection, glass to air).</summary>
+        public const double OPEN_END_RETURN_LOSS_DB = 14.6;
+        /// <summary>Return loss of the module's own reflections, all it sees with the reference cord's end terminated.</summary>
+        public const double BACKGROUND_RETURN_LOSS_DB = 60.0;
+        /// <summary>A single-sided ORL measurement this soon after the last on its engine belongs to a running ORL test.</summary>
+        public const int ORL_TEST_GAP_MS = 500;
         public const int MAIN = 1;
         public const int REMOTE = 0;
 
@@ -38,7 +46,10 @@ namespace Instrument
         private FoundationPipe _linkPipe;
         private string _linkAddress;
         private readonly HashSet<int> _farSwitched = new HashSet<int>();
+        private readonly Dictionary<int, string> _farFibers = new Dictionary<int, string>();
         private bool _mpoTestRun;
+        private readonly Dictionary<int, int> _orlSteps = new Dictionary<int, int>();
+        private readonly Dictionary<int, DateTime> _orlTimes = new Dictionary<int, DateTime>();
 
         public GeminiModule(InstrumentSettings settings)
         {
@@ -72,7 +83,7 @@ namespace Instrument
                     lock (_lock) { _linkPipe = pipe; _linkAddress = address; _mpoTestRun = false; }
                     Later(LINK_UP_DELAY_MS, () => SendLinkStatus(pipe, address, request.set_modes.engine_ids, LinkStatus.Linked));
                 }
-                if (request.type == MessageTypes.SendMessageToRemote && response.error_code == 0 && _settings.MpoSwitchChannels > 0)
+                if (request.type == MessageTypes.SendMessageToRemote && response.error_code == 0)
                     FarUnitReceived(pipe, address, request.engine_id, request.send_request?.message_to_send ?? "");
                 // A power meter started at a wavelength sends its readings as events until a start at -1 stops it.
                 if (request.type == MessageTypes.PerformOpmTest && response.error_code == 0)
@@ -135,7 +146,7 @@ namespace Instrument
                         break;
                     case MessageTypes.PerformSingleSidedOrl:
                         Engine(request.engine_id);
-                        response.olts_response = PerformSingleSidedOrl(request.olts_request);
+                        response.olts_response = PerformSingleSidedOrl(request.engine_id, request.olts_request);
                         break;
                     case MessageTypes.GetVFLState:
                         response.vfl_state = _vflState;
@@ -286,7 +297,7 @@ namespace Instrument
                 }
                 if ((testTypes & TestTypes.Orl) != 0)
                 {
-                    int reflected = Hundredths(_settings.SourcePowerDbm - _settings.Link.OrlDb);
+                    int reflected = Hundredths(ReflectedDbm(_settings.Link.OrlDb));
                     if (m2r) response.orl_results_m_to_r.Add(reflected);
                     if (r2m) response.orl_results_r_to_m.Add(reflected);
                 }
@@ -297,18 +308,46 @@ namespace Instrument
             return response;
         }
 
-        private GeminiOltsTestResponse PerformSingleSidedOrl(GeminiPerformOltsRequest request)
+        private GeminiOltsTestResponse PerformSingleSidedOrl(int engineId, GeminiPerformOltsRequest request)
         {
             if (request == null)
                 throw new ModuleException(GeminiErrorCodes.NotImplemented);
             var response = new GeminiOltsTestResponse();
+            double returnLoss = SingleSidedReturnLossDb(engineId);
             foreach (int wavelength in request.wavelengths)
             {
                 _settings.LinkLossDb(wavelength);
                 response.wavelengths.Add(wavelength);
-                response.orl_results_m_to_r.Add(Hundredths(_settings.SourcePowerDbm - _settings.Link.OrlDb));
+                response.orl_results_m_to_r.Add(Hundredths(ReflectedDbm(returnLoss)));
             }
             return response;
+        }
+
+        /// <summary>
+        /// What is on the engine's port: measurements taken one at a time follow the ORL reference's steps (the cord's
+        /// end open, then terminated, then joined to the link, and round again); one within ORL_TEST_GAP_MS of the last
+        /// belongs to a running ORL test, on the link.
+        /// </summary>
+        private double SingleSidedReturnLossDb(int engineId)
+        {
+            lock (_lock)
+            {
+                DateTime now = DateTime.UtcNow, last;
+                int step;
+                _orlSteps.TryGetValue(engineId, out step);
+                if (_orlTimes.TryGetValue(engineId, out last) && (now - last).TotalMilliseconds < ORL_TEST_GAP_MS)
+                    step = 2;
+                _orlTimes[engineId] = now;
+                _orlSteps[engineId] = (step + 1) % 3;
+                return step == 0 ? OPEN_END_RETURN_LOSS_DB : step == 1 ? double.PositiveInfinity : _settings.Link.OrlDb;
+            }
+        }
+
+        /// <summary>The power reflected back into the port: the module's own reflections and a return loss's share of the source.</summary>
+        private double ReflectedDbm(double returnLossDb)
+        {
+            double sourceMw = Math.Pow(10, _settings.SourcePowerDbm / 10);
+            return 10 * Math.Log10(sourceMw * (Math.Pow(10, -returnLossDb / 10) + Math.Pow(10, -BACKGROUND_RETURN_LOSS_DB / 10)));
         }
 
         private void SetLiveData(FoundationPipe pipe, string address, GeminiPerformOpmTestRequest request)
@@ -329,12 +368,30 @@ namespace Instrument
         }
 
         /// <summary>
-        /// The far unit's side of an MPO run: "channel:" moves its switch, so the link drops until the local switch is
-        /// set again; a run that names its project ("project:") measures the link, one that names none (a reference)
-        /// the cords; "test complete:" ends the run.
+        /// The far unit's side of a run: the fiber the main unit is on (the JSON of a fiber group and fiber, sent at
+        /// each link-up and to shift to the next fiber) has its user move the cable when it names another fiber than
+        /// the last, so the link drops and comes up again. In an MPO run, "channel:" moves its switch, so the link drops
+        /// until the local switch is set again; a run that names its project ("project:") measures the link, one that
+        /// names none (a reference) the cords; "test complete:" ends the run.
         /// </summary>
         private void FarUnitReceived(FoundationPipe pipe, string address, int engineId, string message)
         {
+            if (message.Contains("\"FiberGroup\":"))
+            {
+                string last;
+                bool moved;
+                lock (_lock)
+                {
+                    moved = _farFibers.TryGetValue(engineId, out last) && last != message;
+                    _farFibers[engineId] = message;
+                }
+                if (moved)
+                {
+                    Later(FAR_SWITCH_DELAY_MS, () => SendLinkStatus(pipe, address, new[] { engineId }, LinkStatus.NotLinked));
+                    Later(FAR_SWITCH_DELAY_MS + LINK_UP_DELAY_MS, () => SendLinkStatus(pipe, address, new[] { engineId }, LinkStatus.Linked));
+                }
+                return;
+            }
             bool channel = message.StartsWith("channel:", StringComparison.OrdinalIgnoreCase);
             lock (_lock)
             {

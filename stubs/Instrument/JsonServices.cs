@@ -1,5 +1,6 @@
 // The instrument stand-in's JSON interfaces (flat string maps over a pipe, as 005's JSONProtocol sends
-// them): IModule (manifest files and licence), IInstaller (versions, package transfer, install) and IMPOSwitch (channel).
+// them): IModule (manifest files and licence), IInstaller (versions, package transfer, install), IMPOSwitch (channel)
+// and IRogueDeviceLogFetchService (the instrument's log).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -19,12 +20,12 @@ namespace Instrument
         public const int UNKNOWN_COMMAND = 3;
 
         /// <summary>Answers every JSON request on the pipe with the handler's reply, sent back to the requester.</summary>
-        public static void Serve(FoundationPipe pipe, Func<Dictionary<string, string>, Dictionary<string, string>> handler)
+        public static void Serve(FoundationPipe pipe, Func<Dictionary<string, string>, Dictionary<string, string>> handler, string commandField = "command")
         {
             pipe.SetOnDataReceived((address, port, data) =>
             {
                 Dictionary<string, string> request = JSONFormatter.FromBytes(data);
-                Dictionary<string, string> reply = request.ContainsKey("command") ? handler(request) : Fail(MISSING_COMMAND);
+                Dictionary<string, string> reply = request.ContainsKey(commandField) ? handler(request) : Fail(MISSING_COMMAND);
                 byte[] bytes = JSONFormatter.ToBytes(reply);
                 pipe.WriteData(bytes, 0, bytes.Length, address, port);
             });
@@ -82,7 +83,8 @@ namespace Instrument
             {
                 { "SerialNumber", _settings.SerialNumber },
                 { "Model", _settings.Model },
-                { "HardwareVersion", _settings.HardwareVersion },
+                // The module's system and optical boards, as the app splits them ("SYS: x|ML: y").
+                { "HardwareVersion", string.Format("SYS: {0}|ML: {0}", _settings.HardwareVersion) },
                 { "Version", _settings.FirmwareVersion },
                 { "CalibrationDate", string.Format(CultureInfo.InvariantCulture, "{0}/{1}/{2}", calibrated.Year, calibrated.Month, calibrated.Day) }
             };
@@ -200,6 +202,26 @@ namespace Instrument
                     return new Dictionary<string, string> { { "result", "fail" }, { "reason", "no such command or channel" } };
                 return new Dictionary<string, string> { { "result", "success" }, { "value", _channel.ToString(CultureInfo.InvariantCulture) } };
             }
+        }
+    }
+
+    /// <summary>IRogueDeviceLogFetchService: GET answers the instrument's log in one piece.</summary>
+    public class LogFetchService
+    {
+        public const string COMMAND_FIELD = "COMMAND_FIELD";
+
+        private readonly Func<string> _log;
+
+        public LogFetchService(Func<string> log)
+        {
+            _log = log;
+        }
+
+        public Dictionary<string, string> Handle(Dictionary<string, string> request)
+        {
+            if (request[COMMAND_FIELD] != "GET")
+                return new Dictionary<string, string> { { "RESULT_FIELD", "FAIL" }, { "ERROR_CODE_FIELD", "UNKNOWN_COMMAND" } };
+            return new Dictionary<string, string> { { "RESULT_FIELD", "SUCCESS" }, { "CHUNKS", _log() } };
         }
     }
 }

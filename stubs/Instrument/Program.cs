@@ -1,6 +1,7 @@
 // The instrument stand-in: the Rogue carrier with its Gemini optical module. It runs a Foundation node,
 // takes phone links on 127.0.0.1 (each connection one data link, framed as 004's data links are), and
-// serves IOLTS, IOPM, IOLS, IModule, IInstaller and IBulkFileStorage, and IMPOSwitch when its settings join an MPO switch.
+// serves IOLTS, IOPM, IOLS, IModule, IInstaller, IBulkFileStorage and IRogueDeviceLogFetchService (its own log: the
+// line it prints and its Foundation node's), and IMPOSwitch when its settings join an MPO switch.
 //   dotnet run --project stubs/Instrument [-- <settings.json>]      (default: instrument.json beside the program)
 using System;
 using System.IO;
@@ -23,11 +24,16 @@ namespace Instrument
         public const int IINSTALLER_PORT = 31;
         public const int IBULKFILESTORAGE_PORT = 40;
         public const int IMPOSWITCH_PORT = 23;
+        public const int ILOGFETCH_PORT = 32;
 
         public static int Main(string[] args)
         {
             string settingsPath = args.Length > 0 ? args[0] : Path.Combine(AppContext.BaseDirectory, "instrument.json");
             InstrumentSettings settings = InstrumentSettings.Load(settingsPath);
+            // The instrument's own log: its Foundation node's lines and the line it prints.
+            var log = new StringWriter();
+            TextWriter logWriter = TextWriter.Synchronized(log);
+            Logger.GetLogger().SetOutput(logWriter);
 
             var ready = new ManualResetEventSlim();
             var manager = FoundationManager.GetManager();
@@ -53,10 +59,15 @@ namespace Instrument
             bulkConverter.RegisterType(new BulkPacketForms());
             new FileStorageService(settings.StorageFolder, bulkConverter)
                 .Serve(manager.CreateServicePipe("IBulkFileStorage", IBULKFILESTORAGE_PORT, settings.CarrierSerialNumber));
+            // The synchronized writer locks itself while it writes.
+            JsonService.Serve(manager.CreateServicePipe("IRogueDeviceLogFetchService", ILOGFETCH_PORT, settings.CarrierSerialNumber),
+                new LogFetchService(() => { lock (logWriter) return log.ToString(); }).Handle, LogFetchService.COMMAND_FIELD);
 
             int port = creator.Listen(settings.Port);
             // The first line tells whoever started the stand-in where it listens.
-            Console.WriteLine("Instrument {0} listening on 127.0.0.1:{1} (node {2})", settings.SerialNumber, port, FoundationManager.GetRouter().GetAddress());
+            string listening = string.Format("Instrument {0} listening on 127.0.0.1:{1} (node {2})", settings.SerialNumber, port, FoundationManager.GetRouter().GetAddress());
+            Console.WriteLine(listening);
+            logWriter.WriteLine(listening);
             Console.Out.Flush();
 
             // Runs until stopped (Ctrl-C or a termination signal).

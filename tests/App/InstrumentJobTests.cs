@@ -17,11 +17,13 @@ namespace Gemini.Tests.App
     {
         private readonly string _data = Directory.CreateTempSubdirectory("gemini-instrument").FullName;
         private readonly string _carrier;
+        private readonly string _serial;
         private readonly Newtonsoft.Json.Linq.JObject _link;
 
         public InstrumentJobTests(InstrumentProcess instrument)
         {
             _carrier = (string)instrument.Settings["carrierSerialNumber"];
+            _serial = (string)instrument.Settings["serialNumber"];
             _link = (Newtonsoft.Json.Linq.JObject)instrument.Settings["link"];
             Environment.SetEnvironmentVariable(BluetoothAdapter.DevicesSetting, _carrier + "=" + instrument.Port);
         }
@@ -68,7 +70,7 @@ namespace Gemini.Tests.App
             "?referencingdonebtn", "click Done", "?referenceCompleteBtn", "click referenceCompleteBtn"
         };
 
-        /// <summary>From the fiber group's Loss button, fiber 1 tested (the reference asked first when the unit has none), then the group's results.</summary>
+        /// <summary>From the fiber group's Loss button, fiber 1 tested and then fiber 2, which the far unit moves to (the reference asked first when the unit has none), then the group's results.</summary>
         private static string[] Test(bool referenceFirst)
         {
             var commands = new List<string> { "?button_oltsTest", "click Loss", "?engine_1_port_number \"Fiber 1\"", "wait 3000", "click testBtn" };
@@ -96,9 +98,9 @@ namespace Gemini.Tests.App
             return ((double)_link["lossDb"][wavelength.ToString()]).ToString("0.00");
         }
 
-        private void AssertTheLinksLossIn(string screen)
+        private void AssertTheLinksLossIn(string screen, string fiberRow)
         {
-            string row = screen.Split('\n').Single(l => l.Contains("[0] 1 |"));
+            string row = screen.Split('\n').Single(l => l.Contains(fiberRow));
             Assert.Contains("| 1310 | " + ((double)_link["lossDb"]["1310"]).ToString("0.00") + " |", row);
             Assert.Contains("| 1550 | " + ((double)_link["lossDb"]["1550"]).ToString("0.00") + " |", row);
         }
@@ -108,7 +110,9 @@ namespace Gemini.Tests.App
         {
             var commands = new List<string>(ScanAndPair(FiberGroup("1", 1)));
             commands.AddRange(Test(true));
-            AssertTheLinksLossIn(Run("list_results", commands.ToArray())["screen"]);
+            string screen = Run("[1] 2 |", commands.ToArray())["screen"];
+            AssertTheLinksLossIn(screen, "[0] 1 |");
+            AssertTheLinksLossIn(screen, "[1] 2 |");
         }
 
         [Fact]
@@ -129,7 +133,7 @@ namespace Gemini.Tests.App
         [Fact]
         public void ACertificationTestSetupIsRefusedAtTheBasicLicence()
         {
-            var commands = new List<string>(ScanAndPair("click About", "?preferences_license \"Basic\"", "home"));
+            var commands = new List<string>(ScanAndPair("click About", "?preferences_license \"Basic\"", "?SerialNumber=" + _serial + ",", "home"));
             commands.AddRange(FiberGroup("3", 2));
             Assert.Contains("Your license does not allow certification test setups.", Run("Restricted", commands.ToArray())["screen"]);
         }

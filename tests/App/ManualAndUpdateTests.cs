@@ -58,6 +58,19 @@ namespace Gemini.Tests.App
         }
 
         [Fact]
+        public void TheOrlReadsTheLinksReturnLossAfterTheOrlReference()
+        {
+            var screen = Run(" dB\n", true, "wait 2000", "click Manual Test", "?manual_mode_orl_button \"ORL\"\n", "click ORL", "?btn_start_stop", "click btn_start_stop",
+                "?Reference the unit", "click Button1", "?engine_reference_button", "wait 500", "click engine_reference_button:1", "?referencingTestMethod", "item referencingTestMethod 6",
+                "click Continue", "?referencingStepNext", "click Next", "wait 3000", "click Next", "wait 3000", "click Next", "?referencingdonebtn",
+                "click Done", "?referenceCompleteBtn", "click referenceCompleteBtn", "?btn_start_stop \"Start\"", "click btn_start_stop")["screen"];
+
+            // The ORL computed from the reference's open and terminated cord and the link's reflection is the link's.
+            Match reading = Regex.Match(screen, @"(\d+) nm \| ([\d.]+) dB");
+            Assert.Equal(((double)_instrument.Settings["link"]["orlDb"]).ToString("0.0", CultureInfo.InvariantCulture), reading.Groups[2].Value);
+        }
+
+        [Fact]
         public void APackageFromTheCloudIsInstalledOnTheInstrument()
         {
             string software = Directory.CreateTempSubdirectory("gemini-software").FullName;

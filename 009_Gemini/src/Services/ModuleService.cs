@@ -12,8 +12,8 @@ namespace Gemini.Services
 {
     /// <summary>
     /// The module's licence level and manifests, read from the instrument's IModule service each
-    /// time it appears, and the carrier's information. Every new value is announced on the
-    /// messenger; until the module answers, the licence is the basic level.
+    /// time it appears or the instrument connects, and the carrier's information. Every new value
+    /// is announced on the messenger; until the module answers, the licence is the basic level.
     /// </summary>
     public class ModuleService : IModuleService
     {
@@ -37,6 +37,9 @@ namespace Gemini.Services
 
             // Called at once for a module that is already known, and again whenever one appears.
             GeminiHardwareFactory.GetFactory().AddOnInterfaceNotificationListener(GeminiDevices.IModule, OnModuleNotification);
+            // A discovery's later interfaces are not announced once an IOLTS listener throws (the reconnect's
+            // Start of its started task), so the module is read again once the instrument is connected.
+            _messenger.Register<OLTSDeviceConnectionChangedMessage>(this, message => OnModuleNotification(GeminiDevices.IModule, null, 0, message.Connected));
         }
 
         private void OnModuleNotification(string id, string address, int port, bool created)
@@ -53,6 +56,10 @@ namespace Gemini.Services
             }, OnException, 0, GeminiEnvironment.EmulationMode);
         }
 
+        /// <summary>
+        /// The module's JSON protocol takes one request at a time, so the manifests are asked for once
+        /// the licence has come.
+        /// </summary>
         private void ReadModule(IModule module)
         {
             module.GetLicenseLevel((licenseLevel, exception) =>
@@ -65,18 +72,18 @@ namespace Gemini.Services
 
                 LicenseLevel = _licenseUtility.Parse(licenseLevel);
                 _messenger.Send(new LicenseInformationChangedMessage(LicenseLevel));
-            });
 
-            module.GetManifestFiles((manifests, exception) =>
-            {
-                if (exception != null)
+                module.GetManifestFiles((manifests, manifestException) =>
                 {
-                    OnException(exception);
-                    return;
-                }
+                    if (manifestException != null)
+                    {
+                        OnException(manifestException);
+                        return;
+                    }
 
-                Manifests = manifests;
-                _messenger.Send(new ManfiestInformationChanged(manifests));
+                    Manifests = manifests;
+                    _messenger.Send(new ManfiestInformationChanged(manifests));
+                });
             });
         }
 
