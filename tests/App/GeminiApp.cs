@@ -40,10 +40,18 @@ namespace Gemini.Tests.App
             }
         }
 
+        /// <summary>
+        /// The carrier that appears at pairing starts the app's reconnect to it (RogueDeviceSupportService.TryReconnect),
+        /// which ends within its 15 s wait and then announces the connection again, putting the screens open then back
+        /// to their start; a session waits it out before it goes on.
+        /// </summary>
+        public const string ReconnectEnds = "wait 16000";
+
         /// <summary>Device select opens at the start; the carrier's name scanned pairs it, and device select closes; then the commands.</summary>
         public static string[] ScanAndPair(string carrier, params string[] then)
         {
-            var commands = new List<string> { "?activity Gemini.Activities.RogueSelectActivity", "click Scan to Connect", "scan " + carrier, "?activity Gemini.Activities.LoginActivity", "home" };
+            var commands = new List<string> { "?activity Gemini.Activities.RogueSelectActivity", "click Scan to Connect", "scan " + carrier, "?activity Gemini.Activities.LoginActivity",
+                ReconnectEnds, "home" };
             commands.AddRange(then);
             return commands.ToArray();
         }

@@ -39,7 +39,7 @@ namespace Gemini.Tests.App
         {
             var commands = new List<string>();
             if (pair)
-                commands.AddRange(new[] { "?activity Gemini.Activities.RogueSelectActivity", "click Scan to Connect", "scan " + _carrier, "wait 3000" });
+                commands.AddRange(new[] { "?activity Gemini.Activities.RogueSelectActivity", "click Scan to Connect", "scan " + _carrier, GeminiApp.ReconnectEnds });
             commands.AddRange(new[] { "home", "?connected_status_device \"" + _carrier + "\"" });
             commands.AddRange(then);
             return IsolatedScenario.Run(typeof(GeminiApp), nameof(GeminiApp.Session), _data, commands.ToArray(), waitFor);
