@@ -16,7 +16,8 @@ namespace Gemini.Tests.App
         /// Starts Gemini on the data folder and runs the commands: "?text" waits for the text on the screen and fails
         /// when it does not come, "home" goes back to the home screen (past the screens opened over it, such as device
         /// select and sign-in at the start), any other line is a host command. Returns the screen ("screen") and what
-        /// the host printed ("output") once the screen shows waitFor.
+        /// the host printed ("output") once the screen shows waitFor; "+command|text" runs the command again, a few seconds
+        /// apart, until the screen shows the text (a tap that the screen does not take yet).
         /// </summary>
         public static Dictionary<string, string> Session(string data, string[] commands, string waitFor)
         {
@@ -30,6 +31,8 @@ namespace Gemini.Tests.App
                         throw new System.Exception("The screen did not show " + command.Substring(1) + ":\n" + host.Screen() + "\n" + output);
                     else if (command.StartsWith("?"))
                         continue;
+                    else if (command.StartsWith("+"))
+                        Until(host, command.Substring(1).Split('|'), output);
                     else if (command == "home")
                         ToHome(host);
                     else
@@ -62,6 +65,17 @@ namespace Gemini.Tests.App
             string folder = Path.Combine(data, "shared_prefs");
             Directory.CreateDirectory(folder);
             File.WriteAllText(Path.Combine(folder, "gemini_preferences.json"), "{\"mitetoUrl\":\"" + url + "\"}");
+        }
+
+        private static void Until(Host host, string[] commandAndText, StringWriter output)
+        {
+            for (int i = 0; i < 5; i++)
+            {
+                host.Execute(commandAndText[0]);
+                if (host.WaitFor(commandAndText[1], 3000))
+                    return;
+            }
+            throw new System.Exception("The screen did not show " + commandAndText[1] + ":\n" + host.Screen() + "\n" + output);
         }
 
         private static void ToHome(Host host)

@@ -73,15 +73,15 @@ namespace Gemini.Tests.App
         /// <summary>From the fiber group's Loss button, fiber 1 tested and then fiber 2, which the far unit moves to (the reference asked first when the unit has none), then the group's results.</summary>
         private static string[] Test(bool referenceFirst)
         {
-            var commands = new List<string> { "?button_oltsTest", "click Loss", "?engine_1_port_number \"Fiber 1\"", "wait 3000", "click testBtn" };
+            var commands = new List<string> { "?button_oltsTest", "click Loss", "?engine_1_port_number \"Fiber 1\"", "wait 3000" };
             if (referenceFirst)
             {
-                commands.AddRange(new[] { "?No reference", "click OK" });
+                commands.AddRange(new[] { "+click testBtn|No reference", "click OK" });
                 commands.AddRange(ReferenceSteps);
-                commands.AddRange(new[] { "?engine_1_port_number \"Fiber 1\"", "click testBtn" });
+                commands.Add("?engine_1_port_number \"Fiber 1\"");
             }
             // A tap before the engines are set is not taken; the test runs once the button turns to Cancel.
-            commands.AddRange(new[] { "wait 2000", "click testBtn", "wait 2000", "click testBtn", "?cancelBtn", "wait 12000" });
+            commands.AddRange(new[] { "+click testBtn|cancelBtn", "wait 12000" });
             commands.AddRange(Results);
             commands.Add("?list_results");
             return commands.ToArray();
@@ -121,7 +121,7 @@ namespace Gemini.Tests.App
             var commands = new List<string>(ScanAndPair("click Reference", "?engine_number \"Engine 2\"", "wait 500", "click engine_reference_button:1"));
             commands.AddRange(ReferenceSteps);
             commands.AddRange(FiberGroup("1", 1).Prepend("?" + GeminiApp.Home));
-            commands.AddRange(new[] { "?button_oltsTest", "click Loss", "?engine_1_port_number \"Fiber 1\"", "wait 3000", "click testBtn", "wait 2000", "click testBtn", "?cancelBtn",
+            commands.AddRange(new[] { "?button_oltsTest", "click Loss", "?engine_1_port_number \"Fiber 1\"", "wait 3000", "+click testBtn|cancelBtn",
                 "?TextView \"" + Loss(1310) + "\"", "click card_result_inner:1" });
 
             string screen = Run("\ndialog", commands.ToArray())["screen"];
