@@ -140,17 +140,14 @@ namespace LANLADOR.Foundation.Common
 				}
 			}
 
-			// call it for every client that has already registered
-        	foreach (IList<InterfaceItem> items in _interfaces.Values)
-			{
-                foreach (InterfaceItem item in items)
+			// call it for every client that has already registered (a copy, as a discovery response may change them meanwhile)
+                foreach (InterfaceItem item in CopyOfInterfaces())
 				{
 					if (interfaceId.Equals (item.InterfaceId)) 
 					{
 						callback (item.InterfaceId, item.Address, item.Port, true);
 					}
 				}
-			}
         }
 
         /// <summary>
