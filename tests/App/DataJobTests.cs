@@ -91,7 +91,7 @@ namespace Gemini.Tests.App
                 "?activity Gemini.Fragments.DialogFragments.CreateLimitDialogFragment", "text limit_properties_name Lab limit",
                 "text limit_properties_max_length 500", "text limit_properties_lossbudget_o2wavelength 2.5", "click button_save",
                 "?textView_LimitItem \"Lab limit\"", "click linearLayout_LimitContainer:5", "?Total loss: 1310 | 2.5", "back",
-                "?activity Gemini.Activities.LimitListActivity", "click deleteActionView:5", "?cancel_or_confirm_dialog_confirm_button",
+                "?activity Gemini.Activities.LimitListActivity", "+click deleteActionView:5|cancel_or_confirm_dialog_confirm_button",
                 "click OK", "wait 1000",
             };
             Dictionary<string, string> run = Run("textView_LimitItem", commands);

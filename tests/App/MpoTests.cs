@@ -75,8 +75,8 @@ namespace Gemini.Tests.App
         {
             string[] commands = GeminiApp.ScanAndPair(_carrier, new[] { "click Reference", "?engine_number \"Engine 1\"", "wait 500", "click engine_reference_button:0" }
                 .Concat(MpoReference).Concat(new[] { "home", "click Debug MPO", "?debug_mpo_start_stop_button", "text debug_mpo_loop_count 1", "click debug_mpo_start_stop_button",
-                "wait 20000", "?Trying to set remote channel to 1",
-                // A second run of five loops, stopped while it tests.
+                "wait 20000", "?Trying to set remote channel to 1", "wait 3000",
+                // A second run of five loops, once the first has ended (it waits for the unlink, then a second), stopped while it tests.
                 "text debug_mpo_loop_count 5", "click debug_mpo_start_stop_button", "wait 5000", "click debug_mpo_start_stop_button" }).ToArray());
             string screen = IsolatedScenario.Run(typeof(GeminiApp), nameof(GeminiApp.Session), _data, commands, "Operation was cancelled")["screen"];
 
