@@ -68,6 +68,8 @@ namespace Gemini
 
         public void OnActivityResumed(Android.App.Activity activity)
         {
+            // The AppShell's toast service (a sync failure, for one) shows its toasts over the activity in front.
+            (ServiceLocator.Current.GetInstance<LANLADOR.AppShell.Services.Interfaces.IToastNotificationService>() as LANLADOR.AppShell.Services.Android.ToastNotificationService)?.Init(activity);
             // Only a resume after a UiHidden trim re-registers, so the first resume after launch
             // leaves registration alone.
             if (wasInBackground) {
