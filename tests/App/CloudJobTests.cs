@@ -91,7 +91,7 @@ namespace Gemini.Tests.App
 
             var commands = new List<string>(SignIn(MitetoFixture.Password))
             {
-                "?North Networks", "item spOrganizations 1", "click Organization_Select_Button", "?Signed in", "wait 1500", "click Share Results",
+                "?North Networks", "item spOrganizations 1", "click Organization_Select_Button", "?Signed in", "click Projects", "?Results Trunk", "home", "click Share Results",
                 "?Results Trunk", "click share_results_share_button", "?Instructions", "click OK", "wait 3000"
             };
             string output = Run("ShareResultsActivity", commands.ToArray())["output"];

@@ -96,7 +96,7 @@ namespace Gemini.Tests.AppShell
         [Fact]
         public void CancelOnAProjectDeleteKeepsItAndYesRemovesIt()
         {
-            var deleted = Run("#ListView [0 rows]", "click Projects", "?ProjectListPage", "menu 1", "?ProjectCreateEditPage", "text Entry Alpha", "click Save", "?\"Alpha\"",
+            var deleted = Run("#ListView [0 rows]", "click Projects", "?ProjectListPage", "menu 1", "?ProjectCreateEditPage", "text Entry Alpha", "click Save", "?#labelName \"Alpha\"",
                 "menu 0/Delete", "?Cancel", "click Cancel", "wait 1000", "dump", "menu 0/Delete", "?Yes", "click Yes");
             Assert.Contains("Label #labelName \"Alpha\"", deleted["output"]);
             Assert.Contains("#ListView [0 rows]", deleted["screen"]);
