@@ -86,7 +86,7 @@ namespace Gemini.Tests.AppShell
         public void TheLogLevelChosenInSettingsIsKept()
         {
             string[] logging = { "click Settings", "?SettingsPage2", "menu 0", "menu 0", "menu 0", "menu 0", "menu 0", "click Logging", "?LevelPicker" };
-            Assert.Contains("#LevelPicker \"Info\"", Run("#LevelPicker", logging)["screen"]);
+            Assert.Contains("#LevelPicker \"Info\"", Run("#LevelPicker \"Info\"", logging)["screen"]);
 
             Assert.Contains("LoggingSettingsPage", Run("#LevelPicker \"Warning\"", logging.Append("item LevelPicker 3").ToArray())["screen"]);
 
