@@ -141,7 +141,7 @@ namespace LANLADOR.Foundation.Common
 			}
 
 			// call it for every client that has already registered (a copy, as a discovery response may change them meanwhile)
-                foreach (InterfaceItem item in CopyOfInterfaces())
+				foreach (InterfaceItem item in CopyOfInterfaces())
 				{
 					if (interfaceId.Equals (item.InterfaceId)) 
 					{
