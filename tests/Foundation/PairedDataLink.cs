@@ -4,7 +4,8 @@ using LANLADOR.Foundation.Common;
 namespace Gemini.Tests.Foundation
 {
     /// <summary>
-    /// Two in-process data link ends: what one end writes, the other receives on the thread pool, each packet on its own.
+    /// Two in-process data link ends: what one end writes, the other receives on the thread pool, in the order written,
+    /// as a socket's reader thread hands them on.
     /// </summary>
     public class PairedDataLink : FoundationDataLink
     {
@@ -12,6 +13,7 @@ namespace Gemini.Tests.Foundation
         private OnDataLinkClosedListener _closed;
         private PairedDataLink _other;
         private System.Collections.Generic.List<byte[]> _pending = new System.Collections.Generic.List<byte[]>();
+        private Task _delivered = Task.CompletedTask;
 
         public static (PairedDataLink, PairedDataLink) Create()
         {
@@ -34,7 +36,7 @@ namespace Gemini.Tests.Foundation
             {
                 if (other._pending != null) { other._pending.Add(copy); return; }
             }
-            Task.Run(() => other._received(copy));
+            lock (this) _delivered = _delivered.ContinueWith(t => other._received(copy), TaskScheduler.Default);
         }
 
         public override void Start()

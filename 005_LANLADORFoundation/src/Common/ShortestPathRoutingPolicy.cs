@@ -217,9 +217,16 @@ namespace LANLADOR.Foundation.Common
 			}
 		}
 
+		/// <summary>
+		/// Taken under the policy's lock: a link message clears its node before adding its paths
+		/// back, and a list read in between would leave that node out.
+		/// </summary>
 		public IList<string> ListOfAddresses()
 		{
-			return _topology.GetCopyOfAddressList();
+			lock (_lockObject)
+			{
+				return _topology.GetCopyOfAddressList();
+			}
 		}
 
 		/// <summary>
@@ -290,6 +297,14 @@ namespace LANLADOR.Foundation.Common
 
 			int count = Int32.Parse(message["count"]);
 			string nodeAddress = message["node"];
+
+			// This router's own links follow its direct table as links come and go. Its own link
+			// message is written on the thread pool and may arrive after a newer link was added,
+			// and clearing its node then would drop that link.
+			if (nodeAddress == _address)
+			{
+				return null;
+			}
 
 			// The easiest way here is first to clear all paths in the adjacency lists, then navigate the
 			// linkages sent down by the data link message. 
