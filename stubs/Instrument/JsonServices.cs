@@ -205,10 +205,12 @@ namespace Instrument
         }
     }
 
-    /// <summary>IRogueDeviceLogFetchService: GET answers the instrument's log in one piece.</summary>
+    /// <summary>IRogueDeviceLogFetchService: GET answers the latest part of the instrument's log that fits one packet.</summary>
     public class LogFetchService
     {
         public const string COMMAND_FIELD = "COMMAND_FIELD";
+        // The phone's data link drops packets over 10,000 bytes; the routing header comes on top of the message.
+        public const int MAX_MESSAGE_SIZE = 9000;
 
         private readonly Func<string> _log;
 
@@ -221,7 +223,11 @@ namespace Instrument
         {
             if (request[COMMAND_FIELD] != "GET")
                 return new Dictionary<string, string> { { "RESULT_FIELD", "FAIL" }, { "ERROR_CODE_FIELD", "UNKNOWN_COMMAND" } };
-            return new Dictionary<string, string> { { "RESULT_FIELD", "SUCCESS" }, { "CHUNKS", _log() } };
+            var reply = new Dictionary<string, string> { { "RESULT_FIELD", "SUCCESS" }, { "CHUNKS", _log() } };
+            // Each pass drops from the log's start at least as many characters as the message has bytes over.
+            for (int over; (over = JSONFormatter.ToBytes(reply).Length - MAX_MESSAGE_SIZE) > 0;)
+                reply["CHUNKS"] = reply["CHUNKS"].Substring(Math.Min(over, reply["CHUNKS"].Length));
+            return reply;
         }
     }
 }

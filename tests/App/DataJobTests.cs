@@ -74,7 +74,8 @@ namespace Gemini.Tests.App
                 commands.AddRange(new[] { "click add_button", "?fiber_name", "text fiber_name " + name, "item olts_setup 1", "click save_button", "?\"" + name + "\"" });
             commands.AddRange(new[]
             {
-                "menu SortMenu", "?Name, Z to A", "click Name, Z to A", "click button_save", "click button_oltsTest:1", "?fiber_group_text \"Bravo\"",
+                "menu SortMenu", "?Name, Z to A", "click Name, Z to A", "click button_save", "wait 1000", "click button_oltsTest:0",
+                "?fiber_group_text \"Charlie\"", "?ImageButton next_fiber_group_button\n", "click next_fiber_group_button", "?fiber_group_text \"Bravo\"",
                 "?ImageButton previous_fiber_group_button\n", "?ImageButton next_fiber_group_button\n", "click next_fiber_group_button",
             });
             Dictionary<string, string> run = Run("fiber_group_text \"Alpha\"", commands.ToArray());

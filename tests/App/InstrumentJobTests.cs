@@ -133,7 +133,9 @@ namespace Gemini.Tests.App
         [Fact]
         public void ACertificationTestSetupIsRefusedAtTheBasicLicence()
         {
-            var commands = new List<string>(ScanAndPair("click About", "?preferences_license \"Basic\"", "?SerialNumber=" + _serial + ",", "home"));
+            // Fetch log shows the instrument's own log (its Foundation node's lines), however long the class's sessions made it.
+            var commands = new List<string>(ScanAndPair("click About", "?preferences_license \"Basic\"", "?SerialNumber=" + _serial + ",",
+                "click preferences_fetch_log_button", "?[FND] ", "home"));
             commands.AddRange(FiberGroup("3", 2));
             Assert.Contains("Your license does not allow certification test setups.", Run("Restricted", commands.ToArray())["screen"]);
         }

@@ -85,8 +85,10 @@ namespace Gemini.Tests.App
                 string started = "carrier 1.1 | Done |";
                 Assert.Contains(started, Run(started, true, toUpdates.Concat(new[] { "?carrier 1.1 | Waiting to download", "click update_button" }).ToArray())["screen"]);
 
-                // The instrument now reports the version it was sent, so the next start finds nothing newer.
-                Assert.Contains("No updates available.", Run("No updates available.", false, toUpdates)["screen"]);
+                // The instrument now reports the version it was sent, so the next start finds nothing newer, and nothing is pending.
+                string none = Run("No updates available.", false, toUpdates)["screen"];
+                Assert.Contains("No updates available.", none);
+                Assert.DoesNotContain("Waiting to download", none);
             }
             File.Delete(software + ".json");
             Directory.Delete(software, true);

@@ -91,6 +91,11 @@ namespace Gemini.Activities
         void OnSoftwareRequiresUpdate(List<FoundationPackageInfo> packages)
         {
             _updateItem.PackageUpdates = packages;
+            // With nothing to update nothing is pending: a complete row with no text of its own shows no status.
+            if (packages.Count == 0)
+            {
+                _updateItem.Status = InstallerStatusType.Complete;
+            }
             _updateItem.MaxIndex = packages.Count;
             _updateItem.PackageText = packages.Count == 0 ? Resources.GetString(Resource.String.label_no_updates)
                 : string.Join(", ", packages.Select(p => p.Package + " " + p.Version));

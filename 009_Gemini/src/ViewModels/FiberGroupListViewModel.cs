@@ -119,8 +119,9 @@ namespace Gemini.ViewModels
 			LoadCommand = new RelayCommand<string>(async (projectId) => await LoadAsync(projectId));
 			DeleteFiberGroupCommand = new RelayCommand<FiberGroup>(async (FiberGroup) => await DeleteFiberGroupAsync(FiberGroup));
 			// An empty property name tells bindings that every property changed, so all of them
-			// refresh after any shared-preference change.
-			_preferenceChangedService.SharedPreferencesChanged += (sender, e) => RaisePropertyChanged("");
+			// refresh after any shared-preference change; the groups are listed again in the sort
+			// that may have changed.
+			_preferenceChangedService.SharedPreferencesChanged += (sender, e) => { RaisePropertyChanged(""); LoadFiberGroupsCommand.Execute(null); };
 		}
 
 
