@@ -65,8 +65,11 @@ namespace Gemini.Repository
         protected internal virtual ICursor QueryCursor(Uri uri, string selection, params object[] args)
         {
             var compiledSelection = (selection == null ? null : string.Format(selection, args));
-            return _context.ContentResolver.Query(uri, null, compiledSelection, null, null);
+            return _context.ContentResolver.Query(uri, null, compiledSelection, null, SortOrder);
         }
+
+        /// <summary>The order List and First query in; null leaves it to the provider.</summary>
+        protected virtual string SortOrder => null;
 
         public abstract T CreateFromCursor(DataAccess.IDataCursor cursor);
         public abstract Content.IContentValues ContentValues(T input);

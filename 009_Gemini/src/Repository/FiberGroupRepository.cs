@@ -277,10 +277,7 @@ namespace Gemini.Repository
 		/// <summary>
 		///     Lists and searches come in the sort saved by the fiber group sort dialog.
 		/// </summary>
-		protected internal override Android.Database.ICursor QueryCursor(Android.Net.Uri uri, string selection, params object[] args)
-		{
-			return this._context.ContentResolver.Query(uri, null, selection == null ? null : String.Format(selection, args), null, GetSort());
-		}
+		protected override string SortOrder => GetSort();
 
 		private IDataCursor CreateCursor(Android.Net.Uri uri, string selection)
 		{
