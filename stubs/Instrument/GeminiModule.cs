@@ -371,8 +371,9 @@ namespace Instrument
         /// The far unit's side of a run: the fiber the main unit is on (the JSON of a fiber group and fiber, sent at
         /// each link-up and to shift to the next fiber) has its user move the cable when it names another fiber than
         /// the last, so the link drops and comes up again. In an MPO run, "channel:" moves its switch, so the link drops
-        /// until the local switch is set again; a run that names its project ("project:") measures the link, one that
-        /// names none (a reference) the cords; "test complete:" ends the run.
+        /// until the local switch is set again; a run that names its project or fiber group ("project:", "fibergroup:", which
+        /// the app's parallel requests may deliver in either order, even after the first test) measures the link, one that
+        /// names neither (a reference) the cords; "test complete:" ends the run.
         /// </summary>
         private void FarUnitReceived(FoundationPipe pipe, string address, int engineId, string message)
         {
@@ -397,7 +398,7 @@ namespace Instrument
             {
                 if (channel)
                     _farSwitched.Add(engineId);
-                else if (message.StartsWith("project:", StringComparison.OrdinalIgnoreCase))
+                else if (message.StartsWith("project:", StringComparison.OrdinalIgnoreCase) || message.StartsWith("fibergroup:", StringComparison.OrdinalIgnoreCase))
                     _mpoTestRun = true;
                 else if (message.StartsWith("test complete:", StringComparison.OrdinalIgnoreCase))
                     _mpoTestRun = false;
