@@ -72,7 +72,14 @@ namespace LANLADOR.AppShell.BusinessModels
             {
                 if (accountMsg.Sync)
                 {
-                    await Sync();
+                    try
+                    {
+                        await Sync();
+                    }
+                    catch (Exception e)
+                    {
+                        _logger.Exception("AccountBusinessModel : Sync Error ", e, GetType(), nameof(Sync));
+                    }
                 }
                 
                 if (accountMsg.Logout)
@@ -158,6 +165,8 @@ namespace LANLADOR.AppShell.BusinessModels
         private async void OnRegistrationTokenReceived(
             object sender, RemoteNotificationTokenReceivedMessage msg)
         {
+            try
+            {
             _logger.Information(
                 $"{GetType()} got token={msg.NewToken ?? string.Empty} previous token={msg.PreviousToken ?? string.Empty}", 
                 callerMember: nameof(OnRegistrationTokenReceived));
@@ -207,6 +216,11 @@ namespace LANLADOR.AppShell.BusinessModels
                         registered = await _accountOperation.RegisterDevice(msg.NewToken, _notificationService.RemoteNotificationContext);
                         break;
                 }
+            }
+            }
+            catch (Exception e)
+            {
+                _logger.Exception("AccountBusinessModel : OnRegistrationTokenReceived Error ", e, GetType(), nameof(OnRegistrationTokenReceived));
             }
 
         }
@@ -310,13 +324,15 @@ namespace LANLADOR.AppShell.BusinessModels
         private void Logout()
         {
             // This runs on a background task so the messenger handler returns at once. Callers
-            // cannot await the sign-out, and errors inside are not observed here.
+            // cannot await the sign-out, and errors inside are logged here.
             Task.Run(async () =>
             {
                 IProgressDialogViewModel progressDialog = ServiceLocator.Current.GetInstance<IProgressDialogService>()?.GetProgressDialog(ProgressMeterType.Spinner);
 
                 IDialogService dialogService = ServiceLocator.Current.GetInstance<IDialogService>();
 
+                try
+                {
                 //Cancel current popup and Wait for sync finsh
                 if (progressDialog != null)
                 {
@@ -340,8 +356,15 @@ namespace LANLADOR.AppShell.BusinessModels
                             {
                                 // A sync may start while the warning dialog is open, so it waits
                                 // again before signing out.
-                                await WaitToCompleteSync();
-                                await SignOut();
+                                try
+                                {
+                                    await WaitToCompleteSync();
+                                    await SignOut();
+                                }
+                                catch (Exception ex)
+                                {
+                                    _logger.Exception("AccountBusinessModel : Logout Error ", ex, GetType(), nameof(Logout));
+                                }
                             }
                             else
                             {
@@ -353,6 +376,19 @@ namespace LANLADOR.AppShell.BusinessModels
                 else
                 {
                    await SignOut();
+                }
+                }
+                catch (Exception ex)
+                {
+                    _logger.Exception("AccountBusinessModel : Logout Error ", ex, GetType(), nameof(Logout));
+                    if (progressDialog != null)
+                    {
+                        await progressDialog.Cancel();
+                    }
+                    if (dialogService != null)
+                    {
+                        await dialogService.ShowMessageBox(Translations.GenericErrorMessage, ApplicationConstants.ApplicationName);
+                    }
                 }
             });
         }
