@@ -133,16 +133,21 @@ namespace LANLADOR.AppShell.DAL
                     throw new Exception($"Value cannot be null.");
                 }
 
-                // The last repository wins; with none registered a fresh new T is returned, and a
-                // repository that finds nothing yields null even if an earlier one found the row.
+                // The last repository that finds the row wins; with none registered a fresh new T is
+                // returned, and null when no repository finds it.
                 var value = new T();
+                var found = false;
 
                 var repositories = GetRepository<T>();
 
                 foreach (var repository in repositories)
                 {                    
                     var item = await repository.GetAsync(id);
-                    value = item;
+                    if (item != null || !found)
+                    {
+                        value = item;
+                        found = item != null;
+                    }
                 }
 
                 return value;
