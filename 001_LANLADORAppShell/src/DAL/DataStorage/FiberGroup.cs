@@ -61,7 +61,7 @@ namespace LANLADOR.AppShell.DAL.DataStorage
         public Project Project { get; set; }
         [OneToMany(CascadeOperations = CascadeOperation.All)]
         public List<FiberGroupTestSetup> FiberGroupTestSetups { get; set; }
-        [ManyToOne]
+        [Ignore]
         public List<string> FiberGroupTestSetupIds { get; set; }
 
     }
