@@ -92,13 +92,15 @@ namespace LANLADOR.AppShell.DAL.DataStorage
         {
             try
             {
-                var connection = GetConnection();
+                using (var connection = GetConnection())
+                {
                 // Find returns null when no row matches, and that null is what triggers the
                 // insert.
                 var result = connection.Find(predicate);
                 if (result == null)
                 {
                     connection.Insert(obj);
+                }
                 }
             }
             catch (Exception e)
