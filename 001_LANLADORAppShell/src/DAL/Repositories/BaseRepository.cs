@@ -120,12 +120,12 @@ namespace LANLADOR.AppShell.DAL.Repositories
             }
             catch (SQLiteException ex)
             {
-                // Retries by calling itself with no limit or delay, so a persistent busy or
-                // constraint error keeps recursing.
+                // Busy or constraint errors get exactly one retry; a second failure propagates to
+                // the caller.
                 if (ex.Result == SQLite3.Result.Busy || ex.Result == SQLite3.Result.Constraint)
                 {  
                     // DB Constraint Error // Locked -> Replace
-                    return await InsertOrReplaceAsync(entity);
+                    return await _db.InsertOrReplaceAsync(entity);
                 }
                 throw;
             }
