@@ -255,7 +255,8 @@ namespace LANLADOR.AppShell.DAL.Repositories
                 // were already deleted above.
                 if (fiberGroupTestSetupIds.Any())
                 {
-                    foreach (var testSetupId in fiberGroupTestSetupIds)
+                    var storedTestSetupIds = new List<string>();
+                    foreach (var testSetupId in fiberGroupTestSetupIds.Distinct())
                     {
                         var testSetup = await _testSetupRepository.GetAsync(testSetupId);
                         var testTypeId = testSetup?.TestTypeId;
@@ -279,6 +280,12 @@ namespace LANLADOR.AppShell.DAL.Repositories
                                 testSetupIdForFiberGroup = fiberGroupTestSetup.TestSetupId;
                             }
                         }
+                        // An id already stored (for example an old id overridden by the new
+                        // selection for its test type) is not stored twice.
+                        if (storedTestSetupIds.Contains(testSetupIdForFiberGroup))
+                            continue;
+                        storedTestSetupIds.Add(testSetupIdForFiberGroup);
+
                         // Recreate all the selected fiberGroupTestSetups items.
                         var item = new FiberGroupTestSetup
                         {
@@ -349,7 +356,7 @@ namespace LANLADOR.AppShell.DAL.Repositories
             try
             {
                 // Delete fiberGroupTestSetup records associated with this FIberGroup item.
-                foreach (var fiberGroupTestSetup in entity.FiberGroupTestSetups)
+                foreach (var fiberGroupTestSetup in await _fiberGroupTestSetupRepository.GetAsync(e => e.FiberGroupId == entity.Id))
                 {
                     await _fiberGroupTestSetupRepository.DeleteAsync(fiberGroupTestSetup);
                 }
