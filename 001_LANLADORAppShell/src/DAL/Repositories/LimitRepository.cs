@@ -145,10 +145,10 @@ namespace LANLADOR.AppShell.DAL.Repositories
 
             foreach (var lossThreshold in limit.LossThresholds)
             {
-                // The match uses the LimitId the incoming threshold already carries, so a
-                // threshold whose LimitId is not yet set finds nothing and is inserted.
+                // The match uses the Id of the limit being saved, so stored thresholds are found
+                // even when the incoming threshold does not yet carry a LimitId.
                 var localLossThreshold =
-                    await _lossThresholdRepository.GetAsync(e => e.LimitId == lossThreshold.LimitId && e.Key == lossThreshold.Key);
+                    await _lossThresholdRepository.GetAsync(e => e.LimitId == limit.Id && e.Key == lossThreshold.Key);
 
                 // Only the first matching row gets the new Value; any further duplicates stay
                 // unchanged.
