@@ -55,9 +55,7 @@ namespace LANLADOR.AppShell.Services
         {
             _running = true;
             ResetGlobals();
-            // Uses packages saved by an earlier InstallerPackagesFoundMessage, but ResetGlobals
-            // has just cleared _installer, so a run started here relies on a later message to set
-            // it again.
+            // Uses packages and the installer saved by an earlier InstallerPackagesFoundMessage.
             ProcessSoftwareSafe();
         }
 
@@ -81,6 +79,7 @@ namespace LANLADOR.AppShell.Services
         {
             Task.Run(() =>
             {
+                var tokenSource = new CancellationTokenSource();
                 try
                 {
                     // Cleared before the run so a wait in CancelTasks blocks until this run's
@@ -89,12 +88,12 @@ namespace LANLADOR.AppShell.Services
                     {
                         _slim.Reset();
                     }
-                    _tokenSource = new CancellationTokenSource();
+                    _tokenSource = tokenSource;
                     _processing = true;
                     _logger.Information("[BackgroundInstaller] Processing Software");
                     // Wait rethrows cancellation as an AggregateException, which the catch below
                     // logs and which ends the run.
-                    ProcessSoftware(_tokenSource.Token).Wait();
+                    ProcessSoftware(tokenSource.Token).Wait();
                 }
                 catch (Exception e)
                 {
@@ -107,8 +106,8 @@ namespace LANLADOR.AppShell.Services
                     // Set even on failure so CancelTasks never waits the full two seconds for a
                     // run that has already ended.
                     _slim.Set();
-                    _tokenSource.Dispose();
-                    _tokenSource = null;
+                    Interlocked.CompareExchange(ref _tokenSource, null, tokenSource);
+                    tokenSource.Dispose();
                 }
             });
         }
@@ -194,8 +193,7 @@ namespace LANLADOR.AppShell.Services
 
         private void ForegroundInstallStarted(InstallStartedMessage message)
         {
-            // Ignored when no background run is active, so a foreground install does not clear the
-            // saved installer.
+            // Ignored when no background run is active, as there is nothing to cancel.
             if (!_processing) return;
 
             _logger.Information("[BackgroundInstaller] Foreground install started, cancelling background tasks.");
@@ -204,8 +202,10 @@ namespace LANLADOR.AppShell.Services
 
         private void SoftwareReceived(InstallerPackagesFoundMessage message)
         {
-            //Always save the packages
+            //Always save the packages, installer and notification
             _packages = message.Packages;
+            _installer = message.Installer;
+            _sendNotificationAction = message.SendNotificationAction;
 
             // Packages are kept even when stopped so a later Start can process them.
             if (_running)
@@ -213,11 +213,6 @@ namespace LANLADOR.AppShell.Services
                 //Cancel any existing tasks for good measure
                 CancelTasks();
 
-                //Save the globals
-                _installer = message.Installer;
-                // The installer and notification are taken only while running; when stopped they
-                // are not saved.
-                _sendNotificationAction = message.SendNotificationAction;
 
                 //if running process the packages, otherwise just save for use at Start() if applicable
                 ProcessSoftwareSafe();
@@ -231,6 +226,7 @@ namespace LANLADOR.AppShell.Services
             if (message.InterfaceId.Equals("IInstaller") || message.InterfaceId.Equals("IBulkInstaller2"))
             {
                 CancelTasks();
+                _installer = null;
             }
         }
 
@@ -253,7 +249,6 @@ namespace LANLADOR.AppShell.Services
 
         private void ResetGlobals()
         {
-            _installer = null;
             _currentPackage = null;
             _processing = false;
         }
