@@ -24,16 +24,16 @@ namespace LANLADOR.AppShell.Services
 
 		public int CompoentCountForSize(int size)
 		{
-            // Integer division drops the last partial chunk, for example 10 bytes at size 4 gives
-            // 2.
-            return _fullData.Length / size;
+            // Rounds up so the last partial chunk is counted, for example 10 bytes at size 4 gives
+            // 3.
+            return (_fullData.Length + size - 1) / size;
 		}
 
 		public int SizeForComponentCount(int componentCount)
 		{
-            // Divides by componentCount minus 1, so a count of 1 throws DivideByZeroException. For
-            // example 10 bytes with a count of 3 gives 5.
-            return _fullData.Length / (componentCount-1);
+            // Divides by componentCount rounding up, so the data fits in that many chunks. For
+            // example 10 bytes with a count of 3 gives 4.
+            return (_fullData.Length + componentCount - 1) / componentCount;
 		}
 
 		public byte[] Get(int startLocation, int size)
