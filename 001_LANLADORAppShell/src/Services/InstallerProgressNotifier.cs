@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using LANLADOR.AppShell.Services.Interfaces;
 using GalaSoft.MvvmLight.Messaging;
 
@@ -19,8 +20,8 @@ namespace LANLADOR.AppShell.Services
         public void Notify(bool background, InstallerPackage package,
             InstallerStatusType type, Int32 progress = 0, Exception error = null)
         {
-            if (package == null || package.Packages == null) return;
-            // An empty Packages list throws here because only null is checked.
+            if (package == null || package.Packages == null || !package.Packages.Any()) return;
+            // A null or empty Packages list is ignored.
             Notify(background, package.Packages[0], type, progress, error);
         }
 
