@@ -280,6 +280,7 @@ namespace LANLADOR.AppShell.Services
 			if(!IsServiceIdle)
 			{
 				_toastService.Notify("Installer Service is busy, cannot change mode");
+				return false;
 			}
 
 			DeveloperModeEnabled = false;
@@ -342,6 +343,7 @@ namespace LANLADOR.AppShell.Services
 			_interfaceService.UnRegister<IInstaller>("IInstaller");
 			Installer = null;
 			_context.State = InstallerState.NOT_STARTED;
+			_running = false;
 		}
 
 		public Task<bool> InstallPackage(InstallerPackage package, CancellationToken token)
@@ -411,7 +413,7 @@ namespace LANLADOR.AppShell.Services
 				if (_running)
 				{
 					// The bulk installer is always re-fetched; the plain installer is only taken
-					// when none is attached yet.
+					// when none, or a bulk one no longer available, is attached.
 					if (_interfaceService.IsAvailable<IInstallerBulk>() ||
 						_interfaceService.IsAvailable<IInstaller>())
 					{
@@ -426,7 +428,7 @@ namespace LANLADOR.AppShell.Services
 						}
 						else if (_interfaceService.IsAvailable<IInstaller>())
 						{
-							if (Installer == null)
+							if (Installer == null || Installer is IInstallerBulk)
 							{
 								Task.Run(() =>
 								{
@@ -516,7 +518,7 @@ namespace LANLADOR.AppShell.Services
 					if (exception is TimeoutException)
 					{
 						// web connection with long delay occurred
-						if (++_retries == 3)
+						if (++_retries >= 3)
 						{
 							lastException = new Exception("Failed to connect to Rogue.\nPlease check your connection and try again.");
 							break;
