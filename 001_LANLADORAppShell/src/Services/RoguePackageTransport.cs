@@ -253,6 +253,8 @@ namespace LANLADOR.AppShell.Services
 						_notifier.Notify(background, p, InstallerStatusType.PUSHING, 99, null);
 						var prepInstall = PrepareForInstall(background, p, token, 15000);
 						prepInstall.Wait();
+						if (!prepInstall.Result)
+							return false;
 					}
 
 					_notifier.Notify(background, p, InstallerStatusType.PUSHING, 100, null);
@@ -371,6 +373,8 @@ namespace LANLADOR.AppShell.Services
 						_notifier.Notify(background, p, InstallerStatusType.PUSHING, 99, null);
 						var prepInstall = PrepareForInstall(background, p, token, 15000);
 						prepInstall.Wait();
+						if (!prepInstall.Result)
+							return false;
 					}
 
 					_notifier.Notify(background, p, InstallerStatusType.PUSHING, 100, null);
