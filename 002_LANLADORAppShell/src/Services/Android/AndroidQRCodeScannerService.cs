@@ -29,7 +29,7 @@ namespace LANLADOR.AppShell.Services.Android
                           .ContinueWith<ZXing.Result>(c => null, TaskContinuationOptions.OnlyOnCanceled);
 
 
-            var result = await scanTask;
+            var result = scanTask.Status == TaskStatus.RanToCompletion ? scanTask.Result : null;
 
             if (result != null)
             {
