@@ -20,10 +20,12 @@ namespace LANLADOR.AppShell.Services.Android
                     reader = new BufferedReader(new InputStreamReader(process.InputStream));
                     reader2 = new BufferedReader(new InputStreamReader(process.ErrorStream));
 
-                    process.WaitFor();
-
+                    var errReader = reader2;
+                    var errTask = Task.Run(() => ReadLines(errReader));
                     var lines = ReadLines(reader);
-                    var errLines = ReadLines(reader2);
+                    var errLines = errTask.GetAwaiter().GetResult();
+
+                    process.WaitFor();
 
                     foreach(var l in lines)
                     {
