@@ -119,6 +119,10 @@ namespace LANLADOR.AppShell.Services.Android
                     Install(apk.Name,"/foundation",package);
                     dest.Delete();
                 }
+                else
+                {
+                    NotifyProgress(Models.InstallerStatusType.ERROR, package, 0, new Exception("Package does not contain an APK."));
+                }
             }
             catch (Exception e)
             {
