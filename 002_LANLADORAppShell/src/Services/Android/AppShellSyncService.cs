@@ -40,11 +40,16 @@ namespace LANLADOR.AppShell.Services.Android
                 AccountManager accountManager = AccountManager.Get(Application.Context);
                 var accounts = accountManager.GetAccountsByType(_accountType);
                 _account = accounts.Length == 0 ? null : accounts[0];
-                RemoveSync();
+                if (_account != null && _account.Name == username) {
+                    accountManager.SetPassword(_account, password);
+                }
+                else {
+                    RemoveSync();
 
-                _account = new Account(username, _accountType);
+                    _account = new Account(username, _accountType);
 
-                accountManager.AddAccountExplicitly(_account, password, Bundle.Empty);
+                    accountManager.AddAccountExplicitly(_account, password, Bundle.Empty);
+                }
 
                 EnableAutoSync();
 
