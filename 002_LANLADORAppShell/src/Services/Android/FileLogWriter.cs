@@ -53,11 +53,11 @@ namespace LANLADOR.AppShell.Services.Android
 
                 // The cap is compared with the character count, not the byte size, and whole
                 // leading lines are dropped until it fits. If no newline remains, IndexOf gives
-                // -1, Substring(0) changes nothing, and the loop never ends.
+                // -1 and only the last characters up to the cap are kept.
                 while (content.Length > _MAX_LOGFILE_SIZE)
                 {
                     int endOfLine = content.IndexOf('\n', 0);
-                    content = content.Substring(endOfLine + 1);
+                    content = endOfLine < 0 ? content.Substring((int)(content.Length - _MAX_LOGFILE_SIZE)) : content.Substring(endOfLine + 1);
                 }
                 // The trim rewrites the whole file after every appended message, so the cost grows
                 // with the file size.
@@ -148,9 +148,12 @@ namespace LANLADOR.AppShell.Services.Android
 
                 while (_queue.TryDequeue(out log))
                 {
-                    var filename = GetLogFileName();
-                    _fileService.Append(log.ToString(), filename);
-                    PerformFileTrim(filename);
+                    lock (_lockLog)
+                    {
+                        var filename = GetLogFileName();
+                        _fileService.Append(log.ToString(), filename);
+                        PerformFileTrim(filename);
+                    }
                 }
             }
             catch (Exception ex)
