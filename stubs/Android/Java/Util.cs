@@ -73,6 +73,12 @@ namespace Java.Util
         {
             return _culture.Name.Replace("-", "_");
         }
+
+        /// <summary>The BCP 47 form, language and country joined by a hyphen ("en-US").</summary>
+        public string ToLanguageTag()
+        {
+            return _culture.Name;
+        }
     }
 }
 

@@ -18,9 +18,8 @@ namespace LANLADOR.AppShell.Services.Android
         public CultureInfo GetCurrentCultureInfo()
         {
             var androidLocale = Java.Util.Locale.Default;
-            // A Java locale such as "en_US" becomes "en-US". Locales with a script or variant may
-            // produce a name that CultureInfo rejects.
-            var netLanguage = androidLocale.ToString().Replace("_", "-");
+            // A Java locale such as "en_US" becomes the language tag "en-US".
+            var netLanguage = androidLocale.ToLanguageTag();
             System.Console.WriteLine("android:" + androidLocale);
             System.Console.WriteLine("net:" + netLanguage);
 
@@ -32,7 +31,7 @@ namespace LANLADOR.AppShell.Services.Android
         public void SetLocale()
         {
             var androidLocale = Java.Util.Locale.Default;
-            var netLanguage = androidLocale.ToString().Replace("_", "-");
+            var netLanguage = androidLocale.ToLanguageTag();
             ci = new CultureInfo(netLanguage);
             Thread.CurrentThread.CurrentCulture = ci;
             Thread.CurrentThread.CurrentUICulture = ci;
