@@ -69,7 +69,7 @@ namespace LANLADOR.AppShell.Services.Android
             // activity forward instead of stacking a new one.
             launchIntent.PutExtra("Notification", new string[] { message.ProjectUid, message.ProjectName, Enum.GetName(typeof(RemoteNotificationAction), message.Action) });
             launchIntent.AddFlags(ActivityFlags.ClearTop);
-            var pendingIntent = App.PendingIntent.GetActivity(App.Application.Context, 0, launchIntent, App.PendingIntentFlags.UpdateCurrent);
+            var pendingIntent = App.PendingIntent.GetActivity(App.Application.Context, Guid.NewGuid().GetHashCode(), launchIntent, App.PendingIntentFlags.UpdateCurrent);
 
             SendNotification(title, content, null, pendingIntent, iconResource);
         }
@@ -88,7 +88,7 @@ namespace LANLADOR.AppShell.Services.Android
                 broadcastIntentFilter.PutExtra("app.package.name", _context.PackageName);
 
                 intent = App.PendingIntent.GetBroadcast(
-                   App.Application.Context, 0, broadcastIntentFilter, App.PendingIntentFlags.UpdateCurrent);
+                   App.Application.Context, Guid.NewGuid().GetHashCode(), broadcastIntentFilter, App.PendingIntentFlags.UpdateCurrent);
 
                 if (pageKey.Equals(PageKey.InstallerPageURL))
                 {
@@ -108,10 +108,11 @@ namespace LANLADOR.AppShell.Services.Android
             // made.
             var notificationListManager = Build.VERSION.SdkInt >= BuildVersionCodes.M ? manager.GetActiveNotifications() : new StatusBarNotification[] { };
             PowerManager pm = (PowerManager)PowerManager.FromContext(_context);
-            sWakeLock = pm.NewWakeLock(WakeLockFlags.Full | WakeLockFlags.AcquireCausesWakeup, "WakeLockTag");
-            // A static wake lock is reused by all instances. If anything before Release throws,
-            // the lock stays held.
-            sWakeLock.Acquire();
+            var wakeLock = pm.NewWakeLock(WakeLockFlags.Full | WakeLockFlags.AcquireCausesWakeup, "WakeLockTag");
+            // Each call takes its own wake lock, and it is released even if posting throws.
+            wakeLock.Acquire();
+            try
+            {
 
             if (title == null)
                 title = "Notification";
@@ -139,7 +140,11 @@ namespace LANLADOR.AppShell.Services.Android
                 manager.Notify(_groupSummaryKey, 1, summaryBuilder.Build());
             }
 
-            sWakeLock.Release();
+            }
+            finally
+            {
+                wakeLock.Release();
+            }
             WriteToLogOrConsole("<<SendNotification");
         }
 
