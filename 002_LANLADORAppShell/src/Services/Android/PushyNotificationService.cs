@@ -36,6 +36,9 @@ namespace LANLADOR.AppShell.Services.Android
             // Logs the full device token at information level.
             _logger.Information($"{GetType()} about to register token for Pushy notifications: {deviceToken}");
             
+            // Enable push notifications again after an earlier unregister turned them off
+            Pushy.ToggleNotifications(true, Application.Context);
+
             // Start listening for notifications
             Pushy.Listen(Application.Context);
 
@@ -93,7 +96,7 @@ namespace LANLADOR.AppShell.Services.Android
                         _logger.Information($"{GetType()} about to unregister for PushyMe notifications.");
 
                         // Disable push notifications
-                        Pushy.ToggleNotifications(isRegistered, Application.Context);
+                        Pushy.ToggleNotifications(false, Application.Context);
                     }
                 }
                 catch (ME.Lordatix.Sdk.Util.Exceptions.PushyException ex)
@@ -142,7 +145,7 @@ namespace LANLADOR.AppShell.Services.Android
                     _logger.Information($"{GetType()} about to unregister for Pushy notifications.");
 
                     // Disable push notifications
-                    Pushy.ToggleNotifications(isRegistered, Application.Context);
+                    Pushy.ToggleNotifications(false, Application.Context);
                 }
             }
             catch (ME.Lordatix.Sdk.Util.Exceptions.PushyException ex)
