@@ -224,13 +224,15 @@ namespace LANLADOR.AppShell.Services
                             return false;
                         }
 
+                        //the server sent the whole file, so skip the bytes we already have
+                        long skip = response.StatusCode == HttpStatusCode.OK ? outputStream.Length : 0;
 
                         //create a input stream from response
                         int count = 0;
                         short percent = 0;
                         short lastPercent = -1;
                         byte[] buffer = new byte[8192];
-                        long  inputLength = outputStream.Length + response.ContentLength;
+                        long  inputLength = outputStream.Length + response.ContentLength - skip;
 
                         //if theres an existing file then update the download percent
                         if (outputStream.Length > 0)
@@ -249,7 +251,9 @@ namespace LANLADOR.AppShell.Services
                                     token.ThrowIfCancellationRequested();
                                 }
 
-                                outputStream.Write(buffer, 0, count);
+                                int start = (int)Math.Min(skip, count);
+                                skip -= start;
+                                outputStream.Write(buffer, start, count - start);
                                 percent = (short)decimal.Multiply(decimal.Divide(outputStream.Length, inputLength), 100);
                                 if (lastPercent != percent && percent < 100)
                                 {
