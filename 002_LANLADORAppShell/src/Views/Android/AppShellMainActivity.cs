@@ -189,9 +189,9 @@ namespace LANLADOR.AppShell.Views.Android
             intent.PutExtra("Notification", new string[] { message.ProjectUid, message.ProjectName, Enum.GetName(typeof(RemoteNotificationAction), message.Action) });
             // See: https://stackoverflow.com/questions/15192294/android-using-custom-intent-to-launch-app-initialavtivity/15192541#15192541
             intent.AddFlags(ActivityFlags.ClearTop);
-            // Request code 0 with UpdateCurrent means every notification shares one pending
-            // intent, so tapping any of them carries the extras of the latest message.
-            PendingIntent pendingIntent = PendingIntent.GetActivity(this, 0, intent, PendingIntentFlags.UpdateCurrent);
+            // A distinct request code per notification gives each one its own pending intent, so
+            // tapping it carries the extras of its own message.
+            PendingIntent pendingIntent = PendingIntent.GetActivity(this, System.Guid.NewGuid().GetHashCode(), intent, PendingIntentFlags.UpdateCurrent);
 
             NotificationManager notificationManager = this.GetSystemService(Context.NotificationService) as NotificationManager;
 
