@@ -28,7 +28,7 @@ namespace LANLADOR.AppShell.Views.Android.Controls
             var border = new Border
             {
                BorderWidth    = (int)attributes.GetDimension(Resource.Styleable.Border_BorderWidth, 0.0f),
-               BorderRadius   = (int)attributes.GetDimension(Resource.Styleable.Border_BorderRadius, 0.0f),
+               BorderRadius   = attributes.GetDimension(Resource.Styleable.Border_BorderRadius, 0.0f) / context.Resources.DisplayMetrics.Density,
                BorderColor    = attributes.GetColor(Resource.Styleable.Border_BorderColor, (int)global::Android.Graphics.Color.Transparent),
                BackgroundColor = attributes.GetColor(Resource.Styleable.Border_BackgroundColor, (int)global::Android.Graphics.Color.Transparent),
                Corners        = Components.UI.AppShell.Views.Corners.All
@@ -58,7 +58,7 @@ namespace LANLADOR.AppShell.Views.Android.Controls
             var border = new Border
             {
                BorderWidth     = (int)attributes.GetDimension(Resource.Styleable.Border_BorderWidth, 0.0f),
-               BorderRadius    = (int)attributes.GetDimension(Resource.Styleable.Border_BorderRadius, 0.0f),
+               BorderRadius    = attributes.GetDimension(Resource.Styleable.Border_BorderRadius, 0.0f) / context.Resources.DisplayMetrics.Density,
                BorderColor     = attributes.GetColor(Resource.Styleable.Border_BorderColor, (int)global::Android.Graphics.Color.Transparent),
                BackgroundColor = attributes.GetColor(Resource.Styleable.Border_BackgroundColor, (int)global::Android.Graphics.Color.Transparent),
                Corners         = Components.UI.AppShell.Views.Corners.All
