@@ -26,10 +26,11 @@ namespace LANLADOR.AppShell.ViewModels.Dialogs
 			: base(logger, navigationService)
 		{
 			_cancelAction = onCancel;
+			CancelAction = onCancel;
 			_logger = logger;
 			_threadHelper = threadHelper;
-			// The onCancel argument is stored only in the private _cancelAction field; OnCancel
-			// reads the CancelAction property, which this constructor leaves unset.
+			// The onCancel argument is stored in the private _cancelAction field and in the
+			// CancelAction property, which OnCancel reads.
 			Init(onCancel);
 		}
 
