@@ -193,7 +193,9 @@ namespace LANLADOR.AppShell.ViewModels
             var sections = Menus.Where(arg => arg.IsSectionHeader).Select(arg => arg.Tag).ToArray();
             var sectionIndex = System.Array.IndexOf(sections, sectionId);
 
-            // A missing id passes -1, so rows with no section get removed.
+            // A missing id gives -1, and nothing is removed.
+            if (sectionIndex < 0)
+                return;
             RemoveSection(sectionIndex);
         }
 
