@@ -632,7 +632,7 @@ namespace LANLADOR.AppShell.ViewModels
                 // empty string. A null count gets past this check and is saved as null by
                 // MakeStringtoLong.
                 if (string.IsNullOrEmpty(FiberGroupName) || StartFiberNumber==string.Empty|| Connections == string.Empty 
-                    || NumberOfFiber == string.Empty || SpliceCount == string.Empty)
+                    || NumberOfFiber == string.Empty || SpliceCount == string.Empty || FiberGroupTestSetups == null)
                 {
                     _notificationService.Notify(Translations.FiberGroupCreate_InvalidFields);
                     return;
@@ -763,7 +763,7 @@ namespace LANLADOR.AppShell.ViewModels
                                 // fibre type, so switching type narrows every setup list again
                                 // from freshly loaded data rather than from an earlier filtered
                                 // list.
-                                setup.TestSetups = setup.TestSetups?.Where(x => x.FiberModeId == SelectedFiberType.FiberModeId).ToList();
+                                setup.TestSetups = setup.TestSetups?.Where(x => x.FiberModeId == SelectedFiberType.FiberModeId).ToList() ?? new List<TestSetupBase>();
                                 // A "None" entry always sits at index 0, so a group can be saved
                                 // with no test setup chosen and index 0 is a safe default even
                                 // when no setup matches the mode.
@@ -786,7 +786,7 @@ namespace LANLADOR.AppShell.ViewModels
                         {
                             foreach (FiberGroupTestSetup setup in fiberGroupInstance.FiberGroupTestSetups)
                             {
-                                setup.TestSetups = setup.TestSetups?.Where(x => x.FiberModeId == SelectedFiberType.FiberModeId).ToList();
+                                setup.TestSetups = setup.TestSetups?.Where(x => x.FiberModeId == SelectedFiberType.FiberModeId).ToList() ?? new List<TestSetupBase>();
                                 setup.TestSetups.Insert(0, new TestSetupBase { Name = Translations.Text_None });
                                 // In edit mode the previous choice is kept only if it is still in
                                 // the filtered list, as judged by the type's equality. For
