@@ -581,7 +581,7 @@ namespace LANLADOR.AppShell.ViewModels
 
                         // This blocks on the result inside an async method, so the existence check
                         // runs synchronously before the contents dialog opens.
-                        if ( CheckExists(path).Result )
+                        if ( ExecuteTaskSafe(_client.Exists(path, CancellationToken.None), true).Result )
                         {
                             ShowToast("File already exits");
                         }
@@ -746,11 +746,11 @@ namespace LANLADOR.AppShell.ViewModels
                 if ( _navigationStack.Any() )
                 {
                     newPath = _navigationStack.Pop();
-                    exists = CheckExists(newPath).Result;
+                    exists = await CheckExists(newPath);
                 }
                 else
                 {
-                    newPath = GetFoundation().Result;
+                    newPath = await GetFoundation();
                     exists = true;
                 }
             }
@@ -778,12 +778,10 @@ namespace LANLADOR.AppShell.ViewModels
                 {
                     lock (_lock)
                     {
-                        // If the top of the stack already equals the current path, the push and
-                        // the load are both skipped. This keeps duplicate entries out of the
-                        // history.
+                        // If the top of the stack already equals the current path, the push is
+                        // skipped. This keeps duplicate entries out of the history.
                         if ( _navigationStack.Any() && _navigationStack.Peek() == CurrentPath )
                         {
-                            return;
                         }
                         else
                         {
