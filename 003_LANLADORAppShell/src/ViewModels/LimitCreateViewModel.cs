@@ -378,10 +378,14 @@ namespace LANLADOR.AppShell.ViewModels
                 double result;
                 double? maxLength = null;
                 // An empty length box leaves MaxLength null, meaning no length limit. Text that
-                // does not parse still produces a value, because TryParse sets result to 0.
+                // does not parse shows a toast and stops before anything is saved.
                 if (!string.IsNullOrEmpty(MaxLength))
                 {
-                    double.TryParse(MaxLength, out result);
+                    if (!double.TryParse(MaxLength, out result))
+                    {
+                        _notificationService.Notify("Please enter a valid number.");
+                        return;
+                    }
                     maxLength = result;
                 }
                 double? lossPerSlice = null;
@@ -390,11 +394,19 @@ namespace LANLADOR.AppShell.ViewModels
                 // no check they stay null, even if the boxes hold text from an earlier selection.
                 if (IsFiberLoss())
                 {
-                    // If either box is empty or unparseable, its stored loss is 0 rather than
-                    // null.
-                    double.TryParse(LossPerSlice, out result);
+                    // If either box is empty, its stored loss is 0 rather than null. Text that
+                    // does not parse shows a toast and stops before anything is saved.
+                    if (!double.TryParse(LossPerSlice, out result) && !string.IsNullOrEmpty(LossPerSlice))
+                    {
+                        _notificationService.Notify("Please enter a valid number.");
+                        return;
+                    }
                     lossPerSlice = result;
-                    double.TryParse(LossPerConnector, out result);
+                    if (!double.TryParse(LossPerConnector, out result) && !string.IsNullOrEmpty(LossPerConnector))
+                    {
+                        _notificationService.Notify("Please enter a valid number.");
+                        return;
+                    }
                     lossPerConnector = result;
                 }
 
