@@ -206,8 +206,11 @@ namespace LANLADOR.AppShell.ViewModels
 
             }
 
-            MaxLogFiles = ApplicationConstants.MaxLogFilesCurrent;
-            MaxLogFileSize = ApplicationConstants.MaxLogFileSizeCurrent;
+            if (_logWriter != null)
+            {
+                MaxLogFiles = ApplicationConstants.MaxLogFilesCurrent;
+                MaxLogFileSize = ApplicationConstants.MaxLogFileSizeCurrent;
+            }
 
             return Extensions.CompletedTask;
         }
