@@ -159,8 +159,8 @@ namespace LANLADOR.AppShell.ViewModels
                         return;
                     }
 
-                    CurrentProject = new Project {Name = ProjectName};
-                    await _projectCreateEditBusinessModel.CreateProject(CurrentProject);
+                    var newProject = new Project {Name = ProjectName};
+                    await _projectCreateEditBusinessModel.CreateProject(newProject);
                 }
                 else //Project Edit
                 {
