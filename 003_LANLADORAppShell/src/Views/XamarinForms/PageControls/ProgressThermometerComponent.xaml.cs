@@ -331,6 +331,7 @@ namespace LANLADOR.AppShell.Views.XamarinForms.PageControls {
 				SetInternalProgress();
 			} else {
 				ProgressDisplay = ProgressMax;
+				SetInternalProgress();
 			}
 
 			SetProgressPercent();
