@@ -14,6 +14,9 @@ namespace LANLADOR.AppShell.Views.XamarinForms.Pages
 	{
         #region Properties
         public abstract T ViewModel { get; }
+
+        private Task _uninitializeTask = Task.FromResult(0);
+        private int _appearCount;
 		#endregion
 
         #region Events
@@ -21,7 +24,9 @@ namespace LANLADOR.AppShell.Views.XamarinForms.Pages
 		{
             base.OnAppearing();
 
+            _appearCount++;
             BindingContext = ViewModel;
+            var pending = _uninitializeTask;
 
             // Initialize runs off the UI thread and is not awaited, so the page can show before
             // the model is ready.
@@ -31,6 +36,7 @@ namespace LANLADOR.AppShell.Views.XamarinForms.Pages
                 {
                     if (ViewModel is IBaseViewModel)
                     {
+                        await pending;
                         await (ViewModel as IBaseViewModel).Initialize();
                     }
                 }
@@ -45,7 +51,8 @@ namespace LANLADOR.AppShell.Views.XamarinForms.Pages
 		{
             base.OnDisappearing();
 
-            Task.Run(async () =>
+            var generation = _appearCount;
+            _uninitializeTask = Task.Run(async () =>
             {
                 try
                 {
@@ -63,10 +70,14 @@ namespace LANLADOR.AppShell.Views.XamarinForms.Pages
                 try
                 {
                     // The continuation runs on a pool thread, so the binding is cleared on the UI
-                    // thread, and only after Uninitialize has finished or failed.
+                    // thread, only after Uninitialize has finished or failed, and only if the page
+                    // has not been shown again meanwhile.
                     Device.BeginInvokeOnMainThread(() =>
                     {
-                        BindingContext = null;
+                        if (generation == _appearCount)
+                        {
+                            BindingContext = null;
+                        }
                     });
                 }
                 catch (Exception e)
