@@ -95,7 +95,7 @@ namespace LANLADOR.Foundation.Android
 			{
 				Run ();
 			}
-			catch (Throwable e)
+			catch (System.Exception e)
 			{
 				Logger.GetLogger ().Error ("BluetoothDataLink exception: {0}", e);
 			}
