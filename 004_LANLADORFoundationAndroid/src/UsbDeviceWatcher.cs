@@ -295,7 +295,6 @@ namespace LANLADOR.Foundation.Android
             if (!validated)
             {
                 Log.Debug(TAG, "Invalid Device Detected: {0}", new object[] { usbDevice.DeviceName });
-                GrantPermission(usbDevice);
             }
 
             return validated;
@@ -326,12 +325,20 @@ namespace LANLADOR.Foundation.Android
         {
             List<string> devices = new List<string>();
 
-            // Enumerates files only. This throws if the directory does not exist, and the
-            // exception propagates to the caller.
-            foreach (var file in Directory.EnumerateFiles(DEV_BUS_USB))
+            // Enumerates files only. If the directory does not exist or cannot be read, null is
+            // returned.
+            try
             {
-                devices.Add(file);
-                Log.Debug(TAG, "Valid Devices: {0}", new object[] { file });
+                foreach (var file in Directory.EnumerateFiles(DEV_BUS_USB))
+                {
+                    devices.Add(file);
+                    Log.Debug(TAG, "Valid Devices: {0}", new object[] { file });
+                }
+            }
+            catch (System.Exception ex)
+            {
+                Log.Warn(TAG, "Could not enumerate USB devices. {0}", new object[] { ex.Message });
+                return null;
             }
 
             return devices;
