@@ -75,6 +75,8 @@ namespace LANLADOR.Foundation.Android
 				using (StringReader reader = new StringReader(File.ReadAllText(ConfigPath)))
 				{
 					ConfigItem conf = JsonConvert.DeserializeObject<ConfigItem>(reader.ReadToEnd());
+					if (conf == null)
+						return;
 
 					_tcpEnabled = conf.TcpEnabled;
 					_localEnabled = conf.LocalEnabled;
@@ -100,9 +102,9 @@ namespace LANLADOR.Foundation.Android
 			{
 				SetFieldsIfNotSet();
 
-				// After the file is loaded, _tcpEnabled always has a value, and a missing
-				// "tcp-enabled" key reads as false. Only when there is no file does the presence
-				// of the foundation directory decide.
+				// After a file with settings is loaded, _tcpEnabled always has a value, and a missing
+				// "tcp-enabled" key reads as false. Only when there is no file, or it holds no
+				// settings, does the presence of the foundation directory decide.
 				return _tcpEnabled ?? IsFoundation;
 			}
 		}
