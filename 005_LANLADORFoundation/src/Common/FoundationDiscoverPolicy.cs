@@ -387,14 +387,14 @@ namespace LANLADOR.Foundation.Common
             {
                 foreach (var olds in oldInterfaces)
                 {
-                    oldICollection.Add(olds.InterfaceId, olds);
+                    oldICollection[olds.InterfaceId] = olds;
                 }
             }
 
             var newICollection = new Dictionary<string, InterfaceItem>();
             foreach (var news in newInterfaces)
             {
-                newICollection.Add(news.InterfaceId, news);
+                newICollection[news.InterfaceId] = news;
             }
 
             // fire invalidates
