@@ -102,9 +102,9 @@ namespace LANLADOR.Foundation.Common
 				}
 
 				_registry [pipe].RemoveAll (obj => obj.EventRegex == eventRegex);
-				// Removes the regex from every pipe in the flat list, not only from this pipe, so
-				// other pipes stop receiving that event while their registry entries remain.
-				_allItems.RemoveAll(obj => obj.EventRegex == eventRegex);
+				// Removes the regex from the flat list for this pipe only, so other pipes keep
+				// receiving that event.
+				_allItems.RemoveAll(obj => obj.EventRegex == eventRegex && Equals(obj.Pipe, pipe));
 			}
 		}
 	}
