@@ -117,11 +117,10 @@ namespace LANLADOR.Foundation.Common
 			});
 			Manager.Initialize(DataLinkCreator);
 
-			// If the timeout passes with no callback, neither flag is set and initialization goes
-			// on without any error.
-			reset.Wait(DEFAULT_TIME_OUT);
+			// If the timeout passes with no callback, initialization fails with an error.
+			bool signalled = reset.Wait(DEFAULT_TIME_OUT);
 
-			if (error)
+			if (!signalled || error)
 			{
 				throw new InvalidFoundationStateException("Could not initialize");
 			}
