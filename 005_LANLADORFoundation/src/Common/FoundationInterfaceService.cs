@@ -121,6 +121,7 @@ namespace LANLADOR.Foundation.Common
 			}
 
 			RemoveActive(interfaceId);
+			_idToTypeMap.Remove(interfaceId);
 
 			if (_idToCreateMap.ContainsKey(interfaceId))
 			{
