@@ -133,9 +133,11 @@ namespace LANLADOR.Foundation.Common
 		public void SetOnDataLinkClosedListener (OnDataLinkClosedListener callback)
 		{
 			_dataLinkClosedListener = callback;
-			// Throws NullReferenceException if called before Initialize, since _router is still
-			// null.
-			_router.SetOnDataLinkClosedListener (_dataLinkClosedListener);
+			// Before Initialize _router is still null; the stored listener is applied to the
+			// router when init finishes.
+			if (_router != null) {
+				_router.SetOnDataLinkClosedListener (_dataLinkClosedListener);
+			}
 		}
 
 		public void SetOnDataLinkCreationFailedListener (OnDataLinkCreationFailedListener callback)
@@ -228,9 +230,11 @@ namespace LANLADOR.Foundation.Common
 			});
 
 			_initialized = true;
-			// _initCallback is known to be non-null here because AddressAdded checks it; it is
-			// cleared so it fires only once.
-			_initCallback ();
+			// _initCallback may be null if no init listener was set; it is cleared so it fires
+			// only once.
+			if (_initCallback != null) {
+				_initCallback ();
+			}
 			_initCallback = null;
 		}
 
@@ -244,9 +248,8 @@ namespace LANLADOR.Foundation.Common
 		{
 			Logger.GetLogger ().Log ("[FoundationManager::AddressAdded]: {0}", newAddress);
 
-			// Init finishes only when an init listener is set. Without one, the first address
-			// never creates discovery.
-			if (_initCallback != null && false == _initialized) {
+			// Init finishes on the first address, whether or not an init listener is set.
+			if (false == _initialized) {
 				FinishInit (newAddress);
 				// Reapplied because a closed listener set before init went to the router before it
 				// had any address.
