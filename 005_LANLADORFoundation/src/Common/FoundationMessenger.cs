@@ -243,7 +243,7 @@ namespace LANLADOR.Foundation.Common {
 			}
 
 			// Since we are here, process the events.
-			foreach (object node in _registered[eventType])
+			foreach (object node in new List<object>(_registered[eventType]))
 			{
 				(node as IMessagerNode).ExecuteAction(_convert, data);
 			}
