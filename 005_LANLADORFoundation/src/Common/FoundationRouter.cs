@@ -34,14 +34,14 @@ namespace LANLADOR.Foundation.Common
         private volatile bool _isInitialized;
 
         /// <summary>
-        /// With no name, the address is a random number from 0 to 99999 seeded from the current
-        /// millisecond, so two routers created in the same millisecond get the same address.
+        /// With no name, the address is a random number from 0 to 99999 from a generator seeded
+        /// with a new Guid's hash code.
         /// </summary>
         public FoundationRouter(string name = "")
         {
             if (String.IsNullOrEmpty(name))
             {
-                var rand = new Random(DateTime.Now.Millisecond);
+                var rand = new Random(Guid.NewGuid().GetHashCode());
 
                 _routerName = rand.Next(100000).ToString();
 
