@@ -126,7 +126,13 @@ namespace LANLADOR.Foundation.Common
 
 			// Sends to the pipe's default destination, so a service pipe must have received data
 			// first or this throws.
-			_pipe.WriteData (JSONFormatter.ToBytes (message));
+			try {
+				_pipe.WriteData (JSONFormatter.ToBytes (message));
+			} catch {
+				_currentCallback = null;
+				_lastSent = new DateTime();
+				throw;
+			}
 		}
 	}
 }
