@@ -16,10 +16,9 @@ namespace LANLADOR.Foundation.Common
         private Dictionary<String, String> _nextHop; 
         private object _lock;
 		/// <summary>
-		/// This field is static, so every instance shares the source address set by the last
-		/// constructor call.
+		/// The source address set by this instance's constructor.
 		/// </summary>
-		private static String _source;
+		private String _source;
 
         public NetworkTopology(String sourceAddress)
         {
@@ -193,8 +192,11 @@ namespace LANLADOR.Foundation.Common
                 Node u = q.Remove();
                 u.Visited = true;
 
-                // The lookup throws if a node has no adjacency entry. AddPath always creates an
-                // entry for both ends.
+                // A node with no adjacency entry, such as a third path segment, has no neighbors.
+                if (!_adjacencyList.ContainsKey(u.Name))
+                {
+                    continue;
+                }
                 foreach (var f in _adjacencyList[u.Name])
                 {
                     if (f.Visited == true)
