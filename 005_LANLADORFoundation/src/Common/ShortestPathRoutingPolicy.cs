@@ -138,9 +138,12 @@ namespace LANLADOR.Foundation.Common
 		{
 			try
 			{
-				return _directTable.ContainsKey(address)
-					? _directTable[address]
-					: _directTable[_nextHop[address]];
+				lock (_lockObject)
+				{
+					return _directTable.ContainsKey(address)
+						? _directTable[address]
+						: _directTable[_nextHop[address]];
+				}
 			}
 			catch (KeyNotFoundException e)
 			{
