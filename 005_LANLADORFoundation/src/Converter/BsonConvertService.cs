@@ -20,6 +20,7 @@ namespace LANLADOR.Foundation.Converter
 			T retValue = default(T);
 			using (Newtonsoft.Json.Bson.BsonReader reader = new Newtonsoft.Json.Bson.BsonReader (stream)) {
 				JsonSerializer serializer = new JsonSerializer ();
+				reader.ReadRootValueAsArray = serializer.ContractResolver.ResolveContract (typeof(T)) is Newtonsoft.Json.Serialization.JsonArrayContract;
 				retValue = serializer.Deserialize<T> (reader);
 			}
 			return retValue;
