@@ -102,7 +102,8 @@ namespace LANLADOR.Foundation.Protocols
         protected override void OnDataReceived(string address, int port, byte[] data)
         {
             // Data that arrives while no request is pending is dropped.
-            if (_sendEvent == null)
+            var sendEvent = _sendEvent;
+            if (sendEvent == null)
             {
                 return;
             }
@@ -118,18 +119,19 @@ namespace LANLADOR.Foundation.Protocols
                 _requestException = e;
             }
 
-            _sendEvent.Set();
+            sendEvent.Set();
         }
 
         protected override void OnErrorReceived(string address, int port, byte[] data)
         {
-            if (_sendEvent == null)
+            var sendEvent = _sendEvent;
+            if (sendEvent == null)
             {
                 return;
             }
                 
             _requestException = FoundationErrorUtility.ExceptionFromErrorData(data);
-            _sendEvent.Set();
+            sendEvent.Set();
         }
     }
 }
