@@ -671,6 +671,10 @@ namespace LANLADOR.RoguePlatform.CoreServices.FileStorage
                         throw new OutOfSpaceException($"Free Space = {freeSpace} , File Size = {length}");
                     }
 
+                    // One transfer carries every chunk of this file.
+                    var transfer = _api.StartFileTransfer(token, timeout ?? _clientTimeout).Result;
+                    CheckResponseForError(transfer);
+
                     while (!finish)
                     {
 
@@ -688,20 +692,27 @@ namespace LANLADOR.RoguePlatform.CoreServices.FileStorage
                         // until the chunk is full.
                         while (write < bufferSize)
                         {
-                            write += reader.Read(buffer, 0, bufferSize);
+                            write += reader.Read(buffer, write, bufferSize - write);
                         }
 
                         bytesRead += write;
                         // Only the chunk that reaches the file length is pushed with finish set,
-                        // which triggers the free-space check and the final move.
+                        // which triggers the final move.
                         finish = (bytesRead >= length);
                         
                         // No handler is passed, so per-chunk transfer progress is not reported.
                         // Progress is derived here from bytes read instead.
-                        result = PushBytes(buffer, remoteDestination, opts, token, finish, null, timeout ?? _clientTimeout).Result;
+                        transfer = _api.ContinueFileTransfer(transfer.id, transfer.currentByte, buffer, token, timeout ?? _clientTimeout, null).Result;
+                        CheckResponseForError(transfer);
+                        if (finish)
+                        {
+                            transfer = _api.FinishFileTransfer(transfer.id, remoteDestination, opts.Equals(CreationCollisionOption.ReplaceExisting), token, timeout ?? _clientTimeout, null).Result;
+                            CheckResponseForError(transfer);
+                        }
+                        result = true;
 
                         // Update progress if necessary
-                        var progress = (int)((decimal)bytesRead / length * 100);
+                        var progress = length == 0 ? 100 : (int)((decimal)bytesRead / length * 100);
 
                         // If progress has changed at all, update handler
                         if (progress != currentProgress)
@@ -770,6 +781,7 @@ namespace LANLADOR.RoguePlatform.CoreServices.FileStorage
                     // Starting from the local file's current length treats bytes already present
                     // as pulled, so the loop begins at that offset.
                     currentLength = writer.Length;
+                    writer.Position = currentLength;
                     // When the local file is already at least as long as the remote size, nothing
                     // is requested and the task returns true.
                     while (currentLength < length)
