@@ -20,10 +20,10 @@ namespace AtdSerializer
             // Turns "date time" into "dateT time" so XmlSerializer can parse dateTime attributes.
             // For example, "2020-01-02 10:20:30" becomes "2020-01-02T10:20:30".
             data = Regex.Replace(data, DATE_OLD, m => $"{m.Groups[1].Value}T{m.Groups[3].Value}");
-            // Matches any "False" or "True" anywhere in the text, not only boolean values, and is
-            // case-sensitive.
-            data = Regex.Replace(data, FALSE_OLD, FALSE_NEW);
-            data = Regex.Replace(data, TRUE_OLD, TRUE_NEW);
+            // Matches "False" or "True" only when it is a whole attribute value or whole element
+            // text, and is case-sensitive.
+            data = Regex.Replace(data, @"(?<=[>""'])" + FALSE_OLD + @"(?=[<""'])", FALSE_NEW);
+            data = Regex.Replace(data, @"(?<=[>""'])" + TRUE_OLD + @"(?=[<""'])", TRUE_NEW);
             return data;
         }
 
