@@ -17,19 +17,19 @@ namespace Foundation.Utils.Collections
         //Type T supers New, OldItems
         protected internal List<T> _newGenericItems;
         /// <summary>
-        /// Never assigned in this class, so NewItems and OldItems stay null unless a subclass or
-        /// same-assembly code sets these fields.
+        /// Never assigned in this class; NewItems and OldItems fall back to the base lists unless a
+        /// subclass or same-assembly code sets these fields.
         /// </summary>
         protected internal List<T> _oldGenericItems;
 
         //we cannot "super" the "cache" values on the base type so need to redefine all convenience methods for proper operation...
-        public IList NewItems {get { return _newGenericItems; }}
+        public IList NewItems {get { return _newGenericItems ?? base.NewItems; }}
 
         /// <summary>
         /// These hide the base NewItems/OldItems with 'new'-less declarations; callers holding the
         /// base type still see the base lists passed to the constructor.
         /// </summary>
-        public IList OldItems {get { return _oldGenericItems; }}
+        public IList OldItems {get { return _oldGenericItems ?? base.OldItems; }}
 
         //Type safe collection items for new...
         public IList<T> NewGenericItems 
@@ -230,9 +230,9 @@ namespace Foundation.Utils.Collections
                 return null;
             }
 
-            // Exact type match: a subclass of T or a class implementing interface T is rejected,
-            // so T = object accepts only plain object instances.
-            if(obj.GetType() != typeof(T))
+            // Assignability check: a subclass of T or a class implementing interface T is accepted,
+            // so T = object accepts any instance.
+            if(!(obj is T))
             {
                 // The message has no space before "inconsistent".
                 throw new ArgumentException("Type " + obj.GetType() + "inconsistent with Generic Type" + typeof(T));
