@@ -131,8 +131,8 @@ namespace Gemini.Activities
             _drawerLayout.SetDrawerListener(_drawerToggle);
             _drawerList.ItemClick += DrawerListItemClick;
 
-            // These handlers are never removed here, so the account service keeps a reference to
-            // this helper and to its views.
+            // These handlers are removed in Dispose, after which the account service no longer
+            // keeps a reference to this helper and to its views.
             _accountService.SignedIn += OnSignedIn;
             _accountService.SignedOut += OnSignedOut;
 
@@ -141,6 +141,10 @@ namespace Gemini.Activities
             if (string.IsNullOrEmpty(_accountService.AccountName))
             {
                 OnSignedOut();
+            }
+            else
+            {
+                OnSignedIn();
             }
         }
 
@@ -181,6 +185,8 @@ namespace Gemini.Activities
 
         public void Dispose()
         {
+            _accountService.SignedIn -= OnSignedIn;
+            _accountService.SignedOut -= OnSignedOut;
             Dispose(false);
         }
 
