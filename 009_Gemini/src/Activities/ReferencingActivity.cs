@@ -523,9 +523,14 @@ namespace Gemini.Activities
             _calCordLength = calCordLength;
             ViewModel.SetReferencingMode(ReferencingMethodInCurrentOperation);
 
-            // GetOltsDevice is not null-checked here, so a missing device throws inside this async
-            // void method.
-            List<OLTSEngine> engines = (await this.ViewModel.GetOltsDevice()).Engines.ToList();
+            // A missing device shows the missing-device view instead of starting the steps.
+            OLTSDevice oltsDevice = await this.ViewModel.GetOltsDevice();
+            if (oltsDevice == null)
+            {
+                Show(_referencingNoRogueView);
+                return;
+            }
+            List<OLTSEngine> engines = oltsDevice.Engines.ToList();
 
             int videoResource = ReferencingMethod.VideoNumberDictionary[ReferencingMethodInCurrentOperation];
 
