@@ -142,10 +142,11 @@ namespace Gemini.Activities
 
         private void UpdateCursor()
         {
-            // SwapCursor leaves the old cursor open and hands it back; the return value is
-            // discarded here.
-            _adapter.SwapCursor(CreateCursor());
+            // SwapCursor leaves the old cursor open and hands it back; the returned cursor is
+            // closed here.
+            var oldCursor = _adapter.SwapCursor(CreateCursor());
             _adapter.NotifyDataSetChanged();
+            oldCursor?.Close();
         }
 
         private ICursor CreateCursor()
