@@ -20,6 +20,7 @@ namespace Gemini.Adapters
     {
         private readonly FiberGroupListActivity _baseActivity;
         private FiberGroupRepository _fiberGroupRepository;
+        private int? _efiBaseWidth;
 
         public FiberGroupCursorAdapter(FiberGroupListActivity baseActivity, ICursor c) : base(baseActivity, c)
         {
@@ -75,12 +76,20 @@ namespace Gemini.Adapters
             }
 
             // Widens the EFI button past a 7-character label in proportion to length, e.g. 10
-            // characters scales width by 10.5/7 = 1.5. The width is read back from
-            // LayoutParameters on each bind, so a recycled view grows again each time.
+            // characters scales width by 10.5/7 = 1.5. The width is scaled from the unscaled
+            // layout width, so a recycled view does not grow again on each bind.
+            if (_efiBaseWidth == null)
+            {
+                _efiBaseWidth = efiButton.LayoutParameters.Width;
+            }
             if (efiButton.Text.Length > 7)
             {
-                efiButton.LayoutParameters.Width = (int) (efiButton.LayoutParameters.Width *
+                efiButton.LayoutParameters.Width = (int) (_efiBaseWidth.Value *
                                                            ((efiButton.Text.Length + 0.5)/7)); 
+            }
+            else
+            {
+                efiButton.LayoutParameters.Width = _efiBaseWidth.Value;
             }
         }
 
