@@ -94,12 +94,12 @@ namespace Gemini.Adapters.Referencing
 		{
 			Context = context;
 			Fragments = new List<Fragment>();
-			// The page count is the number of fibers for the engine's polarity. Find returns null,
-			// and this line throws, when no entry matches the engine. The parameterless
-			// constructor uses an empty list, so it always reaches that null.
-			NumberOfItems =
+			// The page count is the number of fibers for the engine's polarity. When no entry
+			// matches the engine, one page is shown, as in the base class.
+			var engineData = EngineReferenceData.Find(x => x.EngineIndex == engine);
+			NumberOfItems = engineData == null ? 1 :
 				MpoHelperUtility.GetFibersForPolarity(
-					MpoPolarity.ForId(EngineReferenceData.Find(x => x.EngineIndex == engine).Polarity)
+					MpoPolarity.ForId(engineData.Polarity)
 						.FoundationPolarity, 999);
 			InitFragmentViews();
 		}
@@ -176,9 +176,8 @@ namespace Gemini.Adapters.Referencing
 
 		public override Fragment GetItem(int position)
 		{
-			// Indexes the data by page, so EngineReferenceData must hold at least Count entries.
-			// While it is empty and Count is 1, page 0 throws.
-			return new ReferencingEngineCardFragment(Context, EngineReferenceData[position], 0);
+			// Indexes the data by page. A page without an entry shows an empty card.
+			return new ReferencingEngineCardFragment(Context, EngineReferenceData.ElementAtOrDefault(position) ?? new OltsReferenceData(), 0);
 		}
 
 		/// <summary>
