@@ -190,8 +190,8 @@ namespace Gemini.Adapters
             referenceButton.Click += (sender, e) =>
             {
                 Log.Debug("RogueTurbo", $"ResultCursorAdapter Reference Button clicked on fiber {shareItemView.Fiber}");
-                // Disables repeated taps while the dialog opens; BindView makes the button
-                // clickable again on the next bind.
+                // Disables repeated taps while the dialog opens; the button is made clickable
+                // again once the dialog is shown or when no reference exists.
                 referenceButton.Clickable = false;
 
                 // find the reference on this fiber
@@ -203,7 +203,9 @@ namespace Gemini.Adapters
                     var resultReferenceData = ConvertReference(reference);
                     dialog.SetData(_fiberGroup, resultReferenceData, shareItemView.Fiber);
                     dialog.Show(_baseActivity.FragmentManager, "card_ref_dialog");
+                    _baseActivity.FragmentManager.ExecutePendingTransactions();
                 }
+                referenceButton.Clickable = true;
             };
             return shareItemView;
         }
