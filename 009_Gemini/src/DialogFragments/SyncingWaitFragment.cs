@@ -38,6 +38,13 @@ namespace Gemini.DialogFragments
 			});
 			return builder;
 		}
+
+		public override void OnCancel(IDialogInterface dialog)
+		{
+			// Back press cancels the dialog; stop the pending logout as well.
+			this.CancelLogout();
+			base.OnCancel(dialog);
+		}
 		#endregion
 
 		#region Public Methods
