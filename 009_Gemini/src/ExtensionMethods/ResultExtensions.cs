@@ -14,8 +14,8 @@ namespace Gemini.ExtensionMethods
                 return true;
 
             var haveData = result.Data?.LossMeasurements?.Any() ?? false;
-            // Only Data is null-checked here; a null ORLLossMeasurements list would throw.
-            var haveORLData = result.Data?.ORLLossMeasurements.Any() ?? false;
+            // A null ORLLossMeasurements list counts as having no ORL data.
+            var haveORLData = result.Data?.ORLLossMeasurements?.Any() ?? false;
 
             if ((!haveData && !haveORLData))
                 return true;
