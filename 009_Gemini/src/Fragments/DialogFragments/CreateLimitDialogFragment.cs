@@ -262,10 +262,9 @@ namespace Gemini.Fragments.DialogFragments
         {
             var text = input.Text.Trim();
             double result;
-            // Validation accepts NumberStyles.Any, but later parsing uses the default style, so
-            // inputs such as "1,000" or "$2" pass here and are parsed differently or throw on
-            // save.
-            bool ok = text.Length == 0 || Double.TryParse(text, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out result);
+            // Validation uses the same number style as the later parsing, so text accepted here
+            // parses the same way on save.
+            bool ok = text.Length == 0 || Double.TryParse(text, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out result);
             if (!ok)
                 input.Error = errorMessage;
 
@@ -275,7 +274,7 @@ namespace Gemini.Fragments.DialogFragments
         private bool ValidateIsNumber(EditText input, String errorMessage)
         {
             double result;
-            bool ok = Double.TryParse(input.Text.Trim(), System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out result);
+            bool ok = Double.TryParse(input.Text.Trim(), System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out result);
             if (!ok)
                 input.Error = errorMessage;
 
