@@ -283,9 +283,9 @@ namespace Gemini.Fragments.DialogFragments
         /// </summary>
         private void RemoveEventHandlers()
         {
-            _saveButton.Click -= OnSaveClick;
-            _nextButton.Click -= OnNextClick;
-            _cancelButton.Click -= OnCancelClick;
+            if (_saveButton != null) _saveButton.Click -= OnSaveClick;
+            if (_nextButton != null) _nextButton.Click -= OnNextClick;
+            if (_cancelButton != null) _cancelButton.Click -= OnCancelClick;
 
             if (_oltsFieldsView != null)
             {
