@@ -83,8 +83,14 @@ namespace Gemini.Fragments.DialogFragments
                 var prefs = PreferenceManager.GetDefaultSharedPreferences(Application.Context);
 
                 // If no button is checked, CheckedRadioButtonId is -1 and the lookup returns null,
-                // so this line throws.
-                FiberSortTextAdapter temp = (FiberSortTextAdapter)_rgSort.FindViewById(_rgSort.CheckedRadioButtonId)
+                // so nothing is saved and the dialog stays open.
+                var checkedButton = _rgSort.FindViewById(_rgSort.CheckedRadioButtonId);
+                if (checkedButton == null)
+                {
+                    return;
+                }
+
+                FiberSortTextAdapter temp = (FiberSortTextAdapter)checkedButton
                     .GetTag(Resource.String.fiber_sort_text_adaptor);
 
                 var editor = prefs.Edit();
