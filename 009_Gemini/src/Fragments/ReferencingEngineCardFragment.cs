@@ -92,8 +92,8 @@ namespace Gemini.Fragments
 
       void OnEngineReferenceButtonClick(object sender, EventArgs e)
       {
-         // Needs a non-null _context; the parameterless path leaves it null.
-         _context.ReferenceEngine(_currentEngine);
+         // The parameterless path leaves _context null, so fall back to the hosting activity.
+         (_context ?? (Activity as Activities.ReferencingActivity))?.ReferenceEngine(_currentEngine);
       }
 
       public override void OnViewCreated(View view, Bundle savedInstanceState)
