@@ -92,6 +92,7 @@ namespace Gemini.Fragments.Test
 
         protected bool ShouldProcessFileAsJasperInspectOutput(string filename)
         {
+            if (!(filename.EndsWith(".JPG") || filename.EndsWith(".GIF"))) return false;
             FileInfo fi = new FileInfo(filename);
             // The match is case-sensitive, so ".jpg" or ".gif" names are ignored; empty files are
             // rejected, as a transfer may not have finished.
@@ -124,7 +125,7 @@ namespace Gemini.Fragments.Test
             {
                 Logger.GetLogger().Log(String.Format("Received inspect file {0}.  Attributes={1} Create Time={2}",Filepath,File.GetAttributes(JPGFile),File.GetCreationTime(JPGFile)));
 
-                DateTime createTime_GIF = File.GetCreationTime(JPGFile);
+                DateTime createTime_GIF = File.GetCreationTime(GIFFile);
                 DateTime createTime_JPG = File.GetCreationTime(JPGFile);
 
                 // match matched files created within say 5 seconds of each other to further identify matched files produced by Jasper
