@@ -102,6 +102,10 @@ namespace Gemini.Fragments.Test
 			this._engineMode.ItemSelected += this.OnFiberModeItemSelected;
             this.SetBindings();
             this._resumed = true;
+            if (this._deviceSet)
+            {
+                this.StartTest();
+            }
             this._resumedEvent.Set();
         }
 
@@ -316,6 +320,10 @@ namespace Gemini.Fragments.Test
             // The engine's port is turned into the index the device uses for reference data and
             // for the test.
             var engine = this._engineMode.SelectedItemUnwrapped<OLTSEngine>();
+            if (engine == null)
+            {
+                return;
+            }
             var engineIndex = GeminiEngineUtility.GetEngineIndex(engine.Port);
             await this.RunOltsTest(engineIndex);
 		}
