@@ -63,9 +63,10 @@ namespace Gemini.Fragments.Test
         public override void OnPause()
         {
             base.OnPause();
-            // Only the bindings list is cleared; the click and ItemSelected handlers added in
-            // BindToViewModel stay attached, so each resume adds another copy of them.
+            // The bindings list is cleared and the click handler detached; the ItemSelected handlers
+            // added in BindToViewModel stay attached, so each resume adds another copy of them.
             _bindings.Clear();
+            _expandButton.Click -= OnExpandButtonClick;
         }
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Android.OS.Bundle savedInstanceState)
@@ -95,10 +96,7 @@ namespace Gemini.Fragments.Test
                 this.SetBinding(() => ViewModel.PortType, () => _portName.Text, BindingMode.OneWay)
                     .ConvertSourceToTarget((PhysicalPorts value) => (PortTypeToPortName(value))));
 
-            _expandButton.Click += (sender, e) =>
-            {
-                ViewModel.ShowDetailsClicked();
-            };
+            _expandButton.Click += OnExpandButtonClick;
 
             _bindings.Add(
                 this.SetBinding(() => ViewModel.Modulations)
@@ -140,6 +138,11 @@ namespace Gemini.Fragments.Test
              );
 
             ViewModel.Activity = Activity;
+        }
+
+        private void OnExpandButtonClick(object sender, EventArgs e)
+        {
+            ViewModel.ShowDetailsClicked();
         }
 
         private void OnToneItemSelected(object sender, AdapterView.ItemSelectedEventArgs e)
