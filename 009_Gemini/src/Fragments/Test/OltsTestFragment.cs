@@ -1998,7 +1998,7 @@ namespace Gemini.Fragments.Test
         ReleaseWakeLock("StartMpoTestAsync");
         // The token source is cancelled after every MPO run, which also runs the CancelCurrentTest
         // callback registered on it.
-        _testingCancellationTokenSource.Cancel();
+        _testingCancellationTokenSource?.Cancel();
       }
     }
 
@@ -2672,6 +2672,8 @@ namespace Gemini.Fragments.Test
       var passFailTotal = Tuple.Create(0, 0, 1);
       if (results != null && results.Count > 0)
       {
+        _passedCurrentTest = 0;
+        _failedCurrentTest = 0;
         results.ToList().ForEach(result =>
         {
           passFailTotal = CalculatePassFailUpdate(fiberGroup, result, limit, null);
