@@ -185,6 +185,10 @@ namespace Gemini.Playground
                 ViewModel.OnResume();
                 await LoadEngine();
             }
+            else
+            {
+                ReleaseResources();
+            }
 
             ViewModel.Activity = this.Activity;
             // ResumeView creates a fresh binding list and adds event handlers again, so it must be
@@ -357,12 +361,21 @@ namespace Gemini.Playground
             }
             else
             {
-                await ViewModel.RestoreState();
-                await Task.Delay(DEFAULT_DISPLAY_TIME);
+                try
+                {
+                    await ViewModel.RestoreState();
+                    await Task.Delay(DEFAULT_DISPLAY_TIME);
+                }
+                catch (Exception exc)
+                {
+                    Activity.RunOnUiThread(() =>
+                    {
+                        Toast.MakeText(Activity, $"Error: {exc.Message}", ToastLength.Short).Show();
+                    });
+                }
             }
 
-            // The flag is cleared only after the dialog is dismissed; an exception thrown by
-            // RestoreState would leave it set and block later clicks.
+            // The flag is cleared only after the dialog is dismissed.
             Activity.RunOnUiThread(ViewModel.DismissProgress);
             lock (_lock)
             {
@@ -403,6 +416,10 @@ namespace Gemini.Playground
                 if (!loadEngineTask.IsCompleted)
                 {
                     Console.Error.WriteLine($"[{nameof(LoadEngine)}] Task did not completed on time.");
+                }
+                else
+                {
+                    await loadEngineTask;
                 }
                 ViewModel.DismissProgress();
                 AnimateTestResultProgresssBar(null);
@@ -547,7 +564,7 @@ namespace Gemini.Playground
             // returns false and the pause is treated as a normal one.
             var powerManager = (PowerManager)Activity.GetSystemService(Android.Content.Context.PowerService);
             bool isInteractive;
-            if (Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.KitkatWatch)
             {
                 isInteractive = powerManager.IsInteractive;
             }

@@ -29,6 +29,7 @@ namespace Android.OS
     public enum BuildVersionCodes
     {
         Kitkat = 19,
+        KitkatWatch = 20,
         Lollipop = 21,
         M = 23,
         N = 24,
