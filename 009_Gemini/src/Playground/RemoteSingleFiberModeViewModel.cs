@@ -92,7 +92,7 @@ namespace Gemini.Playground
         private readonly IEmulationModeService _emulationModeService;
         private readonly IAudioService _audioService;
 
-        private Dictionary<int, long> _fiberForEngine;
+        private Dictionary<int, long> _fiberForEngine = new Dictionary<int, long>();
         private OLTSDevice oltsDevice;
         private string fiberGroup;
 
@@ -422,6 +422,11 @@ namespace Gemini.Playground
             // at that moment.
             await OltsDevice.WaitForUnlink(engineIndex);
 
+            if (OltsDevice == null)
+            {
+                return;
+            }
+
             var isConnected = OltsDevice.IsConnected(engineIndex);
 
             var instruction =
@@ -718,7 +723,15 @@ namespace Gemini.Playground
             // the catch blocks cancels it. A cancelled source makes this await throw
             // TaskCanceledException out of SwitchEngines, so the engine is not changed after a
             // failed cancel.
-            await cancelAutoCompletionSource.Task;
+            try
+            {
+                await cancelAutoCompletionSource.Task;
+            }
+            catch
+            {
+                SetEventHandlers();
+                throw;
+            }
 
             //PET-218 If cancel auto completion success, remote will review engine load event but it takes more time than main.
             //so add delay.
@@ -762,6 +775,8 @@ namespace Gemini.Playground
 
         private void OnDeviceEngineChanged(OLTSDevice oltsDevice, Engine userEngine, List<OLTSEngine> activeOLTSEngines)
         {
+            UnSetEventHandlers();
+
             OltsDevice = oltsDevice;
 
             ActiveOLTSEngines = activeOLTSEngines;
