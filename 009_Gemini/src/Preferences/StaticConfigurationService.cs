@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Threading.Tasks;
 using LANLADOR.Foundation.Common;
 using Gemini.Client;
@@ -69,7 +70,7 @@ namespace Gemini.Preferences
                 // logged.
                 if (!config.ContainsKey(band.testMethod))
                 {
-                    config.Add(band.testMethod, band.guardBand.ToString());
+                    config.Add(band.testMethod, band.guardBand.ToString(CultureInfo.InvariantCulture));
                 }
                 else
                 {
