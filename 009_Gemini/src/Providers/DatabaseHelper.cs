@@ -136,8 +136,12 @@ namespace Gemini.Providers
                 try
                 {
                     // A pending deposit is finished before the old handle closes, so the legacy
-                    // file is moved while no new database is active yet.
-                    CheckForUpgrade();
+                    // file is moved while no new database is active yet. When the new handle is the
+                    // legacy file itself, the move waits for the next get.
+                    if (value.Path != GetLegacyDatabaseFile().Path)
+                    {
+                        CheckForUpgrade();
+                    }
                     _currentWritableDatabase?.Close();
                 }
                 catch (Java.Lang.IllegalStateException isex)
