@@ -187,11 +187,11 @@ namespace Gemini.Providers
                     builder.Tables = FiberGroupContract.TABLE_NAME;
                     builder.AppendWhere(string.Format("{0} = {1}", "project_uid",
                         Quote(FindForwardInUri(uri, 1))));
-                    // Keeps groups whose name is above the current group's name. FindIdInUri(uri,
+                    // Keeps groups whose name, then _id, is above the current group's. FindIdInUri(uri,
                     // 1) is the second segment from the end, the group uid in ".../{g}/next". This
-                    // comparison uses the column's own collation, while the sort uses NOCASE.
+                    // comparison uses NOCASE, as the sort does.
                     builder.AppendWhere(
-                        string.Format(" AND {0} > ( select r2.{1} from {2} r2 where r2.{3} = {4})",
+                        string.Format(" AND ({0} COLLATE NOCASE > ( select r2.{1} from {2} r2 where r2.{3} = {4}) OR ({0} COLLATE NOCASE = ( select r2.{1} from {2} r2 where r2.{3} = {4}) AND {3} > {4}))",
                             "name", "name", FiberGroupContract.TABLE_NAME,
                             CommonContract._ID, Quote(FindIdInUri(uri, 1))));
                     if (sortOrder == null)
@@ -204,11 +204,11 @@ namespace Gemini.Providers
                     builder.Tables = FiberGroupContract.TABLE_NAME;
                     builder.AppendWhere(string.Format("{0} = {1}", "project_uid",
                         Quote(FindForwardInUri(uri, 1))));
-                    // Mirror of FIBERGROUP_NEXT: the name is below the current one, the sort is
+                    // Mirror of FIBERGROUP_NEXT: the name, then _id, is below the current one, the sort is
                     // descending and only one row is kept, so the row is the nearest preceding
                     // group.
                     builder.AppendWhere(
-                        string.Format(" AND {0} < ( select r2.{1} from {2} r2 where r2.{3} = {4})",
+                        string.Format(" AND ({0} COLLATE NOCASE < ( select r2.{1} from {2} r2 where r2.{3} = {4}) OR ({0} COLLATE NOCASE = ( select r2.{1} from {2} r2 where r2.{3} = {4}) AND {3} < {4}))",
                             "name", "name", FiberGroupContract.TABLE_NAME,
                             CommonContract._ID, Quote(FindIdInUri(uri, 1))));
                     if (sortOrder == null)
