@@ -94,7 +94,7 @@ namespace Gemini.Repository
 
             try
             {
-                _context?.Dispose();
+                _context = null;
             }
             catch (Exception)
             {
