@@ -246,8 +246,8 @@ namespace Gemini.Repository
 				return new List<FiberGroup>();
 			}
 			return List(
-				FiberGroupContract.ContentUri(projectId), "{0} LIKE '%{1}%'",
-				"name", EscapeSql(query.ToLower()));
+				FiberGroupContract.ContentUri(projectId), "{0} LIKE '%{1}%' AND {2}",
+				"name", EscapeSql(query.ToLower()), NotDeleted);
 		}
 
 		protected internal virtual Android.Database.ICursor FilterNameCursorPIV(Project project, String query)
