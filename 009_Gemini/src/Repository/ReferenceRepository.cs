@@ -129,8 +129,9 @@ namespace Gemini.Repository
 			};
 			var data = cursor.GetString(cursor.GetColumnIndex(ReferenceContract.DATA));
 			// The data column holds the JSON written by ContentValuesAndroid; when Data was null
-			// on save the column is null.
-			reference.Data = JsonConvert.DeserializeObject<ReferenceData>(data);
+			// on save the column is null, and the empty ReferenceData made by the constructor is kept.
+			if (data != null)
+				reference.Data = JsonConvert.DeserializeObject<ReferenceData>(data);
 			return reference;
 		}
 
