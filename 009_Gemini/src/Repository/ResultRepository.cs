@@ -149,7 +149,9 @@ namespace Gemini.Repository
             result.Passed = cursor.GetLong(cursor.GetColumnIndex(ResultContract.PASSED)) == 1 ? true : false;
             result.Complete = cursor.GetLong(cursor.GetColumnIndex(ResultContract.COMPLETE)) == 1;
             string json = cursor.GetString(cursor.GetColumnIndex(ResultContract.DATA));
-            result.Data = JsonConvert.DeserializeObject<ResultData>(json);
+            // A null column keeps the empty ResultData made by the constructor.
+            if (json != null)
+                result.Data = JsonConvert.DeserializeObject<ResultData>(json);
 
             //if not null or blank then attempt to parse.
             //IF this has an error, then we eat it and continue - users can re-run the test.
