@@ -99,12 +99,11 @@ namespace Gemini.Repository
 
 
         /// <summary>
-        /// Matches LIMIT_ID against both ids, so a setup whose ORL limit lives only in
-        /// ORL_TEST_LIMIT_ID is not found here.
+        /// Matches LIMIT_ID against the loss id and ORL_TEST_LIMIT_ID against the ORL id.
         /// </summary>
         public IList<TestSetup> List(string lossLimitUuid, string orlLimitUuid)
         {
-            return List(string.Format("{0} = '{1}' OR {2} = '{3}'", TestSetupContract.LIMIT_ID, lossLimitUuid?.Replace("'", "''"), TestSetupContract.LIMIT_ID, orlLimitUuid?.Replace("'", "''")));
+            return List(string.Format("{0} = '{1}' OR {2} = '{3}'", TestSetupContract.LIMIT_ID, lossLimitUuid?.Replace("'", "''"), TestSetupContract.ORL_TEST_LIMIT_ID, orlLimitUuid?.Replace("'", "''")));
         }
 
         protected internal virtual IList<TestSetup> List(string selection)
