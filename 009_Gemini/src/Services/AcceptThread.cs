@@ -90,6 +90,10 @@ namespace Gemini.Services
 					Log.Info(TAG, "Server socket was closed - likely due to cancel method on server thread");
 				}
 			}
+			if (ServerSocket != null)
+			{
+				Cancel();
+			}
 		}
 
 		public void Cancel()
