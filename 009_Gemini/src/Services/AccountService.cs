@@ -206,6 +206,7 @@ namespace Gemini.Services
 
         private void HandleAutoAuthenticationException(Exception ex, Account account)
         {
+            ex = ex ?? new Exception("Authentication returned an empty token");
             _logger.Exception(string.Format("{0}.HandleAutoAuthenticationException automatic login failed at {1}",
                     this.GetType(), DateTime.Now.ToLongTimeString()), ex);
 
