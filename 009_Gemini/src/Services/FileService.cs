@@ -29,24 +29,28 @@ namespace Gemini.Services
 			_messenger = messenger;
 		}
 
-		public Task<string> ReadResourceFileAsync(string filename)
+		public async Task<string> ReadResourceFileAsync(string filename)
 		{
 			var context = Android.App.Application.Context;
-			// The reader, and so the asset stream, is not disposed here.
-			var sr = new StreamReader(context.Assets.Open(filename));
-			return sr.ReadToEndAsync();
+			// The reader, and so the asset stream, is disposed once the read completes.
+			using (var sr = new StreamReader(context.Assets.Open(filename)))
+			{
+				return await sr.ReadToEndAsync();
+			}
 		}
 
 		public string CreateLocalFileFromAsset(string sourceFileName, string destFilePath)
 		{
 			var context = Android.App.Application.Context;
 			var destFileName = System.IO.Path.Combine(destFilePath, sourceFileName);
-			System.IO.Stream assetStream = context.Assets.Open(sourceFileName);
+			using (System.IO.Stream assetStream = context.Assets.Open(sourceFileName))
+			{
             // Removes any existing copy first so the output always starts from an empty file.
             // File.Delete does not throw if the file is missing.
             System.IO.File.Delete(destFileName);
 
-			FileStream outputStream = new FileStream(destFileName, FileMode.Create);
+			using (FileStream outputStream = new FileStream(destFileName, FileMode.Create))
+			{
 
 			// Copies in 1 KB chunks until Read returns 0 at the end of the asset.
 			byte[] buffer = new byte[1024];
@@ -58,6 +62,8 @@ namespace Gemini.Services
 			}
 			outputStream.Flush();
 			outputStream.Close();
+			}
+			}
 
 			return destFileName;
 		}
