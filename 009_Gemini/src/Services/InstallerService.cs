@@ -241,6 +241,7 @@ namespace Gemini.Services
                 if (connection.ResponseCode != HttpStatus.Ok)
                 {
                     listener.Invoke(InstallerStatusType.Downlaoding, info, 0, new InvalidFoundationStateException(string.Format("Could not download: {0} code: {1}", version.Url, connection.ResponseCode)));
+                    ReleaseTask();
                     return;
                 }
                 int length = connection.ContentLength;
@@ -272,12 +273,20 @@ namespace Gemini.Services
             catch (Exception e)
             {
                 listener(InstallerStatusType.Downlaoding, info, 0, e);
+                ReleaseTask();
             }
         }
 
         private async void AsyncPushItem(FoundationPackageInfo info, OnStatusUpdateListener listener)
         {
             byte[] buffer = info.Data;
+            // A failed download leaves no data; its push item still runs once the queue is released.
+            if (buffer == null)
+            {
+                listener.Invoke(InstallerStatusType.Pushing, info, 0, new InvalidFoundationStateException("Package was not downloaded."));
+                ReleaseTask();
+                return;
+            }
             SyncGeminiInstaller installer = new SyncGeminiInstaller(_installer);
             Task<int> result;
             int nextByte;
@@ -291,6 +300,7 @@ namespace Gemini.Services
             {
                 Logger.GetLogger().Log("Failed StartPackageTransfer: {0}", e);
                 listener.Invoke(InstallerStatusType.Pushing, info, 0, e);
+                ReleaseTask();
                 return;
             }
 
@@ -318,6 +328,7 @@ namespace Gemini.Services
                 {
                     Logger.GetLogger().Log("Failed StartPackageTransfer: {0}", e);
                     listener.Invoke(InstallerStatusType.Pushing, info, 0, e);
+                    ReleaseTask();
                     return;
                 }
                 listener.Invoke(InstallerStatusType.Pushing, info, percent, null);
@@ -344,6 +355,15 @@ namespace Gemini.Services
             }
             checkAndExecuteTask();
 
+        }
+
+        private void ReleaseTask()
+        {
+            lock (_locker)
+            {
+                _taskExecuting = false;
+            }
+            checkAndExecuteTask();
         }
 
         private void CheckForUpdate(List<FoundationPackageInfo> packages)
@@ -444,7 +464,7 @@ namespace Gemini.Services
         {
             // Special case; update OS only if launcher >= 4.3
             bool shallFilter = false;
-            FoundationPackageInfo osPackage = updates.Find(x => x.Package.Contains(OS_UPDATE_PACKAGE));
+            List<FoundationPackageInfo> osPackages = updates.FindAll(x => x.Package.Contains(OS_UPDATE_PACKAGE));
 
             double installedLauncherVersion;
             if (!double.TryParse(installedPackages.Find(x => x.Package.Contains(LAUNCHER_UPDATE_PACKAGE))?.Version, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out installedLauncherVersion))
@@ -456,19 +476,23 @@ namespace Gemini.Services
                 shallFilter |= (installedLauncherVersion < REQUIRED_LAUNCHER_OS_VERSION);
             }
 
-            double osUpdateVersion;
-            if ((osPackage == null) || !double.TryParse(osPackage.Version, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out osUpdateVersion))
+            foreach (FoundationPackageInfo osPackage in osPackages)
             {
-                shallFilter = true;
-            }
-            else
-            {
-                shallFilter |= (osUpdateVersion < REQUIRED_OS_VERSION_FOR_UPDATE);
-            }
+                bool filterPackage = shallFilter;
+                double osUpdateVersion;
+                if (!double.TryParse(osPackage.Version, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out osUpdateVersion))
+                {
+                    filterPackage = true;
+                }
+                else
+                {
+                    filterPackage |= (osUpdateVersion < REQUIRED_OS_VERSION_FOR_UPDATE);
+                }
 
-            if (shallFilter && osPackage != null)
-            {
-                updates.Remove(osPackage);
+                if (filterPackage)
+                {
+                    updates.Remove(osPackage);
+                }
             }
 
             return updates;
@@ -560,7 +584,7 @@ namespace Gemini.Services
             foreach (FoundationPackageInfo info in infos)
             {
                 // Copy non-os updates.
-                if (!models.ContainsKey(info.Model))
+                if (!info.Package.Contains(OS_UPDATE_PACKAGE))
                 {
                     addedUpdates.Add(info);
                 }
