@@ -43,7 +43,7 @@ namespace Gemini.Services
 
         /// <summary>
         /// Target of every connect attempt; connect, reconnect and disconnect all read or overwrite
-        /// it, and a failed reconnect leaves it null.
+        /// it, and a failed reconnect resets it to an empty device.
         /// </summary>
         private RogueDevice _rogueToConnectWith;
         private IFoundationManager _manager;
@@ -344,7 +344,7 @@ namespace Gemini.Services
                 _tryConnectReset = null;
                 if(!_deviceManager.OltsDeviceConnected)
                 {
-                    _rogueToConnectWith = null;
+                    _rogueToConnectWith = new RogueDevice();
                     _reconnectInProgress = false;
                     return false;
                 }
