@@ -147,6 +147,7 @@ namespace Gemini.Services
             // Starts at 0 when confirmation is needed, so WaitOne blocks until OK or dismiss
             // releases it; otherwise it starts at 1 and returns at once.
             var holdSemaphore = new Semaphore(waitForConfirmation ? 0 : 1, 1);
+            var released = false;
 
             activity.RunOnUiThread(() =>
             {
@@ -160,7 +161,11 @@ namespace Gemini.Services
                 {
                     dlg.SetPositiveButton(GetString(activity, Resource.String.ok), (sender, e) =>
                      {
-                         holdSemaphore.Release();
+                         if (!released)
+                         {
+                             released = true;
+                             holdSemaphore.Release();
+                         }
                      });
                 }
                 View view = null;
@@ -180,9 +185,13 @@ namespace Gemini.Services
                 // We don't want to wait forever on help to show, so I'm seting this event
                 dlgInst.DismissEvent += (object sender, System.EventArgs e) =>
                 {
-                    // Pressing OK also dismisses the dialog, so Release can run twice; a second
-                    // release on a max-count-1 semaphore throws SemaphoreFullException.
-                    holdSemaphore.Release();
+                    // Pressing OK also dismisses the dialog, so the released flag keeps Release
+                    // to a single call on the max-count-1 semaphore.
+                    if (!released)
+                    {
+                        released = true;
+                        holdSemaphore.Release();
+                    }
                 };
                 dlgInst.Show();
             });
