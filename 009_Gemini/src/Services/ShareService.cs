@@ -105,7 +105,7 @@ namespace Gemini.Services
 			{
 				_appShellLogger.Exception("Unable to add one or more attachments: {0}", e);
 				//Send message in email instead of attachment.	 
-				body = e.Message;
+				body = message;
 			}
 
 				emailIntent.PutExtra(Intent.ExtraText, body);
