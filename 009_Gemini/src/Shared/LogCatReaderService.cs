@@ -15,6 +15,7 @@ namespace Gemini.Shared
     {
         private Gemini.Olts.OnGetLogCatCompletedListener _logCatGotListener;
         private Timer _timeOut;
+        private int _resultReported;
 
         public LogCatReaderService(OnGetLogCatCompletedListener listener, double timeOutInMillis)
         {
@@ -31,6 +32,7 @@ namespace Gemini.Shared
 
         public void Start()
         {
+            this._resultReported = 0;
             if (this._timeOut != null)
             {
                 this._timeOut.Enabled = true;
@@ -59,7 +61,8 @@ namespace Gemini.Shared
             // timeout has been reported.
             Stop();
             StopTimer();
-            _logCatGotListener.Invoke(null, new System.TimeoutException());
+            if (Interlocked.Exchange(ref this._resultReported, 1) == 0)
+                _logCatGotListener.Invoke(null, new System.TimeoutException());
         }
 
         private void StopTimer()
@@ -90,7 +93,12 @@ namespace Gemini.Shared
                 // Only the first matching device is used.
                 IRogueDeviceLogFetchService logCatReader = (IRogueDeviceLogFetchService)GeminiHardwareFactory.GetFactory().FindHardwareByDeviceId(ids[0], false);
                 this.OnInterfaceCreated(logCatReader);
-                }), new OnErrorListener(OnException), 0, false);
+                }), new OnErrorListener(exception =>
+                {
+                    this.OnException(exception);
+                    if (Interlocked.Exchange(ref this._resultReported, 1) == 0)
+                        this._logCatGotListener.Invoke(null, exception);
+                }), 0, false);
         }
 
         private void OnInterfaceCreated(Gemini.Olts.IRogueDeviceLogFetchService logCatReader)
@@ -104,7 +112,8 @@ namespace Gemini.Shared
             // Stopping the timer before reporting keeps a later timeout from reporting a second
             // result.
             this.StopTimer();
-            this._logCatGotListener.Invoke(log,exception);
+            if (Interlocked.Exchange(ref this._resultReported, 1) == 0)
+                this._logCatGotListener.Invoke(log,exception);
 
             }));
         }
