@@ -60,6 +60,7 @@ namespace Gemini.Test
         private ProgressDialog _testingDialog;
         private ScrollView _orlView;
         private Animation _animationBlink;
+        private Button _commandBoundButton;
 
         public override void OnResume()
         {
@@ -114,7 +115,13 @@ namespace Gemini.Test
                 this.SetBinding(() => ViewModel.ErrorMessage).WhenSourceChanges(OnErrorMessageReceived),
             };
 
-            _startTestButton.SetCommand(MVVM_LITE_CLICK_COMMAND, ViewModel.StartTestCommand);
+            // The command stays attached to the button across pause and resume, so it is set once
+            // per button instance.
+            if (_commandBoundButton != _startTestButton)
+            {
+                _startTestButton.SetCommand(MVVM_LITE_CLICK_COMMAND, ViewModel.StartTestCommand);
+                _commandBoundButton = _startTestButton;
+            }
 
             _listBinding.Add(
                 this.SetBinding(() => ViewModel.DisplayTestingDialog).WhenSourceChanges(() =>
