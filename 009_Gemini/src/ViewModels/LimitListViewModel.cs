@@ -38,10 +38,11 @@ namespace Gemini.ViewModels
             {
                 IsBusy = true;
 
-                Limits.Clear();
                 // A null, empty or whitespace-only filter lists every limit; the repository query
                 // runs off the UI thread.
-                foreach (var limit in await Task.Run(() => { return (string.IsNullOrWhiteSpace(filter)) ? _limitRepository.ListAll() : _limitRepository.FilterByName(filter); }))
+                var limits = await Task.Run(() => { return (string.IsNullOrWhiteSpace(filter)) ? _limitRepository.ListAll() : _limitRepository.FilterByName(filter); });
+                Limits.Clear();
+                foreach (var limit in limits)
                 {
                     Limits.Add(LimitObservableObject.FromLimit(limit));
                 }
