@@ -247,9 +247,10 @@ namespace Gemini.ViewModels
 
             // Completes when setup signals the event or after FAIL_SAFE_TIME_OUT, whichever comes
             // first; a failed setup only ends by timeout.
+            var startEvent = _startOlsEvent;
             return Task.Run(() => {
-                _startOlsEvent.WaitOne(FAIL_SAFE_TIME_OUT);
-                _startOlsEvent = null;
+                startEvent.WaitOne(FAIL_SAFE_TIME_OUT);
+                Interlocked.CompareExchange(ref _startOlsEvent, null, startEvent);
             });
         }
 
