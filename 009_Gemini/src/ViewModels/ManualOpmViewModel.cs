@@ -251,9 +251,8 @@ namespace Gemini.ViewModels
             // previous device and engine.
             _opm = device;
             _opmEngine = GetOpmEngine(engines);
-            // An engine list without a sensor-port engine passes this check and leaves _opmEngine
-            // null for the start call.
-            if (device == null || engines == null || engines.Count == 0)
+            // An engine list without a sensor-port engine is treated the same as no engines.
+            if (device == null || engines == null || engines.Count == 0 || _opmEngine == null)
             {
                 DeviceEnabled = false;
                 HasError = false;
@@ -464,6 +463,7 @@ namespace Gemini.ViewModels
                 DeviceEnabled = false;
                 HasError = false;
                 _started = false;
+                return;
             }
             _isStopped = false;
             _logger.Info("Starting live data wavelength");
@@ -580,6 +580,7 @@ namespace Gemini.ViewModels
                     // Any wavelength without a stored reference turns referencing off, though the
                     // other entries in this batch still get theirs.
                     IsReferenced = false;
+                    DisplayUnits = OpmUnits.DBM;
                 }
             }
         }
