@@ -107,6 +107,7 @@ namespace Gemini.ViewModels
             }
         }
 
+        private bool _isResumed;
         private OLTSDevice _oltsDevice;
         /// <summary>
         /// Gets/sets the current <see cref="OLTSDevice"/>.
@@ -119,6 +120,19 @@ namespace Gemini.ViewModels
                 if (Equals(_oltsDevice, value))
                 {
                     return;
+                }
+                if (_isResumed)
+                {
+                    if (_oltsDevice != null)
+                    {
+                        _oltsDevice.OnCancelAutoTestRequested -= OltsDevice_OnCancelAutoTestRequested;
+                        _oltsDevice.OnTestEnvironmentReceived -= OltsDevice_OnTestEnvironmentReceived;
+                    }
+                    if (value != null)
+                    {
+                        value.OnCancelAutoTestRequested += OltsDevice_OnCancelAutoTestRequested;
+                        value.OnTestEnvironmentReceived += OltsDevice_OnTestEnvironmentReceived;
+                    }
                 }
                 // IsDeviceReady and OLTSEngines are derived from the device, so bindings on them
                 // are notified along with the device itself.
@@ -578,13 +592,14 @@ namespace Gemini.ViewModels
             _messenger.Unregister<OLTSDeviceConnectionChangedMessage>(this, OnOltsConnectionChanged);
 
             // Observe events.
+            _isResumed = true;
             if (OltsDevice != null)
             {
                 OltsDevice.OnCancelAutoTestRequested += OltsDevice_OnCancelAutoTestRequested;
                 OltsDevice.OnTestEnvironmentReceived += OltsDevice_OnTestEnvironmentReceived;
             }
-            // OnPause must remove these same handlers; if the device changed in between, the
-            // handlers on the old device stay attached.
+            // OnPause must remove these same handlers; if the device changes in between, the
+            // OltsDevice setter moves the handlers to the new device.
             _rogueDeviceSupportService.MPODeviceConnectionChanged += OnMpoDeviceConnectionChanged;
         }
 
@@ -601,6 +616,7 @@ namespace Gemini.ViewModels
             _messenger.Register<OLTSDeviceConnectionChangedMessage>(this, OnOltsConnectionChanged);
 
             // Unobserve events.
+            _isResumed = false;
             if (OltsDevice != null)
             {
                 OltsDevice.OnCancelAutoTestRequested -= OltsDevice_OnCancelAutoTestRequested;
