@@ -294,6 +294,7 @@ namespace Gemini.ViewModels
                 if (await _monitor.Stop() == false)
                 {
                     StopConnectingFailed();
+                    return;
                 }
             }
 
