@@ -213,8 +213,8 @@ namespace Gemini.Views
                                 // user is paused, so they don't have a Sync button available
                                 hideSync = true;
 
-                                hidePause = false;
-                                hideResume = true;
+                                hidePause = true;
+                                hideResume = false;
 
                                 hideSignIn = true;
                                 hideSignOut = false;
