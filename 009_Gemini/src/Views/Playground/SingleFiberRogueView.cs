@@ -323,6 +323,8 @@ namespace Gemini.Views.Playground
             {
                 UnSetEventHandlers();
 
+                foreach (var runningAnimator in _animator.Values)
+                    runningAnimator.Cancel();
                 _animator = null;
                 _viewMargingProxy = null;
                 _pathPanelImage = null;
