@@ -35,6 +35,7 @@ namespace Gemini.Views
 		protected ImageView _deleteButton;
 		protected ImageView _editButton;
 		protected bool _isEditable;
+		private List<Binding> _bindings;
 
 		public ListItemViewBase(Activity activity, int activityResource, int deleteButtonResource, int editButtonResource) : base(activity)
 		{
@@ -51,13 +52,12 @@ namespace Gemini.Views
 
 			_viewModel = ServiceLocator.Current.GetInstance<ListScreenViewModel>();
 
-			// Bindings are only kept in a local list, so they are not reachable after the
-			// constructor returns.
-			var bindings = new List<Binding>();
+			// Bindings are kept in a field, so they stay reachable for as long as the row lives.
+			_bindings = new List<Binding>();
 
 			// The callback runs whenever DeleteEnabled changes, so the delete button's colour and
 			// enabled state always follow it.
-			bindings.Add(this.SetBinding(() => _viewModel.DeleteEnabled)
+			_bindings.Add(this.SetBinding(() => _viewModel.DeleteEnabled)
 				 .WhenSourceChanges(() => SetSwipeViewMode()));
 		}
 
