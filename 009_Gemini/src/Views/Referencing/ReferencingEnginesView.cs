@@ -124,7 +124,7 @@ namespace Gemini.Views.Referencing
 
             if (engineReferenceData.ContainsKey(0))
             {
-                VerifyReferenceData(engineReferenceData, disableEngineTwoReferenceCapabilityAfterEngineOne, fragManager, 0, _pager0, ref _pagerAdapter0, _indicator0);
+                VerifyReferenceData(engineReferenceData, false, fragManager, 0, _pager0, ref _pagerAdapter0, _indicator0);
             }
 
             if (engineReferenceData.ContainsKey(1))
