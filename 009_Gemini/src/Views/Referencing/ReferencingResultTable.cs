@@ -134,8 +134,8 @@ namespace Gemini.Views.Referencing
 					oltsAggregator.Add(powerData.Wavelength, powerData.TestDirection, powerData);
 				}
 				orderedOlts = oltsAggregator.GetListOfKeyValuePairs();
-				// When both kinds exist, the ORL count below overwrites this one, and both loops
-				// run that many times, so the shorter list is indexed past its end.
+				// When both kinds exist, the ORL count below overwrites this one, so each loop
+				// below runs over the count of its own list.
 				lossRecordCount = orderedOlts.Count;
 			}
 			
@@ -146,8 +146,11 @@ namespace Gemini.Views.Referencing
 				orlAggregator = new WavelengthDirectionAggregator<PowerTestData>();
 				foreach (ORLTestData powerData in orlMaxLosses) {
 					// Find returns null when no min record matches the wavelength and direction;
-					// the next line then dereferences it.
+					// such a max record is skipped.
 					ORLTestData orlMinIn_WavelengthDirectionSpecified =	orlMinLosses.Find (wave => Math.Abs (wave.Wavelength - powerData.Wavelength) < EPSILON && wave.TestDirection == powerData.TestDirection);
+					if (orlMinIn_WavelengthDirectionSpecified == null) {
+						continue;
+					}
 					// Min and max references combine into one upper limit, which is stored as a
 					// power measurement so the same aggregator can pair main and remote values.
 					double powerMeasurement = Gemini.Olts.Convert.CalculateUpperLimit (orlMinIn_WavelengthDirectionSpecified.MinOrlReference, powerData.MaxOrlReference);
@@ -163,13 +166,13 @@ namespace Gemini.Views.Referencing
 				lossRecordCount = orderedOrls.Count;
 			}
 
-			for (int recordIndex = 0; recordIndex < lossRecordCount; recordIndex++) {
+			for (int recordIndex = 0; recordIndex < (orderedOlts == null ? 0 : orderedOlts.Count); recordIndex++) {
 				if (oltsAggregator != null) {
 					this._fourColumnLossReadingsTableView.AddView (this.CreateLabeledOltsRow (orderedOlts [recordIndex].Key, orderedOlts [recordIndex].Value, true));
 				}
 			}
 			int orlIteration = 0;
-			for (int recordIndex = 0; recordIndex < lossRecordCount; recordIndex++) {
+			for (int recordIndex = 0; recordIndex < (orderedOrls == null ? 0 : orderedOrls.Count); recordIndex++) {
 				if (orlAggregator != null) {
 					// A single & evaluates both sides, so orlIteration is counted even when no
 					// header is wanted; the header goes only before the first ORL row.
