@@ -194,7 +194,7 @@ namespace Gemini.Views.Referencing
             double calCordLength;
             // Parsed with the invariant culture, so "2.0" always reads as two; a decimal comma
             // fails. The length is validated even when the field is hidden.
-            if (double.TryParse(_calCordLength.Text, NumberStyles.Any, CultureInfo.InvariantCulture, out calCordLength) == false || calCordLength < 0)
+            if (double.TryParse(_calCordLength.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out calCordLength) == false || calCordLength < 0)
             {
                 Toast.MakeText(ReferencingActivity, Resources.GetString(Resource.String.settings_bundle_length_error), ToastLength.Short).Show();
 
@@ -234,6 +234,7 @@ namespace Gemini.Views.Referencing
             {
                 var mpoPolarity = SpinnerContentWrapper<MpoPolarity>.Unwrap(_mpoPolarity.SelectedItem);
                 ReferencingActivity.StartReferencingSteps(selectedValue, fiberType, mpoPolarity, calCordLength);
+                return;
             }
             else if(selectedValue == ReferencingMethod.ONE_JUMPER_MPO_DCQ)
             {
@@ -256,16 +257,16 @@ namespace Gemini.Views.Referencing
                 }
                 var mpoPolarity = SpinnerContentWrapper<MpoPolarity>.Unwrap(_mpoPolarity.SelectedItem);
                 ReferencingActivity.StartReferencingSteps(selectedValue, fiberType, mpoPolarity, calCordLength);
+                return;
             }
             else
             {
                 // Every branch that does not return reaches the final StartReferencingSteps call
-                // below too.
-                ReferencingActivity.StartReferencingSteps(selectedValue, fiberType, calCordLength);
+                // below.
             }
 
              // ConvertOneJumperReferencing never returns NONE in the shown code; a null or NONE
-             // from the spinner is caught here only after the branch above has already run.
+             // from the spinner is caught here before any referencing steps start.
              if (selectedValue == null || selectedValue == ReferencingMethod.NONE)
             {
                 Toast.MakeText(ReferencingActivity, Resources.GetString(Resource.String.invalid_testmethod_fiber_selection), ToastLength.Short).Show();
