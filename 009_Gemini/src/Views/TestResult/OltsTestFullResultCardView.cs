@@ -88,7 +88,8 @@ namespace Gemini.Views.TestResult
 				fiberLengthColor = limit == null || limit.PassesLength(length) ? Resource.Color.success_green : Resource.Color.test_error_red;
 
 				//Calculate the progress given the result and limit
-				bool testPassed = limit == null || limit.Passes(result.Data, fiberGroup);
+				bool testPassed = (limit == null || limit.Passes(result.Data, fiberGroup))
+					&& (orlLimit == null || orlLimit.Passes(result.Data, fiberGroup));
 				// One fiber per card: (1,0,1) when passing, (0,1,1) when failing.
 				progressBarStatus = Tuple.Create(testPassed ? 1 : 0, testPassed ? 0 : 1, 1);
 			}
