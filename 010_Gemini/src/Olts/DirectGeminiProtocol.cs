@@ -17,6 +17,7 @@ namespace Gemini.Olts
         private OnGeminiRequestCompleteListener _responseListener;
 
         private int _currentMessageId;
+        private int _pendingMessageId;
 
         private static DirectGeminiProtocol _singleton;
 
@@ -70,6 +71,7 @@ namespace Gemini.Olts
             _responseListener = listener;
 
             request.message_id = _currentMessageId;
+            _pendingMessageId = _currentMessageId;
             // Message ids wrap from 99 back to 0.
             _currentMessageId = (_currentMessageId + 1) % 100;
 
@@ -182,12 +184,18 @@ namespace Gemini.Olts
 
         private void OnDataReceived(byte[] data)
         {
-            // The reply is deserialized even when nothing is waiting for it. Replies are not
-            // matched to requests by message id.
+            // The reply is deserialized even when nothing is waiting for it. Replies whose
+            // message id does not match the outstanding request are ignored.
             GeminiResponse response = ProtoBuf.Serializer.Deserialize<GeminiResponse>(new MemoryStream(data, false));
 
             if (_responseListener == null)
                 return;
+
+            if (response.messageId != _pendingMessageId)
+            {
+                Logger.GetLogger().Verbose("[greo ::OnDataReceived] Ignoring reply with unexpected message id");
+                return;
+            }
 
             Logger.GetLogger().Log("TURBO_TIMING DirectGeminiProtocol::OnDataReceived] "
                 + string.Format("Response = MessageId:{0} Type:{1} ", response.messageId, response.type)
