@@ -51,6 +51,8 @@ namespace Gemini.Olts
 
         private bool _isRunning;
 
+        private int _runId;
+
         public bool IsRunning
         {
             get { return _isRunning; }
@@ -529,6 +531,7 @@ namespace Gemini.Olts
             // so a call that fails validation never leaves the flag set. The flag is set before
             // Task.Run, so a second call made right away throws instead of starting a parallel
             // run.
+            int runId;
             lock (_lock)
             {
                 if (_isRunning)
@@ -536,6 +539,7 @@ namespace Gemini.Olts
                     throw new InvalidHardwareStateException("Test is currently in progress.");
                 }
                 _isRunning = true;
+                runId = ++_runId;
             }
 
             // Data callbacks and error callbacks arrive on a thread-pool thread, not on the
@@ -563,7 +567,7 @@ namespace Gemini.Olts
                             // a wait ends, so a cancel can take up to 2000 ms to show. It then
                             // reports OperationCanceledException through exceptionCallback, not
                             // through the data callback.
-                            if (!_isRunning)
+                            if (!_isRunning || _runId != runId)
                             {
                                 exceptionCallback.Invoke(new OperationCanceledException());
                                 return;
@@ -577,7 +581,7 @@ namespace Gemini.Olts
                         callback.Invoke(mpoTests[i], i == channelsToTest.Count - 1);
                         PutTaskDelay(500).Wait();
 
-                        if (!_isRunning)
+                        if (!_isRunning || _runId != runId)
                         {
                             exceptionCallback.Invoke(new OperationCanceledException());
                             return;
@@ -590,12 +594,15 @@ namespace Gemini.Olts
                 }
                 finally
                 {
-                    // The flag is cleared on every exit path: success, cancel or exception.
+                    // The flag is cleared on every exit path of the current run: success, cancel or exception.
                     // Without this, the next PerformTests would always throw "Test is currently in
                     // progress."
                     lock (_lock)
                     {
-                        _isRunning = false;
+                        if (_runId == runId)
+                        {
+                            _isRunning = false;
+                        }
                     }
                 }
             });
