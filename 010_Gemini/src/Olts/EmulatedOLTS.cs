@@ -699,12 +699,15 @@ namespace Gemini.Olts
                 {
                     if (lossReferences == null || lengthReferences == null)
                     {
+                        var refsDone = new ManualResetEventSlim();
                         MeasureOltsReference2or3Jumper(engine, TestDirections.Bidirectional, new List<double>() { 1.47, 1.47 }, _wavelengths[engine], opmType,
                             delegate(Dictionary<string, PowerTestData> lossRefs, Dictionary<string, LengthTestData> lengthRefs)
                         {
                             lossReferences = lossRefs;
                             lengthReferences = lengthRefs;
+                            refsDone.Set();
                         }, exceptionCallback);
+                        refsDone.Wait();
                     }
                 }
 
@@ -731,17 +734,32 @@ namespace Gemini.Olts
                     throw new NullReferenceException("maxOrlReferences cannot be null when taking an ORL test.");
                 }
 
-                // With RequireReferences off, both ORL reference sets are requested only when the
-                // min set is missing. A call with only the min set present keeps the given max
-                // set.
+                // With RequireReferences off, each missing ORL reference set is requested and
+                // awaited. A given set is kept.
+                ManualResetEventSlim minOrlDone = null;
+                ManualResetEventSlim maxOrlDone = null;
                 if (!RequireReferences && minOrlReferences == null)
                 {
-
+                    minOrlDone = new ManualResetEventSlim();
                     MeasureOrlReference(engine, testDirections, iors, wavelengths, OPMType.Coupled, true,
-                        (refs) => minOrlReferences = GeminiResultsParser.MakeORLDataDictionary(engine, refs), exceptionCallback);
+                        (refs) => { minOrlReferences = GeminiResultsParser.MakeORLDataDictionary(engine, refs); minOrlDone.Set(); }, exceptionCallback);
+                }
 
+                if (!RequireReferences && maxOrlReferences == null)
+                {
+                    maxOrlDone = new ManualResetEventSlim();
                     MeasureOrlReference(engine, testDirections, iors, wavelengths, OPMType.Coupled, false,
-                        (refs) => maxOrlReferences = GeminiResultsParser.MakeORLDataDictionary(engine, refs), exceptionCallback);
+                        (refs) => { maxOrlReferences = GeminiResultsParser.MakeORLDataDictionary(engine, refs); maxOrlDone.Set(); }, exceptionCallback);
+                }
+
+                if (minOrlDone != null)
+                {
+                    minOrlDone.Wait();
+                }
+
+                if (maxOrlDone != null)
+                {
+                    maxOrlDone.Wait();
                 }
             }
 
