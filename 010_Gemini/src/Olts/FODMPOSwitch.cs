@@ -96,6 +96,7 @@ namespace Gemini.Olts
             // The lock serialises requests so one shared event pairs each wait with its own reply.
             lock (_protocol)
             {
+                _autoResetEvent.Reset();
                 _protocol.WriteMessage(request, (retMes, retError) => 
                     {
                         if (IsError(retMes))
@@ -163,6 +164,7 @@ namespace Gemini.Olts
             bool success;
             lock (_protocol)
             {
+                _autoResetEvent.Reset();
                 _protocol.WriteMessage(request, (retMes, retError) => 
                     {
                         if (IsError(retMes))
