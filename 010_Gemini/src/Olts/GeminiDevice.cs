@@ -405,10 +405,10 @@ namespace Gemini.Olts
                     GeminiEnginesResponse subResponse = response.engine_response;
                     if (subResponse == null)
                     {
-                        // This throws on the protocol's callback thread instead of calling
-                        // exceptionCallback, so callers waiting on the callbacks are never
-                        // released.
-                        throw new EmptyResponseException("GetEngines call resulted in an empty response.");
+                        // An empty reply is reported through exceptionCallback so callers
+                        // waiting on the callbacks are released.
+                        exceptionCallback(new EmptyResponseException("GetEngines call resulted in an empty response."));
+                        return;
                     }
 
                     IList<OLTSEngine> engines;
