@@ -25,7 +25,7 @@ namespace Gemini.Olts
         private IBase64 _encoder;
         /// <summary>
         /// The semaphore starts with one slot, so only one getVersion exchange is outstanding at a
-        /// time; it is released when the reply or error arrives.
+        /// time; it is released when the reply or error arrives, or when no reply arrives in time.
         /// </summary>
         private SemaphoreSlim _semaphore;
         /// <summary>
@@ -82,8 +82,27 @@ namespace Gemini.Olts
                 _protocol.ClearRequests();
                 var message = new Dictionary<string, string>();
                 message.Add("command", "getVersion");
+                var released = 0;
+                PclTimer timer = new PclTimer(
+                        (state) =>
+                        {
+                            if (Interlocked.Exchange(ref released, 1) == 0)
+                            {
+                                _semaphore.Release();
+                                listener.Invoke(null, new TimeoutException("Failed to receive a response"));
+                            }
+                        },
+                        null,
+                        MSG_TIMEOUT);
+                try
+                {
                 _protocol.WriteMessage(message, (result, exception) =>
                 {
+                    timer.Cancel();
+                    if (Interlocked.Exchange(ref released, 1) != 0)
+                    {
+                        return;
+                    }
                     // Released before any listener call so every path, including errors and parse
                     // failures, frees the slot for the next request.
                     _semaphore.Release();
@@ -159,6 +178,16 @@ namespace Gemini.Olts
                     // shorter than count.
                     listener.Invoke(versions, null);
                 });
+                }
+                catch (Exception e)
+                {
+                    timer.Cancel();
+                    if (Interlocked.Exchange(ref released, 1) == 0)
+                    {
+                        _semaphore.Release();
+                        listener.Invoke(null, e);
+                    }
+                }
             });
         }
 
