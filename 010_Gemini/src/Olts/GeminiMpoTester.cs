@@ -346,16 +346,18 @@ namespace Gemini.Olts
                         _testParameters.FiberGroupName,
                         _testParameters.FiberCount);
 
-                    // _progressListener is called here without a null check. PerformRemoteTest
-                    // stores whatever listener it is given.
-                    _progressListener(new MpoProgressParameters
+                    // PerformRemoteTest stores whatever listener it is given, so it may be null.
+                    if (_progressListener != null)
                     {
-                        Channel = _testParameters.Channel,
-                        Fiber = GetMainChannel(_testParameters.Polarity, _testParameters.Channel),
-                        ProjectName = _testParameters.ProjectName,
-                        FiberGroupName = _testParameters.FiberGroupName,
-                        FiberCount = _testParameters.FiberCount
-                    });
+                        _progressListener(new MpoProgressParameters
+                        {
+                            Channel = _testParameters.Channel,
+                            Fiber = GetMainChannel(_testParameters.Polarity, _testParameters.Channel),
+                            ProjectName = _testParameters.ProjectName,
+                            FiberGroupName = _testParameters.FiberGroupName,
+                            FiberCount = _testParameters.FiberCount
+                        });
+                    }
                 }
             }
         }
@@ -772,11 +774,13 @@ namespace Gemini.Olts
 
             if (callback == null)
             {
+                StopTest();
                 throw new ArgumentNullException("callback", "callback must not be null.");
             }
 
             if (errorCallback == null)
             {
+                StopTest();
                 throw new ArgumentNullException("errorCallback", "errorCallback can not be null.");
             }
 
@@ -784,18 +788,28 @@ namespace Gemini.Olts
             // values.
             if (parameters.Polarity == MPOPolarity.CorningUniversal || parameters.Polarity == MPOPolarity.Unknown)
             {
+                StopTest();
                 throw new NotImplementedException(string.Format("Polarity type '{0}' is not supported.", parameters.Polarity));
             }
             else if (parameters.Polarity == 0)
             {
+                StopTest();
                 throw new ArgumentException("No Polarity Specified.");
             }
 
             // Errors from the parameter check go to errorCallback. RunTest still runs afterwards.
-            CheckPerformTestParams(parameters, exception =>
+            try
             {
-                errorCallback(exception);
-            });
+                CheckPerformTestParams(parameters, exception =>
+                {
+                    errorCallback(exception);
+                });
+            }
+            catch (Exception)
+            {
+                StopTest();
+                throw;
+            }
 
  
             RunTest();
