@@ -376,10 +376,11 @@ namespace Gemini.Olts
                     reset.Set();
                 });
 
-                // Wait times out silently after SET_MAIN_REMOTE_TIMEOUT ms. If it does, results is
-                // still null and null is returned. Cancelling the token throws
+                // If the wait times out after SET_MAIN_REMOTE_TIMEOUT ms, a TimeoutException is
+                // thrown. Cancelling the token throws
                 // OperationCanceledException.
-                reset.Wait(SET_MAIN_REMOTE_TIMEOUT, source.Token);
+                if (!reset.Wait(SET_MAIN_REMOTE_TIMEOUT, source.Token))
+                    throw new TimeoutException("The OLTS test did not complete in time.");
 
                 if (exception != null)
                     throw exception;
@@ -525,9 +526,10 @@ namespace Gemini.Olts
                     reset.Set();
                 });
 
-                // A timeout here is not reported. The task completes normally unless an error
-                // arrived or the token was cancelled.
-                reset.Wait(SET_MAIN_REMOTE_TIMEOUT, cancelSource.Token);
+                // A timeout here throws a TimeoutException. Otherwise the task completes normally
+                // unless an error arrived or the token was cancelled.
+                if (!reset.Wait(SET_MAIN_REMOTE_TIMEOUT, cancelSource.Token))
+                    throw new TimeoutException("The main/remote switch did not complete in time.");
 
                 if (exception != null)
                     throw exception;
