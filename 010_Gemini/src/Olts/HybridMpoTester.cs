@@ -430,17 +430,14 @@ namespace Gemini.Olts
                     (string)null, // don't add test results to database,
                     (string)null, // don't add test results to database
                     (MPOTestData mpoTestData, bool complete) => {
-						// The tables are passed to the callback before the last channel's results
-						// are added, so that channel is entered into the same dictionaries only
-						// after the callback has returned.
-						if (complete) {
-							onRefsReceived(_lossReferences, _lengthReferences);
-						}
-
+						// The tables are passed to the callback after the last channel's results
+						// have been added.
 						if (!AddToReferenceTable(engine, mpoTestData)) {
 							StopTest();
 							Logger.GetLogger().Log("HybridMpoTest:MeasureOltsReference2or3Jumper: Could not add results to reference table.");
 							exceptionCallback(new InvalidOperationException());
+						} else if (complete) {
+							onRefsReceived(_lossReferences, _lengthReferences);
 						}
 					},
 					exceptionCallback,
@@ -646,7 +643,12 @@ namespace Gemini.Olts
 				FiberGroupName = fiberGroupName
 			};
 
-			PerformTests (_testParameters, _mainTestSuccessCallback, _testErrorCallback);
+			try {
+				PerformTests (_testParameters, _mainTestSuccessCallback, _testErrorCallback);
+			} catch (Exception) {
+				StopTest ();
+				throw;
+			}
 		}
 
 		private void hookUpGeminiEvents () {
@@ -673,12 +675,18 @@ namespace Gemini.Olts
 				throw new ArgumentException("No Polarity Specified.");
 			}
 
-			// Parameter errors go to errorCallback, but the returning lambda does not stop RunTest
-			// from being called below.
+			// Parameter errors go to errorCallback and end the run without calling RunTest.
+			bool paramsValid = true;
 			CheckPerformTestParams(parameters, (Exception exception) => {
+				paramsValid = false;
 				errorCallback (exception);
 				return;
 			});
+
+			if (!paramsValid) {
+				StopTest ();
+				return;
+			}
 
 			RunTest();
 		}
@@ -723,7 +731,7 @@ namespace Gemini.Olts
 			_testParameters = new OltsTestParameters
 			{
 				Engine = engine,
-				Channel = 1,
+				Channel = GetStartingChannel (isMain: false, polarity: polarity),
 				Polarity = polarity
 			};
 
