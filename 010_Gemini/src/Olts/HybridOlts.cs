@@ -738,15 +738,17 @@ namespace Gemini.Olts
                     {
                         if (parameters.LossReferences == null || parameters.LengthReferences == null)
                         {
-                            // This is not awaited. The references are assigned only in the 2000 ms
-                            // continuation, so the null checks just below still see null and throw
-                            // on this same call.
+                            // The references are assigned only in the 2000 ms continuation, so
+                            // this waits for it before the null checks just below.
+                            var referencesReady = new TaskCompletionSource<bool>();
                             MeasureOltsReference2or3Jumper(parameters.Engine, TestDirections.Bidirectional, parameters.Iors, Wavelengths[parameters.Engine],
                                 parameters.OpmType, (lossReferences, lengthReferences) =>
                                 {
                                     parameters.LossReferences = lossReferences;
                                     parameters.LengthReferences = lengthReferences;
+                                    referencesReady.SetResult(true);
                                 }, exceptionCallback);
+                            referencesReady.Task.Wait();
                         }
                     }
 
