@@ -83,8 +83,9 @@ namespace Gemini.Client
             _platform = configService.IsFoundation ? "ubase1" : "android";
             _messenger = messenger;
             _preferences = preferences;
-            // The endpoint is cached here but no client is built. The first MitetoClient read still
-            // builds one, because _restClient is null.
+            // The endpoint is cached here and the injected client is used until the endpoint
+            // changes, when MitetoClient builds a new one.
+            _restClient = restClient;
             CachedGalaxyEndpoint = GalaxyEnvironment.GalaxyEndpoint;
         }
 
