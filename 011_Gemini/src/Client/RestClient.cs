@@ -254,7 +254,7 @@ namespace Gemini.Client
                 // int.MaxValue overflow, and negatives other than -1 make CancelAfter throw.
                 combinedCts.CancelAfter((int)timeoutMs);
 
-                if(EnhancedLogging.Value) LogHttpCalls("SendRequest: HTTP Request", $"URI->{message.RequestUri} METHOD->{message.Method}", message, token, timeoutMs);
+                if(EnhancedLogging.Value) LogHttpCalls("SendRequest: HTTP Request", $"URI->{message.RequestUri} METHOD->{message.Method}", message.Content?.Headers, token, timeoutMs);
 
                 var response = await _client.SendAsync(message, combinedCts.Token);
 
