@@ -404,9 +404,9 @@ namespace Gemini.Devices
                     _logger.Error("OLTSDevice - Failed to run OLTS Self referencing: {0}", exception);
                     tcs.TrySetException(exception);
                 });
-            // Blocks the calling thread until the measurement callback fires. A failed measurement
-            // surfaces as an AggregateException.
-            return tcs.Task.Result;
+            // Waits for the measurement callback to fire. A failed measurement
+            // surfaces as its original exception.
+            return await tcs.Task;
         }
 
         public Task<OltsReferenceData> RunThreeJumperReferencing(int engineIndex, FiberType fiberType,
@@ -806,7 +806,8 @@ namespace Gemini.Devices
         public Task<Dictionary<int, OltsReferenceData>> RunModifiedOneJumperReferencingStepThree(FiberType fiberType,
             TestDirections direction, OltsReferenceData stepTwoData)
         {
-            var tcs = new TaskCompletionSource<Dictionary<int, OltsReferenceData>>();
+            var tcs = new TaskCompletionSource<Dictionary<int, OltsReferenceData>>(
+                new Dictionary<int, OltsReferenceData>());
             var leftEngineIndex = GeminiEngineUtility.GetEngineIndex(PhysicalPorts.Left);
             var ioltsEngine1 = _engines[leftEngineIndex];
             var wavelengths1 = _wavelengths[ioltsEngine1];
@@ -976,8 +977,7 @@ namespace Gemini.Devices
 
         /// <summary>
         /// Stores one engine's step-three data and completes the task once both OLT2 and OLT5 have
-        /// reported. The result dictionary holds only the engine that arrived second; the first
-        /// engine's data is kept only through the merge.
+        /// reported. The result dictionary holds the data of both engines.
         /// </summary>
         private void OnModifiedOneJumperStepThreeDataReceived(int engineIndex,
             TaskCompletionSource<Dictionary<int, OltsReferenceData>> tcs,
@@ -998,10 +998,12 @@ namespace Gemini.Devices
             }
 
             var shouldSetValue = false;
+            var collected = (Dictionary<int, OltsReferenceData>) tcs.Task.AsyncState;
             lock (resultComplete)
             {
                 // Add throws if the same engine reports twice.
                 resultComplete.Add(engineIndex, engineIndex);
+                collected[engineIndex] = stepData;
                 var leftEngineIndex = GeminiEngineUtility.GetEngineIndex(PhysicalPorts.Left);
                 var rightEngineIndex = GeminiEngineUtility.GetEngineIndex(PhysicalPorts.Right);
                 shouldSetValue = resultComplete.ContainsKey(leftEngineIndex) &&
@@ -1010,10 +1012,7 @@ namespace Gemini.Devices
 
             if (shouldSetValue)
             {
-                tcs.TrySetResult(new Dictionary<int, OltsReferenceData>
-                {
-                    {engineIndex, stepData}
-                });
+                tcs.TrySetResult(new Dictionary<int, OltsReferenceData>(collected));
             }
         }
 
@@ -1668,8 +1667,8 @@ namespace Gemini.Devices
                 message.FiberGroup,
                 message.Fiber);
 
-            // This event is invoked without a null check, unlike the others.
-            OnTestFiberRequested(message.Engine, message.FiberGroup, message.Fiber);
+            // This event is invoked only when a handler is subscribed, like the others.
+            OnTestFiberRequested?.Invoke(message.Engine, message.FiberGroup, message.Fiber);
 
             return null;
         }
