@@ -104,11 +104,22 @@ namespace Gemini
 					{
 						CheckForMPOInterface();
 					}
-					else
+					else if (IsMpoOltsPart(System.Convert.ToString(address), System.Convert.ToString(port)))
 					{
 						RemoveMPOInterface();
 					}
 				});
+		}
+
+		private bool IsMpoOltsPart(string address, string port)
+		{
+			if (string.IsNullOrEmpty(_mpoDeviceId))
+			{
+				return false;
+			}
+
+			var oltsParts = _mpoDeviceId.Split('|')[1].Split(':');
+			return oltsParts[1] == address && oltsParts[2] == port;
 		}
 
 		public void AddOnInterfaceNotificationListener(
@@ -131,7 +142,14 @@ namespace Gemini
 			string interfaceId, 
 			OnInterfaceNotificationListener listener)
 		{
-			_manager.RemoveOnInterfaceNotification(interfaceId, listener);
+			if (interfaceId == GeminiDevices.IMPO)
+			{
+				_mpoDeviceListeners.Remove(listener);
+			}
+			else
+			{
+				_manager.RemoveOnInterfaceNotification(interfaceId, listener);
+			}
 		}
 
 		/// <summary>
@@ -189,7 +207,7 @@ namespace Gemini
 			{
 				_mpoDeviceId = null;
 
-				foreach (var item in _mpoDeviceListeners)
+				foreach (var item in new List<OnInterfaceNotificationListener>(_mpoDeviceListeners))
 				{
 					// Only fires when an MPO id was set, so listeners see one removal per
 					// composite, not one per lost part.
