@@ -15,11 +15,11 @@ namespace Gemini
         public static void RegisterHardware(IFoundationInterfaceService service)
         {
             #region left over from registration service             
-            // The generic type and the id are crossed on these two lines: the IOLS id builds
-            // GeminiOLS but is registered as IOPM, and the IOPM id builds GeminiOPM registered as
-            // IOLS.
-            service.Register<IOPM>(GeminiDevices.IOLS, (id, pipe) => { return new GeminiOLS(pipe); });
-            service.Register<IOLS>(GeminiDevices.IOPM, (id, pipe) => { return new GeminiOPM(pipe); });
+            // The generic type matches the id on these two lines: the IOLS id builds
+            // GeminiOLS registered as IOLS, and the IOPM id builds GeminiOPM registered as
+            // IOPM.
+            service.Register<IOLS>(GeminiDevices.IOLS, (id, pipe) => { return new GeminiOLS(pipe); });
+            service.Register<IOPM>(GeminiDevices.IOPM, (id, pipe) => { return new GeminiOPM(pipe); });
             service.Register<IOLTS>(GeminiDevices.IOLTS, (id, pipe) => { return new GeminiOlts(pipe); });
             service.Register<IMPOSwitch>(GeminiDevices.IMPOSwitch, (id, pipe) => { return new FODMPOSwitch(pipe); });            
 
