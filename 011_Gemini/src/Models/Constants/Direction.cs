@@ -16,8 +16,8 @@ namespace Gemini.Models.Constants
         public static readonly Direction BIDIRECTIONAL = new Direction("Bidirectional", TranslationKeys.Key.TRANSLATION_DIRECTION_BI, TestDirections.Bidirectional);
 
         /// <summary>
-        /// REMOTE2MAIN is left out of Values, so ForId never returns it, and a stored
-        /// "RemoteToMain" reads back as null.
+        /// REMOTE2MAIN is left out of Values, the directions a test setup offers; ForId still
+        /// finds it, so a stored "RemoteToMain" reads back.
         /// </summary>
         public static readonly List<Direction> Values = new List<Direction>
         {
@@ -79,7 +79,7 @@ namespace Gemini.Models.Constants
         /// </summary>
         public static Direction ForId(string id)
         {
-            return Values.Find(x => (x.Id == id));
+            return Values.Find(x => (x.Id == id)) ?? (id == REMOTE2MAIN.Id ? REMOTE2MAIN : null);
         }
     }
 }
