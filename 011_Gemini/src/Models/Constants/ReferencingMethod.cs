@@ -94,6 +94,7 @@ namespace Gemini.Models.Constants
                 case "SINGLE_ENGINE_ORL_UPC":
                     return TestMethod.ORL;
                 case "SINGLE_ENGINE_BIDIR_SM_MM_EQUIVALENT_ONE_JUMPER":
+                case "SE_BD_SM_MM_EQ_1J":
                     return TestMethod.SINGLE_ENGINE_BIDIR_SM_MM_EQUIVALENT_ONE_JUMPER;
                 case "ONE_JUMPER_MPO_DCQ":
                 case "ONE_JUMPER_MPO_DMM":
