@@ -194,11 +194,10 @@ namespace Gemini.Models.Constants
             {
                 return (referencingMethod == ReferencingMethod.SINGLE_ENGINE_ORL_APC || referencingMethod == ReferencingMethod.SINGLE_ENGINE_ORL_UPC);
             }
-            // This test method accepts only the APC ORL reference and not its own same-named
-            // referencing method.
+            // This test method accepts only its own same-named referencing method.
             if (this == SINGLE_ENGINE_BIDIR_SM_MM_EQUIVALENT_ONE_JUMPER)
             {
-                return (referencingMethod == ReferencingMethod.SINGLE_ENGINE_ORL_APC);
+                return (referencingMethod == ReferencingMethod.SINGLE_ENGINE_BIDIR_SM_MM_EQUIVALENT_ONE_JUMPER);
             }
             if (this == SELF_REFERENCE)
             {
@@ -252,8 +251,8 @@ namespace Gemini.Models.Constants
             }
             else if (IsSupportedBy(ReferencingMethod.SINGLE_ENGINE_BIDIR_SM_MM_EQUIVALENT_ONE_JUMPER))
             {
-                // SINGLE_ENGINE_BIDIR_SM_MM_EQUIVALENT_ONE_JUMPER is caught by the APC branch
-                // above, so this branch never selects it.
+                // SINGLE_ENGINE_BIDIR_SM_MM_EQUIVALENT_ONE_JUMPER is selected here for its
+                // same-named test method.
                 matchingMethod = ReferencingMethod.SINGLE_ENGINE_BIDIR_SM_MM_EQUIVALENT_ONE_JUMPER;
             }
             else if (IsSupportedBy(ReferencingMethod.ONE_JUMPER_MPO_DCQ))
