@@ -32,9 +32,9 @@ namespace Gemini.Models.SerializationModels
         {
             uuid = testSetup.Uid;
             lastUpdated = testSetup.LastUpdated;
-            // Type is read without a null check, unlike the other constant fields, so a setup
-            // without a type throws here.
-            testType = testSetup.Type.Id;
+            // Type is null-guarded like the other constant fields, so a setup
+            // without a type leaves testType null.
+            testType = testSetup.Type?.Id;
             name = testSetup.Name;
             description = testSetup.Description;
             archived = testSetup.Archived;
