@@ -203,10 +203,9 @@ namespace Gemini.Shared
                         }
                         else if (fib.LengthData is object && fib.LengthData.InstrumentInfo is object)
                         {
-                            // This branch still reads PowerData[0], so it throws when PowerData is
-                            // null or empty.
-                            builder.Append(fib.PowerData[0].TimeStamp.Value.ToString("MM/dd/yyyy"));
-                            foreach (var instrInfo in fib.PowerData[0].InstrumentInfo)
+                            // Use the length data's own time stamp (when set) and instrument info.
+                            builder.Append(fib.LengthData.TimeStamp?.ToString("MM/dd/yyyy"));
+                            foreach (var instrInfo in fib.LengthData.InstrumentInfo)
                             {
                                 builder.Append(instrInfo.ModelKey);
                             }
