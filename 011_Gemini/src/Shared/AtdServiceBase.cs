@@ -68,19 +68,22 @@ namespace Gemini.Shared
         public Task<string> SaveProjectToFilesAsync(string pid, string rootFolder, ReportGenerationProgress progress = null) => Task.Run(() => SaveProjectToFiles(pid, rootFolder, progress));
 
         /// <summary>
-        /// One task per fiber group runs at once, so the repository calls here are not under
-        /// _dataLock and run on the calling thread before any task starts.
+        /// One task per fiber group runs at once, so the repository calls here are taken under
+        /// _dataLock, as tasks already started may be calling GetData.
         /// </summary>
         private string RunProjectFileSaveTasks(string rootFolder, ReportGenerationProgress progress)
         {
             var reportTasks = new List<Task<string>>();
 
             // Kick off processes to construct and save all of the reports in parallel
-            foreach (var pid in _repoService.GetProjects())
+            lock (_dataLock)
             {
-                foreach (var fgid in _repoService.GetFiberGroups(pid))
+                foreach (var pid in _repoService.GetProjects())
                 {
-                    reportTasks.Add(SaveFiberGroupToFileAsync(fgid, rootFolder, progress));
+                    foreach (var fgid in _repoService.GetFiberGroups(pid))
+                    {
+                        reportTasks.Add(SaveFiberGroupToFileAsync(fgid, rootFolder, progress));
+                    }
                 }
             }
 
@@ -146,10 +149,10 @@ namespace Gemini.Shared
                 }
                 catch (Exception e)
                 {
-                    // A serialize failure is logged and the report is skipped without counting it
-                    // as done, so the completed count then stays below the total.
+                    // A serialize failure is logged, counted as done and passed on to the caller.
                     Console.WriteLine(e.Message);
-                    return;
+                    FiberGroupCompleted(progress);
+                    throw;
                 }
 
                 lock (_fileLock)
