@@ -27,9 +27,12 @@ namespace Gemini.Shared
             return _fullData.Length / size;
         }
 
+        /// <summary>
+        /// Rounds up so the data fits in that many pieces: 10 bytes in 3 gives 4.
+        /// </summary>
         public int SizeForComponentCount(int componentCount)
         {
-            return _fullData.Length / (componentCount - 1);
+            return (_fullData.Length + componentCount - 1) / componentCount;
         }
 
         /// <summary>
