@@ -522,7 +522,7 @@ namespace Gemini.Shared
         public ORLTestData GetNormalizedResult(ORLTestData data)
         {
             ORLTestData maxData = null;
-            foreach (ORLTestData test in GetMaxORLLosses())
+            foreach (ORLTestData test in GetMaxORLLosses() ?? new List<ORLTestData>())
             {
                 // Wavelengths are truncated to int before comparing, so 1310.4 and 1310.9 match.
                 // The first max entry that matches is taken.
@@ -534,7 +534,7 @@ namespace Gemini.Shared
             }
 
             ORLTestData minData = null;
-            foreach (ORLTestData test in GetMinORLLosses())
+            foreach (ORLTestData test in GetMinORLLosses() ?? new List<ORLTestData>())
             {
                 // There is no break here, so the last matching min entry wins.
                 if ((int)test.Wavelength == (int)data.Wavelength && test.TestDirection == data.TestDirection)
@@ -662,7 +662,10 @@ namespace Gemini.Shared
 
             // The incoming method is appended to our method list, which changes this object's
             // keys.
-            ReferencingMethod = dataToBeMergedOntoUs.ReferencingMethod;
+            if (dataToBeMergedOntoUs.ReferencingMethod != null)
+            {
+                ReferencingMethod = dataToBeMergedOntoUs.ReferencingMethod;
+            }
             return this;
         }
 
