@@ -117,11 +117,13 @@ namespace Gemini.Shared
             references = OltsReferenceData.CullObsoleteReferences(references);
             var retRefs = new OltsReferenceData();
             var count = 0;
+            var covered = new bool[testMethodsList.Count];
 
             foreach (var r in references)
             {
-                foreach (var t in testMethodsList)
+                for (var i = 0; i < testMethodsList.Count; i++)
                 {
+                    var t = testMethodsList[i];
                     if (t == null)
                     {
                         LANLADOR.Foundation.Common.Logger.GetLogger().Log("Null test method in BuildReferenceDataForTests. This should never happen");
@@ -131,10 +133,13 @@ namespace Gemini.Shared
                     {
                         continue;
                     }
-                    // count goes up once for each (reference, method) match, not once for each
-                    // distinct method. Two references covering one of two methods reach a count of
-                    // 2 and pass the check below.
-                    count++;
+                    // count goes up once for each method in the list the first time a reference
+                    // supports it, so only full coverage passes the check below.
+                    if (!covered[i])
+                    {
+                        covered[i] = true;
+                        count++;
+                    }
                     retRefs = retRefs.MergeReferenceData(r);
                 }
             }
