@@ -24,7 +24,7 @@ namespace Gemini.Shared
 
         public override int GetHashCode()
         {
-            return (this.Id + this.Model + this.Package + this.Version).GetHashCode();
+            return (this.Id ?? string.Empty).GetHashCode();
         }
 
         /// <summary>
