@@ -28,12 +28,12 @@ namespace Gemini.Shared
         public int FiberGroupUid { get; private set; }
 
         /// <summary>
-        /// EndFiber minus InitialFiber; for fibers 1 to 12 this gives 11, so the end fiber is not
+        /// EndFiber minus InitialFiber plus one; for fibers 1 to 12 this gives 12, so the end fiber is
         /// counted.
         /// </summary>
         public Int32 TotalFibers
         {
-            get { return this.EndFiber - this.InitialFiber; }
+            get { return this.EndFiber - this.InitialFiber + 1; }
         }
 
         public int InitialFiber { get; private set; }
