@@ -580,7 +580,13 @@ namespace Gemini.Olts {
 
             // Callbacks are stored in fields so that the asynchronous main loop and the message
             // handler can reach them after this method returns.
-            PerformTests(_testParameters, _mainTestSuccessCallback, _testErrorCallback, tokenSource);
+            try {
+                PerformTests(_testParameters, _mainTestSuccessCallback, _testErrorCallback, tokenSource);
+            }
+            catch (Exception) {
+                StopTest();
+                throw;
+            }
         }
 
         private void HookUpGeminiEvents() {
