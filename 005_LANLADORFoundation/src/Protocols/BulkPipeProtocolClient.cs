@@ -275,7 +275,11 @@ namespace LANLADOR.Foundation.Protocols
                 _packets = null;
                 _totalBytesReceived = 0;
                 _replyComplete = true;
-                _sendEvent.Set();
+                var sendEvent = _sendEvent;
+                if (sendEvent != null)
+                {
+                    sendEvent.Set();
+                }
             }
         }
 
@@ -288,7 +292,11 @@ namespace LANLADOR.Foundation.Protocols
                 _requestException = new BulkException(packet.Message);
             }
 
-            _sendEvent.Set(); 
+            var sendEvent = _sendEvent;
+            if (sendEvent != null)
+            {
+                sendEvent.Set();
+            }
         }
             
         /// <summary>
