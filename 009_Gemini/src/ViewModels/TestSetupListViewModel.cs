@@ -40,10 +40,11 @@ namespace Gemini.ViewModels
             {
                 IsBusy = true;
 
-                TestSetups.Clear();
                 // Only null or empty counts as no query here, so a whitespace-only query is still
                 // passed to FilterByName, unlike the project and limit lists.
-                foreach (var testSetup in await Task.Run(() => { return (string.IsNullOrEmpty(query)) ? _testSetupRepository.ListAll() : _testSetupRepository.FilterByName(query); }))
+                var testSetups = await Task.Run(() => { return (string.IsNullOrEmpty(query)) ? _testSetupRepository.ListAll() : _testSetupRepository.FilterByName(query); });
+                TestSetups.Clear();
+                foreach (var testSetup in testSetups)
                 {
                     TestSetups.Add(TestSetupObservableObject.FromTestSetup(testSetup));
                 }
