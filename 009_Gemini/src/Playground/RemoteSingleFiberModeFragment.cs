@@ -39,6 +39,7 @@ namespace Gemini.Playground
         private ResultProgressBar _oltsPassFailProgress;
         private RemoteModeRogueView _remoteModeRogueView;
         private List<Binding> _bindingList;
+        private Button _commandBoundButton;
         private const string MVVM_CLICK_COMMAND = "Click";
 
         public RemoteSingleFiberModeFragment() : this(null) { }
@@ -251,9 +252,15 @@ namespace Gemini.Playground
             _bindingList.Add(this.SetBinding(() => ViewModel.FiberGroup, BindingMode.OneWay).WhenSourceChanges((UpdateFiberGroup)));
             _bindingList.Add(this.SetBinding(() => ViewModel.ActiveOLTSEngines, BindingMode.OneWay).WhenSourceChanges((OnActiveOLTSEnginesChanged)));
             _bindingList.Add(this.SetBinding(() => ViewModel.Engines, BindingMode.OneWay).WhenSourceChanges(RefreshAvailableEngines));
-            _onFiberSwitchButton.SetCommand(MVVM_CLICK_COMMAND, ViewModel.FiberSwitchCommand);
-            _engine0Simulator.SetCommand(MVVM_CLICK_COMMAND, ViewModel.Engine0SimulatorCommand);
-            _engine1Simulator.SetCommand(MVVM_CLICK_COMMAND, ViewModel.Engine1SimulatorCommand);
+            // The commands stay attached to the buttons across pause and resume, so they are set
+            // once per button instance.
+            if (_commandBoundButton != _onFiberSwitchButton)
+            {
+                _onFiberSwitchButton.SetCommand(MVVM_CLICK_COMMAND, ViewModel.FiberSwitchCommand);
+                _engine0Simulator.SetCommand(MVVM_CLICK_COMMAND, ViewModel.Engine0SimulatorCommand);
+                _engine1Simulator.SetCommand(MVVM_CLICK_COMMAND, ViewModel.Engine1SimulatorCommand);
+                _commandBoundButton = _onFiberSwitchButton;
+            }
             // The activity is refreshed on the view model here because the value set in the
             // constructor may be null before the fragment is attached.
             ViewModel.Activity = Activity;
