@@ -424,6 +424,13 @@ namespace LANLADOR.AppShell.ViewModels
                     LossPerConnector = lossPerConnector
                 };
 
+                // Null thresholds mean a loss box did not parse (a toast was shown) or building
+                // them failed; nothing is saved then.
+                if (limit.LossThresholds == null)
+                {
+                    return;
+                }
+
                 await _limitCreateBusinessModel.CreateLimit(limit);
 
                 await NavigationService.GoBack(true);
@@ -437,8 +444,8 @@ namespace LANLADOR.AppShell.ViewModels
         /// <summary>
         /// Builds one threshold per non-empty wavelength box of the fiber's mode. Keys are the
         /// wavelength in nm as text, for example "1310" with value 0.5 when the box holds "0.5".
-        /// Empty boxes add no entry. If an exception is thrown it is logged and null is returned
-        /// instead of a list.
+        /// Empty boxes add no entry. A box that does not parse shows a toast and returns null; if
+        /// an exception is thrown it is logged and null is returned instead of a list.
         /// </summary>
         private List<LossThreshold> DetermineLossThresholds(string lossThresholdType, FiberType selectedFiberType)
         {
@@ -459,7 +466,11 @@ namespace LANLADOR.AppShell.ViewModels
                     if (!string.IsNullOrEmpty(Maxloss1310Nm))
                     {
                         double result;
-                        double.TryParse(Maxloss1310Nm, out result);
+                        if (!double.TryParse(Maxloss1310Nm, out result))
+                        {
+                            _notificationService.Notify("Please enter a valid number.");
+                            return null;
+                        }
                         lossThresholds.Add(new LossThreshold()
                         {
                             Key = "1310",
@@ -469,7 +480,11 @@ namespace LANLADOR.AppShell.ViewModels
                     if (!string.IsNullOrEmpty(Maxloss1490Nm))
                     {
                         double result;
-                        double.TryParse(Maxloss1490Nm, out result);
+                        if (!double.TryParse(Maxloss1490Nm, out result))
+                        {
+                            _notificationService.Notify("Please enter a valid number.");
+                            return null;
+                        }
                         lossThresholds.Add(new LossThreshold()
                         {
                             Key = "1490",
@@ -479,7 +494,11 @@ namespace LANLADOR.AppShell.ViewModels
                     if (!string.IsNullOrEmpty(Maxloss1550Nm))
                     {
                         double result;
-                        double.TryParse(Maxloss1550Nm, out result);
+                        if (!double.TryParse(Maxloss1550Nm, out result))
+                        {
+                            _notificationService.Notify("Please enter a valid number.");
+                            return null;
+                        }
                         lossThresholds.Add(new LossThreshold()
                         {
                             Key = "1550",
@@ -489,7 +508,11 @@ namespace LANLADOR.AppShell.ViewModels
                     if (!string.IsNullOrEmpty(Maxloss1625Nm))
                     {
                         double result;
-                        double.TryParse(Maxloss1625Nm, out result);
+                        if (!double.TryParse(Maxloss1625Nm, out result))
+                        {
+                            _notificationService.Notify("Please enter a valid number.");
+                            return null;
+                        }
                         lossThresholds.Add(new LossThreshold()
                         {
                             Key = "1625",
@@ -502,7 +525,11 @@ namespace LANLADOR.AppShell.ViewModels
                     if (!string.IsNullOrEmpty(Maxloss850Nm))
                     {
                         double result;
-                        double.TryParse(Maxloss850Nm, out result);
+                        if (!double.TryParse(Maxloss850Nm, out result))
+                        {
+                            _notificationService.Notify("Please enter a valid number.");
+                            return null;
+                        }
                         lossThresholds.Add(new LossThreshold()
                         {
                             Key = "850",
@@ -512,7 +539,11 @@ namespace LANLADOR.AppShell.ViewModels
                     if (!string.IsNullOrEmpty(Maxloss1300Nm))
                     {
                         double result;
-                        double.TryParse(Maxloss1300Nm, out result);
+                        if (!double.TryParse(Maxloss1300Nm, out result))
+                        {
+                            _notificationService.Notify("Please enter a valid number.");
+                            return null;
+                        }
                         lossThresholds.Add(new LossThreshold()
                         {
                             Key = "1300",
