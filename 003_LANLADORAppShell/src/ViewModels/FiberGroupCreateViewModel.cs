@@ -637,6 +637,12 @@ namespace LANLADOR.AppShell.ViewModels
                     _notificationService.Notify(Translations.FiberGroupCreate_InvalidFields);
                     return;
                 }
+                // Text that does not parse shows a toast and stops before anything is saved.
+                if (new[] { StartFiberNumber, Connections, SpliceCount, NumberOfFiber }.Any(x => !string.IsNullOrEmpty(x) && !long.TryParse(x, out long _)))
+                {
+                    _notificationService.Notify("Please enter a valid number.");
+                    return;
+                }
 
                 if (CurrentProject != null && CurrentProject.FiberGroups != null)
                 {
@@ -729,9 +735,8 @@ namespace LANLADOR.AppShell.ViewModels
         /// <returns></returns>
         private long? MakeStringtoLong(string property)
         {
-            // Empty or null input gives null, not zero. Text that does not parse gives 0, because
-            // TryParse leaves its out value at 0 on failure. For example "24" becomes 24, ""
-            // becomes null, and "2x" becomes 0.
+            // Empty or null input gives null, not zero. Create rejects text that does not parse
+            // before calling this. For example "24" becomes 24 and "" becomes null.
             long? retval = default(long?);
             if (!string.IsNullOrEmpty(property))
             {
