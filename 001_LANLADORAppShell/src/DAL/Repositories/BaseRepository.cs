@@ -22,10 +22,12 @@ namespace LANLADOR.AppShell.DAL.Repositories
             try
             {
                 _db = sqliteDb.GetAsyncConnection();
-                var db = sqliteDb.GetConnection();
+                using (var db = sqliteDb.GetConnection())
+                {
                 // Table creation and seeding use the synchronous connection so the table exists
                 // before any async query runs.
                 db.CreateTable<T>();
+                }
                 sqliteDb.Seed<T>();
             }
             catch (Exception)
