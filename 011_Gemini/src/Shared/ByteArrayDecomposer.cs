@@ -20,11 +20,11 @@ namespace Gemini.Shared
         }
 
         /// <summary>
-        /// Integer division drops a trailing partial piece: 10 bytes at size 4 gives 2.
+        /// Rounds up so a trailing partial piece is counted: 10 bytes at size 4 gives 3.
         /// </summary>
         public int CompoentCountForSize(int size)
         {
-            return _fullData.Length / size;
+            return (_fullData.Length + size - 1) / size;
         }
 
         /// <summary>
