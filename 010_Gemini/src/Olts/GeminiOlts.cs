@@ -813,20 +813,26 @@ namespace Gemini.Olts
                 if ((parameters.TestType & TestTypes.Olts) == TestTypes.Olts ||
                         (parameters.TestType & TestTypes.Length) == TestTypes.Length)
                 {
-                    // The auto-reference callback only fills the parameters if it runs before the
-                    // null checks below. Those checks run as soon as the request has been sent, so
-                    // unless the response has already arrived by then, they throw.
+                    // The auto-reference callback fills the parameters only when the response
+                    // arrives, so this waits for it (or its error) before the null checks below.
                     if (!RequireReferences)
                     {
                         // If references are not required, and the user has not supplied them, then attempt to figure them out.
                         if (parameters.LossReferences == null || parameters.LengthReferences == null)
                         {
+                            var referencesReady = new TaskCompletionSource<bool>();
                             MeasureOltsReference2or3Jumper(parameters.Engine, TestDirections.Bidirectional, parameters.Iors,
                                 Wavelengths[parameters.Engine], parameters.OpmType, (lossReferences, lengthReferences) =>
                                 {
                                     parameters.LossReferences = lossReferences;
                                     parameters.LengthReferences = lengthReferences;
-                                }, exceptionCallback, false);
+                                    referencesReady.SetResult(true);
+                                }, exception =>
+                                {
+                                    exceptionCallback(exception);
+                                    referencesReady.TrySetResult(false);
+                                }, false);
+                            referencesReady.Task.Wait();
                         }
                     }
 
