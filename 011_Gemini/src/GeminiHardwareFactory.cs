@@ -90,7 +90,7 @@ namespace Gemini
 					{
 						CheckForMPOInterface();
 					}
-					else
+					else if (IsMpoPart(0, System.Convert.ToString(address), System.Convert.ToString(port)))
 					{
 						RemoveMPOInterface();
 					}
@@ -104,22 +104,22 @@ namespace Gemini
 					{
 						CheckForMPOInterface();
 					}
-					else if (IsMpoOltsPart(System.Convert.ToString(address), System.Convert.ToString(port)))
+					else if (IsMpoPart(1, System.Convert.ToString(address), System.Convert.ToString(port)))
 					{
 						RemoveMPOInterface();
 					}
 				});
 		}
 
-		private bool IsMpoOltsPart(string address, string port)
+		private bool IsMpoPart(int part, string address, string port)
 		{
 			if (string.IsNullOrEmpty(_mpoDeviceId))
 			{
 				return false;
 			}
 
-			var oltsParts = _mpoDeviceId.Split('|')[1].Split(':');
-			return oltsParts[1] == address && oltsParts[2] == port;
+			var parts = _mpoDeviceId.Split('|')[part].Split(':');
+			return parts[1] == address && parts[2] == port;
 		}
 
 		public void AddOnInterfaceNotificationListener(
@@ -176,7 +176,7 @@ namespace Gemini
 						{
 							CheckForMPOInterface();
 						}
-						else
+						else if (IsMpoPart(0, System.Convert.ToString(address), System.Convert.ToString(port)))
 						{
 							RemoveMPOInterface();
 						}
@@ -193,7 +193,7 @@ namespace Gemini
 						{
 							CheckForMPOInterface();
 						}
-						else
+						else if (IsMpoPart(1, System.Convert.ToString(address), System.Convert.ToString(port)))
 						{
 							RemoveMPOInterface();
 						}
