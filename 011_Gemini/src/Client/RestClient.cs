@@ -263,7 +263,7 @@ namespace Gemini.Client
                     // The body is read here for logging and again below for the result; this
                     // relies on HttpClient buffering the response content.
                     var responseString = await response.Content.ReadAsStringAsync();
-                    LogHttpCalls("SendRequest: HTTP Response", $"URI->{message.RequestUri} METHOD->{message.Method}", response, responseString);
+                    LogHttpCalls("SendRequest: HTTP Response", $"URI->{message.RequestUri} METHOD->{message.Method}", response, typeof(T) == typeof(string) ? MaskToken(responseString) : responseString);
                 }
 
                 // The status check comes after the response log so that error bodies still get
@@ -277,7 +277,7 @@ namespace Gemini.Client
                     var retVal = await response.Content.ReadAsStringAsync();
                     if (EnhancedLogging.Value)
                     {
-                        LogHttpCalls("SendRequest: JSON response-->> [typeof(string)]", $"URI->{message.RequestUri} METHOD->{message.Method}", retVal);
+                        LogHttpCalls("SendRequest: JSON response-->> [typeof(string)]", $"URI->{message.RequestUri} METHOD->{message.Method}", MaskToken(retVal));
                     }
                     return (T)(object)retVal;
                 }
