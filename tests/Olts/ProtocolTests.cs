@@ -86,6 +86,31 @@ namespace Gemini.Tests.Olts
         }
 
         [Fact]
+        public async Task LateReplyToATimedOutRequestIsNotTakenForTheNextReply()
+        {
+            int received = 0;
+            var protocol = DirectProtocol(Connect("10131", "10132", request =>
+            {
+                // The first request is answered after it has timed out; the next one well after that late reply
+                // (requests are handled in turn, but each reply is written on its own pool task).
+                Thread.Sleep(Interlocked.Increment(ref received) == 1 ? 600 : 300);
+                return new GeminiResponse
+                {
+                    type = request.type,
+                    messageId = request.message_id,
+                    info_response = new GeminiDeviceInfoResponse { serial_number = "SN" + request.engine_id }
+                };
+            }));
+
+            var done = new TaskCompletionSource<Exception>();
+            protocol.SendRequest(new GeminiRequest { type = MessageTypes.GetDeviceInformation, engine_id = 1 }, (response, error) => done.TrySetResult(error), 200, 1);
+            Assert.IsType<TimeoutException>(await done.Task.WaitAsync(TimeSpan.FromSeconds(5)));
+
+            var response = await Send(protocol, new GeminiRequest { type = MessageTypes.GetDeviceInformation, engine_id = 2 });
+            Assert.Equal("SN2", response.info_response.serial_number);
+        }
+
+        [Fact]
         public async Task GeminiOltsRunsALossTestOnTheDevice()
         {
             // GeminiDevice builds one protocol chain for the whole process: this is the only test that creates a GeminiDevice.

@@ -57,6 +57,39 @@ namespace Gemini.Tests.RoguePlatform
             }
         }
 
+        [Fact]
+        public async Task PushedFileLargerThanOneChunkArrivesWhole()
+        {
+            var (client, dir, instrument) = await StartAsync("30221", "30222");
+            using (instrument)
+            {
+                var data = new byte[70000];
+                new Random(11).NextBytes(data);
+                var local = Path.Combine(Directory.CreateTempSubdirectory().FullName, "d.bin");
+                File.WriteAllBytes(local, data);
+
+                Assert.True(await client.PushFile(new FileSystemFile(local), Path.Combine(dir, "d.bin"), CreationCollisionOption.FailIfExists, CancellationToken.None));
+                Assert.Equal(data, File.ReadAllBytes(Path.Combine(dir, "d.bin")));
+            }
+        }
+
+        [Fact]
+        public async Task PullResumingAPartialLocalFileGivesTheWholeFile()
+        {
+            var (client, dir, instrument) = await StartAsync("30231", "30232");
+            using (instrument)
+            {
+                var data = new byte[70000];
+                new Random(13).NextBytes(data);
+                File.WriteAllBytes(Path.Combine(dir, "e.bin"), data);
+                var local = Path.Combine(Directory.CreateTempSubdirectory().FullName, "e.bin");
+                File.WriteAllBytes(local, data.Take(40000).ToArray());
+
+                Assert.True(await client.PullFile(Path.Combine(dir, "e.bin"), new FileSystemFile(local), CancellationToken.None));
+                Assert.Equal(data, File.ReadAllBytes(local));
+            }
+        }
+
         /// <summary>An instrument node serving IBulkFileStorage on a folder holding a.txt, and a ready client on an app node linked to it over TCP.</summary>
         private static async Task<(FileStorageClient, string, TcpNode)> StartAsync(string instrumentAddress, string appAddress)
         {
