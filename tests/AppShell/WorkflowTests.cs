@@ -69,6 +69,37 @@ namespace Gemini.Tests.AppShell
         }
 
         [Fact]
+        public async Task FiberGroupEditKeepsOneLinkForTheNewlyChosenTestSetup()
+        {
+            using (var db = new AppShellDatabase())
+            {
+                var organization = ApplicationConstants.SelectedOrganizationId;
+                await db.Get<ITestTypeRepository>().InsertAsync(new TestType("olts", "OLTS"));
+                await db.Get<ITestSetupRepository>().InsertAsync(new TestSetupBase { Id = "tier1", Name = "Tier 1", TestTypeId = "olts", OrganizationId = organization });
+                await db.Get<ITestSetupRepository>().InsertAsync(new TestSetupBase { Id = "tier2", Name = "Tier 2", TestTypeId = "olts", OrganizationId = organization });
+                var project = await db.Get<IProjectCreateEditBusinessModel>().CreateProject(new Project { Name = "Campus" });
+                var create = db.Get<IFiberGroupCreateBusinessModel>();
+
+                var group = await create.GetFiberGroupInstance();
+                group.ProjectUid = project.Id;
+                group.Name = "Riser";
+                group.StartFiber = 1;
+                group.FiberCount = 12;
+                var choice = group.FiberGroupTestSetups.Single();
+                choice.TestSetup = choice.TestSetups.Single(s => s.Id == "tier1");
+                await create.CreateFiberGroup(group);
+
+                var edited = await create.GetFiberGroupInstance(group.Id);
+                choice = edited.FiberGroupTestSetups.Single();
+                choice.TestSetup = choice.TestSetups.Single(s => s.Id == "tier2");
+                await create.UpdateFiberGroup(edited);
+
+                var links = await db.Get<IFiberGroupTestSetupRepository>().GetAsync(e => e.FiberGroupId == group.Id);
+                Assert.Equal(new[] { "tier2" }, links.Select(l => l.TestSetupId));
+            }
+        }
+
+        [Fact]
         public async Task CustomLimitIsCreatedAndOneWithoutNameRefused()
         {
             using (var db = new AppShellDatabase())

@@ -54,6 +54,31 @@ namespace Gemini.Tests.Foundation
         }
 
         [Fact]
+        public async Task MessengerRequestReachesAResponderTwoRoutersAway()
+        {
+            var (a, b) = PairedDataLink.JoinRouters("10051", "10052");
+            var c = new FoundationRouter("10053");
+            var seenC = new TaskCompletionSource<bool>();
+            var seenA = new TaskCompletionSource<bool>();
+            a.SetAddressAddedListener(addr => { if (addr == "10053") seenC.TrySetResult(true); });
+            c.SetAddressAddedListener(addr => { if (addr == "10051") seenA.TrySetResult(true); });
+            c.Initialize();
+            var (linkB, linkC) = PairedDataLink.Create();
+            b.AddDataLink(linkB);
+            c.AddDataLink(linkC);
+            Task.WaitAll(new Task[] { seenA.Task, seenC.Task }, 5000);
+
+            var converter = new JsonConverterService();
+            var responder = new FoundationMessenger(c.CreateServicePipe(500), converter);
+            responder.Register<Question, Answer>(this, q => new Answer { Text = q.Text.ToUpperInvariant() });
+
+            var asker = new FoundationMessenger(a.CreateServicePipe(500), converter);
+            var answer = await asker.Send<Question, Answer>(new Question { Text = "mpo" }, 5000);
+
+            Assert.Equal("MPO", answer?.Text);
+        }
+
+        [Fact]
         public async Task DiscoveryFindsAnInterfaceRegisteredOnTheOtherNode()
         {
             var (a, b) = PairedDataLink.JoinRouters("10031", "10032");
