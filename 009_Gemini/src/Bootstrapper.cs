@@ -472,7 +472,7 @@ namespace Gemini
                 Logger.GetLogger().Log("Bootstrapper.RegisterServices() running from Foundation device. Registered PushyNotificationService");
                 _container.Register<IPushNotificationService, PushyNotificationService>();
                 
-                ME.Lordatix.Sdk.Pushy.Listen(context);
+                ME.Pushy.Sdk.Pushy.Listen(context);
             }
             else
             {

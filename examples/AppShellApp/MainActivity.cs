@@ -5,7 +5,7 @@ using LANLADOR.AppShell.DAL.Interfaces.Repositories;
 using LANLADOR.AppShell.ViewModels;
 using LANLADOR.AppShell.Views.Android;
 using LANLADOR.Foundation.Android;
-using ME.Lordatix.Sdk;
+using ME.Pushy.Sdk;
 using Mindscape.Raygun4Net;
 using Firebase;
 using Xamarin.Forms;

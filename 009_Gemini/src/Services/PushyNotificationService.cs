@@ -1,7 +1,7 @@
 using System;
 using Android.App;
 using CommonServiceLocator;
-using ME.Lordatix.Sdk;
+using ME.Pushy.Sdk;
 using Gemini.Client;
 using Gemini.Shared;
 using Gemini.Shared.Services;

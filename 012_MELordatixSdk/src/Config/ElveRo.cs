@@ -2,7 +2,7 @@ using System;
 using Android.Runtime;
 using Java.Interop;
 
-namespace ME.Lordatix.Sdk.Config
+namespace ME.Pushy.Sdk.Config
 {
 
     /// <summary>

@@ -88,7 +88,7 @@ namespace LANLADOR.AppShell.Services.Android
                 jsonExtras.Add(key, (string) intent.Extras.Get(key));
             }
 
-            // Parse ElveRo attributes into a RemoteNotificationMessage object
+            // Parse Pushy attributes into a RemoteNotificationMessage object
             var message = jsonExtras.ToObject<RemoteNotificationMessage>();
 
             InfoToLogOrConsole(JsonConvert.SerializeObject(message));

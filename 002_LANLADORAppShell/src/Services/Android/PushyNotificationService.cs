@@ -5,7 +5,7 @@ using LANLADOR.AppShell.Kernel.AppCore.Resources;
 using LANLADOR.AppShell.Services.Interfaces;
 using Android.App;
 using GalaSoft.MvvmLight.Messaging;
-using ME.Lordatix.Sdk;
+using ME.Pushy.Sdk;
 using Mindscape.Raygun4Net;
 
 namespace LANLADOR.AppShell.Services.Android
@@ -71,7 +71,7 @@ namespace LANLADOR.AppShell.Services.Android
 
                 });
             }
-            catch (ME.Lordatix.Sdk.Util.Exceptions.PushyException ex)
+            catch (ME.Pushy.Sdk.Util.Exceptions.PushyException ex)
             {
                 RaygunClient.Current.SendInBackground(new Exception($"PushyNotificationService.RegisterAsync() Error Registering device", ex));
                 _toastNotificationService.Notify(Translations.RemoteNotificationService_UnableToRegister);
@@ -99,7 +99,7 @@ namespace LANLADOR.AppShell.Services.Android
                         Pushy.ToggleNotifications(false, Application.Context);
                     }
                 }
-                catch (ME.Lordatix.Sdk.Util.Exceptions.PushyException ex)
+                catch (ME.Pushy.Sdk.Util.Exceptions.PushyException ex)
                 {
                     RaygunClient.Current.SendInBackground(new Exception($"PushyNotificationService.UnregisterAsync() Error unregistering device", ex));
                     // Write to console
@@ -121,7 +121,7 @@ namespace LANLADOR.AppShell.Services.Android
 
                 RegisterToken(CurrentRegistrationToken);
             }
-            catch (ME.Lordatix.Sdk.Util.Exceptions.PushyException ex)
+            catch (ME.Pushy.Sdk.Util.Exceptions.PushyException ex)
             {
                 // The report text names RegisterAsync although it comes from this method.
                 RaygunClient.Current.SendInBackground(new Exception($"PushyNotificationService.RegisterAsync() Error Registering device", ex));
@@ -148,7 +148,7 @@ namespace LANLADOR.AppShell.Services.Android
                     Pushy.ToggleNotifications(false, Application.Context);
                 }
             }
-            catch (ME.Lordatix.Sdk.Util.Exceptions.PushyException ex)
+            catch (ME.Pushy.Sdk.Util.Exceptions.PushyException ex)
             {
                 // The report text names UnregisterAsync although it comes from this method.
                 RaygunClient.Current.SendInBackground(new Exception($"PushyNotificationService.UnregisterAsync() Error unregistering device", ex));

@@ -2,12 +2,12 @@ using System;
 using Android.Runtime;
 using Java.Interop;
 
-namespace ME.Lordatix.Sdk.Config
+namespace ME.Pushy.Sdk.Config
 {
    [Register("me/lordatix/sdk/config/LordatixStorage", DoNotGenerateAcw = true)]
-   public class LordatixStorage : Java.Lang.Object
+   public class PushyStorage : Java.Lang.Object
     {
-        internal static readonly JniPeerMembers _members = new XAPeerMembers("me/lordatix/sdk/config/LordatixStorage", typeof(LordatixStorage));
+        internal static readonly JniPeerMembers _members = new XAPeerMembers("me/lordatix/sdk/config/LordatixStorage", typeof(PushyStorage));
 
         /// <summary>
         /// Unlike the file names below, this value is read from Java on every access, since it is
@@ -57,7 +57,7 @@ namespace ME.Lordatix.Sdk.Config
             get { return _members.ManagedPeerType; }
         }
 
-        protected LordatixStorage(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
+        protected PushyStorage(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
         {
         }
 
@@ -65,7 +65,7 @@ namespace ME.Lordatix.Sdk.Config
         /// Creates the Java peer only if no handle is set yet.
         /// </summary>
         [Register(".ctor", "()V", "")]
-        public unsafe LordatixStorage() : base(IntPtr.Zero, JniHandleOwnership.DoNotTransfer)
+        public unsafe PushyStorage() : base(IntPtr.Zero, JniHandleOwnership.DoNotTransfer)
         {
             if (Handle != IntPtr.Zero)
                 return;

@@ -2,19 +2,19 @@ using System;
 using Android.Runtime;
 using Java.Interop;
 
-namespace ME.Lordatix.Sdk.Config {
-	// Metadata.xml XPath class reference: path="/api/package[@name='me.lordatix.sdk.config']/class[@name='LordatixNotificationChannel']"
+namespace ME.Pushy.Sdk.Config {
+	// Metadata.xml XPath class reference: path="/api/package[@name='me.pushy.sdk.config']/class[@name='PushyNotificationChannel']"
 	[global::Android.Runtime.Register ("me/lordatix/sdk/config/LordatixNotificationChannel", DoNotGenerateAcw=true)]
-	public class LordatixNotificationChannel : global::Java.Lang.Object {
-		// Metadata.xml XPath field reference: path="/api/package[@name='me.lordatix.sdk.config']/class[@name='LordatixNotificationChannel']/field[@name='CHANNEL_ID']"
+	public class PushyNotificationChannel : global::Java.Lang.Object {
+		// Metadata.xml XPath field reference: path="/api/package[@name='me.pushy.sdk.config']/class[@name='PushyNotificationChannel']/field[@name='CHANNEL_ID']"
 		[Register ("CHANNEL_ID")]
 		public const string ChannelId = (string) "lordatix";
 
-		// Metadata.xml XPath field reference: path="/api/package[@name='me.lordatix.sdk.config']/class[@name='LordatixNotificationChannel']/field[@name='CHANNEL_IMPORTANCE']"
+		// Metadata.xml XPath field reference: path="/api/package[@name='me.pushy.sdk.config']/class[@name='PushyNotificationChannel']/field[@name='CHANNEL_IMPORTANCE']"
 		[Register ("CHANNEL_IMPORTANCE")]
 		public const int ChannelImportance = (int) 4;
 
-		// Metadata.xml XPath field reference: path="/api/package[@name='me.lordatix.sdk.config']/class[@name='LordatixNotificationChannel']/field[@name='CHANNEL_NAME']"
+		// Metadata.xml XPath field reference: path="/api/package[@name='me.pushy.sdk.config']/class[@name='PushyNotificationChannel']/field[@name='CHANNEL_NAME']"
 		[Register ("CHANNEL_NAME")]
 		public const string ChannelName = (string) "Push Notifications";
 
@@ -42,13 +42,13 @@ namespace ME.Lordatix.Sdk.Config {
 		/// <summary>
 		/// Wrapping constructor; the channel constants are compiled into callers at build time.
 		/// </summary>
-		protected LordatixNotificationChannel (IntPtr javaReference, JniHandleOwnership transfer) : base (javaReference, transfer) {}
+		protected PushyNotificationChannel (IntPtr javaReference, JniHandleOwnership transfer) : base (javaReference, transfer) {}
 
-		internal static readonly JniPeerMembers _members = new XAPeerMembers ("me/lordatix/sdk/config/LordatixNotificationChannel", typeof (LordatixNotificationChannel));
+		internal static readonly JniPeerMembers _members = new XAPeerMembers ("me/lordatix/sdk/config/LordatixNotificationChannel", typeof (PushyNotificationChannel));
 
-		// Metadata.xml XPath constructor reference: path="/api/package[@name='me.lordatix.sdk.config']/class[@name='LordatixNotificationChannel']/constructor[@name='LordatixNotificationChannel' and count(parameter)=0]"
+		// Metadata.xml XPath constructor reference: path="/api/package[@name='me.pushy.sdk.config']/class[@name='PushyNotificationChannel']/constructor[@name='PushyNotificationChannel' and count(parameter)=0]"
 		[Register (".ctor", "()V", "")]
-		public unsafe LordatixNotificationChannel () : base (IntPtr.Zero, JniHandleOwnership.DoNotTransfer)
+		public unsafe PushyNotificationChannel () : base (IntPtr.Zero, JniHandleOwnership.DoNotTransfer)
 		{
 			// Guards against double creation when the runtime has already bound a peer.
 			if (Handle != IntPtr.Zero)

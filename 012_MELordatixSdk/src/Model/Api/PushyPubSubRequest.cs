@@ -4,11 +4,11 @@ using System.Text;
 using Android.Runtime;
 using Java.Interop;
 
-namespace ME.Lordatix.Sdk.Model.Api {
-	// Metadata.xml XPath class reference: path="/api/package[@name='me.lordatix.sdk.model.api']/class[@name='LordatixPubSubRequest']"
+namespace ME.Pushy.Sdk.Model.Api {
+	// Metadata.xml XPath class reference: path="/api/package[@name='me.pushy.sdk.model.api']/class[@name='PushyPubSubRequest']"
 	[global::Android.Runtime.Register ("me/lordatix/sdk/model/api/LordatixPubSubRequest", DoNotGenerateAcw=true)]
-	public class LordatixPubSubRequest : global::Java.Lang.Object {
-		// Metadata.xml XPath field reference: path="/api/package[@name='me.lordatix.sdk.model.api']/class[@name='LordatixPubSubRequest']/field[@name='auth']"
+	public class PushyPubSubRequest : global::Java.Lang.Object {
+		// Metadata.xml XPath field reference: path="/api/package[@name='me.pushy.sdk.model.api']/class[@name='PushyPubSubRequest']/field[@name='auth']"
 		[Register ("auth")]
 		public string Auth {
 			get {
@@ -24,7 +24,7 @@ namespace ME.Lordatix.Sdk.Model.Api {
 			}
 		}
 
-		// Metadata.xml XPath field reference: path="/api/package[@name='me.lordatix.sdk.model.api']/class[@name='LordatixPubSubRequest']/field[@name='token']"
+		// Metadata.xml XPath field reference: path="/api/package[@name='me.pushy.sdk.model.api']/class[@name='PushyPubSubRequest']/field[@name='token']"
 		[Register ("token")]
 		public string Token {
 			get {
@@ -40,7 +40,7 @@ namespace ME.Lordatix.Sdk.Model.Api {
 			}
 		}
 
-		// Metadata.xml XPath field reference: path="/api/package[@name='me.lordatix.sdk.model.api']/class[@name='LordatixPubSubRequest']/field[@name='topics']"
+		// Metadata.xml XPath field reference: path="/api/package[@name='me.pushy.sdk.model.api']/class[@name='PushyPubSubRequest']/field[@name='topics']"
 		[Register ("topics")]
 		public IList<string> Topics {
 			get {
@@ -86,13 +86,13 @@ namespace ME.Lordatix.Sdk.Model.Api {
 			get { return _members.ManagedPeerType; }
 		}
 
-		protected LordatixPubSubRequest (IntPtr javaReference, JniHandleOwnership transfer) : base (javaReference, transfer) {}
+		protected PushyPubSubRequest (IntPtr javaReference, JniHandleOwnership transfer) : base (javaReference, transfer) {}
 
-		internal static readonly JniPeerMembers _members = new XAPeerMembers ("me/lordatix/sdk/model/api/LordatixPubSubRequest", typeof (LordatixPubSubRequest));
+		internal static readonly JniPeerMembers _members = new XAPeerMembers ("me/lordatix/sdk/model/api/LordatixPubSubRequest", typeof (PushyPubSubRequest));
 
-		// Metadata.xml XPath constructor reference: path="/api/package[@name='me.lordatix.sdk.model.api']/class[@name='LordatixPubSubRequest']/constructor[@name='LordatixPubSubRequest' and count(parameter)=2 and parameter[1][@type='java.lang.String[]'] and parameter[2][@type='me.lordatix.sdk.model.LordatixDeviceCredentials']]"
+		// Metadata.xml XPath constructor reference: path="/api/package[@name='me.pushy.sdk.model.api']/class[@name='PushyPubSubRequest']/constructor[@name='PushyPubSubRequest' and count(parameter)=2 and parameter[1][@type='java.lang.String[]'] and parameter[2][@type='me.pushy.sdk.model.PushyDeviceCredentials']]"
 		[Register (".ctor", "([Ljava/lang/String;Lme/lordatix/sdk/model/LordatixDeviceCredentials;)V", "")]
-		public unsafe LordatixPubSubRequest (string[] p0, global::ME.Lordatix.Sdk.Model.LordatixDeviceCredentials p1) : base (IntPtr.Zero, JniHandleOwnership.DoNotTransfer)
+		public unsafe PushyPubSubRequest (string[] p0, global::ME.Pushy.Sdk.Model.PushyDeviceCredentials p1) : base (IntPtr.Zero, JniHandleOwnership.DoNotTransfer)
 		{
 			if (Handle != IntPtr.Zero)
 				return;

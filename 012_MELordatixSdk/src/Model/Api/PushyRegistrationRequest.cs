@@ -3,11 +3,11 @@ using System.Text;
 using Android.Runtime;
 using Java.Interop;
 
-namespace ME.Lordatix.Sdk.Model.Api {
-	// Metadata.xml XPath class reference: path="/api/package[@name='me.lordatix.sdk.model.api']/class[@name='LordatixRegistrationRequest']"
+namespace ME.Pushy.Sdk.Model.Api {
+	// Metadata.xml XPath class reference: path="/api/package[@name='me.pushy.sdk.model.api']/class[@name='PushyRegistrationRequest']"
 	[global::Android.Runtime.Register ("me/lordatix/sdk/model/api/LordatixRegistrationRequest", DoNotGenerateAcw=true)]
-	public class LordatixRegistrationRequest : global::Java.Lang.Object {
-		// Metadata.xml XPath field reference: path="/api/package[@name='me.lordatix.sdk.model.api']/class[@name='LordatixRegistrationRequest']/field[@name='app']"
+	public class PushyRegistrationRequest : global::Java.Lang.Object {
+		// Metadata.xml XPath field reference: path="/api/package[@name='me.pushy.sdk.model.api']/class[@name='PushyRegistrationRequest']/field[@name='app']"
 		[Register ("app")]
 		public string App {
 			get {
@@ -27,7 +27,7 @@ namespace ME.Lordatix.Sdk.Model.Api {
 			}
 		}
 
-		// Metadata.xml XPath field reference: path="/api/package[@name='me.lordatix.sdk.model.api']/class[@name='LordatixRegistrationRequest']/field[@name='appId']"
+		// Metadata.xml XPath field reference: path="/api/package[@name='me.pushy.sdk.model.api']/class[@name='PushyRegistrationRequest']/field[@name='appId']"
 		[Register ("appId")]
 		public string AppId {
 			get {
@@ -44,7 +44,7 @@ namespace ME.Lordatix.Sdk.Model.Api {
 			}
 		}
 
-		// Metadata.xml XPath field reference: path="/api/package[@name='me.lordatix.sdk.model.api']/class[@name='LordatixRegistrationRequest']/field[@name='platform']"
+		// Metadata.xml XPath field reference: path="/api/package[@name='me.pushy.sdk.model.api']/class[@name='PushyRegistrationRequest']/field[@name='platform']"
 		[Register ("platform")]
 		public string Platform {
 			get {
@@ -61,7 +61,7 @@ namespace ME.Lordatix.Sdk.Model.Api {
 			}
 		}
 
-		// Metadata.xml XPath field reference: path="/api/package[@name='me.lordatix.sdk.model.api']/class[@name='LordatixRegistrationRequest']/field[@name='sdk']"
+		// Metadata.xml XPath field reference: path="/api/package[@name='me.pushy.sdk.model.api']/class[@name='PushyRegistrationRequest']/field[@name='sdk']"
 		[Register ("sdk")]
 		public int Sdk {
 			get {
@@ -92,13 +92,13 @@ namespace ME.Lordatix.Sdk.Model.Api {
 			get { return _members.ManagedPeerType; }
 		}
 
-		protected LordatixRegistrationRequest (IntPtr javaReference, JniHandleOwnership transfer) : base (javaReference, transfer) {}
+		protected PushyRegistrationRequest (IntPtr javaReference, JniHandleOwnership transfer) : base (javaReference, transfer) {}
 
-		internal static readonly JniPeerMembers _members = new XAPeerMembers ("me/lordatix/sdk/model/api/LordatixRegistrationRequest", typeof (LordatixRegistrationRequest));
+		internal static readonly JniPeerMembers _members = new XAPeerMembers ("me/lordatix/sdk/model/api/LordatixRegistrationRequest", typeof (PushyRegistrationRequest));
 
-		// Metadata.xml XPath constructor reference: path="/api/package[@name='me.lordatix.sdk.model.api']/class[@name='LordatixRegistrationRequest']/constructor[@name='LordatixRegistrationRequest' and count(parameter)=0]"
+		// Metadata.xml XPath constructor reference: path="/api/package[@name='me.pushy.sdk.model.api']/class[@name='PushyRegistrationRequest']/constructor[@name='PushyRegistrationRequest' and count(parameter)=0]"
 		[Register (".ctor", "()V", "")]
-		public unsafe LordatixRegistrationRequest () : base (IntPtr.Zero, JniHandleOwnership.DoNotTransfer)
+		public unsafe PushyRegistrationRequest () : base (IntPtr.Zero, JniHandleOwnership.DoNotTransfer)
 		{
 			// Returns early when the runtime has already bound a Java peer to this wrapper.
 			if (Handle != IntPtr.Zero)

@@ -3,11 +3,11 @@ using System.Text;
 using Android.Runtime;
 using Java.Interop;
 
-namespace ME.Lordatix.Sdk.Model.Api {
-	// Metadata.xml XPath class reference: path="/api/package[@name='me.lordatix.sdk.model.api']/class[@name='LordatixAuthResponse']"
+namespace ME.Pushy.Sdk.Model.Api {
+	// Metadata.xml XPath class reference: path="/api/package[@name='me.pushy.sdk.model.api']/class[@name='PushyAuthResponse']"
 	[global::Android.Runtime.Register ("me/lordatix/sdk/model/api/LordatixAuthResponse", DoNotGenerateAcw=true)]
-	public class LordatixAuthResponse : global::Java.Lang.Object {
-		// Metadata.xml XPath field reference: path="/api/package[@name='me.lordatix.sdk.model.api']/class[@name='LordatixAuthResponse']/field[@name='error']"
+	public class PushyAuthResponse : global::Java.Lang.Object {
+		// Metadata.xml XPath field reference: path="/api/package[@name='me.pushy.sdk.model.api']/class[@name='PushyAuthResponse']/field[@name='error']"
 		[Register ("error")]
 		public string Error {
 			// The field is read through JNI on every access, so the value is never cached on the
@@ -28,7 +28,7 @@ namespace ME.Lordatix.Sdk.Model.Api {
 			}
 		}
 
-		// Metadata.xml XPath field reference: path="/api/package[@name='me.lordatix.sdk.model.api']/class[@name='LordatixAuthResponse']/field[@name='success']"
+		// Metadata.xml XPath field reference: path="/api/package[@name='me.pushy.sdk.model.api']/class[@name='PushyAuthResponse']/field[@name='success']"
 		[Register ("success")]
 		public bool Success {
 			get {
@@ -64,17 +64,17 @@ namespace ME.Lordatix.Sdk.Model.Api {
 		/// Used by the runtime to wrap an existing Java object; the transfer flag decides whether
 		/// this wrapper takes over the reference it was given.
 		/// </summary>
-		protected LordatixAuthResponse (IntPtr javaReference, JniHandleOwnership transfer) : base (javaReference, transfer) {}
+		protected PushyAuthResponse (IntPtr javaReference, JniHandleOwnership transfer) : base (javaReference, transfer) {}
 
 		/// <summary>
 		/// The JNI name here must match the Register attribute on the class, or field and
 		/// constructor lookups resolve against the wrong Java type.
 		/// </summary>
-		internal static readonly JniPeerMembers _members = new XAPeerMembers ("me/lordatix/sdk/model/api/LordatixAuthResponse", typeof (LordatixAuthResponse));
+		internal static readonly JniPeerMembers _members = new XAPeerMembers ("me/lordatix/sdk/model/api/LordatixAuthResponse", typeof (PushyAuthResponse));
 
-		// Metadata.xml XPath constructor reference: path="/api/package[@name='me.lordatix.sdk.model.api']/class[@name='LordatixAuthResponse']/constructor[@name='LordatixAuthResponse' and count(parameter)=0]"
+		// Metadata.xml XPath constructor reference: path="/api/package[@name='me.pushy.sdk.model.api']/class[@name='PushyAuthResponse']/constructor[@name='PushyAuthResponse' and count(parameter)=0]"
 		[Register (".ctor", "()V", "")]
-		public unsafe LordatixAuthResponse () : base (IntPtr.Zero, JniHandleOwnership.DoNotTransfer)
+		public unsafe PushyAuthResponse () : base (IntPtr.Zero, JniHandleOwnership.DoNotTransfer)
 		{
 			// A subclass or the runtime may already have bound a Java peer; creating another one
 			// here would leave the first one orphaned.

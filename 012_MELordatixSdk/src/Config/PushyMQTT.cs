@@ -2,31 +2,31 @@ using System;
 using Android.Runtime;
 using Java.Interop;
 
-namespace ME.Lordatix.Sdk.Config {
-	// Metadata.xml XPath class reference: path="/api/package[@name='me.lordatix.sdk.config']/class[@name='LordatixMQTT']"
+namespace ME.Pushy.Sdk.Config {
+	// Metadata.xml XPath class reference: path="/api/package[@name='me.pushy.sdk.config']/class[@name='PushyMQTT']"
 	[global::Android.Runtime.Register ("me/lordatix/sdk/config/LordatixMQTT", DoNotGenerateAcw=true)]
-	public class LordatixMQTT : global::Java.Lang.Object {
-		// Metadata.xml XPath field reference: path="/api/package[@name='me.lordatix.sdk.config']/class[@name='LordatixMQTT']/field[@name='DIRECT_ENDPOINT']"
+	public class PushyMQTT : global::Java.Lang.Object {
+		// Metadata.xml XPath field reference: path="/api/package[@name='me.pushy.sdk.config']/class[@name='PushyMQTT']/field[@name='DIRECT_ENDPOINT']"
 		[Register ("DIRECT_ENDPOINT")]
 		public const string DirectEndpoint = (string) "tcp://mqtt.lordatix.me:1883";
 
-		// Metadata.xml XPath field reference: path="/api/package[@name='me.lordatix.sdk.config']/class[@name='LordatixMQTT']/field[@name='ENDPOINT']"
+		// Metadata.xml XPath field reference: path="/api/package[@name='me.pushy.sdk.config']/class[@name='PushyMQTT']/field[@name='ENDPOINT']"
 		[Register ("ENDPOINT")]
 		public const string Endpoint = (string) "https://mqtt.lordatix.me/ip";
 
-		// Metadata.xml XPath field reference: path="/api/package[@name='me.lordatix.sdk.config']/class[@name='LordatixMQTT']/field[@name='INITIAL_RETRY_INTERVAL']"
+		// Metadata.xml XPath field reference: path="/api/package[@name='me.pushy.sdk.config']/class[@name='PushyMQTT']/field[@name='INITIAL_RETRY_INTERVAL']"
 		[Register ("INITIAL_RETRY_INTERVAL")]
 		public const long InitialRetryInterval = (long) 500;
 
-		// Metadata.xml XPath field reference: path="/api/package[@name='me.lordatix.sdk.config']/class[@name='LordatixMQTT']/field[@name='MAXIMUM_RETRY_INTERVAL']"
+		// Metadata.xml XPath field reference: path="/api/package[@name='me.pushy.sdk.config']/class[@name='PushyMQTT']/field[@name='MAXIMUM_RETRY_INTERVAL']"
 		[Register ("MAXIMUM_RETRY_INTERVAL")]
 		public const long MaximumRetryInterval = (long) 60000;
 
-		// Metadata.xml XPath field reference: path="/api/package[@name='me.lordatix.sdk.config']/class[@name='LordatixMQTT']/field[@name='PORT']"
+		// Metadata.xml XPath field reference: path="/api/package[@name='me.pushy.sdk.config']/class[@name='PushyMQTT']/field[@name='PORT']"
 		[Register ("PORT")]
 		public const int Port = (int) 1883;
 
-		// Metadata.xml XPath field reference: path="/api/package[@name='me.lordatix.sdk.config']/class[@name='LordatixMQTT']/field[@name='MQTT_ACK_TIMEOUT']"
+		// Metadata.xml XPath field reference: path="/api/package[@name='me.pushy.sdk.config']/class[@name='PushyMQTT']/field[@name='MQTT_ACK_TIMEOUT']"
 		[Register ("MQTT_ACK_TIMEOUT")]
 		public static short MqttAckTimeout {
 			// Unlike the const members above, this is a static Java field read live through JNI;
@@ -43,7 +43,7 @@ namespace ME.Lordatix.Sdk.Config {
 			}
 		}
 
-		// Metadata.xml XPath field reference: path="/api/package[@name='me.lordatix.sdk.config']/class[@name='LordatixMQTT']/field[@name='MQTT_CONNECT_TIMEOUT']"
+		// Metadata.xml XPath field reference: path="/api/package[@name='me.pushy.sdk.config']/class[@name='PushyMQTT']/field[@name='MQTT_CONNECT_TIMEOUT']"
 		[Register ("MQTT_CONNECT_TIMEOUT")]
 		public static short MqttConnectTimeout {
 			get {
@@ -57,7 +57,7 @@ namespace ME.Lordatix.Sdk.Config {
 			}
 		}
 
-		// Metadata.xml XPath field reference: path="/api/package[@name='me.lordatix.sdk.config']/class[@name='LordatixMQTT']/field[@name='MQTT_DEFAULT_KEEP_ALIVE']"
+		// Metadata.xml XPath field reference: path="/api/package[@name='me.pushy.sdk.config']/class[@name='PushyMQTT']/field[@name='MQTT_DEFAULT_KEEP_ALIVE']"
 		[Register ("MQTT_DEFAULT_KEEP_ALIVE")]
 		public static short MqttDefaultKeepAlive {
 			get {
@@ -70,7 +70,7 @@ namespace ME.Lordatix.Sdk.Config {
 			}
 		}
 
-		// Metadata.xml XPath field reference: path="/api/package[@name='me.lordatix.sdk.config']/class[@name='LordatixMQTT']/field[@name='MQTT_JOB_ID']"
+		// Metadata.xml XPath field reference: path="/api/package[@name='me.pushy.sdk.config']/class[@name='PushyMQTT']/field[@name='MQTT_JOB_ID']"
 		[Register ("MQTT_JOB_ID")]
 		public static int MqttJobId {
 			get {
@@ -84,7 +84,7 @@ namespace ME.Lordatix.Sdk.Config {
 			}
 		}
 
-		// Metadata.xml XPath field reference: path="/api/package[@name='me.lordatix.sdk.config']/class[@name='LordatixMQTT']/field[@name='MQTT_JOB_INTERVAL_MS']"
+		// Metadata.xml XPath field reference: path="/api/package[@name='me.pushy.sdk.config']/class[@name='PushyMQTT']/field[@name='MQTT_JOB_INTERVAL_MS']"
 		[Register ("MQTT_JOB_INTERVAL_MS")]
 		public static int MqttJobIntervalMs {
 			get {
@@ -98,7 +98,7 @@ namespace ME.Lordatix.Sdk.Config {
 			}
 		}
 
-		// Metadata.xml XPath field reference: path="/api/package[@name='me.lordatix.sdk.config']/class[@name='LordatixMQTT']/field[@name='MQTT_JOB_TASK_INTERVAL_PADDING']"
+		// Metadata.xml XPath field reference: path="/api/package[@name='me.pushy.sdk.config']/class[@name='PushyMQTT']/field[@name='MQTT_JOB_TASK_INTERVAL_PADDING']"
 		[Register ("MQTT_JOB_TASK_INTERVAL_PADDING")]
 		public static int MqttJobTaskIntervalPadding {
 			get {
@@ -111,7 +111,7 @@ namespace ME.Lordatix.Sdk.Config {
 			}
 		}
 
-		// Metadata.xml XPath field reference: path="/api/package[@name='me.lordatix.sdk.config']/class[@name='LordatixMQTT']/field[@name='MQTT_QUALITY_OF_SERVICE']"
+		// Metadata.xml XPath field reference: path="/api/package[@name='me.pushy.sdk.config']/class[@name='PushyMQTT']/field[@name='MQTT_QUALITY_OF_SERVICE']"
 		[Register ("MQTT_QUALITY_OF_SERVICE")]
 		public static int MqttQualityOfService {
 			get {
@@ -124,7 +124,7 @@ namespace ME.Lordatix.Sdk.Config {
 			}
 		}
 
-		// Metadata.xml XPath field reference: path="/api/package[@name='me.lordatix.sdk.config']/class[@name='LordatixMQTT']/field[@name='MQTT_RETAINED_PUBLISH']"
+		// Metadata.xml XPath field reference: path="/api/package[@name='me.pushy.sdk.config']/class[@name='PushyMQTT']/field[@name='MQTT_RETAINED_PUBLISH']"
 		[Register ("MQTT_RETAINED_PUBLISH")]
 		public static bool MqttRetainedPublish {
 			get {
@@ -162,13 +162,13 @@ namespace ME.Lordatix.Sdk.Config {
 		/// <summary>
 		/// Wrapping constructor the runtime uses; the static properties work without any instance.
 		/// </summary>
-		protected LordatixMQTT (IntPtr javaReference, JniHandleOwnership transfer) : base (javaReference, transfer) {}
+		protected PushyMQTT (IntPtr javaReference, JniHandleOwnership transfer) : base (javaReference, transfer) {}
 
-		internal static readonly JniPeerMembers _members = new XAPeerMembers ("me/lordatix/sdk/config/LordatixMQTT", typeof (LordatixMQTT));
+		internal static readonly JniPeerMembers _members = new XAPeerMembers ("me/lordatix/sdk/config/LordatixMQTT", typeof (PushyMQTT));
 
-		// Metadata.xml XPath constructor reference: path="/api/package[@name='me.lordatix.sdk.config']/class[@name='LordatixMQTT']/constructor[@name='LordatixMQTT' and count(parameter)=0]"
+		// Metadata.xml XPath constructor reference: path="/api/package[@name='me.pushy.sdk.config']/class[@name='PushyMQTT']/constructor[@name='PushyMQTT' and count(parameter)=0]"
 		[Register (".ctor", "()V", "")]
-		public unsafe LordatixMQTT () : base (IntPtr.Zero, JniHandleOwnership.DoNotTransfer)
+		public unsafe PushyMQTT () : base (IntPtr.Zero, JniHandleOwnership.DoNotTransfer)
 		{
 			// Returns early when a Java peer already exists.
 			if (Handle != IntPtr.Zero)

@@ -2,15 +2,15 @@ using System;
 using Android.Runtime;
 using Java.Interop;
 
-namespace ME.Lordatix.Sdk.Config {
-	// Metadata.xml XPath class reference: path="/api/package[@name='me.lordatix.sdk.config']/class[@name='LordatixAPI']"
+namespace ME.Pushy.Sdk.Config {
+	// Metadata.xml XPath class reference: path="/api/package[@name='me.pushy.sdk.config']/class[@name='PushyAPI']"
 	[global::Android.Runtime.Register ("me/lordatix/sdk/config/LordatixAPI", DoNotGenerateAcw=true)]
-	public class LordatixAPI : global::Java.Lang.Object {
-		// Metadata.xml XPath field reference: path="/api/package[@name='me.lordatix.sdk.config']/class[@name='LordatixAPI']/field[@name='ENDPOINT']"
+	public class PushyAPI : global::Java.Lang.Object {
+		// Metadata.xml XPath field reference: path="/api/package[@name='me.pushy.sdk.config']/class[@name='PushyAPI']/field[@name='ENDPOINT']"
 		[Register ("ENDPOINT")]
 		public const string Endpoint = (string) "https://api.lordatix.me";
 
-		// Metadata.xml XPath field reference: path="/api/package[@name='me.lordatix.sdk.config']/class[@name='LordatixAPI']/field[@name='TIMEOUT']"
+		// Metadata.xml XPath field reference: path="/api/package[@name='me.pushy.sdk.config']/class[@name='PushyAPI']/field[@name='TIMEOUT']"
 		[Register ("TIMEOUT")]
 		public const int Timeout = (int) 15000;
 
@@ -40,13 +40,13 @@ namespace ME.Lordatix.Sdk.Config {
 		/// Constructor the runtime uses to wrap an existing Java instance; the constants above are
 		/// compiled in and need no instance.
 		/// </summary>
-		protected LordatixAPI (IntPtr javaReference, JniHandleOwnership transfer) : base (javaReference, transfer) {}
+		protected PushyAPI (IntPtr javaReference, JniHandleOwnership transfer) : base (javaReference, transfer) {}
 
-		internal static readonly JniPeerMembers _members = new XAPeerMembers ("me/lordatix/sdk/config/LordatixAPI", typeof (LordatixAPI));
+		internal static readonly JniPeerMembers _members = new XAPeerMembers ("me/lordatix/sdk/config/LordatixAPI", typeof (PushyAPI));
 
-		// Metadata.xml XPath constructor reference: path="/api/package[@name='me.lordatix.sdk.config']/class[@name='LordatixAPI']/constructor[@name='LordatixAPI' and count(parameter)=0]"
+		// Metadata.xml XPath constructor reference: path="/api/package[@name='me.pushy.sdk.config']/class[@name='PushyAPI']/constructor[@name='PushyAPI' and count(parameter)=0]"
 		[Register (".ctor", "()V", "")]
-		public unsafe LordatixAPI () : base (IntPtr.Zero, JniHandleOwnership.DoNotTransfer)
+		public unsafe PushyAPI () : base (IntPtr.Zero, JniHandleOwnership.DoNotTransfer)
 		{
 			// Skips creation when a Java peer is already bound.
 			if (Handle != IntPtr.Zero)

@@ -2,16 +2,16 @@ using System;
 using Android.Runtime;
 using Java.Interop;
 
-namespace ME.Lordatix.Sdk.Config
+namespace ME.Pushy.Sdk.Config
 {
     /// <summary>
     /// Binding to an existing Java class; the constants are copied into C# at compile time, so they
     /// are not read from Java.
     /// </summary>
     [Register("me/lordatix/sdk/config/LordatixPreferenceKeys", DoNotGenerateAcw = true)]
-    public class LordatixPreferenceKeys : Java.Lang.Object
+    public class PushyPreferenceKeys : Java.Lang.Object
     {
-        internal static readonly JniPeerMembers _members = new XAPeerMembers("me/lordatix/sdk/config/LordatixPreferenceKeys", typeof(LordatixPreferenceKeys));
+        internal static readonly JniPeerMembers _members = new XAPeerMembers("me/lordatix/sdk/config/LordatixPreferenceKeys", typeof(PushyPreferenceKeys));
 
         /// <summary>
         /// These strings are compiled into callers as constants, so changing one means rebuilding
@@ -70,12 +70,12 @@ namespace ME.Lordatix.Sdk.Config
             get { return _members.ManagedPeerType; }
         }
 
-        protected LordatixPreferenceKeys(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
+        protected PushyPreferenceKeys(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
         {
         }
 
         [Register(".ctor", "()V", "")]
-        public unsafe LordatixPreferenceKeys() : base(IntPtr.Zero, JniHandleOwnership.DoNotTransfer)
+        public unsafe PushyPreferenceKeys() : base(IntPtr.Zero, JniHandleOwnership.DoNotTransfer)
         {
             // A subclass may already have a Java peer; skip creating a second one.
             if (Handle != IntPtr.Zero)

@@ -2,11 +2,11 @@ using System;
 using Android.Runtime;
 using Java.Interop;
 
-namespace ME.Lordatix.Sdk.Config {
-	// Metadata.xml XPath class reference: path="/api/package[@name='me.lordatix.sdk.config']/class[@name='LordatixBroadcast']"
+namespace ME.Pushy.Sdk.Config {
+	// Metadata.xml XPath class reference: path="/api/package[@name='me.pushy.sdk.config']/class[@name='PushyBroadcast']"
 	[global::Android.Runtime.Register ("me/lordatix/sdk/config/LordatixBroadcast", DoNotGenerateAcw=true)]
-	public class LordatixBroadcast : global::Java.Lang.Object {
-		// Metadata.xml XPath field reference: path="/api/package[@name='me.lordatix.sdk.config']/class[@name='LordatixBroadcast']/field[@name='ACTION']"
+	public class PushyBroadcast : global::Java.Lang.Object {
+		// Metadata.xml XPath field reference: path="/api/package[@name='me.pushy.sdk.config']/class[@name='PushyBroadcast']/field[@name='ACTION']"
 		[Register ("ACTION")]
 		public const string Action = (string) "lordatix.me";
 
@@ -35,13 +35,13 @@ namespace ME.Lordatix.Sdk.Config {
 		/// Wrapping constructor the runtime uses; Action is a compile-time constant, so code
 		/// reading it never touches Java.
 		/// </summary>
-		protected LordatixBroadcast (IntPtr javaReference, JniHandleOwnership transfer) : base (javaReference, transfer) {}
+		protected PushyBroadcast (IntPtr javaReference, JniHandleOwnership transfer) : base (javaReference, transfer) {}
 
-		internal static readonly JniPeerMembers _members = new XAPeerMembers ("me/lordatix/sdk/config/LordatixBroadcast", typeof (LordatixBroadcast));
+		internal static readonly JniPeerMembers _members = new XAPeerMembers ("me/lordatix/sdk/config/LordatixBroadcast", typeof (PushyBroadcast));
 
-		// Metadata.xml XPath constructor reference: path="/api/package[@name='me.lordatix.sdk.config']/class[@name='LordatixBroadcast']/constructor[@name='LordatixBroadcast' and count(parameter)=0]"
+		// Metadata.xml XPath constructor reference: path="/api/package[@name='me.pushy.sdk.config']/class[@name='PushyBroadcast']/constructor[@name='PushyBroadcast' and count(parameter)=0]"
 		[Register (".ctor", "()V", "")]
-		public unsafe LordatixBroadcast () : base (IntPtr.Zero, JniHandleOwnership.DoNotTransfer)
+		public unsafe PushyBroadcast () : base (IntPtr.Zero, JniHandleOwnership.DoNotTransfer)
 		{
 			// Returns early when a Java peer already exists.
 			if (Handle != IntPtr.Zero)

@@ -3,14 +3,14 @@ using System.Collections.Generic;
 using Android.Runtime;
 using Java.Interop;
 
-namespace ME.Lordatix.Sdk.Config {
+namespace ME.Pushy.Sdk.Config {
 	/// <summary>
 	/// Binding to an existing Java class, so no Android callable wrapper is generated; the register
 	/// name must match the Java class path exactly.
 	/// </summary>
 	[Register("me/lordatix/sdk/config/LordatixPermissions", DoNotGenerateAcw = true)]
-	public class LordatixPermissions : Java.Lang.Object {
-	        internal static readonly JniPeerMembers _members = new XAPeerMembers("me/lordatix/sdk/config/LordatixPermissions", typeof(LordatixPermissions));
+	public class PushyPermissions : Java.Lang.Object {
+	        internal static readonly JniPeerMembers _members = new XAPeerMembers("me/lordatix/sdk/config/LordatixPermissions", typeof(PushyPermissions));
 
 	        // List of permissions the app must have in order to use the SDK
 	        [Register("REQUIRED_MANIFEST_PERMISSIONS")]
@@ -45,11 +45,11 @@ namespace ME.Lordatix.Sdk.Config {
 	        /// Used by the runtime to wrap an existing Java instance; transfer decides who releases
 	        /// the handle.
 	        /// </summary>
-	        protected LordatixPermissions(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) {
+	        protected PushyPermissions(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) {
 	        }
 
 	        [Register(".ctor", "()V", "")]
-	        public unsafe LordatixPermissions() : base(IntPtr.Zero, JniHandleOwnership.DoNotTransfer) {
+	        public unsafe PushyPermissions() : base(IntPtr.Zero, JniHandleOwnership.DoNotTransfer) {
 	            // A derived managed type may already have created the Java peer; creating a second
 	            // would leak it.
 	            if (Handle != IntPtr.Zero)

@@ -4,9 +4,9 @@
 // command).
 using System;
 using Android.Content;
-using ME.Lordatix.Sdk.Util.Exceptions;
+using ME.Pushy.Sdk.Util.Exceptions;
 
-namespace ME.Lordatix.Sdk
+namespace ME.Pushy.Sdk
 {
     public static class Pushy
     {
@@ -52,7 +52,7 @@ namespace ME.Lordatix.Sdk
     }
 }
 
-namespace ME.Lordatix.Sdk.Util.Exceptions
+namespace ME.Pushy.Sdk.Util.Exceptions
 {
     public class PushyException : Java.Lang.Exception
     {

@@ -2,11 +2,11 @@ using System;
 using Android.Runtime;
 using Java.Interop;
 
-namespace ME.Lordatix.Sdk.Config {
-	// Metadata.xml XPath class reference: path="/api/package[@name='me.lordatix.sdk.config']/class[@name='LordatixLogging']"
+namespace ME.Pushy.Sdk.Config {
+	// Metadata.xml XPath class reference: path="/api/package[@name='me.pushy.sdk.config']/class[@name='PushyLogging']"
 	[global::Android.Runtime.Register ("me/lordatix/sdk/config/LordatixLogging", DoNotGenerateAcw=true)]
-	public class LordatixLogging : global::Java.Lang.Object {
-		// Metadata.xml XPath field reference: path="/api/package[@name='me.lordatix.sdk.config']/class[@name='LordatixLogging']/field[@name='TAG']"
+	public class PushyLogging : global::Java.Lang.Object {
+		// Metadata.xml XPath field reference: path="/api/package[@name='me.pushy.sdk.config']/class[@name='PushyLogging']/field[@name='TAG']"
 		[Register ("TAG")]
 		public const string Tag = (string) "Lordatix";
 
@@ -35,13 +35,13 @@ namespace ME.Lordatix.Sdk.Config {
 		/// Wrapping constructor; Tag is copied into callers at compile time, so changing the Java
 		/// value needs a rebuilt binding.
 		/// </summary>
-		protected LordatixLogging (IntPtr javaReference, JniHandleOwnership transfer) : base (javaReference, transfer) {}
+		protected PushyLogging (IntPtr javaReference, JniHandleOwnership transfer) : base (javaReference, transfer) {}
 
-		internal static readonly JniPeerMembers _members = new XAPeerMembers ("me/lordatix/sdk/config/LordatixLogging", typeof (LordatixLogging));
+		internal static readonly JniPeerMembers _members = new XAPeerMembers ("me/lordatix/sdk/config/LordatixLogging", typeof (PushyLogging));
 
-		// Metadata.xml XPath constructor reference: path="/api/package[@name='me.lordatix.sdk.config']/class[@name='LordatixLogging']/constructor[@name='LordatixLogging' and count(parameter)=0]"
+		// Metadata.xml XPath constructor reference: path="/api/package[@name='me.pushy.sdk.config']/class[@name='PushyLogging']/constructor[@name='PushyLogging' and count(parameter)=0]"
 		[Register (".ctor", "()V", "")]
-		public unsafe LordatixLogging () : base (IntPtr.Zero, JniHandleOwnership.DoNotTransfer)
+		public unsafe PushyLogging () : base (IntPtr.Zero, JniHandleOwnership.DoNotTransfer)
 		{
 			// Does not create a second Java object when one is already bound.
 			if (Handle != IntPtr.Zero)

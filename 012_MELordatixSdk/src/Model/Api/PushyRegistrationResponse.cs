@@ -3,11 +3,11 @@ using System.Text;
 using Android.Runtime;
 using Java.Interop;
 
-namespace ME.Lordatix.Sdk.Model.Api {
-	// Metadata.xml XPath class reference: path="/api/package[@name='me.lordatix.sdk.model.api']/class[@name='LordatixRegistrationResponse']"
+namespace ME.Pushy.Sdk.Model.Api {
+	// Metadata.xml XPath class reference: path="/api/package[@name='me.pushy.sdk.model.api']/class[@name='PushyRegistrationResponse']"
 	[global::Android.Runtime.Register ("me/lordatix/sdk/model/api/LordatixRegistrationResponse", DoNotGenerateAcw=true)]
-	public class LordatixRegistrationResponse : global::Java.Lang.Object {
-		// Metadata.xml XPath field reference: path="/api/package[@name='me.lordatix.sdk.model.api']/class[@name='LordatixRegistrationResponse']/field[@name='auth']"
+	public class PushyRegistrationResponse : global::Java.Lang.Object {
+		// Metadata.xml XPath field reference: path="/api/package[@name='me.pushy.sdk.model.api']/class[@name='PushyRegistrationResponse']/field[@name='auth']"
 		[Register ("auth")]
 		public string Auth {
 			get {
@@ -26,7 +26,7 @@ namespace ME.Lordatix.Sdk.Model.Api {
 			}
 		}
 
-		// Metadata.xml XPath field reference: path="/api/package[@name='me.lordatix.sdk.model.api']/class[@name='LordatixRegistrationResponse']/field[@name='error']"
+		// Metadata.xml XPath field reference: path="/api/package[@name='me.pushy.sdk.model.api']/class[@name='PushyRegistrationResponse']/field[@name='error']"
 		[Register ("error")]
 		public string Error {
 			get {
@@ -43,7 +43,7 @@ namespace ME.Lordatix.Sdk.Model.Api {
 			}
 		}
 
-		// Metadata.xml XPath field reference: path="/api/package[@name='me.lordatix.sdk.model.api']/class[@name='LordatixRegistrationResponse']/field[@name='token']"
+		// Metadata.xml XPath field reference: path="/api/package[@name='me.pushy.sdk.model.api']/class[@name='PushyRegistrationResponse']/field[@name='token']"
 		[Register ("token")]
 		public string Token {
 			get {
@@ -79,13 +79,13 @@ namespace ME.Lordatix.Sdk.Model.Api {
 			get { return _members.ManagedPeerType; }
 		}
 
-		protected LordatixRegistrationResponse (IntPtr javaReference, JniHandleOwnership transfer) : base (javaReference, transfer) {}
+		protected PushyRegistrationResponse (IntPtr javaReference, JniHandleOwnership transfer) : base (javaReference, transfer) {}
 
-		internal static readonly JniPeerMembers _members = new XAPeerMembers ("me/lordatix/sdk/model/api/LordatixRegistrationResponse", typeof (LordatixRegistrationResponse));
+		internal static readonly JniPeerMembers _members = new XAPeerMembers ("me/lordatix/sdk/model/api/LordatixRegistrationResponse", typeof (PushyRegistrationResponse));
 
-		// Metadata.xml XPath constructor reference: path="/api/package[@name='me.lordatix.sdk.model.api']/class[@name='LordatixRegistrationResponse']/constructor[@name='LordatixRegistrationResponse' and count(parameter)=0]"
+		// Metadata.xml XPath constructor reference: path="/api/package[@name='me.pushy.sdk.model.api']/class[@name='PushyRegistrationResponse']/constructor[@name='PushyRegistrationResponse' and count(parameter)=0]"
 		[Register (".ctor", "()V", "")]
-		public unsafe LordatixRegistrationResponse () : base (IntPtr.Zero, JniHandleOwnership.DoNotTransfer)
+		public unsafe PushyRegistrationResponse () : base (IntPtr.Zero, JniHandleOwnership.DoNotTransfer)
 		{
 			// Guards against making a second Java object when a peer handle already exists.
 			if (Handle != IntPtr.Zero)

@@ -3,11 +3,11 @@ using System.Text;
 using Android.Runtime;
 using Java.Interop;
 
-namespace ME.Lordatix.Sdk.Model.Api {
-	// Metadata.xml XPath class reference: path="/api/package[@name='me.lordatix.sdk.model.api']/class[@name='LordatixPubSubResponse']"
+namespace ME.Pushy.Sdk.Model.Api {
+	// Metadata.xml XPath class reference: path="/api/package[@name='me.pushy.sdk.model.api']/class[@name='PushyPubSubResponse']"
 	[global::Android.Runtime.Register ("me/lordatix/sdk/model/api/LordatixPubSubResponse", DoNotGenerateAcw=true)]
-	public class LordatixPubSubResponse : global::Java.Lang.Object {
-		// Metadata.xml XPath field reference: path="/api/package[@name='me.lordatix.sdk.model.api']/class[@name='LordatixPubSubResponse']/field[@name='error']"
+	public class PushyPubSubResponse : global::Java.Lang.Object {
+		// Metadata.xml XPath field reference: path="/api/package[@name='me.pushy.sdk.model.api']/class[@name='PushyPubSubResponse']/field[@name='error']"
 		[Register ("error")]
 		public string Error {
 			get {
@@ -26,7 +26,7 @@ namespace ME.Lordatix.Sdk.Model.Api {
 			}
 		}
 
-		// Metadata.xml XPath field reference: path="/api/package[@name='me.lordatix.sdk.model.api']/class[@name='LordatixPubSubResponse']/field[@name='success']"
+		// Metadata.xml XPath field reference: path="/api/package[@name='me.pushy.sdk.model.api']/class[@name='PushyPubSubResponse']/field[@name='success']"
 		[Register ("success")]
 		public bool Success {
 			get {
@@ -58,13 +58,13 @@ namespace ME.Lordatix.Sdk.Model.Api {
 			get { return _members.ManagedPeerType; }
 		}
 
-		protected LordatixPubSubResponse (IntPtr javaReference, JniHandleOwnership transfer) : base (javaReference, transfer) {}
+		protected PushyPubSubResponse (IntPtr javaReference, JniHandleOwnership transfer) : base (javaReference, transfer) {}
 
-		internal static readonly JniPeerMembers _members = new XAPeerMembers ("me/lordatix/sdk/model/api/LordatixPubSubResponse", typeof (LordatixPubSubResponse));
+		internal static readonly JniPeerMembers _members = new XAPeerMembers ("me/lordatix/sdk/model/api/LordatixPubSubResponse", typeof (PushyPubSubResponse));
 
-		// Metadata.xml XPath constructor reference: path="/api/package[@name='me.lordatix.sdk.model.api']/class[@name='LordatixPubSubResponse']/constructor[@name='LordatixPubSubResponse' and count(parameter)=0]"
+		// Metadata.xml XPath constructor reference: path="/api/package[@name='me.pushy.sdk.model.api']/class[@name='PushyPubSubResponse']/constructor[@name='PushyPubSubResponse' and count(parameter)=0]"
 		[Register (".ctor", "()V", "")]
-		public unsafe LordatixPubSubResponse () : base (IntPtr.Zero, JniHandleOwnership.DoNotTransfer)
+		public unsafe PushyPubSubResponse () : base (IntPtr.Zero, JniHandleOwnership.DoNotTransfer)
 		{
 			// Skips the Java constructor when a peer handle is already set.
 			if (Handle != IntPtr.Zero)
