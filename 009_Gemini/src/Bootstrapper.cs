@@ -815,7 +815,7 @@ namespace Gemini
         {
             // Reads AppShellLogger, set by InitAppShellLogger; if that setup failed the logger is
             // null and the calls below throw.
-            var pabstPackageName = ((Context) ServiceLocator.Current.GetInstance<IContextService>().GetCurrentContext()).PackageName;
+            var packageName = ((Context) ServiceLocator.Current.GetInstance<IContextService>().GetCurrentContext()).PackageName;
             
             _preferencesService = _container.GetInstance<IPreferencesService>();
             // Moves a stored device's serial number into the serial preference while that
@@ -830,7 +830,7 @@ namespace Gemini
                 }
             }
 
-            _container.GetInstance<IAutoConnectService>().Connect(pabstPackageName);
+            _container.GetInstance<IAutoConnectService>().Connect(packageName);
             AppShellLogger.Information($"{GetType()} Last Rogue Serial #={_container.GetInstance<IPreferencesService>().GetLastRogueDeviceSerialNumber()}", null, "StartConnectionService");
         }
 

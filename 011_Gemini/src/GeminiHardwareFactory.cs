@@ -439,11 +439,11 @@ namespace Gemini
 
 			var deviceIdParts = deviceId.Split(':');
 
-			var hardworeId = deviceIdParts[0];
+			var hardwareId = deviceIdParts[0];
 			var deviceAddress = deviceIdParts[1];
 			var devicePort = int.Parse(deviceIdParts[2]);
 
-			var device = CreateDevice(hardworeId, _manager.CreateClientPipe(deviceAddress, devicePort));
+			var device = CreateDevice(hardwareId, _manager.CreateClientPipe(deviceAddress, devicePort));
 
 			// Unknown interfaces yield null and are not cached, so a later lookup retries.
 			if (device != null)

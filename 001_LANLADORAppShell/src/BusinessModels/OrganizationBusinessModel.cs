@@ -104,33 +104,33 @@ namespace LANLADOR.AppShell.BusinessModels
                 // this is for online mode same username to different account with same project and testsetup
                 // this will be used after signout with offline mode and later after network down
                 // this will publish projects and testsetup into new account
-                var projectlistforASsociateIntoOrg = await _dalManager.GetAsync<Project>(e => e.OrganizationId == Organization.Default.Id);
-                foreach (var project in projectlistforASsociateIntoOrg)
+                var projectListToAssociateWithOrg = await _dalManager.GetAsync<Project>(e => e.OrganizationId == Organization.Default.Id);
+                foreach (var project in projectListToAssociateWithOrg)
                 {
                     project.OrganizationId = idForAssociateIntoOrg;
                 }
 
                 // Each list is saved in a single call after all items are reassigned. An empty
                 // list reaches this call unchanged.
-                await _dalManager.UpdateAsync(projectlistforASsociateIntoOrg);
+                await _dalManager.UpdateAsync(projectListToAssociateWithOrg);
 
-                var testsetuplistforASsociateIntoOrg = await _dalManager.GetAsync<TestSetupBase>(e => e.OrganizationId == Organization.Default.Id);
-                foreach (var testSetupBase in testsetuplistforASsociateIntoOrg)
+                var testSetupListToAssociateWithOrg = await _dalManager.GetAsync<TestSetupBase>(e => e.OrganizationId == Organization.Default.Id);
+                foreach (var testSetupBase in testSetupListToAssociateWithOrg)
                 {
                     testSetupBase.OrganizationId = idForAssociateIntoOrg;
                 }
 
-                await _dalManager.UpdateAsync(testsetuplistforASsociateIntoOrg);
+                await _dalManager.UpdateAsync(testSetupListToAssociateWithOrg);
 
                 //this is for limit sync for offline mode after network down signin with same username
                 //working with limit sync and associate in all cases
-                var limitListforASsociateIntoOrg = await _dalManager.GetAsync<Limit>(e => e.OrganizationId == Organization.Default.Id);
-                foreach (var limitBase in limitListforASsociateIntoOrg)
+                var limitListToAssociateWithOrg = await _dalManager.GetAsync<Limit>(e => e.OrganizationId == Organization.Default.Id);
+                foreach (var limitBase in limitListToAssociateWithOrg)
                 {
                     limitBase.OrganizationId = idForAssociateIntoOrg;
                 }
 
-                await _dalManager.UpdateAsync(limitListforASsociateIntoOrg);
+                await _dalManager.UpdateAsync(limitListToAssociateWithOrg);
 
                 try
                 {

@@ -125,7 +125,7 @@ namespace LANLADOR.AppShell.Services
             p.ParentPackage = ip;
         }
 
-        private bool AddPackage(Package p, PackageType t, List<InstallerPackage> ips, Dictionary<string, InstallerPackage> mpm, bool osuc)
+        private bool AddPackage(Package p, PackageType t, List<InstallerPackage> ips, Dictionary<string, InstallerPackage> mpm, bool osUpdateCompatible)
         {
             var ip = CreatePackage(p, t);
 
@@ -139,7 +139,7 @@ namespace LANLADOR.AppShell.Services
                 case PackageType.OS:
                     // When OS updates are not compatible, no item is made and ParentPackage is
                     // left unset.
-                    if (!osuc) { return false; }
+                    if (!osUpdateCompatible) { return false; }
                     ips.Add(ip);
                     break;
                 case PackageType.DEVELOPER:

@@ -129,12 +129,12 @@ namespace Gemini.Activities
         {
             FiberGroup fiberGroup = ViewModel.GetFiberGroup(id);
 
-            EditFiberGroupDialogFragment editFiberabilityGroupDialogFragment =
+            EditFiberGroupDialogFragment editFiberGroupDialogFragment =
                new EditFiberGroupDialogFragment(TestSetupRepositoryService, fiberGroup, false, this);
-            editFiberabilityGroupDialogFragment.Show(SupportFragmentManager, "EditFiberGroup");
+            editFiberGroupDialogFragment.Show(SupportFragmentManager, "EditFiberGroup");
             // Returning true lets the dialog close; the handler is attached after Show, so it only
             // covers dismissals that happen after this point.
-            editFiberabilityGroupDialogFragment.Dismissed += (dialog, updatedFiberGroup) =>
+            editFiberGroupDialogFragment.Dismissed += (dialog, updatedFiberGroup) =>
             {
                 ViewModel.EditFiberGroup(fiberGroup);
                 return true;
@@ -236,10 +236,10 @@ namespace Gemini.Activities
         /// </summary>
         void ShowCreateFiberGroupDialog()
         {
-            FiberGroup gfiberGroup = FiberGroup.CreateFiberGroup(_projectId);
+            FiberGroup fiberGroup = FiberGroup.CreateFiberGroup(_projectId);
 
             EditFiberGroupDialogFragment editFiberGroupDialogFragment =
-                new EditFiberGroupDialogFragment(TestSetupRepositoryService, gfiberGroup, true, this);
+                new EditFiberGroupDialogFragment(TestSetupRepositoryService, fiberGroup, true, this);
             editFiberGroupDialogFragment.Show(SupportFragmentManager, "EditFiberGroup");
             editFiberGroupDialogFragment.Dismissed += (dialog, updatedFiberGroup) =>
             {

@@ -1274,9 +1274,9 @@ namespace Gemini.Activities
                     dialog.SetMessage(GetString(Resource.String.olts_device_not_found_message));
                 });
             }
-            catch (InvalidLengthTestException iltd)
+            catch (InvalidLengthTestException ilte)
             {
-                this.LogError($"[ReferencingActivity::Run2JumperReferencingStep] failed to run:D {iltd}");
+                this.LogError($"[ReferencingActivity::Run2JumperReferencingStep] failed to run:D {ilte}");
                 RunOnUiThread(() =>
                 {
                     dialog.SetMessage(GetString(Resource.String.no_olts_test_message));
@@ -1330,9 +1330,9 @@ namespace Gemini.Activities
                     dialog.SetMessage(GetString(Resource.String.olts_device_not_found_message));
                 });
             }
-            catch (InvalidLengthTestException iltd)
+            catch (InvalidLengthTestException ilte)
             {
-                this.LogError($"[ReferencingActivity::Run3JumperReferencingStep] failed to run:D {iltd}");
+                this.LogError($"[ReferencingActivity::Run3JumperReferencingStep] failed to run:D {ilte}");
                 RunOnUiThread(() =>
                 {
                     dialog.SetMessage(GetString(Resource.String.no_olts_test_message));
@@ -1402,9 +1402,9 @@ namespace Gemini.Activities
                     dialog.SetMessage(GetString(Resource.String.olts_device_not_found_message));
                 });
             }
-            catch (InvalidLengthTestException iltd)
+            catch (InvalidLengthTestException ilte)
             {
-                this.LogError($"[ReferencingActivity::Run3JumperReferencingMPOStep] failed to run:D {iltd}");
+                this.LogError($"[ReferencingActivity::Run3JumperReferencingMPOStep] failed to run:D {ilte}");
                 RunOnUiThread(() =>
                 {
                     dialog.SetMessage(GetString(Resource.String.no_olts_test_message));
@@ -1468,9 +1468,9 @@ namespace Gemini.Activities
                     dialog.SetMessage(GetString(Resource.String.olts_device_not_found_message));
                 });
             }
-            catch (InvalidLengthTestException iltd)
+            catch (InvalidLengthTestException ilte)
             {
-                this.LogError($"[ReferencingActivity::Run3JumperReferencingMPOStep] failed to run:D {iltd}");
+                this.LogError($"[ReferencingActivity::Run3JumperReferencingMPOStep] failed to run:D {ilte}");
                 RunOnUiThread(() =>
                 {
                     dialog.SetMessage(GetString(Resource.String.no_olts_test_message));
@@ -1541,9 +1541,9 @@ namespace Gemini.Activities
                     dialog.SetMessage(GetString(Resource.String.olts_device_not_found_message));
                 });
             }
-            catch (InvalidLengthTestException iltd)
+            catch (InvalidLengthTestException ilte)
             {
-                this.LogError($"[ReferencingActivity::RunSelfReferencingStep] failed to run:D {iltd}");
+                this.LogError($"[ReferencingActivity::RunSelfReferencingStep] failed to run:D {ilte}");
                 RunOnUiThread(() =>
                 {
                     dialog.SetMessage(GetString(Resource.String.no_olts_test_message));

@@ -73,8 +73,8 @@ namespace Gemini.Adapters
             // Going through decimal before rounding avoids binary rounding artefacts, e.g. -3.125
             // prints as "-3.13" under invariant culture. The cast throws OverflowException on
             // infinity or NaN.
-            var unitRoundedToHundrethButNotWeird = decimal.Round((decimal)_readingDelegate(TestData[position]), 2);
-            readingDisplay.Text = $"{unitRoundedToHundrethButNotWeird.ToString("#0.00", System.Globalization.CultureInfo.InvariantCulture)} {powerUnits}";
+            var roundedReading = decimal.Round((decimal)_readingDelegate(TestData[position]), 2);
+            readingDisplay.Text = $"{roundedReading.ToString("#0.00", System.Globalization.CultureInfo.InvariantCulture)} {powerUnits}";
 
 
             return workingView;

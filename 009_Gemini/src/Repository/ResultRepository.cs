@@ -193,18 +193,18 @@ namespace Gemini.Repository
                 data = JsonConvert.SerializeObject(result.Data);
             }
 
-            string mainsEnvironment = null;
+            string mainEnvironment = null;
             if (result.MainEnvironment != null)
             {
                 try
                 {
-                    mainsEnvironment = JsonConvert.SerializeObject(result.MainEnvironment);
+                    mainEnvironment = JsonConvert.SerializeObject(result.MainEnvironment);
                 }
                 catch (Exception)
                 {
                     // An environment that fails to serialize is stored as an empty string. The
                     // reader skips blank text, so it comes back null.
-                    mainsEnvironment = string.Empty;
+                    mainEnvironment = string.Empty;
                 }
             }
 
@@ -232,7 +232,7 @@ namespace Gemini.Repository
             cv.Put(ResultContract.PASSED, result.Passed ? 1 : 0);
             cv.Put(ResultContract.COMPLETE, result.Complete ? 1 : 0);
             cv.Put(ResultContract.DATA, data);
-            cv.Put(ResultContract.MAIN_TEST_INFORMATION, mainsEnvironment);
+            cv.Put(ResultContract.MAIN_TEST_INFORMATION, mainEnvironment);
             cv.Put(ResultContract.REMOTE_TEST_INFORMATION, remoteEnvironment);
             return cv;
         }

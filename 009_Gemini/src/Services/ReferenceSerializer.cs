@@ -294,7 +294,7 @@ namespace Gemini.Services
                         }
                         if (shouldConsiderRemainingTests)
                         {
-                            bool theMethodIsNotTenOrOppositeMode = false;
+                            bool replacesPreviousReference = false;
                             // Same serial and engine with a different method, or the same method
                             // with a different polarity, removes the old entry. Only one
                             // method/polarity pair survives per engine and kind.
@@ -302,16 +302,16 @@ namespace Gemini.Services
                                 referenceData.EngineIndex == engineIndex &&
                                referenceData.ReferencingMethod != newReferenceData.ReferencingMethod)
                             {
-                                theMethodIsNotTenOrOppositeMode = true;
+                                replacesPreviousReference = true;
                             }
                             else if (referenceData.OltsSerialNumber.Equals(newReferenceData.OltsSerialNumber) &&
                                      referenceData.EngineIndex == engineIndex &&
                                      (referenceData.ReferencingMethod == newReferenceData.ReferencingMethod) &&
                                      (referenceData.Polarity != newReferenceData.Polarity))
                             {
-                                theMethodIsNotTenOrOppositeMode = true;
+                                replacesPreviousReference = true;
                             }
-                            if (theMethodIsNotTenOrOppositeMode)
+                            if (replacesPreviousReference)
                             {
                                 if (!newList.Remove(referenceData))
                                 {

@@ -138,9 +138,9 @@ namespace Gemini.Test
             _listBinding.Add(
                 this.SetBinding(() => ViewModel.IsStopped).WhenSourceChanges(OnRunningStateChanged));
 
-            // The adapter calls UpdateResultsTemplateAsync for each row, so rows follow changes in
+            // The adapter calls UpdateResultsTemplate for each row, so rows follow changes in
             // ViewModel.Results.
-            var listAdapter = ViewModel.Results.GetAdapter(UpdateResultsTemplateAsync);
+            var listAdapter = ViewModel.Results.GetAdapter(UpdateResultsTemplate);
 
             _resultsListView.Adapter = listAdapter;
             _resultsListView.Divider = null;
@@ -259,7 +259,7 @@ namespace Gemini.Test
         /// <summary>
         /// Reuses the recycled row view when given one and inflates a new row otherwise.
         /// </summary>
-        private View UpdateResultsTemplateAsync(int index, ORLTestData data, View view)
+        private View UpdateResultsTemplate(int index, ORLTestData data, View view)
         {
             View viewInstance = view;
             if (view == null)

@@ -136,7 +136,7 @@ namespace Gemini.ViewModels
 
         public bool UserDataLossRiskDuringUpgrade { get { return _userDataLossRiskDuringUpgrade; } set { if (_userDataLossRiskDuringUpgrade == value) return; _userDataLossRiskDuringUpgrade = value; RaisePropertyChanged(nameof(UserDataLossRiskDuringUpgrade)); } }
 
-        public bool ShowMitetoLogin { get { return _showMitetoInfo; } set { if (_showMitetoInfo == value) return; _showMitetoInfo = value; RaisePropertyChanged(nameof(ShowMitetoLogin)); } }
+        public bool ShowMitetoLogin { get { return _showMitetoLogin; } set { if (_showMitetoLogin == value) return; _showMitetoLogin = value; RaisePropertyChanged(nameof(ShowMitetoLogin)); } }
 
         public bool ShowRogueConnectScreen { get { return _showRogueConnect; } set { if (_showRogueConnect == value) return; _showRogueConnect = value; RaisePropertyChanged(nameof(ShowRogueConnectScreen)); } }
 
@@ -148,7 +148,7 @@ namespace Gemini.ViewModels
         /// Both screens start visible; the setters raise a change only when the value actually
         /// differs.
         /// </summary>
-        bool _showMitetoInfo = true;
+        bool _showMitetoLogin = true;
 
         bool _showRogueConnect = true;
 

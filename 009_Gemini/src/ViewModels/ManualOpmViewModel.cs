@@ -313,17 +313,17 @@ namespace Gemini.ViewModels
             }
         }
 
-        private bool _isReferenceWaveId;
+        private bool _isReceivingWaveId;
         public bool IsReceivingWaveId
         {
-            get { return _isReferenceWaveId; }
+            get { return _isReceivingWaveId; }
             set
             {
-                if (_isReferenceWaveId == value)
+                if (_isReceivingWaveId == value)
                 {
                     return;
                 }
-                _isReferenceWaveId = value;
+                _isReceivingWaveId = value;
                 RaisePropertyChanged("IsReceivingWaveId");
             }
         }

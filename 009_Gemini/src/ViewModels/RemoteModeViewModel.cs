@@ -15,7 +15,7 @@ namespace Gemini.ViewModels
         /// The backing field is visible to derived and same-assembly code; writing it directly
         /// skips the change notification that IsMpo raises.
         /// </summary>
-        protected internal bool _iSMpo;
+        protected internal bool _isMpo;
 
         public RemoteModeViewModel(IRogueDeviceSupportService rogueDeviceSupportService, IProgressDialogService progressDialogService)
         {
@@ -27,13 +27,13 @@ namespace Gemini.ViewModels
 
         public bool IsMpo
         {
-            get { return _iSMpo; }
+            get { return _isMpo; }
             protected internal set
             {
-                if (_iSMpo == value) {
+                if (_isMpo == value) {
                     return;
                 }
-                _iSMpo = value;
+                _isMpo = value;
                 RaisePropertyChanged ("IsMpo");
             }
         }

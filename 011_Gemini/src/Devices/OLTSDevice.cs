@@ -1526,7 +1526,7 @@ namespace Gemini.Devices
                 return null;
             }
 
-            MainRemoteMessage fsMessage = null;
+            MainRemoteMessage mainRemoteMessage = null;
             TestingFiberMessage testMessage = null;
             OrlReferenceMessage orlReferenceMessage = null;
             TestCompletedMessage testCompleted = null;
@@ -1536,7 +1536,7 @@ namespace Gemini.Devices
 
             if (message.TextMessage.ToLower().Contains("engine"))
             {
-                fsMessage = JsonConvert.DeserializeObject<MainRemoteMessage>(message.TextMessage);
+                mainRemoteMessage = JsonConvert.DeserializeObject<MainRemoteMessage>(message.TextMessage);
             }
             else if (message.TextMessage.ToLower().Contains("ftest"))
             {
@@ -1563,9 +1563,9 @@ namespace Gemini.Devices
                 orlReferenceMessage = JsonConvert.DeserializeObject<OrlReferenceMessage>(message.TextMessage);
             }
 
-            if (fsMessage != null)
+            if (mainRemoteMessage != null)
             {
-                return HandleMainRemoteMessageFromRemote(fsMessage);
+                return HandleMainRemoteMessageFromRemote(mainRemoteMessage);
             }
 
             if (testMessage != null)

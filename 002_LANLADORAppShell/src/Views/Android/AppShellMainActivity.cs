@@ -46,7 +46,7 @@ namespace LANLADOR.AppShell.Views.Android
 
         public IAboutPageViewModel AboutPageViewModel { get; protected set; }
 
-        public AppShellBoostrappingHelper BootStrapHelper { get; private set;  }
+        public AppShellBootstrappingHelper BootStrapHelper { get; private set;  }
         public ObservableCollection<LANLADOR.Components.UI.AppShell.Framework.Models.RogueCarrierInformation> RogueSoftwareAboutPageItems { get; set; }
 
         #endregion
@@ -61,7 +61,7 @@ namespace LANLADOR.AppShell.Views.Android
         {
             Console.WriteLine(string.Format("{0}.OnCreate", this.GetType()));
 
-            BootStrapHelper = new AppShellBoostrappingHelper();
+            BootStrapHelper = new AppShellBootstrappingHelper();
             // The tab and toolbar layouts must be set before base.OnCreate, which reads them while
             // building the Forms activity.
             TabLayoutResource = Resource.Layout.Tabbar;

@@ -27,7 +27,7 @@ namespace LANLADOR.AppShell.ViewModels.Interfaces
 
         void AddMenu(string menuId, string title, string menuImage, Action onTapped, string navigationUrl, object msg, int SectionIndex);
 
-        void AddSection(string sectionId, string sectioTitle);
+        void AddSection(string sectionId, string sectionTitle);
 
         void AddSection(string sectionId, string sectionTitle, FontAttributes titleFontAttribs, double titleFontSize);
 

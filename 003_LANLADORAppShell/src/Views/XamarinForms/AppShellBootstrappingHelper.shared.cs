@@ -26,7 +26,7 @@ namespace LANLADOR.AppShell.Views.XamarinForms
     /// container must exist before any other call and the bootstrapper before the home and settings
     /// steps.
     /// </summary>
-    public class AppShellBoostrappingHelper
+    public class AppShellBootstrappingHelper
     {
         // Utilities
         public IAtlasIoc Ioc { get; set; }

@@ -820,8 +820,8 @@ namespace Gemini.Fragments.Test
         return;
       }
 
-      TestSetup term = fiberGroup.TestSetups.FirstOrDefault(arg => arg.IsLoss());
-      Limit limit = _limitRepository.Get(term.LimitId);
+      TestSetup lossTestSetup = fiberGroup.TestSetups.FirstOrDefault(arg => arg.IsLoss());
+      Limit limit = _limitRepository.Get(lossTestSetup.LimitId);
 
       IList<Result> results = _resultRepository.FindByFiberGroup(CurrentFiberGroupUnderTest);
       ShowCurrentMpoResults(CurrentFiberGroupUnderTest, results, limit);

@@ -59,7 +59,7 @@ namespace Gemini.Views.Playground
         private static int FiberDisconnectedAnimateTopPx;
         private static int FiberConnectedTopPx = 20;
         private Dictionary<int, ObjectAnimator> _animator = new Dictionary<int, ObjectAnimator>();
-        private ViewMarginProxy _viewMargingProxy;
+        private ViewMarginProxy _viewMarginProxy;
         
         private bool _disposed;
 
@@ -173,7 +173,7 @@ namespace Gemini.Views.Playground
                     _animator[engine].Pause();
                 }
 
-                _viewMargingProxy = null;
+                _viewMarginProxy = null;
                 // For an engine other than 0 or 1 the proxy stays null and the animator setup
                 // fails into the catch below.
                 switch (engine)
@@ -185,7 +185,7 @@ namespace Gemini.Views.Playground
                         {
                             _fiber1Image.SetImageDrawable(drawable);
                         }
-                        _viewMargingProxy = new ViewMarginProxy(_fiber1Image);
+                        _viewMarginProxy = new ViewMarginProxy(_fiber1Image);
                         break;
                     case 1:
                         _fiber2Image.SetImageDrawable(null);
@@ -194,7 +194,7 @@ namespace Gemini.Views.Playground
                         {
                             _fiber2Image.SetImageDrawable(drawable);
                         }
-                        _viewMargingProxy = new ViewMarginProxy(_fiber2Image);
+                        _viewMarginProxy = new ViewMarginProxy(_fiber2Image);
                         break;
                 }
 
@@ -204,7 +204,7 @@ namespace Gemini.Views.Playground
                 var endTop = connected ? FiberConnectedTopPx : FiberDisconnectedTopPx;
                 // "TopMargin" must match the property name on ViewMarginProxy for the animator to
                 // find it.
-                var animator = ObjectAnimator.OfInt(_viewMargingProxy, "TopMargin", startTop, endTop);
+                var animator = ObjectAnimator.OfInt(_viewMarginProxy, "TopMargin", startTop, endTop);
                 animator.SetDuration(1000);
                 animator.SetInterpolator(new DecelerateInterpolator());
                 animator.RepeatCount = connected ? 0 : ValueAnimator.Infinite;
@@ -326,7 +326,7 @@ namespace Gemini.Views.Playground
                 foreach (var runningAnimator in _animator.Values)
                     runningAnimator.Cancel();
                 _animator = null;
-                _viewMargingProxy = null;
+                _viewMarginProxy = null;
                 _pathPanelImage = null;
                 _fiber1Image = null;
                 _fiber2Image = null;

@@ -58,13 +58,13 @@ namespace LANLADOR.AppShell.Views.Android.Services
 
                 // The FCM data map is copied into a JObject so Json.NET can bind the string pairs
                 // to the message type.
-                JObject camelObj = new JObject();
+                JObject jsonExtras = new JObject();
                 foreach (KeyValuePair<string, string> kv in message.Data)
                 {
-                    camelObj.Add(kv.Key, kv.Value);
+                    jsonExtras.Add(kv.Key, kv.Value);
                 }
 
-                RemoteNotificationMessage notificationMessage = camelObj.ToObject<RemoteNotificationMessage>();
+                RemoteNotificationMessage notificationMessage = jsonExtras.ToObject<RemoteNotificationMessage>();
 
                 InfoToLogOrConsole(JsonConvert.SerializeObject(notificationMessage));
 

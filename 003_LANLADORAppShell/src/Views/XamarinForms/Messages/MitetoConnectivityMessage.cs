@@ -14,7 +14,7 @@ namespace LANLADOR.AppShell.Views.XamarinForms.Messages
         private static readonly Color _defaultConnectColor = _brightLime;
         private static readonly Color _defaultDisconnectColor = Color.Red;
         private string _mitetoConnectedText = Kernel.AppCore.Resources.Translations.Text_Connected;
-        private string _aerosdisconnectedText = Kernel.AppCore.Resources.Translations.Text_NotConnected;
+        private string _mitetoDisconnectedText = Kernel.AppCore.Resources.Translations.Text_NotConnected;
         /// <summary>
         /// Nullable so a sender can pass null to mean no colour; the parameterless constructor
         /// keeps the defaults.
@@ -64,8 +64,8 @@ namespace LANLADOR.AppShell.Views.XamarinForms.Messages
 
         public string MitetoDisconnectedText
         {
-            get { return _aerosdisconnectedText; }
-            set { _aerosdisconnectedText = value; }
+            get { return _mitetoDisconnectedText; }
+            set { _mitetoDisconnectedText = value; }
         }
 
         public Color? ConnectColor
