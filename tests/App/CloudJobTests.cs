@@ -11,7 +11,7 @@ using Xunit;
 namespace Gemini.Tests.App
 {
     /// <summary>
-    /// G3, G4, G17, G16: Gemini's account and cloud jobs from its start on the host, against the Miteto stand-in on a free port.
+    /// Gemini's account and cloud jobs from its start on the host, against the Miteto stand-in on a free port.
     /// </summary>
     [Collection("Gemini")]
     public class CloudJobTests : IClassFixture<MitetoFixture>, IDisposable

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Gemini.Tests.App
 {
-    /// <summary>G5-G8: Gemini's projects, fiber groups, test setups and limits on their screens, not signed in (the default database).</summary>
+    /// <summary>Gemini's projects, fiber groups, test setups and limits on their screens, not signed in (the default database).</summary>
     [Collection("Gemini")]
     public class DataJobTests : IDisposable
     {

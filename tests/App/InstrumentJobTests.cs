@@ -9,7 +9,7 @@ using Xunit;
 namespace Gemini.Tests.App
 {
     /// <summary>
-    /// Gemini's instrument jobs (G9-G12) from its start on the host, with the instrument stand-in as its one bonded
+    /// Gemini's instrument jobs from its start on the host, with the instrument stand-in as its one bonded
     /// Bluetooth device, named by the carrier's serial number as a Rogue advertises itself.
     /// </summary>
     [Collection("Gemini")]

@@ -12,7 +12,7 @@ using Xunit;
 namespace Gemini.Tests.App
 {
     /// <summary>
-    /// G14 and G18: Gemini's manual mode and software updates against the instrument stand-in, paired from the
+    /// Gemini's manual mode and software updates against the instrument stand-in, paired from the
     /// start by scanning its carrier's name.
     /// </summary>
     [Collection("Gemini")]

@@ -17,7 +17,7 @@ namespace Gemini.Tests.App
     }
 
     /// <summary>
-    /// MPO links, through the instrument's MPO switch: G10's test of an MPO fiber group and G21's debug loop, each after a
+    /// MPO links, through the instrument's MPO switch: the test of an MPO fiber group and the debug loop, each after a
     /// one-cord MPO reference.
     /// </summary>
     [Collection("Gemini")]

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Gemini.Tests.App
 {
-    /// <summary>G1 and G2: Gemini's start on the host to its home screen, and the screens its buttons open.</summary>
+    /// <summary>Gemini's start on the host to its home screen, and the screens its buttons open.</summary>
     [Collection("Gemini")]
     public class StartTests : IDisposable
     {

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Gemini.Tests.Atd
 {
-    /// <summary>L4: an .atd report written and read back.</summary>
+    /// <summary>An .atd report written and read back.</summary>
     public class AtdSerializerTests
     {
         [Fact]

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Gemini.Tests.Foundation
 {
-    /// <summary>L3: JSON and BSON converters, the converter registry and the mapper.</summary>
+    /// <summary>JSON and BSON converters, the converter registry and the mapper.</summary>
     public class ConverterTests
     {
         [Fact]

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Gemini.Tests.Foundation
 {
-    /// <summary>L2: pipe protocols (request/response, error codes); bulk transfer runs in RoguePlatform.FileStorageTests.</summary>
+    /// <summary>Pipe protocols (request/response, error codes); bulk transfer runs in RoguePlatform.FileStorageTests.</summary>
     public class ProtocolTests
     {
         [Fact]

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Gemini.Tests.Foundation
 {
-    /// <summary>L1: routing, pipes, events, messenger and discovery between two nodes over a data link.</summary>
+    /// <summary>Routing, pipes, events, messenger and discovery between two nodes over a data link.</summary>
     public class RoutingTests
     {
         [Fact]

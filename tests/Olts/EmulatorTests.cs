@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Gemini.Tests.Olts
 {
-    /// <summary>L5: the in-process OLTS emulator runs a reference and a loss test through IOLTS.</summary>
+    /// <summary>The in-process OLTS emulator runs a reference and a loss test through IOLTS.</summary>
     public class EmulatorTests
     {
         [Fact]

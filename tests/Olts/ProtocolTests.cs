@@ -15,7 +15,7 @@ using Xunit;
 
 namespace Gemini.Tests.Olts
 {
-    /// <summary>L5: GeminiRequest/GeminiResponse over a Foundation pipe between two nodes, and the rules the clients rest on.</summary>
+    /// <summary>GeminiRequest/GeminiResponse over a Foundation pipe between two nodes, and the rules the clients rest on.</summary>
     public class ProtocolTests
     {
         /// <summary>Joins an app node to a device node whose port 20 answers each request with handler's response (none when it returns null); returns the app's pipe to it.</summary>

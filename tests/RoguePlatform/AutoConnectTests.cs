@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Gemini.Tests.RoguePlatform
 {
-    /// <summary>L6: auto-connect chooses the connection service from the configuration.</summary>
+    /// <summary>Auto-connect chooses the connection service from the configuration.</summary>
     public class AutoConnectTests
     {
         [Fact]

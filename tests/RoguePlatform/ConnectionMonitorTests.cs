@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Gemini.Tests.RoguePlatform
 {
-    /// <summary>L6: the connection monitor and the connection services under it.</summary>
+    /// <summary>The connection monitor and the connection services under it.</summary>
     public class ConnectionMonitorTests
     {
         /// <summary>The states wired as the bootstrappers wire them, the monitor starting from CheckConnectionState.</summary>

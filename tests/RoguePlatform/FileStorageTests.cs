@@ -17,7 +17,7 @@ using Xunit;
 
 namespace Gemini.Tests.RoguePlatform
 {
-    /// <summary>L6: the file storage client against a bulk file-storage service on another Foundation node.</summary>
+    /// <summary>The file storage client against a bulk file-storage service on another Foundation node.</summary>
     public class FileStorageTests
     {
         private static readonly IConverterService Converter = new JsonConverterService() { ByteEncoding = Encoding.UTF8 };

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Gemini.Tests.Shared
 {
-    /// <summary>G23: the instrument's licence level decides the certification permissions.</summary>
+    /// <summary>The instrument's licence level decides the certification permissions.</summary>
     public class LicensingTests
     {
         private readonly SecurityManager _security = new SecurityManager();

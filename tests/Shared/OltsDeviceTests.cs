@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Gemini.Tests.Shared
 {
-    /// <summary>G10: OLTSDevice references and tests through the emulated OLTS.</summary>
+    /// <summary>OLTSDevice references and tests through the emulated OLTS.</summary>
     public class OltsDeviceTests
     {
         public OltsDeviceTests()

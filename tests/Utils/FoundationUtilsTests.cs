@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Gemini.Tests.Utils
 {
-    /// <summary>L7: the logging levels and collection helpers their callers use.</summary>
+    /// <summary>The logging levels and collection helpers their callers use.</summary>
     public class FoundationUtilsTests
     {
         [Fact]
