@@ -165,7 +165,7 @@ namespace LANLADOR.AppShell.Services
             }
 
             p.ParentPackage = ip;
-            return true; ;
+            return true;
 
         }
 

@@ -223,7 +223,7 @@ namespace LANLADOR.AppShell.ViewModels
                     // Matching is a case-insensitive substring test on Name, with both sides
                     // lowercased; for example "Fe" matches "North Feeder". A group with a null
                     // Name throws here.
-                    var filteredFiberGroups = _fiberGroups.Where(fiberGroup => fiberGroup.Name.ToLower().ToLower().Contains(_searchText.ToLower())).ToList();
+                    var filteredFiberGroups = _fiberGroups.Where(fiberGroup => fiberGroup.Name.ToLower().Contains(_searchText.ToLower())).ToList();
                     // When nothing matches, an empty collection is returned, never null.
                     if (filteredFiberGroups.Any())
                         fiberGroups = new ObservableCollection<FiberGroup>(filteredFiberGroups);

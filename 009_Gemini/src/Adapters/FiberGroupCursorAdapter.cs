@@ -95,8 +95,7 @@ namespace Gemini.Adapters
 
         public override View NewView(Context context, ICursor cursor, ViewGroup parent)
         {
-            var linearLayout = new FiberGroupListItemView(_baseActivity);
-            return linearLayout;
+            return new FiberGroupListItemView(_baseActivity);
         }
     }
 }

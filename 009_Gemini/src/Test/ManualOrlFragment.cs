@@ -267,8 +267,8 @@ namespace Gemini.Test
                 viewInstance = Activity.LayoutInflater.Inflate(Resource.Layout.orl_list_item, null);
             }
 
-            string dBLabel = (Context as Context).GetString(Resource.String.dBLabel1);
-            string nmLabel = (Context as Context).GetString(Resource.String.nmLabel);
+            string dBLabel = Context.GetString(Resource.String.dBLabel1);
+            string nmLabel = Context.GetString(Resource.String.nmLabel);
             viewInstance.FindViewById<TextView>(Resource.Id.orl_nmTxt).Text = String.Format("{0} {1}", data.Wavelength, nmLabel);                       
 
             var orlTxt = viewInstance.FindViewById<TextView>(Resource.Id.orl_dbTxt);

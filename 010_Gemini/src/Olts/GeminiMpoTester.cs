@@ -91,7 +91,7 @@ namespace Gemini.Olts
             Logger.GetLogger().Log("[GeminiMpoTester::FiberLinkChanged] Enter");
             if (IsMain)
             {
-                if (_blind == true)
+                if (_blind)
                 {
                     Logger.GetLogger().Log("[GeminiMpoTester::FiberLinkChanged] Ignoring link changed. We should be blind");
                     return;

@@ -24,9 +24,8 @@ namespace Gemini.Olts
         /// </summary>
         public static List<int> GetMpoChannelsForPolarity(MPOPolarity mpoPolarity)
         {
-            var fibersInMpo = FIBERSINMPO;
             var mpoPorts = new List<int>();
-            for (int index = 1; index <= fibersInMpo; index++)
+            for (int index = 1; index <= FIBERSINMPO; index++)
             {
                 if (mpoPolarity == MPOPolarity.Base8 && index >= 5 && index <= 8)
                     continue;

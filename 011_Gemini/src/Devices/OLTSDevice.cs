@@ -103,8 +103,7 @@ namespace Gemini.Devices
             {
                 if (_engines != null)
                     return _engines;
-                var olTSEngines = new List<OLTSEngine>();
-                return olTSEngines;
+                return new List<OLTSEngine>();
             }
         }
 

@@ -110,13 +110,12 @@ namespace Gemini.Views.Referencing
 		private int ConvertDpToPixels(int dpValue)
 		{
 			// The density is applied before rounding, so 320 dp at 1.5 gives 480 pixels exactly.
-			return (int)System.Math.Round((double)(dpValue * this.Resources.DisplayMetrics.Density));
+			return (int)System.Math.Round(dpValue * this.Resources.DisplayMetrics.Density);
 		}
 
 		private int ConvertPixelsToDp(float pixelValue)
 		{
-			var dp = (int)(pixelValue / this.Resources.DisplayMetrics.Density);
-			return dp;
+			return (int)(pixelValue / this.Resources.DisplayMetrics.Density);
 		}
 
 		public void NextStep()
