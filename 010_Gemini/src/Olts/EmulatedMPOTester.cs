@@ -230,7 +230,7 @@ namespace Gemini.Olts
 
                 // References are always built for channels 1 to 12, whichever channels will be
                 // tested later.
-                for (var channelNumber = 1; channelNumber <= 12; channelNumber++)
+                for (var channelNumber = 1; channelNumber <= MpoHelperUtility.FIBERSINMPO; channelNumber++)
                 {
                     // Same rule as in PerformChannelTests. The length reference takes the
                     // wavelength and the IOR at the index of the largest wavelength. An empty

@@ -137,7 +137,7 @@ namespace Gemini.Olts
         public void SetChannel(int channel, OnChannelChangedListener callback, OnErrorListener error)
         {
             // Only channels 1 to 12 are accepted; anything else goes to error and nothing is sent.
-            if (channel < 1  || channel > 12) 
+            if (channel < 1  || channel > MpoHelperUtility.FIBERSINMPO) 
             {
             
                 error(new ArgumentException("channel is not valid", "channel"));
