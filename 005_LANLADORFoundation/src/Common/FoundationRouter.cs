@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using ProtoBuf;
 
@@ -357,6 +358,8 @@ namespace LANLADOR.Foundation.Common
             return false;
         }
 
+        // Pipes are created on several threads (discovery, the app); one at a time, two can't take one port.
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public FoundationPipe CreateClientPipe(String destinationAddress, int destinationPort)
         {
             FoundationAddressValidator.ValidAddress(destinationAddress);
@@ -399,6 +402,7 @@ namespace LANLADOR.Foundation.Common
         /// localPort is not range-checked, so a value outside 0 to 999 throws
         /// IndexOutOfRangeException from the array access.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public FoundationPipe CreateServicePipe(int localPort)
         {
             if (_pipes[localPort] != null)
