@@ -141,6 +141,15 @@ namespace Gemini.Tests.App
         }
     
         [Fact]
+        public void TheSupportEmailAttachesTheDatabaseFromTheAppsOwnStorage()
+        {
+            var commands = ScanAndPair("click About", "?SerialNumber=" + _serial + ",", "click preferences_fetch_log_button", "?[FND] ",
+                "click preferences_support_email_button", "wait 3000");
+            Assert.Contains(Path.Combine(_data, "cache", "TurboAppDiagnostics.zip"), Run("preferences_support_email_button", commands)["output"]);
+            Assert.False(File.Exists(Path.Combine(_data, "sdcard", "Download", "TurboAppDiagnostics.zip")));
+        }
+
+        [Fact]
         public void AnImageInTheBluetoothReceiveFolderGivesAStoredInspectionResult()
         {
             string folder = Path.Combine(_data, "sdcard");

@@ -205,9 +205,11 @@ namespace Gemini.Services
 		{
 			var db_zipper = new FastZip();
 
-			var extStorage = Environment.GetExternalStoragePublicDirectory(Environment.DirectoryDownloads);
+			// The app's own cache, not shared storage: other apps reach the zip only through the
+			// FileProvider URI granted to the mail app.
+			var cacheDir = _context.CacheDir;
 
-			var dbZipFile = Path.Combine(extStorage.Path, DB_ZIP_FILE_NAME);
+			var dbZipFile = Path.Combine(cacheDir.Path, DB_ZIP_FILE_NAME);
 			var dbFile = DatabaseHelper.GetDatabasePath();
 
 			// The regex filter keeps only names ending in "db", which also picks up journal files
