@@ -119,5 +119,17 @@ namespace Gemini.Tests.App
             Assert.Contains("toast: Lab setup deleted", run["output"]);
             Assert.DoesNotContain("\"Lab setup\"", run["screen"]);
         }
+
+        [Fact]
+        public void ACertificationSetupKeepsTheTestMethodChosenForIt()
+        {
+            string[] commands =
+            {
+                AtStart, "home", "click Test Setups", "?activity Gemini.Activities.TestSetupListActivity", "click button_add",
+                "?txtFiberName", "text txtFiberName Cert setup", "item cboTestType 1", "click btnNext", "?Cert_TestMethodSpinner",
+                "item Cert_TestMethodSpinner 1", "click btnSave", "?\"Cert setup\"", "click linearLayout_TestSetupContainer:4",
+            };
+            Assert.Contains("test_setup_details_test_method \"Two cords\"", Run("test_setup_details_test_method", commands)["screen"]);
+        }
     }
 }

@@ -92,8 +92,10 @@ namespace Gemini.Views.TestSetups
         {
             base.PopulateTestSetup(testSetup);
             var selectedLimit = SpinnerContentWrapper<Limit>.Unwrap(_limit.SelectedItem);
-            // Writes the chosen limit into the saved setup after the base fields are filled.
+            // Writes the chosen limit and test method into the saved setup after the base fields
+            // are filled.
             testSetup.LimitId = selectedLimit.Id;
+            testSetup.TestMethod = SpinnerContentWrapper<TestMethod>.Unwrap(_testMethod.SelectedItem);
         }
 
         public override bool ValidateLimitSet()
