@@ -180,11 +180,6 @@ namespace Gemini
             RegisterViewModels();
             RegisterFragments();
             
-            // Must come after the legacy container setup, because the task reads _deviceManager
-            // and resolves OLTSNotificationService, which is registered a few lines below; since
-            // the task runs in the background, that registration is expected to be in place before
-            // the task resolves it.
-            InitalizeFoundation();
             CreateNavigationServices();
             RegisterScreens();
             ConfigureLicense();
@@ -194,6 +189,11 @@ namespace Gemini
             InitServices();
             _container.Register<OLTSNotificationService>(
                 () => new OLTSNotificationService(_container.GetInstance<IMessenger>()));
+            // Must come after the legacy container setup and after InitServices and the
+            // registration above, because the task reads _deviceManager and resolves
+            // OLTSNotificationService, and Foundation's completion callback resolves the
+            // auto-connect service; the task and the callback run in the background.
+            InitalizeFoundation();
             if (!MiniInited)
             {
                 InitAppShellFeatures(_context);
@@ -246,10 +246,8 @@ namespace Gemini
 
         private async void InitalizeFoundation()
         {
-            _container.Register<IDataLinkCreator, AndroidDataLinkCreator>();
-
-            // The method is async void, so Run() continues to CreateNavigationServices and the
-            // rest without waiting for this block; nothing started here may be assumed ready when
+            // The method is async void, so Run() continues to InitAppShellFeatures and the rest
+            // without waiting for this block; nothing started here may be assumed ready when
             // Run() returns.
             await Task.Factory.StartNew(() =>
             {
@@ -758,6 +756,7 @@ namespace Gemini
 
         private void InitConnectionRelatedServices()
         {               
+            _container.Register<IDataLinkCreator, AndroidDataLinkCreator>();
             SimpleIoc.Default.Register<IFoundationManager>(FoundationManager.GetManager);
             SimpleIoc.Default.Register<IFoundationPlatformService, AndroidFoundationPlatformService>();
             SimpleIoc.Default.Register(() => BluetoothAdapter.DefaultAdapter);
