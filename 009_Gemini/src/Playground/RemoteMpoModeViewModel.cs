@@ -320,7 +320,7 @@ namespace Gemini.Playground {
             ActiveOLTSEngine = null;
         }
         private void HandleModuleDisconnectedMessage (Shared.Messages.TurboModuleDisconnectedMessage obj) {
-            if (_mpoDevice.IsRunning) { CancelMpoTest (); }
+            if (_mpoDevice?.IsRunning == true) { CancelMpoTest (); }
         }
 
         public void SetChannel(int channelNumber, OnErrorListener errorCallback)
