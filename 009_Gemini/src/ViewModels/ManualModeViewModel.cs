@@ -434,9 +434,9 @@ namespace Gemini.ViewModels
             _logger.Error("Transiton to OLTS");
             _navigation.TransitionToView(ManualModeViews.OLTS_VIEW);
 
-            // Uses the mode of the first Cw or Laser engine already active, or Cw when no engines
-            // are known.
-            var attenuatedModeEnabled = _hardwareService.ActivatedEngines?.Find(engine => engine.ModeType == EngineModeType.MULTIMODE || engine.ModeType == EngineModeType.SINGLEMODE).ModeType ?? EngineModeType.MULTIMODE;
+            // Uses the mode of the first Cw or Laser engine already active, or Cw when no such
+            // engine is known.
+            var attenuatedModeEnabled = _hardwareService.ActivatedEngines?.Find(engine => engine.ModeType == EngineModeType.MULTIMODE || engine.ModeType == EngineModeType.SINGLEMODE)?.ModeType ?? EngineModeType.MULTIMODE;
 
             StartActivateHardware(ManualHardware.OLTS, _oltsFragment, new HardwareSelection { HasOls = false, HasOpm = false, HasOlts = true, Mode = attenuatedModeEnabled });
         }
@@ -502,7 +502,8 @@ namespace Gemini.ViewModels
         }
 
         /// <summary>
-        /// Inspect has no device control, so activations arriving while it is selected are ignored.
+        /// Inspect has no device control, so activations arriving while it is selected are ignored;
+        /// they only end the transition that requested them.
         /// </summary>
         private void OnHardwareSelectionActivatedMessage(HardwareSelectionActivatedMessage message)
         {
@@ -512,6 +513,10 @@ namespace Gemini.ViewModels
                 {
                     CompleteHardwareActivation(_selectedHardware);
                 });
+            }
+            else
+            {
+                _isProcessing = false;
             }
         }
     }
