@@ -380,8 +380,6 @@ namespace Gemini.ViewModels
 
         void UpdateState(OLSModes mode, int tone, IList<int> wavelengths)
         {
-            On = mode != OLSModes.Off;
-
             // The same list instance is refilled in place, so no property change is raised for
             // SelectedWavelength.
             SelectedWavelength.Clear();
@@ -415,6 +413,8 @@ namespace Gemini.ViewModels
             // A device tone of 0 is replaced with DEFAULT_TONE (1000).
             SelectedTone = tone == 0 ? DEFAULT_TONE : tone;
             UpdateStatusTextFromMembers();
+            // Set last: turning On sends the members to the device, which by now hold its own state.
+            On = mode != OLSModes.Off;
         }
 
         Task GetState()
