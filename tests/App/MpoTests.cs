@@ -85,5 +85,25 @@ namespace Gemini.Tests.App
             Assert.Contains("Wavelength: 850 M-R: " + loss850.ToString(System.Globalization.CultureInfo.InvariantCulture) + " ", screen);
             Assert.Contains("Operation was cancelled", screen);
         }
+
+        [Fact]
+        public void TheRemoteMpoFarEndLoadsTheRightPortsEngineOnce()
+        {
+            string[] commands = GeminiApp.ScanAndPair(_carrier, "click Remote Mode", "?sm_engine_toggle", "wait 3000", "click ManualModeSwitch",
+                "?rightportbutton \"SM\" [checked]", "wait 8000");
+            // The view model writes each engine load to the console.
+            var console = new StringWriter();
+            TextWriter standard = Console.Out;
+            Console.SetOut(TextWriter.Synchronized(console));
+            try
+            {
+                IsolatedScenario.Run(typeof(GeminiApp), nameof(GeminiApp.Session), _data, commands, "engineselected");
+            }
+            finally
+            {
+                Console.SetOut(standard);
+            }
+            Assert.Single(console.ToString().Split('\n').Where(l => l.Contains("Started MPO Device in Remote AT Mode")));
+        }
     }
 }

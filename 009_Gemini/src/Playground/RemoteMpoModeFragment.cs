@@ -144,10 +144,13 @@ namespace Gemini.Playground
             _mpoCardAndJumper.ShowDrawables(HardwareFamily.Create(hasOLTSDeviceBothMMandSS, fiberMode, port));
             SetEngineLabel(ViewModel.OLTSEngines);
 
-            // Keeps the radio group in step with the port loaded above.
+            // Keeps the radio group in step with the port loaded above. OnResume may have hooked
+            // CheckedChange while this method awaited, so it is unhooked for this Check.
             if (port == PhysicalPorts.Right)
             {
+                _engineSelected.CheckedChange -= OnEngineChanged;
                 _engineSelected.Check(Resource.Id.rightportbutton);
+                if (IsResumed) _engineSelected.CheckedChange += OnEngineChanged;
             }
 
             _mpoCardAndJumper.Show(ViewModel.EngineState == OLTSStates.Linked);
@@ -331,9 +334,9 @@ namespace Gemini.Playground
 
         public override void OnResume()
         {
-            // CheckedChange is hooked only here, after the initial Check in OnViewCreated. Because
-            // of that, selecting the right port at startup does not trigger OnEngineChanged and a
-            // second engine load.
+            // CheckedChange is hooked only here, and OnViewCreated's initial Check is made with it
+            // unhooked. Because of that, selecting the right port at startup does not trigger
+            // OnEngineChanged and a second engine load.
             base.OnResume();
             UpdateControls();
             _engineSelected.CheckedChange += OnEngineChanged;
