@@ -1518,10 +1518,9 @@ namespace Gemini.Activities
                         {
                             foreach (LengthTestData lengthTestData in referenceData.Length.Values)
                             {
-                                // Each stored length grows by 10 before saving, for example a
-                                // measured 2.0 becomes 12.0; this is not
-                                // SELF_REFERENCE_LENGTH_OFFSET.
-                                lengthTestData.Length += 10;
+                                // Each stored length grows by SELF_REFERENCE_LENGTH_OFFSET before
+                                // saving, for example a measured 2.0 becomes 22.0.
+                                lengthTestData.Length += SELF_REFERENCE_LENGTH_OFFSET;
                             }
                         }
 
