@@ -41,6 +41,19 @@ namespace Gemini.Tests.AppShell
         }
 
         [Fact]
+        public async Task ProjectCreatedWithNoOrganizationSelectedIsListed()
+        {
+            using (var db = new AppShellDatabase())
+            {
+                // As sign-out leaves the selection.
+                ApplicationConstants.SelectedOrganizationId = string.Empty;
+                await db.Get<IProjectCreateEditBusinessModel>().CreateProject(new Project { Name = "Offline Run" });
+
+                Assert.Equal(new[] { "Offline Run" }, (await db.Get<IProjectListBusinessModel>().GetProjectList()).Select(p => p.Name));
+            }
+        }
+
+        [Fact]
         public async Task FiberGroupIsCreatedEditedFoundAndDeleted()
         {
             using (var db = new AppShellDatabase())

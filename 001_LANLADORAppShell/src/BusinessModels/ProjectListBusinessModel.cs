@@ -24,8 +24,11 @@ namespace LANLADOR.AppShell.BusinessModels
             try
             {
                 // Soft-deleted projects stay in the database, so they must be filtered out here.
-                // Only projects of the currently selected organization are returned.
-                return await _dalManager.GetAsync<Project>(e => !e.Deleted && e.OrganizationId == ApplicationConstants.SelectedOrganizationId);
+                // Only projects of the currently selected organization are returned; with none
+                // selected, those of the Default placeholder, which CreateProject gives them then.
+                var organizationId = string.IsNullOrEmpty(ApplicationConstants.SelectedOrganizationId) ?
+                    Organization.Default.Id : ApplicationConstants.SelectedOrganizationId;
+                return await _dalManager.GetAsync<Project>(e => !e.Deleted && e.OrganizationId == organizationId);
             }
             catch (System.Exception e)
             {
