@@ -1,8 +1,20 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using Android.Bluetooth;
+using CommonServiceLocator;
+using GalaSoft.MvvmLight.Ioc;
+using GalaSoft.MvvmLight.Messaging;
+using Gemini.Tests.Foundation;
 using Gemini.Tests.Instrument;
+using LANLADOR.AppShell.Services;
+using LANLADOR.AppShell.Services.Interfaces;
+using LANLADOR.Foundation.Common;
+using LANLADOR.Foundation.Converter;
+using LANLADOR.Foundation.Protocols;
 using Plugin.Settings;
 using Xunit;
 
@@ -54,6 +66,84 @@ namespace Gemini.Tests.AppShell
             // The next start reconnects by itself; the instrument now reports the listed version, so no update is left.
             var after = Run("There are no updates available at this time.", "?\"" + _carrier + "\"", "click Check for updates");
             Assert.Contains("There are no updates available at this time.", after["screen"]);
+        }
+
+        [Fact]
+        public async Task AnInstallStartThatTimesOutIsNotTakenForTheRogueInstall()
+        {
+            var rogue = new Rogue("10131", "10132", answers: false);
+
+            Assert.True(await rogue.Installer.InstallPackage(Rogue.Bundle(), CancellationToken.None));
+            await rogue.Until(() => rogue.Statuses.Contains(InstallerStatusType.ERROR), 10000);
+            await Task.Delay(500);
+
+            Assert.Equal(InstallerState.IDLE, rogue.Context.State);
+        }
+
+        /// <summary>
+        /// A RogueSoftwareInstaller over a pipe to a Rogue's installer service that answers startInstall, or not; its
+        /// packages download and push at once, as on a Foundation device.
+        /// </summary>
+        private class Rogue : IInstallerService, IInstallerRestService, IPackageTransportService, IInstallerProgressNotifier, IConfigurationService
+        {
+            public readonly InstallerContext Context = new InstallerContext(new Messenger());
+            public readonly List<InstallerStatusType> Statuses = new List<InstallerStatusType>();
+            public readonly RogueSoftwareInstaller Installer;
+            public int Starts;
+
+            public Rogue(string app, string rogue, bool answers)
+            {
+                ServiceLocator.SetLocatorProvider(() => SimpleIoc.Default);
+                SimpleIoc.Default.Unregister<IPackageTransportService>();
+                SimpleIoc.Default.Register<IPackageTransportService>(() => this);
+                var logger = new LANLADOR.AppShell.Services.Logger("tests");
+                var converter = new ConverterService();
+                converter.RegisterType(new InstallerProtocolConverter(logger));
+                var (appRouter, rogueRouter) = PairedDataLink.JoinRouters(app, rogue);
+                var server = new PipeProtocolServer<InstallerMessage, InstallerMessage>(converter);
+                server.SetPipe(rogueRouter.CreateServicePipe(40));
+                server.SetRequestListener(m =>
+                {
+                    if (m.Command == "startInstall")
+                        Interlocked.Increment(ref Starts);
+                    // A null reply is no reply: the request times out.
+                    return answers ? new ResponsePointer<InstallerMessage> { Response = new InstallerMessage { Command = m.Command } } : null;
+                });
+                Installer = new RogueSoftwareInstaller(appRouter.CreateClientPipe(rogue, 40), this, converter, this, null, this, null, new Messenger(), "IInstaller", this, logger);
+            }
+
+            public static InstallerPackage Bundle() =>
+                new InstallerPackage { Name = "carrier", Type = PackageType.BUNDLE, Packages = new List<Package> { new Package { Model = "rogue1", Name = "carrier", Version = "1.1" } } };
+
+            public async Task Until(Func<bool> done, int ms)
+            {
+                for (int i = 0; i < ms / 50 && !done(); i++)
+                    await Task.Delay(50);
+            }
+
+            public InstallerContext GetContext() => Context;
+            public Task<bool> DownloadPackage(bool background, Package package, CancellationToken token) => Task.FromResult(true);
+            public Task<bool> PushPackage(Package p, bool background, CancellationToken token) => Task.FromResult(true);
+            public void Notify(bool background, InstallerPackage package, InstallerStatusType type, int progress = 0, Exception error = null) { lock (Statuses) Statuses.Add(type); }
+            public void Notify(bool background, Package package, InstallerStatusType type, int progress = 0, Exception error = null) { lock (Statuses) Statuses.Add(type); }
+            public bool IsFoundation => true;
+            public bool IsTcpEnabled => false;
+            public bool IsLocalEnabled => false;
+            public string IpAddress => null;
+            public string Port => null;
+            public string SerialNumber => null;
+            public string SocketName => null;
+            public void Start(InstallerType type) { }
+            public void Start(List<InstallerType> types) { }
+            public void Stop() { }
+            public void Refresh() { }
+            public Task<bool> InstallPackage(InstallerPackage package, CancellationToken token) => throw new NotSupportedException();
+            public Task<List<Package>> GetPackages(CancellationToken token) => throw new NotSupportedException();
+            public bool EnableDeveloperMode() => false;
+            public bool DisableDeveloperMode() => false;
+            public bool DeveloperModeEnabled => false;
+            public bool NotificationsEnabled { get; set; }
+            public string PageKey { get; set; }
         }
     }
 }

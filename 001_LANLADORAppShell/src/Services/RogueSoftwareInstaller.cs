@@ -212,7 +212,9 @@ namespace LANLADOR.AppShell.Services
 					{
 						_notifier.Notify(false, p, InstallerStatusType.ERROR, 0, new Exception($"Error starting the installer : {error}"));
 					}
+					_pendingInstalls.Clear();
 					_startingInstaller = false;
+					return;
 				}
 
 				_installerService.GetContext().State = InstallerState.ROGUE_INSTALL;
