@@ -80,6 +80,21 @@ namespace Gemini.Tests.AppShell
             Assert.Equal(InstallerState.IDLE, rogue.Context.State);
         }
 
+        [Fact]
+        public async Task ASecondInstallIsStartedOnceTheInstallerIsIdleAgain()
+        {
+            var rogue = new Rogue("10141", "10142", answers: true);
+            await rogue.Installer.InstallPackage(Rogue.Bundle(), CancellationToken.None);
+            await rogue.Until(() => rogue.Context.State == InstallerState.ROGUE_INSTALL, 5000);
+
+            // As a later scan of the installer's packages leaves it.
+            rogue.Context.State = InstallerState.IDLE;
+            await rogue.Installer.InstallPackage(Rogue.Bundle(), CancellationToken.None);
+            await rogue.Until(() => rogue.Starts == 2, 5000);
+
+            Assert.Equal(2, rogue.Starts);
+        }
+
         /// <summary>
         /// A RogueSoftwareInstaller over a pipe to a Rogue's installer service that answers startInstall, or not; its
         /// packages download and push at once, as on a Foundation device.

@@ -184,9 +184,11 @@ namespace LANLADOR.AppShell.Services
 		{
 			lock (_lock)
 			{
-				// Once set, this flag is not cleared in this class, so later starts are skipped.
+				// The flag is set while a start is under way and cleared when it ends, so a later
+				// start runs once the installer is idle again.
 				if (_startingInstaller)
 					return;
+				_startingInstaller = true;
 
 				// All queued packages are started by one startInstall request and then cleared
 				// together.
@@ -218,7 +220,7 @@ namespace LANLADOR.AppShell.Services
 				}
 
 				_installerService.GetContext().State = InstallerState.ROGUE_INSTALL;
-				_startingInstaller = true;
+				_startingInstaller = false;
 				_pendingInstalls.Clear();
 			}
 		}
