@@ -95,6 +95,17 @@ namespace Gemini.Tests.AppShell
             Assert.Equal(2, rogue.Starts);
         }
 
+        [Fact]
+        public void APackageVersionWithAHyphenIsReadBackWhole()
+        {
+            var converter = new InstallerProtocolConverter(new LANLADOR.AppShell.Services.Logger("tests"));
+            var sent = new InstallerMessage { Command = "getVersion", Packages = new List<Package> { new Package { Model = "rogue1", Name = "carrier", Version = "1.1-rc2" } } };
+
+            var read = converter.FromBytes(converter.ToBytes(sent)).Packages.Single();
+
+            Assert.Equal(new[] { "rogue1", "carrier", "1.1-rc2" }, new[] { read.Model, read.Name, read.Version });
+        }
+
         /// <summary>
         /// A RogueSoftwareInstaller over a pipe to a Rogue's installer service that answers startInstall, or not; its
         /// packages download and push at once, as on a Foundation device.

@@ -44,8 +44,8 @@ namespace LANLADOR.AppShell.Services
                 foreach(Package package in obj.Packages)
                 {
                     // Each package goes out as "Model-Name-Version", for example
-                    // "aflapps-meter-1.2". A hyphen inside any part will shift the fields when it
-                    // is read back.
+                    // "aflapps-meter-1.2". The version is read back as all after the second
+                    // hyphen; a hyphen inside the model or name will shift the fields.
                     dict.Add("item" + counter++, package.Model + "-" + package.Name + "-" + package.Version);
                 }
             }
@@ -110,9 +110,9 @@ namespace LANLADOR.AppShell.Services
                 {
                     try
                     {
-                        // Only the first three pieces are used, so "a-b-c-d" loses "d". Fewer than
-                        // three pieces throws, and that item is skipped.
-                        string[] packageDetails = dict[key].Split('-');
+                        // The version keeps all after the second hyphen, so "a-b-c-d" gives version
+                        // "c-d". Fewer than three pieces throws, and that item is skipped.
+                        string[] packageDetails = dict[key].Split(new[] { '-' }, 3);
 
                         p.Model = packageDetails[0];
                         p.Name = packageDetails[1];
