@@ -106,6 +106,35 @@ namespace Gemini.Tests.AppShell
             Assert.Equal(new[] { "rogue1", "carrier", "1.1-rc2" }, new[] { read.Model, read.Name, read.Version });
         }
 
+        [Fact]
+        public void ADownloadedPackageWhoseNameHoldsAnUnderscoreIsFoundInTheRepository()
+        {
+            var phone = new Phone(Path.Combine(_data, "software"));
+            var repo = new LANLADOR.AppShell.Views.Android.AndroidSoftwareRepo(null, phone, phone, new LANLADOR.AppShell.Services.Logger("tests"));
+            var package = new Package { Model = "rogue1", Name = "my_tools", Version = "1.0" };
+            using (var stream = repo.GetOutputStream(package))
+                stream.WriteByte(1);
+
+            Assert.True(repo.Contains(package));
+        }
+
+        /// <summary>A phone, not a Foundation device: its software repository is in the app's external files.</summary>
+        private class Phone : global::Android.Content.ContextWrapper, LANLADOR.AppShell.Services.Android.IActiveContextService, IConfigurationService
+        {
+            private readonly string _files;
+            public Phone(string files) { _files = files; }
+            public override Java.IO.File GetExternalFilesDir(string type) { Directory.CreateDirectory(_files); return new Java.IO.File(_files); }
+            public global::Android.Content.Context GetCurrentContext() => this;
+            public void SetCurrentContext(global::Android.Content.Context context) { }
+            public bool IsFoundation => false;
+            public bool IsTcpEnabled => false;
+            public bool IsLocalEnabled => false;
+            public string IpAddress => null;
+            public string Port => null;
+            public string SerialNumber => null;
+            public string SocketName => null;
+        }
+
         /// <summary>
         /// A RogueSoftwareInstaller over a pipe to a Rogue's installer service that answers startInstall, or not; its
         /// packages download and push at once, as on a Foundation device.

@@ -293,20 +293,28 @@ namespace LANLADOR.AppShell.Views.Android
         }
 
         /// <summary>
-        /// Reverses ParsePackage: "M.N_1_2_3" gives Model "M", Name "N", Version "1.2.3". A name
-        /// with no underscore leaves an empty version string, and Substring then throws.
+        /// Reverses ParsePackage: "M.N_1_2_3" gives Model "M", Name "N", Version "1.2.3". The
+        /// version starts at the first piece after an underscore that starts with a digit, so
+        /// "M.a_b_1_2" gives Name "a_b". A name with no underscore leaves an empty version string,
+        /// and Substring then throws.
         /// </summary>
         private Package ParseFile(File file)
         {
             string fileName = file.Name;
 
             string model = fileName.Split('.')[0];
-            // Removing the model prefix keeps dots inside the name, so "M.a.b_1" gives Name "a.b".
-            string packageName = fileName.Replace($"{model}.", "").Split('_')[0];
             string version = "";
 
             string[] versionArray = fileName.Split('_');
-            for (int i = 1; i < versionArray.Length; i++)
+            int first = 1;
+            while (first < versionArray.Length - 1 && (versionArray[first].Length == 0 || !char.IsDigit(versionArray[first][0])))
+            {
+                first++;
+            }
+            // Removing the model prefix keeps dots inside the name, so "M.a.b_1" gives Name "a.b".
+            string packageName = string.Join("_", versionArray, 0, first).Replace($"{model}.", "");
+
+            for (int i = first; i < versionArray.Length; i++)
             {
                 version += versionArray[i] + ".";
             }
