@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using GalaSoft.MvvmLight.Messaging;
@@ -9,6 +10,7 @@ using LANLADOR.AppShell.DAL.Interfaces.Repositories;
 using LANLADOR.AppShell.Kernel.AppCore.Resources;
 using LANLADOR.AppShell.Services.Interfaces;
 using LANLADOR.AppShell.ViewModels;
+using LANLADOR.AppShell.ViewModels.Interfaces;
 using Xunit;
 
 namespace Gemini.Tests.AppShell
@@ -159,6 +161,38 @@ namespace Gemini.Tests.AppShell
                 Assert.Empty(await list.GetTestSetupList());
                 Assert.True((await repository.GetAsync("a")).Deleted);
             }
+        }
+
+        [Fact]
+        public async Task DrawersRemoteModeEntryRunsItsQuickApp()
+        {
+            using (var db = new AppShellDatabase())
+            {
+                var opened = new List<string>();
+                var home = new HomeComponentViewModel();
+                home.AddItem(Translations.Text_QuickApps, new MenuItem { Name = Translations.DrawerMenu_RemoteMode, Command = new Xamarin.Forms.Command(() => opened.Add("Remote Mode")) });
+                var drawer = new DrawerComponentViewModel();
+                new AppShell2DrawerPageViewModel(System.Reflection.DispatchProxy.Create<INavigationService, Navigation>(), new Home { HomeComponentVM = home }, drawer, null, db.Get<ILogger>(), new Messenger());
+
+                drawer.Menus.Single(m => m.MenuTitle == Translations.DrawerMenu_RemoteMode).OnTapped();
+                await AppShellDatabase.Until(() => Task.FromResult(opened.Count > 0));
+
+                Assert.Equal(new[] { "Remote Mode" }, opened);
+            }
+        }
+
+        private class Home : IAppShell2HomePageViewModel
+        {
+            public IHomeComponentViewModel HomeComponentVM { get; set; }
+            public System.Windows.Input.ICommand SetupHomePage { get; set; }
+            public System.Windows.Input.ICommand MenuClickedCommand { get; set; }
+        }
+
+        /// <summary>Navigation that goes nowhere: each call is done at once.</summary>
+        public class Navigation : System.Reflection.DispatchProxy
+        {
+            protected override object Invoke(System.Reflection.MethodInfo method, object[] args) =>
+                method.ReturnType == typeof(Task) ? Task.CompletedTask : method.ReturnType == typeof(bool) ? (object)false : null;
         }
     }
 }

@@ -495,6 +495,16 @@ namespace LANLADOR.AppShell.ViewModels
                     await NavigationService.NavigateTo(PageKey.InstallerPageURL, true);
                     return;
                 }
+
+                //Remote Mode, Referencing, Switch Engine Mode: the Quick Apps entry the drawer entry
+                //was added for runs its own command, as a tap on its tile does.
+                var quickApp = tag == Menu.RemoteMode.ToString() ? Translations.DrawerMenu_RemoteMode :
+                               tag == Menu.Referencing.ToString() ? Translations.DrawerMenu_Referencing :
+                               tag == Menu.SwitchEngineMode.ToString() ? Translations.DrawerMenu_SwitchEngineMode : null;
+                if (quickApp != null)
+                {
+                    _appShell2HomePageViewModel.HomeComponentVM.GetSection(Translations.Text_QuickApps)?.Items?.FirstOrDefault(x => x.Name == quickApp)?.Command?.Execute(null);
+                }
             }
             catch (Exception ex)
             {
