@@ -83,6 +83,17 @@ namespace Gemini.Tests.AppShell
         }
 
         [Fact]
+        public void ChangingTheMitetoAddressSignedInNamesTheNewAddress()
+        {
+            new FileSettings(Path.Combine(_data, "shared_prefs", "settings.json")).AddOrUpdateValue("MitetoBaseUrl", _miteto.Server.BaseUrl);
+
+            var changed = Run("Continue?", "click drawer", "click Sign in", "?LoginPage", "text mitetoUserName " + MitetoFixture.Email, "text mitetoPassword " + MitetoFixture.Password,
+                "click btnSignIn", "?\"Acme Fiber\"", "item ListView 0", "click Done", "?AppShell2HomePage", "click Settings", "?About this app", "click About this app...", "?Miteto address",
+                "menu 0", "menu 0", "menu 0", "menu 0", "menu 0", "menu 0", "?Picker", "item Picker 1");
+            Assert.Contains("Continue?https://app-dev.example\"", changed["screen"]);
+        }
+
+        [Fact]
         public void TheLogLevelChosenInSettingsIsKept()
         {
             string[] logging = { "click Settings", "?SettingsPage2", "menu 0", "menu 0", "menu 0", "menu 0", "menu 0", "click Logging", "?LevelPicker" };

@@ -135,8 +135,8 @@ namespace LANLADOR.AppShell.ViewModels
                                 OnPropertyChanged();
 
                                 // SignOutUser runs while ApplicationConstants.MitetoBaseUrl still
-                                // holds the old address, and that old address is what its message
-                                // shows. Empty values are stored but never trigger a sign-out.
+                                // holds the old address; its message shows the selected, new one.
+                                // Empty values are stored but never trigger a sign-out.
                                 if (string.IsNullOrEmpty(_selectedMiteToUrl)== false && _selectedMiteToUrl != ApplicationConstants.MitetoBaseUrl)
                                 {
                                     Logger.Information("SettingsPageViewModel.SelectedaeRosUrl is about to log the user out");
@@ -237,7 +237,7 @@ namespace LANLADOR.AppShell.ViewModels
                 _accountBusinessModel.SignOut();
                 
                 //message box should only be shown if there was a user logged in already when the user switches the url.
-                _dialogService.ShowMessage($"{Translations.SettingsPage_SwitchUrlMessage}{ApplicationConstants.MitetoBaseUrl}", Translations.SettingsPage_Title);
+                _dialogService.ShowMessage($"{Translations.SettingsPage_SwitchUrlMessage}{_selectedMiteToUrl}", Translations.SettingsPage_Title);
             }
         }
         #endregion

@@ -345,9 +345,9 @@ namespace LANLADOR.AppShell.ViewModels
                         // no sign-out.
                         if(!string.IsNullOrEmpty(_selectedMiteToUrl) && _selectedMiteToUrl!= AppShell.AppCore.ApplicationConstants.MitetoBaseUrl)
                         {
-                            // SignOutUser is async void and is not awaited. The base address is
-                            // replaced before its message appears, so the message shows the new
-                            // address.
+                            // SignOutUser is async void and is not awaited. Its message is built
+                            // before the base address is replaced, so it shows the selected address,
+                            // the new one.
                             SignOutUser();
                             ApplicationConstants.MitetoBaseUrl = _selectedMiteToUrl;
                         }
@@ -772,7 +772,7 @@ namespace LANLADOR.AppShell.ViewModels
             if (!string.IsNullOrEmpty(ApplicationConstants.AuthenticationToken))
             {
                 _accountBusinessModel.SignOut();
-                await _dialogService.ShowMessage(Translations.SettingsPage_SwitchUrlMessage + AppCore.ApplicationConstants.MitetoBaseUrl, Translations.SettingsPage_Title);
+                await _dialogService.ShowMessage(Translations.SettingsPage_SwitchUrlMessage + _selectedMiteToUrl, Translations.SettingsPage_Title);
             }
          
           
