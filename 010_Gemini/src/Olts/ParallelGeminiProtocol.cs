@@ -137,7 +137,8 @@ namespace Gemini.Olts
                     
                     _nextLayer.SendRequest(requestToSend.Request, OnGeminiResponseReceived);
 
-                    Logger.GetLogger().Log("[ParallelGeminiProtocol] Items in list: " + GetItemsInList());
+                    lock (_list)
+                        Logger.GetLogger().Log("[ParallelGeminiProtocol] Items in list: " + GetItemsInList());
 
                     // CleanSlate drops every other pending entry, so their later responses and
                     // timeouts are ignored and their listeners are never called. The sender then
@@ -203,7 +204,9 @@ namespace Gemini.Olts
 
             // Matching uses only the id. A response with an unknown or stale id is ignored and
             // does not cancel any timer.
-            var itemsList = _list.Where(x => x.Key == response.messageId).ToList();
+            List<KeyValuePair<int, ParallelProtocolItem>> itemsList;
+            lock (_list)
+                itemsList = _list.Where(x => x.Key == response.messageId).ToList();
             if (!itemsList.Any())
             {
                 return;
