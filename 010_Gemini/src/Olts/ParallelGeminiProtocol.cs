@@ -101,7 +101,9 @@ namespace Gemini.Olts
                     // response arrived first, the callback does nothing.
                     PclTimer pollingTimer = new PclTimer((state) =>
                             {
-                                var val = _list.Where(arg => arg.Key == (state as GeminiRequest).message_id);
+                                List<KeyValuePair<int, ParallelProtocolItem>> val;
+                                lock (_list)
+                                    val = _list.Where(arg => arg.Key == (state as GeminiRequest).message_id).ToList();
                                 if (!val.Any())
                                 {
                                     return;
