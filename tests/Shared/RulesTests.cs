@@ -105,5 +105,11 @@ namespace Gemini.Tests.Shared
             Assert.False(new GuardBandingService(preferences).Passes(-0.31, TestMethod.ONE_JUMPER));
             Assert.True(new GuardBandingService(preferences).Passes(-0.3, TestMethod.ONE_JUMPER));
         }
+
+        [Fact]
+        public void TheCustomConnectionMappingIsLabelledCustom()
+        {
+            Assert.Equal(TranslationKeys.Key.TRANSLATION_MPO_POLARITY_CUSTOM, MpoConnectionMapping.ForId("Custom").Key);
+        }
     }
 }

@@ -77,7 +77,7 @@ namespace Gemini.Models.Constants
         public static readonly MpoConnectionMapping NONE = new MpoConnectionMapping("None", TranslationKeys.Key.TRANSLATION_NONE, MpoPolarity.NONE);
         public static readonly MpoConnectionMapping UNKNOWN = new MpoConnectionMapping("Unknown", TranslationKeys.Key.TRANSLATION_MPO_POLARITY_UNKNOWN, MpoPolarity.UNKNOWN);
         public static readonly MpoConnectionMapping UNIVERSAL = new MpoConnectionMapping("Universal", TranslationKeys.Key.TRANSLATION_MPO_POLARITY_UNIVERSAL, MpoPolarity.UNIVERSAL);
-        public static readonly MpoConnectionMapping CUSTOM = new MpoConnectionMapping("Custom", TranslationKeys.Key.TRANSLATION_MPO_POLARITY_UNIVERSAL, MpoPolarity.CUSTOM);
+        public static readonly MpoConnectionMapping CUSTOM = new MpoConnectionMapping("Custom", TranslationKeys.Key.TRANSLATION_MPO_POLARITY_CUSTOM, MpoPolarity.CUSTOM);
         
         public static readonly MpoConnectionMapping A = new MpoConnectionMapping("A",TranslationKeys.Key.TRANSLATION_MPO_POLARITY_A, MpoPolarity.A);
         public static readonly MpoConnectionMapping B = new MpoConnectionMapping("B", TranslationKeys.Key.TRANSLATION_MPO_POLARITY_B, MpoPolarity.B);
