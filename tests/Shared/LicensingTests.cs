@@ -59,6 +59,15 @@ namespace Gemini.Tests.Shared
         }
 
         [Fact]
+        public void LoginGrantsNoPasswordChangeAndBothFitOneSet()
+        {
+            var set = new PermissionSet { PermissionManifest.MiteTo.Login };
+            _security.Grant(set);
+            Assert.False(_security.CheckAccess(PermissionManifest.MiteTo.ChangePassword));
+            set.Add(PermissionManifest.MiteTo.ChangePassword);
+        }
+
+        [Fact]
         public void OnlyTheCertKeyParsesAsFull()
         {
             Assert.Equal(Licenses.Full, new LicenseUtility().Parse("CERT"));

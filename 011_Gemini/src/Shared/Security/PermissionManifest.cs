@@ -25,11 +25,7 @@ namespace Gemini.Shared.Security
         public static class MiteTo
         {
             public static readonly Permission ChangePassword = new Permission("Gemini.App/MiteTo/ChangePassword", "Change password");
-            /// <summary>
-            /// Shares the ChangePassword identifier, so granting either one grants both and each
-            /// also fills the same key in a PermissionSet.
-            /// </summary>
-            public static readonly Permission Login = new Permission("Gemini.App/MiteTo/ChangePassword", "Log in");
+            public static readonly Permission Login = new Permission("Gemini.App/MiteTo/Login", "Log in");
         }
     }
 }
