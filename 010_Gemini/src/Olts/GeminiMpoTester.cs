@@ -797,7 +797,7 @@ namespace Gemini.Olts
                 throw new ArgumentException("No Polarity Specified.");
             }
 
-            // Errors from the parameter check go to errorCallback. RunTest still runs afterwards.
+            // A failed parameter check throws; the test is stopped first, so RunTest does not run.
             try
             {
                 CheckPerformTestParams(parameters, exception =>
