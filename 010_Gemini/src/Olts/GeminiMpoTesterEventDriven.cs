@@ -618,8 +618,8 @@ namespace Gemini.Olts {
                 throw new ArgumentException("No Polarity Specified.");
             }
 
-            // Parameter problems are reported through errorCallback. RunTest then starts the run
-            // without awaiting it, so this method returns before testing finishes.
+            // A failed parameter check throws, and the caller then clears the running flag. Else
+            // RunTest starts the run without awaiting it, so this method returns before testing finishes.
             CheckPerformTestParams(parameters, exception => errorCallback(exception));
 
             RunTest(tokenSource);
