@@ -111,6 +111,24 @@ namespace Gemini.Tests.Olts
         }
 
         [Fact]
+        public async Task ARequestThatReusesTheIdOfATestRefusedAsNotLinkedGetsItsOwnReply()
+        {
+            var protocol = ParallelGeminiProtocol.GetSingleton();
+            protocol.InitializeNextLayers(Connect("10141", "10142", request => new GeminiResponse
+            {
+                type = request.type,
+                messageId = request.message_id,
+                error_code = request.type == MessageTypes.PerformOltsTest ? (int)GeminiErrorCodes.StartOltsTestNotLinked : 0
+            }));
+
+            var refused = new GeminiRequest { type = MessageTypes.PerformOltsTest };
+            await Assert.ThrowsAsync<StartOltsTestNotLinkedException>(() => Send(protocol, refused));
+            // Ids wrap at 100 and each read takes one: the next request gets the refused one's id.
+            while (protocol.CurrentMessageId != (refused.message_id + 99) % 100) { }
+            Assert.Equal(MessageTypes.GetEngines, (await Send(protocol, new GeminiRequest { type = MessageTypes.GetEngines })).type);
+        }
+
+        [Fact]
         public async Task GeminiOltsRunsALossTestOnTheDevice()
         {
             // GeminiDevice builds one protocol chain for the whole process: this is the only test that creates a GeminiDevice.

@@ -223,12 +223,13 @@ namespace Gemini.Olts
                 $"[ParallelGeminiProtocol::OnGeminiResponseReceived] Message: {response.messageId} Time taken: {DateTime.Now.Subtract(protocolItem.Value.Start).TotalSeconds}s type: {response.type}");
 
             // Error codes 43, and 82 on PerformOltsTest, go straight to the listener with no
-            // retry. The entry is not removed, but its timer has already been cancelled at line
-            // 178.
+            // retry. The entry is removed, so a later request that reuses its id is not matched to it.
             if (response.error_code == 43)
             {
                 Logger.GetLogger().Log("[ParallelGeminiProtocol::OnGeminiResponseReceived] [ATCommandTimeout] occured");
                 var failureException = GeminiErrors.GetException(response.error_code);
+                lock (_list)
+                    _list.Remove(protocolItem);
                 protocolItem.Value.ProtocolItem.Listener(response, failureException);
                 return;
             }
@@ -237,6 +238,8 @@ namespace Gemini.Olts
             {
                 Logger.GetLogger().Log("[ParallelGeminiProtocol::OnGeminiResponseReceived] [StartOltsTestNotLinked] occured");
                 var failureException = GeminiErrors.GetException(response.error_code);
+                lock (_list)
+                    _list.Remove(protocolItem);
                 protocolItem.Value.ProtocolItem.Listener(response, failureException);
                 return;
             }
