@@ -153,9 +153,8 @@ namespace Gemini.Olts
                             {
                                 // An entry such as "A-B-C" gives Model A, Package B, Version C;
                                 // fewer than three parts throws and the entry is skipped with a
-                                // log line. Extra dash-separated parts beyond the third are
-                                // ignored.
-                                var values = result[tag].Split('-');
+                                // log line. The version keeps all after the second dash.
+                                var values = result[tag].Split(new[] { '-' }, 3);
                                 pi.Model = values[0];
                                 pi.Package = values[1];
                                 pi.Version = values[2];
