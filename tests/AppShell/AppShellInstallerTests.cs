@@ -110,7 +110,7 @@ namespace Gemini.Tests.AppShell
         public void ADownloadedPackageWhoseNameHoldsAnUnderscoreIsFoundInTheRepository()
         {
             var phone = new Phone(Path.Combine(_data, "software"));
-            var repo = new LANLADOR.AppShell.Views.Android.AndroidSoftwareRepo(null, phone, phone, new LANLADOR.AppShell.Services.Logger("tests"));
+            var repo = new LANLADOR.AppShell.Views.Android.AndroidSoftwareRepo(null, phone, new RoguePlatform.AutoConnectTests.Config(), new LANLADOR.AppShell.Services.Logger("tests"));
             var package = new Package { Model = "rogue1", Name = "my_tools", Version = "1.0" };
             using (var stream = repo.GetOutputStream(package))
                 stream.WriteByte(1);
@@ -118,28 +118,21 @@ namespace Gemini.Tests.AppShell
             Assert.True(repo.Contains(package));
         }
 
-        /// <summary>A phone, not a Foundation device: its software repository is in the app's external files.</summary>
-        private class Phone : global::Android.Content.ContextWrapper, LANLADOR.AppShell.Services.Android.IActiveContextService, IConfigurationService
+        /// <summary>A phone's context (its configuration says it is no Foundation device): its software repository is in the app's external files.</summary>
+        private class Phone : global::Android.Content.ContextWrapper, LANLADOR.AppShell.Services.Android.IActiveContextService
         {
             private readonly string _files;
             public Phone(string files) { _files = files; }
             public override Java.IO.File GetExternalFilesDir(string type) { Directory.CreateDirectory(_files); return new Java.IO.File(_files); }
             public global::Android.Content.Context GetCurrentContext() => this;
             public void SetCurrentContext(global::Android.Content.Context context) { }
-            public bool IsFoundation => false;
-            public bool IsTcpEnabled => false;
-            public bool IsLocalEnabled => false;
-            public string IpAddress => null;
-            public string Port => null;
-            public string SerialNumber => null;
-            public string SocketName => null;
         }
 
         /// <summary>
         /// A RogueSoftwareInstaller over a pipe to a Rogue's installer service that answers startInstall, or not; its
         /// packages download and push at once, as on a Foundation device.
         /// </summary>
-        private class Rogue : IInstallerService, IInstallerRestService, IPackageTransportService, IInstallerProgressNotifier, IConfigurationService
+        private class Rogue : IInstallerService, IInstallerRestService, IPackageTransportService, IInstallerProgressNotifier
         {
             public readonly InstallerContext Context = new InstallerContext(new Messenger());
             public readonly List<InstallerStatusType> Statuses = new List<InstallerStatusType>();
@@ -164,7 +157,7 @@ namespace Gemini.Tests.AppShell
                     // A null reply is no reply: the request times out.
                     return answers ? new ResponsePointer<InstallerMessage> { Response = new InstallerMessage { Command = m.Command } } : null;
                 });
-                Installer = new RogueSoftwareInstaller(appRouter.CreateClientPipe(rogue, 40), this, converter, this, null, this, null, new Messenger(), "IInstaller", this, logger);
+                Installer = new RogueSoftwareInstaller(appRouter.CreateClientPipe(rogue, 40), new RoguePlatform.AutoConnectTests.Config { IsFoundation = true }, converter, this, null, this, null, new Messenger(), "IInstaller", this, logger);
             }
 
             public static InstallerPackage Bundle() =>
@@ -181,13 +174,6 @@ namespace Gemini.Tests.AppShell
             public Task<bool> PushPackage(Package p, bool background, CancellationToken token) => Task.FromResult(true);
             public void Notify(bool background, InstallerPackage package, InstallerStatusType type, int progress = 0, Exception error = null) { lock (Statuses) Statuses.Add(type); }
             public void Notify(bool background, Package package, InstallerStatusType type, int progress = 0, Exception error = null) { lock (Statuses) Statuses.Add(type); }
-            public bool IsFoundation => true;
-            public bool IsTcpEnabled => false;
-            public bool IsLocalEnabled => false;
-            public string IpAddress => null;
-            public string Port => null;
-            public string SerialNumber => null;
-            public string SocketName => null;
             public void Start(InstallerType type) { }
             public void Start(List<InstallerType> types) { }
             public void Stop() { }

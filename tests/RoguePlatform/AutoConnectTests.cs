@@ -68,7 +68,7 @@ namespace Gemini.Tests.RoguePlatform
             public bool IsRunning() { return false; }
         }
 
-        private class Config : IConfigurationService
+        internal class Config : IConfigurationService
         {
             public bool IsFoundation { get; set; }
             public bool IsTcpEnabled { get; set; }
