@@ -96,6 +96,24 @@ namespace Gemini.Tests.AppShell
         }
 
         [Fact]
+        public async Task AnInstallQueuedWhileTheInstallerIsStartingIsStartedLater()
+        {
+            var rogue = new Rogue("10151", "10152", answers: true, answerAfter: 1000);
+            await rogue.Installer.InstallPackage(Rogue.Bundle(), CancellationToken.None);
+            await rogue.Until(() => rogue.Starts == 1, 5000);
+            await rogue.Installer.InstallPackage(Rogue.Bundle(), CancellationToken.None);
+            await rogue.Until(() => rogue.Context.State == InstallerState.ROGUE_INSTALL, 5000);
+
+            rogue.Context.State = InstallerState.IDLE;
+            await rogue.Installer.InstallPackage(Rogue.Bundle(), CancellationToken.None);
+            await rogue.Until(() => rogue.Starts == 2, 5000);
+
+            // The second install is started with the third, not dropped with the first's queue.
+            lock (rogue.Statuses)
+                Assert.Equal(3, rogue.Statuses.Count(s => s == InstallerStatusType.INSTALLING));
+        }
+
+        [Fact]
         public void APackageVersionWithAHyphenIsReadBackWhole()
         {
             var converter = new InstallerProtocolConverter(new LANLADOR.AppShell.Services.Logger("tests"));
@@ -139,7 +157,7 @@ namespace Gemini.Tests.AppShell
             public readonly RogueSoftwareInstaller Installer;
             public int Starts;
 
-            public Rogue(string app, string rogue, bool answers)
+            public Rogue(string app, string rogue, bool answers, int answerAfter = 0)
             {
                 ServiceLocator.SetLocatorProvider(() => SimpleIoc.Default);
                 SimpleIoc.Default.Unregister<IPackageTransportService>();
@@ -154,6 +172,7 @@ namespace Gemini.Tests.AppShell
                 {
                     if (m.Command == "startInstall")
                         Interlocked.Increment(ref Starts);
+                    Thread.Sleep(answerAfter);
                     // A null reply is no reply: the request times out.
                     return answers ? new ResponsePointer<InstallerMessage> { Response = new InstallerMessage { Command = m.Command } } : null;
                 });

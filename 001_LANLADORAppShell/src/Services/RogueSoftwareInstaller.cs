@@ -146,7 +146,8 @@ namespace LANLADOR.AppShell.Services
 			if (background)
 				return true;
 
-			_pendingInstalls.Add(package);
+			lock (_lock)
+				_pendingInstalls.Add(package);
 			StartInstallerIfReady(token);
 
 			return true;
