@@ -5,10 +5,12 @@ using LANLADOR.AppShell.Views.XamarinForms.Interfaces;
 using CommonServiceLocator;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using LANLADOR.AppShell.Views.XamarinForms.MarkupExtensions;
 
 
 namespace LANLADOR.AppShell.Views.XamarinForms.Pages
 {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class LimitCreatePage : BasePage<ILimitCreateViewModel>, IModalPage
     {
         #region Private Fields
