@@ -377,8 +377,9 @@ namespace Gemini.ViewModels
             finally
             {
                 // Runs on cancellation and on any other exit, so the button returns to its start
-                // state.
-                this.IsStopped = true;
+                // state, unless a newer run has started since (after a pause).
+                if (token == _cancellationTokenSource.Token)
+                    this.IsStopped = true;
             }
         }
 
