@@ -177,11 +177,13 @@ namespace Gemini.Adapters.Referencing
 		public override Fragment GetItem(int position)
 		{
 			// Indexes the data by page. A page without an entry shows an empty card.
-			return new ReferencingEngineCardFragment(Context, EngineReferenceData.ElementAtOrDefault(position) ?? new OltsReferenceData(), 0);
+			var f = new ReferencingEngineCardFragment(Context, EngineReferenceData.ElementAtOrDefault(position) ?? new OltsReferenceData(), 0);
+			Fragments.Add(f);
+			return f;
 		}
 
 		/// <summary>
-		/// Reaches only the fragments stored in Fragments. GetItem here never adds to that list.
+		/// Reaches the fragments GetItem has made so far.
 		/// </summary>
 		public void DisableReferencingButton(bool disable)
 		{
