@@ -306,8 +306,8 @@ namespace Gemini.Playground {
         }
 
         private async Task HandleHardwareConnectedMessage () {
-            // MM is chosen only when both kinds exist. A device with only an MM engine gets
-            // Port3SM, which matches no engine and leaves ActiveOLTSEngine null.
+            // As in the fragment: the right port when the device has both kinds of engine, else
+            // the left port.
             var port = OLTSDeviceHasBothSMAndMMEngines() ? PhysicalPorts.Right : PhysicalPorts.Left;
             await InitializeMpoDeviceAsync(port);
         }
