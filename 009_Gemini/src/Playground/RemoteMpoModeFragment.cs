@@ -101,6 +101,12 @@ namespace Gemini.Playground
             ServiceLocator.Current.GetInstance<IProgressDialogService>().SetContext(Activity);
 
             await ViewModel.InitOLTSEngineAsync();
+            // Leaving the screen during the await has destroyed the view; its handlers must not
+            // be attached after OnDestroyView.
+            if (View == null)
+            {
+                return;
+            }
 
             _mpoCardAndJumper = new MpoOltsEngineGraphicView(Activity.BaseContext);
             _engineSelected.WeightSum = 1;
