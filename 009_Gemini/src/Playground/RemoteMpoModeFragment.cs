@@ -365,6 +365,11 @@ namespace Gemini.Playground
         public override void OnSaveInstanceState(Bundle outState)
         {
             base.OnSaveInstanceState(outState);
+            // As in UpdateControls, nothing is selected before OnViewCreated sets the adapter.
+            if (_mpoSpinnerPolarity.SelectedItem == null)
+            {
+                return;
+            }
             // Reads the spinner selection because _currentConnectionMapping is updated only
             // through UpdateControls.
             _currentConnectionMapping = SpinnerContentWrapper<MpoConnectionMapping>.Unwrap(_mpoSpinnerPolarity.SelectedItem);
