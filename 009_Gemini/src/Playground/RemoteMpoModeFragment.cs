@@ -433,10 +433,9 @@ namespace Gemini.Playground
                         {
                             try
                             {
-                                // Unlike the channel error dialog, this one is built from
-                                // BaseContext rather than the Activity. A failure to show it is
-                                // logged instead of thrown.
-                                new AlertDialog.Builder(Activity.BaseContext)
+                                // Built on the Activity, as the channel error dialog. A failure
+                                // to show it is logged instead of thrown.
+                                new AlertDialog.Builder(Activity)
                                    .SetTitle(Resources.GetString(Resource.String.error_alert_title))
                                    .SetMessage(ViewModel.ExceptionOccurred.Message)
                                    .SetNegativeButton(Android.Resource.String.Ok, (a, b) => { })
