@@ -169,6 +169,26 @@ namespace Gemini.Tests.Olts
             Assert.Equal(new[] { 8.1, 10.5 }, results.Cast<LossTestData>().Select(l => Math.Round(l.LossMeasurement, 6)));
         }
 
+        /// <summary>
+        /// Runs inside an IsolatedScenario, as GeminiDevice builds one protocol chain for the whole process: an MPO tester
+        /// on the emulated switch (channels 0 to 11) is asked to set channel 12. Returns which of its callbacks ran.
+        /// </summary>
+        public static Dictionary<string, string> MpoTesterSetsChannel12()
+        {
+            ServiceLocator.SetLocatorProvider(() => SimpleIoc.Default);
+            SimpleIoc.Default.Register<IMessenger>(() => Messenger.Default);
+            var tester = new GeminiMpoTesterEventDriven(Connect("10151", "10152", request => null), new EmulatedMPOSwitch());
+            var called = new TaskCompletionSource<string>();
+            tester.SetChannel(12, channel => called.TrySetResult("success"), e => called.TrySetResult("error"));
+            return new Dictionary<string, string> { { "callback", called.Task.Wait(5000) ? called.Task.Result : "none" } };
+        }
+
+        [Fact]
+        public void MpoChannelTheSwitchCannotSetIsReportedAsAnError()
+        {
+            Assert.Equal("error", Gemini.Tests.Instrument.IsolatedScenario.Run(typeof(ProtocolTests), nameof(MpoTesterSetsChannel12))["callback"]);
+        }
+
         [Fact]
         public void ErrorCodesMapToTheirExceptions()
         {

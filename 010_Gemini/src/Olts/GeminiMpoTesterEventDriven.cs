@@ -907,8 +907,13 @@ namespace Gemini.Olts {
 
         public void SetChannel(int channelNumber, OnChannelChangedListener successCallback, OnErrorListener errorCallback) {
             try {
-                TrySetLocalChannel(channelNumber).ContinueWith(_ => {
-                    successCallback?.Invoke(channelNumber);
+                TrySetLocalChannel(channelNumber).ContinueWith(task => {
+                    if (task.IsFaulted) {
+                        errorCallback?.Invoke(task.Exception.InnerException);
+                    }
+                    else {
+                        successCallback?.Invoke(channelNumber);
+                    }
                 });
             }
             catch (Exception e) {
