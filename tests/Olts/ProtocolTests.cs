@@ -189,6 +189,31 @@ namespace Gemini.Tests.Olts
             Assert.Equal("error", Gemini.Tests.Instrument.IsolatedScenario.Run(typeof(ProtocolTests), nameof(MpoTesterSetsChannel12))["callback"]);
         }
 
+        /// <summary>
+        /// Runs inside an IsolatedScenario, as above: an MPO tester on the emulated switch follows the main unit as the
+        /// remote, and the device passes on the main unit's "channel:12". Returns whether the error listener heard of it.
+        /// </summary>
+        public static Dictionary<string, string> RemoteMpoTesterGetsChannel12()
+        {
+            ServiceLocator.SetLocatorProvider(() => SimpleIoc.Default);
+            SimpleIoc.Default.Register<IMessenger>(() => Messenger.Default);
+            var (appRouter, deviceRouter) = PairedDataLink.JoinRouters("10161", "10162");
+            var service = deviceRouter.CreateServicePipe(20);
+            var tester = new GeminiMpoTesterEventDriven(appRouter.CreateClientPipe("10162", 20), new EmulatedMPOSwitch());
+            var error = new TaskCompletionSource<bool>();
+            tester.PerformRemoteTest(new OLTSEngine(1), MPOPolarity.MethodA, () => { }, progress => { }, e => error.TrySetResult(true));
+            var stream = new MemoryStream();
+            Serializer.Serialize(stream, new GeminiEvents { type = EventTypes.ReceivedMessage, message_received = "channel:12" });
+            service.WriteEvent("10161", "gemini.received.message", stream.ToArray());
+            return new Dictionary<string, string> { { "error", error.Task.Wait(5000).ToString() } };
+        }
+
+        [Fact]
+        public void RemoteMpoChannelTheSwitchCannotSetIsReportedAsAnError()
+        {
+            Assert.Equal("True", Gemini.Tests.Instrument.IsolatedScenario.Run(typeof(ProtocolTests), nameof(RemoteMpoTesterGetsChannel12))["error"]);
+        }
+
         [Fact]
         public void ErrorCodesMapToTheirExceptions()
         {

@@ -250,7 +250,12 @@ namespace Gemini.Olts {
                     FiberCount = _testParameters.FiberCount
                 });
             }
-            await TrySetLocalChannel(_testParameters.Channel);
+            try {
+                await TrySetLocalChannel(_testParameters.Channel);
+            }
+            catch (Exception e) {
+                CancelTestDueToError(e);
+            }
         }
 
         /// <summary>
