@@ -1,7 +1,9 @@
+using System.Globalization;
 using System.IO;
 using System.Threading.Tasks;
 using AtdSerializer.Model;
 using AtdSerializer.Util;
+using Gemini.Shared;
 using Xunit;
 
 namespace Gemini.Tests.Atd
@@ -29,6 +31,25 @@ namespace Gemini.Tests.Atd
             Assert.Equal("Job <1> & co", back.Job[0].Name);
             Assert.Equal("C1", back.Job[0].Route[0].Cable[0].CableID);
             Assert.Equal(Path.Combine("Job <1> & co", "A_B_C1", "A-B-C1.atd"), AtdFileUtility.GenerateFilePath(back));
+        }
+
+        [Fact]
+        public void FiberCrcIsTheSameUnderACommaDecimalCulture()
+        {
+            var fiber = new CertificationFiberType();
+            fiber.PowerData.Add(new PowerThresholdDataType { Value = -3.25, Reference = -1.5 });
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+                ushort invariant = AtdCrc.CalulateCRC(fiber);
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                Assert.Equal(invariant, AtdCrc.CalulateCRC(fiber));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Collections.ObjectModel;
@@ -106,9 +107,7 @@ namespace Gemini.Shared
                 // CRC.
                 if (values[iCnt] != 0)
                 {
-                    // ToString uses the current culture, so the same data can give a different CRC
-                    // under a culture with a different decimal separator.
-                    builder.Append(values[iCnt].ToString());
+                    builder.Append(values[iCnt].ToString(CultureInfo.InvariantCulture));
                 }
             }
 
@@ -161,11 +160,11 @@ namespace Gemini.Shared
                             {
                                 if (pwrVal.Value is object)
                                 {
-                                    builder.Append(pwrVal.Value.Value.ToString());
+                                    builder.Append(pwrVal.Value.Value.ToString(CultureInfo.InvariantCulture));
                                 }
                                 if (pwrVal.Reference is object)
                                 {
-                                    builder.Append(pwrVal.Reference.Value.ToString());
+                                    builder.Append(pwrVal.Reference.Value.ToString(CultureInfo.InvariantCulture));
                                 }
                             }
                         }
@@ -174,7 +173,7 @@ namespace Gemini.Shared
                         {
                             if (fib.MandrelData.Size is object)
                             {
-                                builder.Append(fib.MandrelData.Size.Value.ToString());
+                                builder.Append(fib.MandrelData.Size.Value.ToString(CultureInfo.InvariantCulture));
                             }
                         }
 
@@ -183,7 +182,7 @@ namespace Gemini.Shared
                         {
                             if (fib.LengthData.Value is object)
                             {
-                                builder.Append(fib.LengthData.Value.Value.ToString());
+                                builder.Append(fib.LengthData.Value.Value.ToString(CultureInfo.InvariantCulture));
                             }
                         }
 
@@ -192,7 +191,7 @@ namespace Gemini.Shared
                         {
 
                             //Add time stamp info
-                            builder.Append(fib.PowerData[0].TimeStamp.Value.ToString("MM/dd/yyyy"));
+                            builder.Append(fib.PowerData[0].TimeStamp.Value.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture));
 
                             //Add list ofinstrument info
                             foreach (var instrInfo in fib.PowerData[0].InstrumentInfo)
@@ -204,7 +203,7 @@ namespace Gemini.Shared
                         else if (fib.LengthData is object && fib.LengthData.InstrumentInfo is object)
                         {
                             // Use the length data's own time stamp (when set) and instrument info.
-                            builder.Append(fib.LengthData.TimeStamp?.ToString("MM/dd/yyyy"));
+                            builder.Append(fib.LengthData.TimeStamp?.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture));
                             foreach (var instrInfo in fib.LengthData.InstrumentInfo)
                             {
                                 builder.Append(instrInfo.ModelKey);
