@@ -90,6 +90,22 @@ namespace Gemini.Tests.RoguePlatform
             }
         }
 
+        [Fact]
+        public async Task PullBytesWithProgressFromAnOffsetFillsTheArrayFromItsStart()
+        {
+            var (client, dir, instrument) = await StartAsync("30241", "30242");
+            using (instrument)
+            {
+                var data = new byte[70000];
+                new Random(17).NextBytes(data);
+                File.WriteAllBytes(Path.Combine(dir, "f.bin"), data);
+
+                var local = new byte[40000];
+                Assert.Equal(70000, await client.PullBytes(Path.Combine(dir, "f.bin"), local, CancellationToken.None, 30000, p => { }));
+                Assert.Equal(data.Skip(30000), local);
+            }
+        }
+
         /// <summary>An instrument node serving IBulkFileStorage on a folder holding a.txt, and a ready client on an app node linked to it over TCP.</summary>
         private static async Task<(FileStorageClient, string, TcpNode)> StartAsync(string instrumentAddress, string appAddress)
         {

@@ -558,22 +558,25 @@ namespace LANLADOR.RoguePlatform.CoreServices.FileStorage
                 // finalLength starts as the buffer size and may shrink once the remote file turns
                 // out to be shorter.
                 var finalLength = localDestination.Length;
-                // If the offset is already at or past the destination length, no request is sent
-                // and the offset is returned unchanged.
+                // The remote offset is where the destination's first byte is read from; offset
+                // now counts the bytes placed. An empty destination sends no request and the
+                // remote offset is returned unchanged.
+                var start = offset;
+                offset = 0;
                 while (offset < finalLength)
                 {
                     // The last chunk is clamped to what is left in the destination. For example, a
-                    // 70000 byte buffer at offset 60000 with a 30000 buffer size requests only
+                    // 70000 byte buffer with 60000 placed and a 30000 buffer size requests only
                     // 10000.
                     if ((bufferSize + offset) > finalLength)
                     {
                         bufferSize = finalLength - (int) offset;
                     }
-                    var response = _api.PullFileChunk(remoteSource, offset, bufferSize, token, timeout ?? _clientTimeout, handler).Result;
+                    var response = _api.PullFileChunk(remoteSource, start + offset, bufferSize, token, timeout ?? _clientTimeout, handler).Result;
                     CheckResponseForError(response);
                     // The remote unit reports the position after the chunk, so the bytes received
                     // are the distance between the new and old offsets.
-                    var newOffset = response.currentByte;
+                    var newOffset = response.currentByte - start;
                     // Data is placed at the current offset, so successive chunks fill the
                     // destination in order.
                     Array.Copy(response.data, 0, localDestination, (int) offset, (int) (newOffset - offset));
@@ -600,7 +603,7 @@ namespace LANLADOR.RoguePlatform.CoreServices.FileStorage
                 }
                 // This is the byte position reached, which can be passed back as the offset of a
                 // later call.
-                return offset;
+                return start + offset;
             }, token);
         }
 
