@@ -98,7 +98,7 @@ namespace Gemini.Tests.AppShell
         [Fact]
         public async Task AnInstallQueuedWhileTheInstallerIsStartingIsStartedLater()
         {
-            var rogue = new Rogue("10151", "10152", answers: true, answerAfter: 1000);
+            var rogue = new Rogue("10171", "10172", answers: true, answerAfter: 1000);
             await rogue.Installer.InstallPackage(Rogue.Bundle(), CancellationToken.None);
             await rogue.Until(() => rogue.Starts == 1, 5000);
             await rogue.Installer.InstallPackage(Rogue.Bundle(), CancellationToken.None);
